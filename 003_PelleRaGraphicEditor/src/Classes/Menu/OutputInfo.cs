@@ -1,0 +1,11 @@
+using System;
+namespace PelleRa.GraphicEditor.Classes.Menu
+{
+	/// <summary>
+	/// An output pin. It adds nothing to the base class.
+	/// </summary>
+	[Serializable]
+    public class OutputInfo : InputOutputInfo
+    {
+    }
+}

@@ -1,0 +1,4 @@
+namespace VMClass
+{
+    public delegate void InitNativeBlocksEvent();
+}

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 
 namespace PelleRa.Public
 {
+#if LIST_DERIVED_TREE_COLLECTION // an older copy; the build uses SimpleTreeNodeCollection.cs
     /// <summary>
     /// Child list that sets Parent on every node added through Add. List methods such as Insert or
     /// AddRange, or a call through a List reference, skip this because Add is hidden with new, not
@@ -25,6 +26,7 @@ namespace PelleRa.Public
             base.Add(item);
         }
    }
+#endif
 
     public class SimpleTreeNode<T>
     {

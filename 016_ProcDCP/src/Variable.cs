@@ -480,7 +480,7 @@ namespace ProcDCP
             // Constant variables ignore input.
             if (Constant)
                 return;
-            s.Replace(",", ".");
+            s = s.Replace(",", ".");
 
             switch (Type)
             {

@@ -1,0 +1,84 @@
+using System.IO;
+using System.Linq;
+using ProcDCP;
+using Xunit;
+
+namespace PelleRa.Tests
+{
+    public class ProcDCPTests
+    {
+        const string Dcp = @"<PelleRa><TARGET AddressSize='4'>
+  <TASKS><TASK PName='MAIN' Cycle='2' CycleUnit='s' LoopType='0' BodyCodeAddres='1A'/></TASKS>
+  <MEMORY_MAP Type='code'><file Size='120'>prog.xcp</file></MEMORY_MAP>
+  <MEMORY_MAP Type='data'><file Size='64'>prog.xdt</file></MEMORY_MAP>
+  <GLOBAL>
+    <VAR LName='COUNTER' PName='COUNTER' Addr='10' Type='INT' Size='2'/>
+    <TYPE PName='POINT' Status='struct type' Size='4'><FIELDS>
+      <FIELD LName='X' PType='INT' ParentOffset='0' Size='2'/><FIELD LName='Y' PType='INT' ParentOffset='2' Size='2'/>
+    </FIELDS></TYPE>
+  </GLOBAL>
+  <DATA_MAP>
+    <OBJ ObjType='VAR' PName='COUNTER' LName='COUNTER' PType='INT' Addr='10' AdrType='gdlabel' Size='2'/>
+    <OBJ ObjType='VAR' PName='P' LName='P' PType='POINT' Addr='20' AdrType='gdlabel' Size='4'/>
+    <OBJ ObjType='VAR' PName='A' LName='A' PType='?ARRAY?INT' ArrayBaseP='INT' Addr='30' AdrType='gdlabel' Size='6'>
+      <DIMENSIONS><LEVEL LoBound='1' UpBound='3'/></DIMENSIONS></OBJ>
+  </DATA_MAP>
+</TARGET></PelleRa>";
+
+        [Fact]
+        public void ReadsTasksVariablesAndLayouts()
+        {
+            string f = Path.Combine(Path.GetTempPath(), "pellera_test.dcp");
+            File.WriteAllText(f, Dcp);
+            ProcessorDCP p = ProcessorDCP.CreateInstance(f);
+
+            Assert.Equal(16, p.AddressSize);
+            TaskData t = p.GetTaskData("MAIN");
+            Assert.Equal(TaskLoopTypes.Cyclic, t.LoopType);
+            Assert.Equal(2000u, t.CycleLength);
+            Assert.Equal(0x1Au, t.StartAddress);
+            Assert.Equal(120u, t.CodeSize);
+            Assert.Equal(0x10u, p.GetVariableAddress("COUNTER"));
+
+            var globals = p.GetGlobals(1).ToList();
+            var point = globals.Single(v => v.Name == "P");
+            Assert.Equal(new[] { "P.X", "P.Y" }, point.SubMembers.Select(m => m.Name));
+            Assert.Equal(0x22u, point.SubMembers[1].Address);
+            var array = globals.Single(v => v.Name == "A");
+            Assert.Equal(new uint[] { 0x30, 0x32, 0x34 }, array.SubMembers.Select(m => m.Address));
+
+            Assert.Null(ProcessorDCP.CreateInstance(f + ".missing"));
+        }
+
+        [Fact]
+        public void Crc16OfFile()
+        {
+            string f = Path.GetTempFileName();
+            File.WriteAllText(f, "123456789");
+            Assert.Equal(0x4B37, CRCUtils.CalculateCRC(f));
+        }
+
+        [Fact]
+        public void VariableParsesAndDisplaysIecValues()
+        {
+            Variable b = new Variable("B", "BOOL", 0);
+            b.DisplayValue = "true";
+            Assert.Equal("TRUE", b.DisplayValue);
+
+            Variable f = new Variable("F", "FINT", 0);
+            f.DisplayValue = "-1,5";
+            Assert.Equal("-1500", f.Value);
+            Assert.Equal("-1.500", f.DisplayValue);
+
+            Variable d = new Variable("D", "DATE", 0);
+            d.DisplayValue = "2000-01-02";
+            Assert.Equal("2000-01-02", d.DisplayValue);
+
+            Variable i = new Variable("I", "INT", 0) { Size = 2 };
+            i.DisplayValue = "-1";
+            Assert.Equal("16#ffff", i.DisplayValueAs(DisplayFormats.HEX));
+
+            Assert.Throws<System.FormatException>(() => f.DisplayValue = "1.2345");
+        }
+    }
+}

@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using PelleRa.Public;
 using PelleRa.CPD_Objects;
 using PelleRa.STComp05;
-using PelleRa.SADlgForms;
 
 namespace PelleRa
 {

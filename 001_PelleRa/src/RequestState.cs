@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using PelleRa.Public;
 using PelleRa.CPD_Objects;
 using PelleRa.STComp05;
-using PelleRa.SADlgForms;
 using PelleRa.STComp04;
 
 namespace PelleRa

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Windows.Forms;
 using System.Diagnostics;
-using PelleRa.CPPubCode;
+// using PelleRa.CPPubCode;
 
 namespace PelleRa.HelpDispatcher
 {

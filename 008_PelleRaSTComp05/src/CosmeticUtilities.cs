@@ -155,7 +155,7 @@ namespace PelleRa.STComp05
                 if (error != null)
                 {
                     error.ReportStandardError(CodeLine, STStandardErrors.rpErrNameRedeclaration, RegIdent.Nazwa);
-                    error.ReportHint(found.fSrcLineOffset, string.Format(Properties.Messages.Parser_H00D, found.PNazwa));
+                    error.ReportHint(found.fSrcLineOffset, string.Format(Messages.Parser_H00D, found.PNazwa));
                 }
                 return false;
             }
@@ -302,7 +302,7 @@ namespace PelleRa.STComp05
                 {
                     if (!parg.GlobalRoot.RegisterMemberInNamespace(NPrefix, ddt))
                     {
-                        return parg.Errors.ReportError(string.Format(Properties.Messages.Parser_E1D1, ddt.PNazwa));
+                        return parg.Errors.ReportError(string.Format(Messages.Parser_E1D1, ddt.PNazwa));
                     }
                 }
 

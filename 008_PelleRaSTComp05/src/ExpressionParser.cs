@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using PelleRa.LangUtils;
-using PelleRa.LangUtils.ST;
+//using PelleRa.LangUtils;
+//using PelleRa.LangUtils.ST;
 
 namespace PelleRa.STComp05
 {
@@ -236,7 +236,7 @@ namespace PelleRa.STComp05
         /// </summary>
         /// <param name="Startlevel">Start treelevel for node</param>
         /// <returns>Highest (deepest) Level in tree found</returns>
-        public int GetTreeDepth(int Startlevel)
+        public int GetTreeDepth(int Startlevel = 0)
         {
             
             // A leaf returns Startlevel unchanged; each child level adds one, so a root called
@@ -265,7 +265,7 @@ namespace PelleRa.STComp05
         /// <param name="ReqLevel">Level from wich the nodes must be collected</param>
         /// <param name="result">Result collection, containing the collected nodes</param>
         /// <param name="StartLevel">Actual level regarding to the current base node (not top root)</param>
-        public void GetNodesAtLevel(int ReqLevel, List<ExpressionNode> result, int StartLevel)
+        public void GetNodesAtLevel(int ReqLevel, List<ExpressionNode> result, int StartLevel = 0)
         {
             // Recursion stops at the requested level, so nodes deeper than that are never visited.
             // A ReqLevel below StartLevel matches nothing and the result stays empty.

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using PelleRa.STComp05;
-using AllocationInfoTable = PelleRa.STComp05.STParser.AllocationInfoTable;
+//using AllocationInfoTable = PelleRa.STComp05.STParser.AllocationInfoTable;
 
 namespace PelleRa.STComp05
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Xml.Serialization;
-using PelleRa.STComp05.STAssemblyCode;
+//using PelleRa.STComp05.STAssemblyCode;
 
 
 namespace PelleRa.STComp05

@@ -326,7 +326,7 @@ namespace PelleRa.STComp05
         /// <param name="KodOper"></param>
         /// <param name="ident"></param>
         /// <param name="typInstrukcji"></param>
-        public VMOperand(string NazwaOper, string KodOper, STIdentifier ident, VMInstrType typInstrukcji)
+        public VMOperand(string NazwaOper, string KodOper, STIdentifier ident = null, VMInstrType typInstrukcji = VMInstrType.itStandard)
         {
             this.OperCode = KodOper;
             this.OperName = NazwaOper;

@@ -1,6 +1,6 @@
 using System;
 using System.Xml.Serialization;
-using PelleRa.STComp05.STAssemblyCode;
+//using PelleRa.STComp05.STAssemblyCode;
 
 namespace PelleRa.STComp05
 {

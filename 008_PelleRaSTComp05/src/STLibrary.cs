@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using PelleRa.Public;
-using PelleRa.SADlg.ConfigManager;
+using static PelleRa.SADlg.ConfigManager;
 using System.Windows.Forms;
 using System.Xml;
 using System.Text;

@@ -567,7 +567,7 @@ namespace PelleRa.STComp05
                 {
                     // A function-block instance is initialized here only when it carries one of
                     // the connect visibility flags; otherwise false is returned without an error.
-                    if (!CPD_Objs.HasBitSet(ZapisWynik.VarVisibility, ((ulong)STVisibility.vrCVConnect | (ulong)STVisibility.vrLVConnect)))
+                    if (!CPD_Objs.HasBitSet(ZapisWynik.VarVisibility, (STVisibility.vrCVConnect | STVisibility.vrLVConnect)))
                         return false;
                     STNamespace GlobalRoot = arg.GlobalRoot.FindTopLevelNamespace(ZapisWynik.PNazwa);
                     // The ?GIP pointer is shared program-wide. It is created once in the top-level
@@ -579,7 +579,7 @@ namespace PelleRa.STComp05
                         if (!CreateAddressingVariable(ref BranchOperand, GlobalRoot, arg, fSrcLineOffset))
                             return arg.Errors.ReportError(fSrcLineOffset, String.Format(Messages.Parser_E27D, MasterID.PNazwa));
                         BranchOperand.Nazwa = "?GIP";
-                        BranchOperand.VarVisibility |= (ulong)(STVisibility.vrIsConnP | STVisibility.vrNetConnection);
+                        BranchOperand.VarVisibility |= STVisibility.vrIsConnP | STVisibility.vrNetConnection;
                         arg.ParsedVars.Add(BranchOperand);
                     }
 

@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 
-using PelleRa.Events;
-using PelleRa.IEC61131;
+//using PelleRa.Events;
+//using PelleRa.IEC61131;
 
 namespace PelleRa.STComp05
 {

@@ -2,9 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Windows.Forms;
-using PelleRa.STComp05.Helpers;
-using PelleRa.STComp05.Helpers.DebugHelpers;
-using PelleRa.UtilityClasses;
+//using PelleRa.STComp05.Helpers;
+//using PelleRa.STComp05.Helpers.DebugHelpers;
+//using PelleRa.UtilityClasses;
 
 namespace PelleRa.STComp05
 {

@@ -150,7 +150,7 @@ namespace PelleRa.STComp05
             /// </summary>
             /// <param name="PrefixName">Prefix (or namespace) name</param>
             /// <param name="ReplaceDef">True if must replace/remove default prefix (PelleRa#)</param>
-            public void EnterPrefix(String PrefixName, Boolean ReplaceDef)
+            public void EnterPrefix(String PrefixName, Boolean ReplaceDef = false)
             {
 
                 // CurrentPrefix must not be null here. It starts out null, so a prefix has to be
@@ -178,7 +178,7 @@ namespace PelleRa.STComp05
             /// Leaves the prefix (return to next level outer of current namespace).
             /// </summary>
             /// <param name="CanReturnToDef">True any prefix might return to default namespace, false only PelleRa prefix can.</param>
-            public void LeavePrefix(Boolean CanReturnToDef)
+            public void LeavePrefix(Boolean CanReturnToDef = false)
             {
                 // The last segment is dropped. For example, "A.B.C" becomes "A.B". A
                 // single-segment prefix either falls back to the default namespace or stays as it
@@ -332,7 +332,7 @@ namespace PelleRa.STComp05
             {
                 if (GlobalRoot != null)
                 {
-                    List<STFunction> tree = GlobalRoot.GetTreeFunctionInfo();
+                    List<STFunction> tree = GlobalRoot.GetTreeCustomFunctions(STTypeCat.tcUserFunction, STTypeCat.tcBuildInFunction, STTypeCat.tcInlineFunction);
                     foreach (STFunction nowf in tree)
                     {
                         SCPDev_FuncInfo lfinf = new SCPDev_FuncInfo();

@@ -1,33 +1,33 @@
 using System;
 using System.Collections.Generic;
-using PelleRa.Syntax;
+//using PelleRa.Syntax;
 using PelleRa.Public;
-using PelleRa.LangUtils.Abstract;
-using PelleRa.LangUtils.ST;
-using PelleRa.Comp.Structured;
-using PelleRa.SADlgForms;
-using PelleRa.SADlgForms.Util;
+//using PelleRa.LangUtils.Abstract;
+//using PelleRa.LangUtils.ST;
+//using PelleRa.Comp.Structured;
+//using PelleRa.SADlgForms;
+//using PelleRa.SADlgForms.Util;
 using System.Runtime.CompilerServices;
 
 // The following groups of "usings" match the way the main variables are defined and used within the class
-using IdentExpressionRoot = PelleRa.LangUtils.Abstract.Node<PelleRa.LangUtils.Abstract.IdentifierAbstract>;
-using IdentExpressionType = PelleRa.LangUtils.Abstract.NodeCollection<PelleRa.LangUtils.Abstract.Node<PelleRa.LangUtils.Abstract.IdentifierAbstract>>;
-using GetExpressionRoot = PelleRa.LangUtils.Abstract.Node<PelleRa.LangUtils.Abstract.IdentifierAbstract>;
-using LibDefaultsCollectionType = System.Collections.Generic.List<PelleRa.LangUtils.Abstract.AbstractLibParserInterface>;
-using MConfigKeyEntry = System.Collections.Generic.KeyValuePair<string, PelleRa.LangUtils.Abstract.AbstractTypeCategory[]>;
+//using IdentExpressionRoot = PelleRa.LangUtils.Abstract.Node<PelleRa.LangUtils.Abstract.IdentifierAbstract>;
+//using IdentExpressionType = PelleRa.LangUtils.Abstract.NodeCollection<PelleRa.LangUtils.Abstract.Node<PelleRa.LangUtils.Abstract.IdentifierAbstract>>;
+//using GetExpressionRoot = PelleRa.LangUtils.Abstract.Node<PelleRa.LangUtils.Abstract.IdentifierAbstract>;
+//using LibDefaultsCollectionType = System.Collections.Generic.List<PelleRa.LangUtils.Abstract.AbstractLibParserInterface>;
+//using MConfigKeyEntry = System.Collections.Generic.KeyValuePair<string, PelleRa.LangUtils.Abstract.AbstractTypeCategory[]>;
 using MConfigValuesEntry = System.Collections.Generic.KeyValuePair<string, bool>;
-using FuncConfigKeyEntry = System.Tuple<PelleRa.LangUtils.STTokenType, PelleRa.LangUtils.ST.STTypeCat>;
-using FuncConfigValuesEntry = System.Collections.Generic.KeyValuePair<System.Tuple<PelleRa.LangUtils.STTokenType, PelleRa.LangUtils.ST.STTypeCat>, PelleRa.LangUtils.Abstract.AbstractTypeCategory[]>;
-using DataTypeConfigValueEntry = PelleRa.LangUtils.Abstract.AbstractType;
-using DataTypeConfigKeyEntry = System.Tuple< PelleRa.LangUtils.STTokenType, PelleRa.LangUtils.ST.STTypeCat, bool >;
-using DataTypeConfigEntry = System.Collections.Generic.KeyValuePair<System.Tuple<PelleRa.LangUtils.STTokenType, PelleRa.LangUtils.ST.STTypeCat, bool>, PelleRa.LangUtils.Abstract.AbstractType>;
-using VarConfigKeyEntry = PelleRa.LangUtils.STTokenType ;
-using VarConfigValuesEntry = System.Collections.Generic.KeyValuePair<PelleRa.LangUtils.STTokenType, PelleRa.LangUtils.Abstract.AbstractTypeCategory[]>;
-using PelleRa.LangUtils;
-using PelleRa.LangUtils.ST.Descr_file;
+//using FuncConfigKeyEntry = System.Tuple<PelleRa.LangUtils.STTokenType, PelleRa.LangUtils.ST.STTypeCat>;
+//using FuncConfigValuesEntry = System.Collections.Generic.KeyValuePair<System.Tuple<PelleRa.LangUtils.STTokenType, PelleRa.LangUtils.ST.STTypeCat>, PelleRa.LangUtils.Abstract.AbstractTypeCategory[]>;
+//using DataTypeConfigValueEntry = PelleRa.LangUtils.Abstract.AbstractType;
+//using DataTypeConfigKeyEntry = System.Tuple< PelleRa.LangUtils.STTokenType, PelleRa.LangUtils.ST.STTypeCat, bool >;
+//using DataTypeConfigEntry = System.Collections.Generic.KeyValuePair<System.Tuple<PelleRa.LangUtils.STTokenType, PelleRa.LangUtils.ST.STTypeCat, bool>, PelleRa.LangUtils.Abstract.AbstractType>;
+//using VarConfigKeyEntry = PelleRa.LangUtils.STTokenType ;
+//using VarConfigValuesEntry = System.Collections.Generic.KeyValuePair<PelleRa.LangUtils.STTokenType, PelleRa.LangUtils.Abstract.AbstractTypeCategory[]>;
+//using PelleRa.LangUtils;
+//using PelleRa.LangUtils.ST.Descr_file;
 
 using System.Linq;
-using SADlg_Language = PelleRa.SADlgForms.Language;
+//using SADlg_Language = PelleRa.SADlgForms.Language;
 
 namespace PelleRa.STComp05
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 
-using PelleRa.Exceptions;
+//using PelleRa.Exceptions;
 
 namespace PelleRa.STComp05
 {

@@ -195,7 +195,7 @@ namespace PelleRa.STComp05
             // this settings should handle assembly code compatible with PelleRa
             ret.AllowNestedComments = CPD_Objs.HasBitSet(TokenizerParams, optIncludeOldObjectMap);
 
-            ret.DefaultLangCode = SupportedLanguage.IL;
+            ret.DefaultLangCode = SupportedLanguage.slIEC_IL;
             // The width starts unset so that the descriptor can choose it; the 16-bit fallback is
             // applied below.
             ret.CompilerWidth = ParserArguments.PointerWidth.pwNotSet;
@@ -313,12 +313,12 @@ namespace PelleRa.STComp05
                                     {
                                         foreach (var ot in arg.OtherTypes)
                                         {
-                                            ot.SourceLanguage = SupportedLanguage.Common;
+                                            ot.SourceLanguage = SupportedLanguage.slDefault;
                                             arg.GlobalRoot.RegisterMemberInNamespaceEx(arg.CurrentPrefix, ot, arg.Errors, ot.fSrcLineOffset);
                                         }
                                     }
 
-                                    t.SourceLanguage = SupportedLanguage.Common;
+                                    t.SourceLanguage = SupportedLanguage.slDefault;
                                     arg.GlobalRoot.RegisterMemberInNamespaceEx(arg.CurrentPrefix, t, arg.Errors, t.fSrcLineOffset);
 
                                     int ix2 = arg.Tokens.nit;
@@ -509,12 +509,12 @@ namespace PelleRa.STComp05
                                     {
                                         foreach (var ot in arg.OtherTypes)
                                         {
-                                            ot.SourceLanguage = SupportedLanguage.Common;
+                                            ot.SourceLanguage = SupportedLanguage.slDefault;
                                             arg.GlobalRoot.RegisterMemberInNamespaceEx(arg.CurrentPrefix, ot, arg.Errors, ot.fSrcLineOffset);
                                         }
                                     }
 
-                                    t.SourceLanguage = SupportedLanguage.Common;
+                                    t.SourceLanguage = SupportedLanguage.slDefault;
                                     arg.GlobalRoot.RegisterMemberInNamespaceEx(arg.CurrentPrefix, t, arg.Errors, t.fSrcLineOffset);
                                 }
                                 else
@@ -534,7 +534,7 @@ namespace PelleRa.STComp05
                                 }
                                 else
                                 {
-                                    y.SourceLanguage = SupportedLanguage.ST;
+                                    y.SourceLanguage = SupportedLanguage.slIEC_ST;
                                     arg.GlobalRoot.RegisterMemberInNamespaceEx(arg.CurrentPrefix, y, arg.Errors, y.fSrcLineOffset);
                                 }
                                 break;
@@ -548,7 +548,7 @@ namespace PelleRa.STComp05
                                 }
                                 else
                                 {
-                                    fb.SourceLanguage = SupportedLanguage.ST;
+                                    fb.SourceLanguage = SupportedLanguage.slIEC_ST;
                                     arg.GlobalRoot.RegisterMemberInNamespaceEx(arg.CurrentPrefix, fb, arg.Errors, fb.fSrcLineOffset);
                                 }
                                 break;
@@ -562,7 +562,7 @@ namespace PelleRa.STComp05
                                 }
                                 else
                                 {
-                                    fu.SourceLanguage = SupportedLanguage.ST;
+                                    fu.SourceLanguage = SupportedLanguage.slIEC_ST;
                                     // Functions are registered through their own call because a
                                     // name clash is reported with the name of the conflicting
                                     // entry returned in fext.
@@ -716,7 +716,7 @@ namespace PelleRa.STComp05
                             // is created lazily because ST sources do not need it otherwise.
                             arg.ILContext.EnterNewRegisterFrame();
                             SupportedLanguage ccm = arg.DefaultLangCode;
-                            arg.DefaultLangCode = SupportedLanguage.IL;
+                            arg.DefaultLangCode = SupportedLanguage.slIEC_IL;
 
                             bool ilResult = PrepareILTokensBeforeParsing(tkl, arg.Errors);
                             if (ilResult)

@@ -2,9 +2,9 @@ using System;
 using System.Collections.Generic;
 using PelleRa.Public;
 
-using Tokens = System.Collections.Generic.List<PelleRa.Public.BasicToken>;
+//using Tokens = System.Collections.Generic.List<PelleRa.Public.BasicToken>;
 using System.Windows.Forms;
-using PelleRa.SADlgForms;
+//using PelleRa.SADlgForms;
 
 
 
@@ -38,7 +38,7 @@ namespace PelleRa.STComp05
                     // Whitespace is consumed only when the default language is IL; in any other
                     // language oki stays false and the token goes through the error recovery path.
                     case STTokenType.ttWhiteSpace:
-                        if (arg.DefaultLangCode == SupportedLanguage.IL)
+                        if (arg.DefaultLangCode == SupportedLanguage.slIEC_IL)
                         {
                             arg.Tokens.NextTo();
                             oki = true;
@@ -103,11 +103,11 @@ namespace PelleRa.STComp05
                                             //bloki funkcji wewnętrzne
                                             foreach (STAbstractType at in arg.OtherTypes)
                                             {
-                                                at.SourceLanguage = SupportedLanguage.ST05;
+                                                at.SourceLanguage = SupportedLanguage.slIEC_ST;
                                                 arg.GlobalRoot.RegisterMemberInNamespaceEx(arg.CurrentPrefix, at,  arg.Errors, at.fSrcLineOffset);
                                             }
                                         }
-                                        newtype.SourceLanguage = SupportedLanguage.ST05;
+                                        newtype.SourceLanguage = SupportedLanguage.slIEC_ST;
                                         arg.GlobalRoot.RegisterMemberInNamespaceEx(arg.CurrentPrefix, newtype,  arg.Errors, newtype.fSrcLineOffset);
                                     }
                                     else
@@ -159,7 +159,7 @@ namespace PelleRa.STComp05
                                     if (oki)
                                     {
                                         // Marked as IL here, while TYPE blocks are marked as ST05.
-                                        progr.SourceLanguage = SupportedLanguage.IL;
+                                        progr.SourceLanguage = SupportedLanguage.slIEC_IL;
                                         arg.GlobalRoot.RegisterMemberInNamespaceEx(arg.CurrentPrefix, progr, arg.Errors,  progr.fSrcLineOffset);
 
                                     }
@@ -212,7 +212,7 @@ namespace PelleRa.STComp05
                                     oki = ParseFunctionBlock_Level1(arg, out STFunctionBlock functionblock);
                                     if (oki)
                                     {
-                                        functionblock.SourceLanguage = SupportedLanguage.IL;
+                                        functionblock.SourceLanguage = SupportedLanguage.slIEC_IL;
                                         arg.GlobalRoot.RegisterMemberInNamespaceEx(arg.CurrentPrefix, functionblock, arg.Errors,  functionblock.fSrcLineOffset);
 
                                     }
@@ -263,7 +263,7 @@ namespace PelleRa.STComp05
                                     oki = ParseUserFunction_Level1(arg, out STFunction funct);
                                     if (oki)
                                     {
-                                        funct.SourceLanguage = SupportedLanguage.IL;
+                                        funct.SourceLanguage = SupportedLanguage.slIEC_IL;
                                         // A failed registration is reported but oki stays true, so
                                         // the loop does not try to skip ahead; both paths leave
                                         // the switch through break.

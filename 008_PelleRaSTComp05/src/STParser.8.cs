@@ -5,8 +5,8 @@ using System.Globalization;
 
 using PelleRa.STComp05;
 
-using STCommon = PelleRa.STComp05.STDefinitions.STCommonConstants;
-using STOptions = PelleRa.STComp05.STDefinitions.STCompilerOptions;
+//using STCommon = PelleRa.STComp05.STDefinitions.STCommonConstants;
+//using STOptions = PelleRa.STComp05.STDefinitions.STCompilerOptions;
 
 namespace PelleRa.STComp05
 {

@@ -1,8 +1,8 @@
 #region Using directives
 using System;
 using System.Collections.Generic;
-using PelleRa.ST_Lib;
-using PelleRa.POU_Lib;
+//using PelleRa.ST_Lib;
+//using PelleRa.POU_Lib;
 #endregion
 
 namespace PelleRa.STComp05

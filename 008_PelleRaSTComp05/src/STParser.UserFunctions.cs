@@ -39,7 +39,7 @@ namespace PelleRa.STComp05 {
                     int Tyinfo;
                     // ObtainTypeName fills ReturnType, but the global lookup below replaces it.
                     // The parsed string is what matters here.
-                    if (!STParser.ObtainTypeName(arg.Tokens, arg, out nwFun.ReturnTypeAsString, out nwFun.ReturnType, false))
+                    if (!ObtainTypeName(arg.Tokens, arg, out nwFun.ReturnTypeAsString, out nwFun.ReturnType, false))
                         return arg.Errors.ReportStandardError(arg.Tokens.it.LiniaKodu, STStandardErrors.seTypeNameExpected);
 
                     nwFun.ReturnType = arg.GlobalRoot.QueryGlobalNameType(nwFun.ReturnTypeAsString,
@@ -182,7 +182,7 @@ namespace PelleRa.STComp05 {
                                         return arg.Errors.ReportStandardError(arg.Tokens.it.LiniaKodu, STStandardErrors.seUnexpEOF);
 
                                     // Expect type name
-                                    if (!STParser.ObtainTypeName(arg.Tokens, arg, out v.VarTypeAsString, out v.VarType, true))
+                                    if (!ObtainTypeName(arg.Tokens, arg, out v.VarTypeAsString, out v.VarType, true))
                                         return arg.Errors.ReportStandardError(arg.Tokens.it.LiniaKodu, STStandardErrors.seTypeNameExpected);
 
                                     // Same resolution as for the return type. Tyinfo is reused, so

@@ -1,6 +1,6 @@
 namespace PelleRa.STComp05
 {
-	using PelleRa.CPComp05.Public;
+	//using PelleRa.CPComp05.Public;
 	using System;
 	using System.Collections.Generic;
 	using System.Windows.Forms;

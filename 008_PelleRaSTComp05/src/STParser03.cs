@@ -2,9 +2,9 @@ using System;
 using System.Collections.Generic;
 using PelleRa;
 using PelleRa.Public;
-using PelleRa.Xml;
-using PelleRa.Dlg_Objs;
-using IIdentifierList = PelleRa.Identifiers.IIdentifierList;
+//using PelleRa.Xml;
+//using PelleRa.Dlg_Objs;
+//using IIdentifierList = PelleRa.Identifiers.IIdentifierList;
 
 namespace PelleRa.STComp05
 {
@@ -727,7 +727,7 @@ namespace PelleRa.STComp05
             STIdentifier MasterID,
             STParser.ParserArguments arg,
             TokenList Wyrazenie,
-            bool AssignEquality)
+            bool AssignEquality = false)
         {
             ExpressionNode node;
             // Pobierz drzewo wyrażenia

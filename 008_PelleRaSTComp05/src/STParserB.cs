@@ -1,13 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using PelleRa.STLangTypes;
-using PelleRa.STLangVars;
-using PelleRa.STLibClass;
-using PelleRa.STLibCompile;
-using PelleRa.STLibOper;
-using PelleRa.STLibTarget;
-using PelleRa.STLibGlobalSymbol;
+//using PelleRa.STLangTypes;
+//using PelleRa.STLangVars;
+//using PelleRa.STLibClass;
+//using PelleRa.STLibCompile;
+//using PelleRa.STLibOper;
+//using PelleRa.STLibTarget;
+//using PelleRa.STLibGlobalSymbol;
 
 namespace PelleRa.STComp05
 {

@@ -1,7 +1,7 @@
 namespace PelleRa.STComp05
 {
     using System;
-    using PelleRa.ExceptionEx;
+    //using PelleRa.ExceptionEx;
     using System.Collections.Generic;
     using PelleRa;
 

@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 
 namespace PelleRa.STComp05 {
-    using PelleRa.SADlgForms.DlgForms;
-    using EnumTypes = List<IntDefinedEnum>;
+    //using PelleRa.SADlgForms.DlgForms;
+    //using EnumTypes = List<IntDefinedEnum>;
 
     public partial class STParser {
 
@@ -203,7 +203,7 @@ namespace PelleRa.STComp05 {
                                                                    out m_constIdx, out nConstIdx)) {
                                     arg.Errors = old_err_list;
                                     Int32 idx_value;
-                                    if (this.ParseInt(m_constIdx.Value, out idx_value, arg.GlobalRoot)) {
+                                    if (ParseInt(m_constIdx.Value, out idx_value, arg.GlobalRoot)) {
                                         // Range checking is done at compile time only when the
                                         // index folds to a constant. Runtime indices rely on the
                                         // CEAC instruction emitted below.

@@ -1,11 +1,12 @@
 using System;
 using System.Xml.Serialization;
-using PelleRa.STComp05.STAssemblyCode;
+//using PelleRa.STComp05.STAssemblyCode;
 
 namespace PelleRa.STComp05
 {
   #region --- Variable Class ---
 
+#if OTHER_VERSION_STVARIABLE // STVariable is built from ST_Types.cs; this copy names types that exist nowhere
   [Serializable]
   public class STVariable
   {
@@ -27,6 +28,7 @@ namespace PelleRa.STComp05
       ImplicitDeref = null;
     }
   }
+#endif
 
   [Serializable]
   public class STVCPlaceholder {
@@ -36,6 +38,11 @@ namespace PelleRa.STComp05
   [Serializable]
   public class STVarLocale
   {
+    /// <summary>
+    /// Levels reported by STIdentifier.BrowseIdent: own member, enclosing scope, global table,
+    /// ambiguous global name, not found at the root.
+    /// </summary>
+    public const int lDirectIdent = 0, lLocal = 1, lGlobal = 2, lStdMemberCall = 3, lGlobalNamespace = 4;
     /// <summary>
     /// OffsetVaue is measured from OffsetRelTo when that is set.
     /// </summary>

@@ -100,8 +100,19 @@ namespace PelleRa.STComp05 {
     /// <summary>
     /// Expects the Type Name Symbol
     /// </summary>
-    seTypeNameExpected
+    seTypeNameExpected,
 
+    // Names other compiler files use for the errors above
+    seCantResolveSymbol = seIdentifierNotFound, seVarIdentNotFound = seIdentifierNotFound, seIdentifierCantBeResolved = seIdentifierNotFound,
+    seMemberNotFoundInVarType = seIdentifierNotFound, ErUnknownName = seIdentifierNotFound, ObjNotFound = seIdentifierNotFound,
+    ttEntryNotFoundInGlobalRoot = seIdentifierNotFound, EM_CANNOT_FIND_ID_NAMED = seIdentifierNotFound, seE117_IdentifierNOtFunType = seIdentifierNotFound,
+    seUnknownTypeName = seTypeNotFound, CantResolveType = seTypeNotFound, seUnknowDataType = seTypeNotFound, seUndeclVarType = seTypeNotFound,
+    EM_VAR_TYPE_IS_NOT_DEFINED = seTypeNotFound, FBP_RReqBasicTypeNotDefined = seTypeNotFound, seVarTypeNotSet = seTypeNotFound,
+    seUnknownType = seTypeNotFound, seGlobalNameError = seTypeNotFound, ErBuildInTypeByQualify = seTypeNotFound, seIdentifierIsNotType = seTypeNotFound,
+    seSuchIdentifierIsAlreadyDefined = seDuplicateIdentifier, seNameIdentifierAlreadyUsed = seDuplicateIdentifier, rpErrNameRedeclaration = seDuplicateIdentifier,
+    seAlreadyDeclared = seDuplicateIdentifier, seDuplicateName = seDuplicateIdentifier, seErrorRegisterVar = seDuplicateIdentifier,
+    seRegisterMemberFailed = seDuplicateIdentifier, seInternalCompiler = seDuplicateIdentifier,
+    seIdentFound = seAmbigousName, seUsageErrExpType = seAmbigousName
   }
 
   /// <summary>
@@ -165,7 +176,9 @@ namespace PelleRa.STComp05 {
     /// <summary>
     /// Preprocessor embedded VC code for VC Blocks
     /// </summary>
-    ttVCBlock
+    ttVCBlock,
+
+    ttIdent = ttIdentifier
   }
 
   /// <summary>
@@ -218,7 +231,9 @@ namespace PelleRa.STComp05 {
     /// Variable is an function block
     /// $T($P) := [Funtion_Block_name instance] 
     /// </summary>
-    ctFUNBLKType
+    ctFUNBLKType,
+
+    ctSINTType = ctINTType, ctUndefined = ctUnknownType
   };
 
   /// <summary>
@@ -347,8 +362,10 @@ namespace PelleRa.STComp05 {
     /// <summary>
     /// Inline Function 
     /// </summary>
-    tcInlineFunction
+    tcInlineFunction,
 
+    tcVarType = tcBuildInType, tcStructure = tcStructType,
+    tcConstVar = tcVariable, tcMemberVariable = tcVariable, tcPackageVariable = tcVariable, tcUnknown = tcVariable
   };
 
   /// <summary>
@@ -382,7 +399,9 @@ namespace PelleRa.STComp05 {
     /// <summary>
     /// Memory allocation for this object is not allowed
     /// </summary>
-    asForbiddenAllocation = 0x0008
+    asForbiddenAllocation = 0x0008,
+
+    asAllocated = asCalculated
   };
 
   /// <summary>
@@ -418,7 +437,16 @@ namespace PelleRa.STComp05 {
     /// Code signature MD5 for source code is not located into 
     /// debug data storage
     /// </summary>
-    dcExcludeMD5source = 0x0020
+    dcExcludeMD5source = 0x0020,
+    /// <summary>
+    /// Hidden (vvFinalCLass) variables are written to the memory map as well
+    /// </summary>
+    dcGlobalVar = 0x0040,
+    /// <summary>
+    /// Location and source data lines are kept in the VM code listing
+    /// </summary>
+    debugGraphData = 0x0080,
+    debugInstrSrcEnabled = dcIncludeSourceInfo
   };
 
   /// <summary>
@@ -529,6 +557,11 @@ namespace PelleRa.STComp05 {
   /// </summary>
   [Serializable()]
   public struct STTypeDescriptor{
+    /// <summary>
+    /// A descriptor whose status has this bit holds a computed value
+    /// </summary>
+    public const AllocStatus ValidFlag = AllocStatus.asCalculated;
+
     /// <summary>
     /// Describes the allocation status of the memory for an object
     /// </summary>

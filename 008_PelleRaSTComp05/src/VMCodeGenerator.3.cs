@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.IO;
-using PelleRa.STParserServices;
+//using PelleRa.STParserServices;
 
 namespace PelleRa.STComp05
 {

@@ -13,7 +13,7 @@ namespace PelleRa.STComp05
         /// </summary>
         public bool ChcekVMICalls(STParser.ParserArguments arg, VMInstrList GCI)
         {
-            STRoot gr = arg.GlobalRoot;
+            IdentRoot gr = arg.GlobalRoot;
             LocationList errors = arg.Errors;
             Int32 val16;
             STIdentifier func;

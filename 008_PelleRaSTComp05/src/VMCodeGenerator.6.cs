@@ -6,14 +6,14 @@ namespace PelleRa.STComp05
     using System.Reflection;
     using System.Runtime.CompilerServices;
     using System.Xml;
-    using PelleRa.Miscellaneous;
+    //using PelleRa.Miscellaneous;
     using PelleRa.SADlg;
 
     /// <summary>
     /// Writes the debug description consumed by the debugger. Element and attribute names form the
     /// file format, so renaming or reordering them changes what readers see.
     /// </summary>
-    public class VMCodeGenerator
+    public partial class VMCodeGenerator
     {
         /// <summary>
         /// Builds the TARGET element from the compiler state in arg and the code and data

@@ -1,10 +1,10 @@
 using System;
 using System.Xml;
-using SACore;
-using SACore.SADlgForms;
-using SASTEditorNP;
-using PelleRa.STComp05.ASTComp;
-using PelleRa.STComp05.ASTComp.SemanticAnalyzer;
+//using SACore;
+//using SACore.SADlgForms;
+//using SASTEditorNP;
+//using PelleRa.STComp05.ASTComp;
+//using PelleRa.STComp05.ASTComp.SemanticAnalyzer;
 
 namespace PelleRa.STComp05
 {

@@ -97,7 +97,7 @@ namespace PelleRa.STComp05
                         {
                             if (!DataAlloc.IsNotAllocatedArea(vsti.fMemLocale.OffsetVaue, vsti.fAllocSize))
                                 arg.Errors.ReportWarning(vsti.fSrcLineOffset,
-                                    string.Format(Messages.Generator_W003, vsti.PNazwa, STUtils.IntToHex(vsti.fMemLocale.OffsetVaue, arg.CompilerWidth), vsti.fAllocSize));
+                                    string.Format(Messages.Generator_W003, vsti.PNazwa, STUtils.IntToHex(vsti.fMemLocale.OffsetVaue, (int)arg.CompilerWidth), vsti.fAllocSize));
                             DataAlloc.AllocAtAdress(vsti.fMemLocale.OffsetVaue, vsti.fAllocSize, false);
                         }
                     }
@@ -211,7 +211,7 @@ namespace PelleRa.STComp05
                 vi.InstrName = STParser.MakeNamespaceIdent(STParser.fDefNamespace, "GET_STATUS_WORD1");
                 vi.InstrType = VMInstrType.itStandard;
                 vi.Operands.Add(new VMOperand(arg.RetainCtrl.StatusWordResult.PNazwa, 
-                                STUtils.IntToHexEx(arg.RetainCtrl.StatusWordResult.fMemLocale.OffsetVaue, arg.CompilerWidth, true),
+                                STUtils.IntToHexEx(arg.RetainCtrl.StatusWordResult.fMemLocale.OffsetVaue, (int)arg.CompilerWidth, true),
                                 arg.RetainCtrl.StatusWordResult, VMInstrType.itStandard));
                 GlobalCodeInstr.AddInstr(vi);
 
@@ -220,13 +220,13 @@ namespace PelleRa.STComp05
                 vi.InstrName = STParser.MakeNamespaceIdent(STParser.fDefNamespace, "AND");
                 vi.InstrType = VMInstrType.itStandard;
                 vi.Operands.Add(new VMOperand(arg.RetainCtrl.StatusWordResult.PNazwa, 
-                                STUtils.IntToHexEx(arg.RetainCtrl.StatusWordResult.fMemLocale.OffsetVaue, arg.CompilerWidth, true),
+                                STUtils.IntToHexEx(arg.RetainCtrl.StatusWordResult.fMemLocale.OffsetVaue, (int)arg.CompilerWidth, true),
                                 arg.RetainCtrl.StatusWordResult, VMInstrType.itStandard));
                 vi.Operands.Add(new VMOperand(arg.RetainCtrl.StatusWordResult.PNazwa, 
-                                STUtils.IntToHexEx(arg.RetainCtrl.StatusWordResult.fMemLocale.OffsetVaue, arg.CompilerWidth, true),
+                                STUtils.IntToHexEx(arg.RetainCtrl.StatusWordResult.fMemLocale.OffsetVaue, (int)arg.CompilerWidth, true),
                                 arg.RetainCtrl.StatusWordResult, VMInstrType.itStandard));
                 vi.Operands.Add(new VMOperand(arg.RetainCtrl.StatusMaskWord.PNazwa, 
-                                STUtils.IntToHexEx(arg.RetainCtrl.StatusMaskWord.fMemLocale.OffsetVaue, arg.CompilerWidth, true),
+                                STUtils.IntToHexEx(arg.RetainCtrl.StatusMaskWord.fMemLocale.OffsetVaue, (int)arg.CompilerWidth, true),
                                 arg.RetainCtrl.StatusMaskWord, VMInstrType.itStandard));
                 GlobalCodeInstr.AddInstr(vi);
 
@@ -235,13 +235,13 @@ namespace PelleRa.STComp05
                 vi.InstrName = STParser.MakeNamespaceIdent(STParser.fDefNamespace, "EQ");
                 vi.InstrType = VMInstrType.itStandard;
                 vi.Operands.Add(new VMOperand(arg.RetainCtrl.DecisionVariable.PNazwa,
-                                 STUtils.IntToHexEx(arg.RetainCtrl.DecisionVariable.fMemLocale.OffsetVaue, arg.CompilerWidth, true),
+                                 STUtils.IntToHexEx(arg.RetainCtrl.DecisionVariable.fMemLocale.OffsetVaue, (int)arg.CompilerWidth, true),
                                  arg.RetainCtrl.DecisionVariable, VMInstrType.itStandard));
                 vi.Operands.Add(new VMOperand(arg.RetainCtrl.StatusWordResult.PNazwa, 
-                                STUtils.IntToHexEx(arg.RetainCtrl.StatusWordResult.fMemLocale.OffsetVaue, arg.CompilerWidth, true),
+                                STUtils.IntToHexEx(arg.RetainCtrl.StatusWordResult.fMemLocale.OffsetVaue, (int)arg.CompilerWidth, true),
                                 arg.RetainCtrl.StatusWordResult, VMInstrType.itStandard));
                 vi.Operands.Add(new VMOperand(arg.RetainCtrl.StatusMaskWord.PNazwa, 
-                                STUtils.IntToHexEx(arg.RetainCtrl.StatusMaskWord.fMemLocale.OffsetVaue, arg.CompilerWidth, true),
+                                STUtils.IntToHexEx(arg.RetainCtrl.StatusMaskWord.fMemLocale.OffsetVaue, (int)arg.CompilerWidth, true),
                                 arg.RetainCtrl.StatusMaskWord, VMInstrType.itStandard));
                 GlobalCodeInstr.AddInstr(vi);
 
@@ -253,7 +253,7 @@ namespace PelleRa.STComp05
                 // label instruction emitted after the retained block.
                 nLab = STUtils.GetUniqId(":SKIP_RETAIN_LABEL");
                 vi.Operands.Add(new VMOperand(arg.RetainCtrl.DecisionVariable.PNazwa,
-                                 STUtils.IntToHexEx(arg.RetainCtrl.DecisionVariable.fMemLocale.OffsetVaue, arg.CompilerWidth, true),
+                                 STUtils.IntToHexEx(arg.RetainCtrl.DecisionVariable.fMemLocale.OffsetVaue, (int)arg.CompilerWidth, true),
                                  arg.RetainCtrl.DecisionVariable, VMInstrType.itStandard));
                 vi.Operands.Add(new VMOperand(nLab, null, null, VMInstrType.itLabel));
                 GlobalCodeInstr.AddInstr(vi);
@@ -356,7 +356,7 @@ namespace PelleRa.STComp05
                     }
                     // ExtraBias addresses a part inside the variable. For example, offset 0x200
                     // with bias 2 gives 0x202, written in the compiler's pointer width.
-                    vo.OperCode = STUtils.IntToHexEx(par.fMemLocale.OffsetVaue + vo.ExtraBias, arg.CompilerWidth, true);
+                    vo.OperCode = STUtils.IntToHexEx(par.fMemLocale.OffsetVaue + vo.ExtraBias, (int)arg.CompilerWidth, true);
                 }
             return true;
 

@@ -310,7 +310,7 @@ namespace PelleRa.STComp05
         public bool SetBlock(ref int StartAdress, string val, out string ErrorInfo)
         {
             ErrorInfo = string.Empty;
-            string ErrMsg = Properties.Messages.Generator_E041;
+            string ErrMsg = Messages.Generator_E041;
             int i = 0;
             StringBuilder B = new StringBuilder(2);
             for (; i < val.Length; i++)
@@ -372,7 +372,7 @@ namespace PelleRa.STComp05
             }
             else if (B.Length > 0)
             {
-                ErrorInfo = Properties.Messages.Generator_E042;
+                ErrorInfo = Messages.Generator_E042;
                 return false;
             }
             return true;

@@ -56,8 +56,9 @@ namespace PelleRa.STComp05 {
     /// <summary>
     /// Source data strings
     /// </summary>
-    itSourceData
-    
+    itSourceData,
+
+    itCallFunction = itStandard, itOperation = itStandard, itOperand = itStandard, itVarOperand = itStandard
   };
 
   /// <summary>

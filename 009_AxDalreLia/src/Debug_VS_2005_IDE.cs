@@ -277,6 +277,7 @@ namespace AxDalreLia
 
 	#endregion 
 
+#if AXHOST_COM_WRAPPER // the COM event sink of AxInterop.DalreLia.cs, left out of the build with it
 	/// <summary>
 	/// With ClassInterfaceType.None, COM sees only the IDalreLiaorEvents interface this class
 	/// implements. The component calls the methods below as its event sink.
@@ -500,4 +501,5 @@ namespace AxDalreLia
 			parent.RaiseOnOnGutterClick(parent, e);
 		}
 	}
+#endif
 }

@@ -1926,9 +1926,24 @@ namespace DalreLia
         /// </summary>
         public void Dispose()
         {
-            Finalize();
+            Release();
             System.GC.SuppressFinalize(this);
             return;
+        }
+        ~IDalreLiaorEvents_EventProvider()
+        {
+            Release();
+        }
+        /// <summary>
+        /// Unadvises every sink and releases the connection point, as the last remove does.
+        /// </summary>
+        private void Release()
+        {
+            if (m_ConnectionPoint == null) return;
+            foreach (DalreLia.IDalreLiaorEvents_SinkHelper tmp in m_aEventSinkHelpers) m_ConnectionPoint.Unadvise(tmp.m_dwCookie);
+            System.Runtime.InteropServices.Marshal.ReleaseComObject(m_ConnectionPoint);
+            m_ConnectionPoint = null;
+            m_aEventSinkHelpers = null;
         }
     }
 }

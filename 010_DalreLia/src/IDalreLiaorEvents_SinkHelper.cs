@@ -218,10 +218,11 @@ namespace DalreLia
 		/// <summary>
 		/// The handler receives c by reference but d and e as out. So the handler must assign d and
 		/// e, and whatever the editor passed in for them is not visible to it. Without a handler,
-		/// all three come back unchanged.
+		/// c comes back unchanged and d and e as null.
 		/// </summary>
-		public void OnShowCtx(string a, int b, ref string c, ref string d, ref string e)
+		public void OnShowCtx(string a, int b, ref string c, out string d, out string e)
 		{
+			d = e = null;
 			if ((this.m_OnShowCtxDelegate != null))
 			{
 				(this.m_OnShowCtxDelegate as DalreLia.IDalreLiaorEvents_OnShowCtxEventHandler)(a, b, ref c, out d, out e);

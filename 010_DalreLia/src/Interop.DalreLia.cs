@@ -15,9 +15,8 @@ namespace DalreLia
         /// late-bound callers reach one property through get, let (by value) and set (by
         /// reference).
         /// </summary>
-        [DispId(-512)]
-        [return: MarshalAs(UnmanagedType.Interface), ComAliasName("stdole.IFontDisp")]
-        stdole.IFontDisp get_Font();
+        [DispId(-512), ComAliasName("stdole.IFontDisp")]
+        stdole.IFontDisp Font { [return: MarshalAs(UnmanagedType.Interface)] get; }
         /// <summary>
         /// Assigns the font by value; the editor receives the interface pointer as passed in.
         /// </summary>
@@ -28,6 +27,59 @@ namespace DalreLia
         /// </summary>
         [DispId(-512)]
         void set_Font([In, MarshalAs(UnmanagedType.Interface), ComAliasName("stdole.IFontDisp")] ref stdole.IFontDisp Value);
+        [DispId(201)] bool Visible { get; set; }
+        [DispId(202)] bool AutoScroll { get; set; }
+        [DispId(203)] bool AutoSize { get; set; }
+        [DispId(204)] TxActiveFormBorderStyle AxBorderStyle { get; set; }
+        [DispId(-518)] string Caption { get; set; }
+        [DispId(-501)] uint Color { get; set; }
+        [DispId(205)] bool KeyPreview { get; set; }
+        [DispId(209)] bool Active { get; }
+        [DispId(210)] bool DropTarget { get; set; }
+        [DispId(211)] string HelpFile { get; set; }
+        [DispId(215)] bool DockSite { get; set; }
+        [DispId(216)] bool DoubleBuffered { get; set; }
+        [DispId(217)] bool AlignDisabled { get; }
+        [DispId(-514)] bool Enabled { get; set; }
+        [DispId(226)] string ShowText { get; set; }
+        [DispId(227)] uint BgrColor { get; set; }
+        [DispId(228)] string HighlightSet { get; set; }
+        [DispId(229)] int ReadOnly { get; set; }
+        [DispId(230)] int XCoord { get; set; }
+        [DispId(231)] int YCoord { get; set; }
+        [DispId(219)] string Current_Line { get; set; }
+        [DispId(220)] string Current_Word { get; set; }
+        [DispId(222)] int TextCursorIndex { get; set; }
+        [DispId(225)] uint CurrentLineColor { get; set; }
+        [DispId(234)] int ModifiedFlag { get; set; }
+        [DispId(236)] int ParentEditorWindowHandle { get; set; }
+        [DispId(235)] string DisplayList { get; set; }
+        [DispId(237)] string CompleteList { get; set; }
+        [DispId(238)] int ProposalOptions { get; set; }
+        [DispId(239)] TxProposalType ProposalType { get; set; }
+        [DispId(240)] string ProposalColumns { get; set; }
+        [DispId(241)] int SecondProposalOptions { get; set; }
+        [DispId(249)] TxProposalType SecondProposalType { get; set; }
+        [DispId(250)] string SecondPoprosalColumns { get; set; }
+        [DispId(252)] TxSTSyntaxOptions DisplaySTSyntaxOptions { get; set; }
+        [DispId(256)] int PrimeProposalWidth { get; set; }
+        [DispId(257)] int SecondProposalWidth { get; set; }
+        [DispId(258)] string PrimeEndOfTokenChar { get; set; }
+        [DispId(259)] string SecondEndOfTokenChar { get; set; }
+        [DispId(260)] string PrimeShortCutKey { get; set; }
+        [DispId(261)] string SecondShortCutKey { get; set; }
+        [DispId(262)] string PrimeTriggerChars { get; set; }
+        [DispId(263)] string SecondTriggerChars { get; set; }
+        [DispId(264)] int PrimeTimerInterval { get; set; }
+        [DispId(265)] int SecondTimerInterval { get; set; }
+        [DispId(266)] int PrimeNbItemsInWindow { get; set; }
+        [DispId(267)] int SecondNbItemsInWindow { get; set; }
+        [DispId(268)] string SecondProposalInsertList { get; set; }
+        [DispId(269)] string SecondProposalItemList { get; set; }
+        [DispId(272)] string HighlightFontString { get; set; }
+        [DispId(274)] int EmuTabSize { get; set; }
+        [DispId(275)] string EditorOptions { get; set; }
+        [DispId(276)] string AvailableOptions { get; }
         [DispId(0xce)]
         void Cut_Clip();
         [DispId(0xcf)]
@@ -277,4 +329,27 @@ namespace DalreLia
 
     [ComVisible(false)]
     public delegate void IDalreLiaorEvents_OnSpecialLineColorsEventHandler([In] int Line, [In, Out] ref int Special, [In, Out, ComAliasName("stdole.OLE_COLOR")] ref uint FgColor, [In, Out, ComAliasName("stdole.OLE_COLOR")] ref uint BgColor);
+
+    public enum TxProposalType { ptFullEntries01, ptFreeHint }
+
+    public enum TxMouseButton { }
+
+    public enum TxActiveFormBorderStyle { }
+
+    /// <summary>
+    /// Bit set; the two editors name the same bits in two ways.
+    /// </summary>
+    public enum TxSTSyntaxOptions
+    {
+        ssCppComments = 1, ssNestedComments = 2, ssSpecProc = 4, ssVerifCondition = 8, ssFint = 16,
+        STSyntaxOption_AllowCppComments = ssCppComments, STSyntaxOption_AllowNestedComments = ssNestedComments,
+        STSyntaxOption_ColorizeSpecProc = ssSpecProc, STSyntaxOption_ColorizeVerifCond = ssVerifCondition, STSyntaxOption_UseFINTExtendedSyntax = ssFint
+    }
+
+    public enum TxEditorOptions { eoAutoIndent, eoDragDropEditing, eoEnhanceEndKey, eoGroupUndo, eoScrollPastEol, eoShowScrollHint, eoSmartTabDelete, eoSmartTabs, eoTabsToSpaces }
+
+    [ComEventInterface(typeof(IDalreLiaorEvents), typeof(IDalreLiaorEvents_EventProvider))]
+    public interface IDalreLiaorEvents_Event
+    {
+    }
 }

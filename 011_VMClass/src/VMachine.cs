@@ -9,7 +9,7 @@ using PelleRa.Public;
 
 namespace VMClass
 {
-unsafe public class VMachine : ICPVMachine
+unsafe public partial class VMachine : ICPVMachine
 {
     private BreakpointEvent Breakpoint_Callback;
 
@@ -158,7 +158,7 @@ unsafe public class VMachine : ICPVMachine
 
     public void PreCommand(uint address, ushort command)
     {
-        if ((Module1.bRunMode | 2) != 0)
+        if ((Module1.bRunMode & 0x02) != 0)
         {
             raise_PreCommandReached(address, command);
         }
@@ -331,10 +331,10 @@ unsafe public class VMachine : ICPVMachine
             for (fen = featt.GetEnumerator(); fen.MoveNext(); )
             {
                 fenode = (System.Xml.XPath.XPathNavigator)fen.Current;
-                fev = (FLASH_ENTRY*)Module1.malloc(16);
-                UInt32 addr = (UInt32)System.Int16.Parse(fenode.GetAttribute("Address", ""));
+                fev = (FLASH_ENTRY*)Module1.malloc((uint)sizeof(FLASH_ENTRY));
+                UInt32 addr = System.UInt32.Parse(fenode.GetAttribute("Address", ""));
                 fev->address = addr;
-                UInt16  sz = (UInt16)System.Int16.Parse(fenode.GetAttribute("Size", ""));
+                UInt16  sz = System.UInt16.Parse(fenode.GetAttribute("Size", ""));
                 fev->size = sz;
                 fev->data = Module1.malloc(fev->size);
                 flb = System.Convert.FromBase64String(fenode.Value);                

@@ -11,7 +11,7 @@ using System.Collections.Generic;
 
 namespace VMClass
 {
-    public class VMachine : ICPVMachine
+    public partial class VMachine : ICPVMachine
     {
         private BreakpointEvent Breakpoint_Callback;
         private CodeErrorEvent CodeError_Callback;
@@ -304,17 +304,17 @@ namespace VMClass
                 {
                     refers.WriteStartElement("FLASH_ENTRY");
                     refers.WriteStartAttribute("Address", "");
-                    refers.WriteValue((long)((ulong)(*(ushort*)flashData)));
+                    refers.WriteValue((long)((ulong)flashData->address));
                     refers.WriteEndAttribute();
                     refers.WriteStartAttribute("Size", "");
-                    refers.WriteValue((int)(*(ushort*)((byte*)flashData + 2)));
+                    refers.WriteValue((int)flashData->size);
                     refers.WriteEndAttribute();
-                    array2 = new byte[(int)(*(ushort*)((byte*)flashData + 2))];
-                    IntPtr ptr2 = new IntPtr(*(int*)((byte*)flashData + 4));
-                    Marshal.Copy(ptr2, array2, 0, (int)(*(ushort*)((byte*)flashData + 2)));
+                    array2 = new byte[(int)flashData->size];
+                    IntPtr ptr2 = new IntPtr(flashData->data);
+                    Marshal.Copy(ptr2, array2, 0, (int)flashData->size);
                     refers.WriteValue(System.Convert.ToBase64String(array2));
                     refers.WriteEndElement();
-                    flashData = (FLASH_ENTRY*)(*(int*)((byte*)flashData + 8));
+                    flashData = flashData->next;
                 }
                 refers.WriteEndElement();
             }
@@ -379,13 +379,13 @@ namespace VMClass
 				while (enumerator.MoveNext())
 				{
 					XPathNavigator xpathNavigator2 = (XPathNavigator)enumerator.Current;
-					FLASH_ENTRY* ptr2 = (FLASH_ENTRY*)((void*)Module1.malloc(12u));
-					*(ushort *)ptr2 = (ushort)int.Parse(xpathNavigator2.GetAttribute("Address", ""));
-					*(ushort *)((byte*)ptr2 + 2) = (ushort)int.Parse(xpathNavigator2.GetAttribute("Size", ""));
-					*(int *)((byte*)ptr2 + 4) = (int)Module1.malloc(*(ushort *)((byte*)ptr2 + 2));
+					FLASH_ENTRY* ptr2 = (FLASH_ENTRY*)((void*)Module1.malloc((uint)sizeof(FLASH_ENTRY)));
+					ptr2->address = (ushort)int.Parse(xpathNavigator2.GetAttribute("Address", ""));
+					ptr2->size = (ushort)int.Parse(xpathNavigator2.GetAttribute("Size", ""));
+					ptr2->data = Module1.malloc(ptr2->size);
 					array = System.Convert.FromBase64String(xpathNavigator2.Value);
-					IntPtr ptr3 = new IntPtr(*(int*)((byte*)ptr2 + 4));
-					Marshal.Copy(array, 0, ptr3, (int)(*(ushort *)((byte*)ptr2 + 2)));
+					IntPtr ptr3 = new IntPtr(ptr2->data);
+					Marshal.Copy(array, 0, ptr3, (int)ptr2->size);
 					Module1.CPSim_FlashDataAppend(ptr2);
 				}
 			}
@@ -429,8 +429,8 @@ namespace VMClass
 				FLASH_ENTRY* ptr = Module1.flashData;
 				while (ptr != null)
 				{
-					num += (uint)(*(ushort *)((byte*)ptr + 2));
-					ptr = (FLASH_ENTRY*)(*(int*)((byte*)ptr + 8));
+					num += (uint)ptr->size;
+					ptr = ptr->next;
 				}
 			}
 			uint result = num;

@@ -2,6 +2,7 @@ namespace PelleRa
 {
     using System;
     using System.IO;
+    using System.Drawing.Printing;
     using System.Windows.Forms;
     using System.Windows.Forms.VisualStyles;
     using PelleRa.Public;
@@ -193,6 +194,34 @@ public class CPDIChild : Form
     {
         MessageBox.Show("Function not implemented", "PelleRa", MessageBoxButtons.OK, MessageBoxIcon.Information);
     }
+
+    public virtual void DoPrintCurrentDocumentEx(bool ShowSelectPrinterDialog, PrinterSettings ps, PrintDocument pdoc)
+    {
+        this.DoPrintCurrentDocument(ShowSelectPrinterDialog);
+    }
+
+    public virtual void CurrentPOU_PrintSettings(object sender, PrintPageEventArgs e, PrintDocSettings pds)
+    { }
+
+    /// <summary>
+    /// Draws one page; returns whether more pages follow.
+    /// </summary>
+    public virtual bool CurrentPOU_PrintPage(object sender, PrintPageEventArgs e, PrintDocSettings pds)
+    {
+        return false;
+    }
+
+    public virtual bool NeedsSearchTab { get { return true; } }
+
+    /// <summary>
+    /// onlineManager is the online view of the running target; the editor shows live values until
+    /// ExitExecutionMode.
+    /// </summary>
+    public virtual void EnterExecutionMode(object onlineManager)
+    { }
+
+    public virtual void ExitExecutionMode()
+    { }
 
     public virtual void DestroyWindowNotifyProcedure()
     {

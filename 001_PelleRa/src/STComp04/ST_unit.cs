@@ -1,8 +1,5 @@
 namespace PelleRa.STComp04 {
     using PelleRa.CPD_Objects;
-    using PelleRa.HardwareMap;
-    using PelleRa.LogDispath;
-    using PelleRa.ObjsBase;
     using PelleRa.Public;
     using PelleRa.SADlg;
     using PelleRa.TreeItems;

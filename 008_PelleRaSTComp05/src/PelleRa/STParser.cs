@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections;
-using PelleRa.SADlgForms;
+//using PelleRa.SADlgForms;
 using Annotations = System.Collections.Specialized.StringCollection;
 
 namespace PelleRa {
@@ -309,7 +309,7 @@ public partial class STParser {
 								}
 								//symuluj tworzenia zmiennej adresowej BarWskBool
 								vvBarMntr = viDest as STVariable;
-								if(!this.CreateAddressingVariable(ref objptr, MasterID, arg, ZapisWynik.LastChildNode.Data.LiniaKodu)) {
+								if(!CreateAddressingVariable(ref objptr, MasterID, arg, ZapisWynik.LastChildNode.Data.LiniaKodu)) {
 									return false;
 								}
 								if(!this.EvalAddressIdentifierByTree(	MasterID, ZapisWynik.FirstChildNode,
@@ -318,7 +318,7 @@ public partial class STParser {
 									return false;
 								}
 								//faktyczna gimnastyka podstawienia wskaznika i wywolania odpowiedniej funkcji dla adresu
-								if(!this.AssignToFBParamByPtr(MasterID, StoreResult, arg,
+								if(!AssignToFBParamByPtr(MasterID, StoreResult, arg,
 																	ref objptr, ref objbitnr, ref bitnr,
 																	ZapisWynik.Data.LiniaKodu, vvBarMntr, tempresvar)) {
 									return false;

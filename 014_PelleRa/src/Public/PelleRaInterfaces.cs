@@ -65,6 +65,12 @@ public interface ICPDevAppMainWindow {
 	CPDIChild CreateInternalEditorWindow(string EditorCompilerGUID, bool FillAsNew);
 	//---------------------------------------------------------------
 	void NotifyWindowTreeProjectChange(object MasterDocument);
+	int GetCompilerSettingForProject(int SettingType, object MasterDocument);
+	IFormVariableList PrepareVariableListWindow(object MasterDocument);
+	/// <summary>
+	/// Expands a leading "$Name\" of a path with the program's application path of that name.
+	/// </summary>
+	string UnfoldApplicationVariable(string PathWithVariable);
 }
 
 /// <summary>
@@ -213,12 +219,15 @@ public enum VarVarFlags {
 	vffOptInputPar = 0x8000
 }
 
-public enum FuncImplType { fitBuildIn, fitUserDef, fitInLineFun, fitUnknown }
+public enum FuncImplType { fitBuildIn, fitUserDef, fitInLineFun, fitUnknown,
+	BuildIn = fitBuildIn, User = fitUserDef, Inline = fitInLineFun, Unspecified = fitUnknown }
 
 public enum VarTypeTypes {
 	vttBuildInType, vttArrayType, vttStructType, vttEnumType,
 	vttAliasType, vttStringType, vttFunctionBlock,
-	vttPackage, vttUnknown
+	vttPackage, vttUnknown,
+	BuildInType = vttBuildInType, Array = vttArrayType, RecItems = vttStructType, RecOneOf = vttEnumType, Alias = vttAliasType,
+	String = vttStringType, FunctionBlock = vttFunctionBlock, Namespace = vttPackage, Unspecified = vttUnknown
 }
 
 //-------------------
@@ -234,6 +243,7 @@ public struct SCPDev_VarInfo {
 	public VarVarFlags VariableFlags;
 	public string Comment;
 	public int HelpReference;
+	public string VirtualFolder;
 }
 
 public struct SCPDev_TypeInfo {
@@ -387,6 +397,36 @@ public interface ICPSim_DebuggingTarget {
 
 // Additional Parameters of Manager Stuff
 public delegate bool OnMissingLibFile(ref string ReqRetFileName);
+
+/// <summary>
+/// Implemented by windows that show results of a project build; told after each rebuild.
+/// </summary>
+public interface ProjectStateChanged {
+	void NotifyProjectRecompiled(object project);
+}
+
+/// <summary>
+/// Dialog over the project's variables that the host prepares for an editor.
+/// </summary>
+public interface IFormVariableList {
+	DialogResult ShowDialogWithGlobals();
+	DialogResult ShowEditLocalVars(IEnumerable<SCPDev_VarInfo> variables, bool fillGlobals);
+	IEnumerable<SCPDev_VarInfo> GetSelectedLocalVars();
+}
+
+/// <summary>
+/// Marks an element of an editor's content that a line of the translated ST text can point at.
+/// </summary>
+public interface ICPD_Objs { }
+
+/// <summary>
+/// Lines MinRange up to MaxRange of the ST text translated from an editor came from ItemContent.
+/// </summary>
+public class Map_FileLine_POU {
+	public int MinRange;
+	public int MaxRange;
+	public object ItemContent;
+}
 
 #endregion
 

@@ -10,6 +10,25 @@ namespace PelleRa.Public
     using System.Windows.Forms;
 
     /// <summary>
+    /// Page state the print loop hands to an editor's CurrentPOU_PrintPage: the frame and content
+    /// rectangles, the title block and the running position on the page.
+    /// </summary>
+    public class PrintDocSettings
+    {
+        public Rectangle border;
+        public Rectangle content;
+        public Pen borderPen = Pens.Black;
+        public bool IsBorder;
+        public bool IsTable;
+        public FrameTable frameTable;
+        public Font printCodeFont;
+        public float yPos;
+        public RectangleF drawRect;
+        public StringFormat drawFormat = new StringFormat();
+        public bool redFrame;
+    }
+
+    /// <summary>
     /// One cell of the printed title block: its rectangle plus the value text and how it is drawn.
     /// </summary>
     public class TableElement

@@ -147,7 +147,7 @@ namespace PelleRa.SADlg
             return double.TryParse(ReadConfigString(key, null), NumberStyles.Float, CultureInfo.InvariantCulture, out value) ? value : defaultValue;
         }
 
-        private void WriteConfigString(string key, string value)
+        public void WriteConfigString(string key, string value)
         {
             if (fReadOnly)
                 throw new InvalidOperationException("The install settings are read only");
@@ -188,6 +188,18 @@ namespace PelleRa.SADlg
                 {
                     return false;
                 }
+            }
+        }
+
+        /// <summary>Forgets all settings and removes the settings file (command line --resetconfig).</summary>
+        public void ResetConfig()
+        {
+            lock (fValues)
+            {
+                fValues.Clear();
+                fCached.Clear();
+                if (File.Exists(fFileName))
+                    File.Delete(fFileName);
             }
         }
 

@@ -30,7 +30,7 @@ namespace PelleRa
         public ContextMenuStrip pmSingleGlobVarCtx = new ContextMenuStrip();
         public ContextMenuStrip pmLibraryPropertyCtx = new ContextMenuStrip();
 
-        private ToolStripMenuItem miFile, miTools, miWindow, miHelp;
+        private ToolStripMenuItem miFile, miTools;
         private ToolStripItem miPrint, tbPrint;
         private ToolStrip toolStrip;
         private ToolStripComboBox cbDataSources;
@@ -75,8 +75,8 @@ namespace PelleRa
             AddItem(miOnline, "&Start simulation", Keys.None, null).Enabled = false;
             AddItem(miOnline, "S&top simulation", Keys.None, null).Enabled = false;
             miTools = AddMenu(mainMenu, "&Tools");
-            miWindow = AddMenu(mainMenu, "&Window");
-            miHelp = AddMenu(mainMenu, "&Help");
+            ToolStripMenuItem miWindow = AddMenu(mainMenu, "&Window");
+            ToolStripMenuItem miHelp = AddMenu(mainMenu, "&Help");
             AddItem(miHelp, "&Help index", Keys.None, null);
             AddItem(miHelp, "&About...", Keys.None, About_Click);
             mainMenu.MdiWindowListItem = miWindow;

@@ -8,7 +8,7 @@ using System.Drawing;
 
 using PelleRa.Public;
 using PelleRa.STComp05;
-using PelleRa.STComp05.STParser;
+using static PelleRa.STComp05.STParser;
 
 namespace PelleRa.ILSimpleEditor
 {

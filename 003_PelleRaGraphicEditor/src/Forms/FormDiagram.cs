@@ -31,7 +31,7 @@ using PelleRa.SADlg;
 
 namespace PelleRa.GraphicEditor.Forms
 {
-    public abstract class FormDiagram : PelleRa.Public.CPDIChild, PelleRa.Public.ProjectStateChanged
+    public abstract class FormDiagram : PelleRa.CPDIChild, PelleRa.Public.ProjectStateChanged
     {
         #region Elements
         private Pen blackPen1 = new Pen(Color.Black, 1);

@@ -79,7 +79,7 @@ namespace PelleRa.GraphicEditor.Classes.Diagram
             return elements;
         }
 
-        public abstract IDrawable CloneElement(Classes.Algorithms.Clones clones, GraphicDiagram diagram);
+        public abstract IDrawable CloneElement(Clones clones, GraphicDiagram diagram);
 
         /// <summary>
         /// One extra map column on each side of a block, and no extra rows, since the map already

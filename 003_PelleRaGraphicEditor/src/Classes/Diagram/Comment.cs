@@ -6,13 +6,13 @@ using System.Drawing;
 using PelleRa.GraphicEditor.Forms;
 using PelleRa.GraphicEditor.Properties;
 using System.Windows.Forms;
-using OfflineCompiler;
+//using OfflineCompiler;
 using System.Linq;
 using System.Reflection.Emit;
-using PelleRa.GraphicEditor.Classes.Commands.ElementCommands;
+//using PelleRa.GraphicEditor.Classes.Commands.ElementCommands;
 using PelleRa.GraphicEditor.Classes.Algorithms;
-using PelleRa.GraphicEditor.Classes.Languages;
-using PelleRa.GraphicEditor.Classes.FunctionsInfo;
+//using PelleRa.GraphicEditor.Classes.Languages;
+//using PelleRa.GraphicEditor.Classes.FunctionsInfo;
 
 namespace PelleRa.GraphicEditor.Classes.Diagram
 {

@@ -7,10 +7,10 @@ using System.Drawing;
 using System.Linq;
 using PelleRa.GraphicEditor.Controls;
 using System.Windows.Forms;
-using OfflineCompiler;
+//using OfflineCompiler;
 using PelleRa.GraphicEditor.Forms;
-using PelleRa.GraphicEditor.Classes.Commands.ElementCommands;
-using PelleRa.GraphicEditor.Classes.FunctionsInfo;
+//using PelleRa.GraphicEditor.Classes.Commands.ElementCommands;
+//using PelleRa.GraphicEditor.Classes.FunctionsInfo;
 
 namespace PelleRa.GraphicEditor.Classes.Diagram
 {

@@ -5,11 +5,11 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using PelleRa.GraphicEditor.Controls;
-using OfflineCompiler;
-using PelleRa.GraphicEditor.Classes.Commands.ElementCommands;
+//using OfflineCompiler;
+//using PelleRa.GraphicEditor.Classes.Commands.ElementCommands;
 using PelleRa.GraphicEditor.Properties;
 using PelleRa.GraphicEditor.Forms;
-using PelleRa.GraphicEditor.Classes.FunctionsInfo;
+//using PelleRa.GraphicEditor.Classes.FunctionsInfo;
 
 namespace PelleRa.GraphicEditor.Classes.Diagram
 {

@@ -1,4 +1,4 @@
-using PelleRa.GraphicEditor.Classes.DiagramMapProvider;
+//using PelleRa.GraphicEditor.Classes.DiagramMapProvider;
 using PelleRa.GraphicEditor.Classes.Menu;
 using PelleRa.GraphicEditor.Interfaces;
 using System;
@@ -453,7 +453,7 @@ namespace PelleRa.GraphicEditor.Classes.Diagram
         /// cells, then turns each path step into a Line. Grid cells map to pixels as (cell +
         /// offset) * 10, so cell 3 with offset 2 gives 50.
         /// </summary>
-        public virtual void ConnectElements(IConnectable output, IConnectable input, List<IDrawable> elements, DiagramMapProvider.DiagramMapProvider diagramMap,  IElementsFactory elementsFactory)
+        public virtual void ConnectElements(IConnectable output, IConnectable input, List<IDrawable> elements, DiagramMapProvider diagramMap,  IElementsFactory elementsFactory)
         {
             if (output == null || input == null)
             {

@@ -5,9 +5,13 @@ using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
+using PelleRa.CPD_Objects;
+using PelleRa.Editors.ST;
 using PelleRa.Public;
 using PelleRa.SADlg;
 using PelleRa.STComp05;
+using CPD_Objs = PelleRa.CPD_Objects.CPD_Objs;
+using STIdentificator = PelleRa.STComp04.STIdentificator;
 
 namespace PelleRa
 {
@@ -25,13 +29,18 @@ namespace PelleRa
         public TreeView tvPOU;
         public ImageList MessageNotiferIcons;
         public FileNameConvert EnvironmentVars;
-        // context menus of the project tree; their items come with the project items (issue 6)
+        // context menus of the project tree (ReturnPopupMenu of its items): POUs, tasks and user types;
+        // global variables; libraries; the project and its lists
         public ContextMenuStrip pmPropertyCtx = new ContextMenuStrip();
         public ContextMenuStrip pmSingleGlobVarCtx = new ContextMenuStrip();
         public ContextMenuStrip pmLibraryPropertyCtx = new ContextMenuStrip();
+        public ContextMenuStrip pmProjectCtx = new ContextMenuStrip();
 
+        private const string ProjectFilter = "Projects (*.xml)|*.xml|All files (*.*)|*.*";
         private ToolStripMenuItem miFile, miTools;
-        private ToolStripItem miPrint, tbPrint;
+        private ToolStripItem miPrint, tbPrint, miSave, miSaveAs, miClose, miBuild, tbBuild;
+        private ToolStripMenuItem[] miAddPOU;
+        private List<CPD_Project> fProjects = new List<CPD_Project>();
         private ToolStrip toolStrip;
         private ToolStripComboBox cbDataSources;
         private ToolStripButton tbDataSource;
@@ -60,17 +69,17 @@ namespace PelleRa
         {
             MenuStrip mainMenu = new MenuStrip();
             miFile = AddMenu(mainMenu, "&File");
-            AddItem(miFile, "&New project...", Keys.Control | Keys.N, null);
-            AddItem(miFile, "&Open project...", Keys.Control | Keys.O, null);
-            // project commands are enabled and wired with the project model (issue 6) and the simulation (issue 7)
-            AddItem(miFile, "&Save", Keys.Control | Keys.S, null).Enabled = false;
-            AddItem(miFile, "Save &as...", Keys.None, null).Enabled = false;
-            AddItem(miFile, "&Close project", Keys.None, null).Enabled = false;
+            AddItem(miFile, "&New project...", Keys.Control | Keys.N, NewProject_Click);
+            AddItem(miFile, "&Open project...", Keys.Control | Keys.O, OpenProject_Click);
+            // the simulation commands are wired with the simulation (issue 7)
+            miSave = AddItem(miFile, "&Save", Keys.Control | Keys.S, delegate { SaveProject(CurrentProject, null); });
+            miSaveAs = AddItem(miFile, "Save &as...", Keys.None, SaveProjectAs_Click);
+            miClose = AddItem(miFile, "&Close project", Keys.None, delegate { CloseProjectFile(CurrentProject, 2); });
             miFile.DropDownItems.Add(new ToolStripSeparator());
             miPrint = AddItem(miFile, "&Print...", Keys.Control | Keys.P, Print_Click);
             miFile.DropDownItems.Add(new ToolStripSeparator());
             AddItem(miFile, "E&xit", Keys.Alt | Keys.F4, delegate { Close(); });
-            AddItem(AddMenu(mainMenu, "&Build"), "&Build project", Keys.Control | Keys.Shift | Keys.B, null).Enabled = false;
+            miBuild = AddItem(AddMenu(mainMenu, "&Build"), "&Build project", Keys.Control | Keys.Shift | Keys.B, delegate { BuildProject(CurrentProject); });
             ToolStripMenuItem miOnline = AddMenu(mainMenu, "&Online");
             AddItem(miOnline, "&Start simulation", Keys.None, null).Enabled = false;
             AddItem(miOnline, "S&top simulation", Keys.None, null).Enabled = false;
@@ -83,7 +92,7 @@ namespace PelleRa
 
             toolStrip = new ToolStrip();
             tbPrint = AddButton("Print", Properties.Resources.PrintDocLogo, Print_Click);
-            AddButton("Build", Properties.Resources.BuildSolution, null).Enabled = false;
+            tbBuild = AddButton("Build", Properties.Resources.BuildSolution, delegate { BuildProject(CurrentProject); });
             AddButton("Go online", Properties.Resources.toolStripGoOnline__Image, null).Enabled = false;
             cbDataSources = new ToolStripComboBox();
             cbDataSources.DropDownStyle = ComboBoxStyle.DropDownList;
@@ -98,6 +107,13 @@ namespace PelleRa
             tvPOU.Dock = DockStyle.Left;
             tvPOU.Width = 220;
             tvPOU.HideSelection = false;
+            tvPOU.ImageList = new ImageList();
+            // blank icons, by the class IDs of the items and the ts values
+            for (int i = 0; i < 19; i++)
+                tvPOU.ImageList.Images.Add(new Bitmap(16, 16));
+            tvPOU.NodeMouseClick += delegate (object sender, TreeNodeMouseClickEventArgs e) { tvPOU.SelectedNode = e.Node; };
+            tvPOU.NodeMouseDoubleClick += delegate { OpenSelected(); };
+            InitializeTreeMenus();
 
             MessageNotiferIcons = new ImageList();
             // one icon for each MessageNotifier.mnType, in its order
@@ -134,7 +150,39 @@ namespace PelleRa
             this.Text = ConfigManager.ROM.gPelleRaRootConstFriendlyName;
             this.Shown += MDIForm_Shown;
             this.MdiChildActivate += delegate { miPrint.Enabled = tbPrint.Enabled = this.ActiveMdiChild is CPDIChild; };
+            this.FormClosing += MDIForm_FormClosing;
             this.FormClosed += MDIForm_FormClosed;
+            UpdateCommands();
+        }
+
+        private void InitializeTreeMenus()
+        {
+            foreach (ContextMenuStrip pm in new ContextMenuStrip[] { pmPropertyCtx, pmSingleGlobVarCtx, pmLibraryPropertyCtx })
+            {
+                if (pm == pmPropertyCtx) pm.Items.Add("&Open", null, delegate { OpenSelected(); });
+                pm.Items.Add("&Properties...", null, Properties_Click);
+                pm.Items.Add("&Remove", null, Remove_Click);
+            }
+            miAddPOU = new ToolStripMenuItem[] { new ToolStripMenuItem("Add &program"), new ToolStripMenuItem("Add &function"), new ToolStripMenuItem("Add function &block") };
+            pmProjectCtx.Items.AddRange(miAddPOU);
+            pmProjectCtx.Items.Add("Add global &variable", null, delegate { AddWithProperties(new STComp04.STVariable(), "Variable"); });
+            pmProjectCtx.Items.Add("Add &task", null, delegate { AddWithProperties(new STComp04.STTask(), "Task"); });
+            pmProjectCtx.Items.Add("Add &library...", null, AddLibrary_Click);
+            pmProjectCtx.Items.Add(new ToolStripSeparator());
+            pmProjectCtx.Items.Add("&Properties...", null, Properties_Click);
+            // the languages a new POU can take: the editors registered, ST without an editor while none is
+            pmProjectCtx.Opening += delegate
+            {
+                List<PelleRaLangEditorCompiler> editors = new List<PelleRaLangEditorCompiler>(fEditors);
+                if (!editors.Exists(ed => ed.SupportedLanguageID == (int)STComp04.ObjLanguageID.langST))
+                    editors.Insert(0, DefaultSTEditorProvider.GetEditorProvider());
+                for (int kind = 0; kind < miAddPOU.Length; kind++)
+                {
+                    miAddPOU[kind].DropDownItems.Clear();
+                    foreach (PelleRaLangEditorCompiler ed in editors)
+                        miAddPOU[kind].DropDownItems.Add(ed.DisplayName, null, AddPOU_Click).Tag = new object[] { kind + 1, ed };
+                }
+            };
         }
 
         private static ToolStripMenuItem AddMenu(MenuStrip Menu, string Text)
@@ -164,11 +212,11 @@ namespace PelleRa
 
         /// <summary>
         /// Opens the project files named on the command line; every argument after "--" is a file.
-        /// --resetconfig drops the user settings; --set-save-exit saves the opened projects (issue 6).
+        /// --resetconfig drops the user settings; --set-save-exit saves the opened projects.
         /// </summary>
         public void ApplicationLoadCommandLine()
         {
-            bool files_only = false;
+            bool files_only = false, save = false;
             foreach (string arg in StrParams)
             {
                 if (files_only || !arg.StartsWith("--", StringComparison.Ordinal))
@@ -177,7 +225,12 @@ namespace PelleRa
                     files_only = true;
                 else if (arg == "--resetconfig")
                     ConfigManager.DefaultUsr.ResetConfig();
+                else if (arg == "--set-save-exit")
+                    save = true;
             }
+            if (save)
+                foreach (CPD_Project project in fProjects)
+                    SaveProject(project, null);
         }
 
         /// <summary>
@@ -249,6 +302,16 @@ namespace PelleRa
             ClosSplashScreen();
         }
 
+        private void MDIForm_FormClosing(object sender, FormClosingEventArgs e)
+        {
+            foreach (CPD_Project project in fProjects.ToArray())
+                if (!CloseProjectFile(project, 2))
+                {
+                    e.Cancel = true;
+                    return;
+                }
+        }
+
         private void MDIForm_FormClosed(object sender, FormClosedEventArgs e)
         {
             ConfigManager.DefaultUsr.WriteConfigString("Global.RecentFiles", RecentFiles.SaveConfToString());
@@ -263,6 +326,255 @@ namespace PelleRa
         {
             RemoveIfFalse = !File.Exists(FileName);
             return OpenProjectFile(FileName) != null;
+        }
+
+        private string AskFileName(FileDialog Dialog)
+        {
+            using (Dialog)
+            {
+                Dialog.Filter = ProjectFilter;
+                return Dialog.ShowDialog(this) == DialogResult.OK ? Dialog.FileName : null;
+            }
+        }
+
+        private void NewProject_Click(object sender, EventArgs e)
+        {
+            string file = AskFileName(new SaveFileDialog()), message;
+            if (file != null) CreateNewProject(file, out message);
+        }
+
+        private void SaveProjectAs_Click(object sender, EventArgs e)
+        {
+            string file = AskFileName(new SaveFileDialog());
+            if (file != null) SaveProject(CurrentProject, file);
+        }
+
+        private void OpenProject_Click(object sender, EventArgs e)
+        {
+            string file = AskFileName(new OpenFileDialog());
+            if (file != null) OpenProjectFile(file);
+        }
+
+        /// <summary>
+        /// The project of the selected tree node, else of the active editor, else the first open.
+        /// </summary>
+        private CPD_Project CurrentProject
+        {
+            get
+            {
+                TreeNode node = tvPOU.SelectedNode;
+                while (node != null && node.Parent != null) node = node.Parent;
+                CPDIChild child = ActiveMdiChild as CPDIChild;
+                return (node != null ? node.Tag as CPD_Project : null) ?? (child != null ? child.MasterProject as CPD_Project : null)
+                    ?? (fProjects.Count > 0 ? fProjects[0] : null);
+            }
+        }
+
+        private static CPD_Project ProjectOf(object Item)
+        {
+            for (CPD_Objs obj = Item as CPD_Objs; obj != null; obj = obj.ParentCPD_Objs)
+                if (obj is CPD_Project) return (CPD_Project)obj;
+            return null;
+        }
+
+        private void UpdateCommands()
+        {
+            miSave.Enabled = miSaveAs.Enabled = miClose.Enabled = miBuild.Enabled = tbBuild.Enabled = fProjects.Count > 0;
+        }
+
+        /// <summary>
+        /// The editors of Project store what they show into it (they stay open).
+        /// </summary>
+        private void StoreEditors(CPD_Project Project)
+        {
+            foreach (Form f in MdiChildren)
+                if (f is CPDIChild && ((CPDIChild)f).MasterProject == Project)
+                    ((CPDIChild)f).DoContentShapshot();
+        }
+
+        /// <summary>
+        /// Saves Project under FileName (null: under its own file name).
+        /// </summary>
+        private void SaveProject(CPD_Project Project, string FileName)
+        {
+            if (Project == null || (FileName == null && Project.FileLocation == null)) return;
+            StoreEditors(Project);
+            Project.SaveToFile(FileName ?? Project.FileLocation);
+            RecentFiles.RegisterFileMenu(Project.FileLocation, StringComparison.OrdinalIgnoreCase);
+            SetStatusMessage(string.Format("Project saved: {0}", Project.FileLocation));
+        }
+
+        private void AddProject(CPD_Project Project)
+        {
+            List<Map_FileLine_POU> map;
+            Project.fProjectParserUpdater.Update(null, out map);
+            fProjects.Add(Project);
+            NotifyWindowTreeProjectChange(Project);
+            TreeNode[] roots = new TreeNode[tvPOU.Nodes.Count];
+            tvPOU.Nodes.CopyTo(roots, 0);
+            Array.Sort(roots, TreeSorterUnitNameAsc.GetInstance());
+            tvPOU.Nodes.Clear();
+            tvPOU.Nodes.AddRange(roots);
+            RecentFiles.RegisterFileMenu(Project.FileLocation, StringComparison.OrdinalIgnoreCase);
+            UpdateCommands();
+        }
+
+        /// <summary>
+        /// A new POU in the language of the editor chosen, with the initial code of ST; it opens.
+        /// </summary>
+        private void AddPOU_Click(object sender, EventArgs e)
+        {
+            object[] what = (object[])((ToolStripItem)sender).Tag;
+            PelleRaLangEditorCompiler editor = (PelleRaLangEditorCompiler)what[1];
+            CPD_Project project = CurrentProject;
+            STIdentificator item;
+            string name;
+            switch ((int)what[0])
+            {
+                case PelleRaConstants.elFunction:
+                    item = new STComp04.STFunction();
+                    item.PhysCodeKbd = InitialCodeValues.PrepareInitialFunctionCode(name = project.UniqueName("Function"));
+                    break;
+                case PelleRaConstants.elFunctionBlock:
+                    item = new STComp04.STFunctionBlock();
+                    item.PhysCodeKbd = InitialCodeValues.PrepareInitialFunBlockCode(name = project.UniqueName("FunctionBlock"));
+                    break;
+                default:
+                    item = new STComp04.STProgram();
+                    item.PhysCodeKbd = InitialCodeValues.PrepareInitialProgramCode(name = project.UniqueName("Program"));
+                    break;
+            }
+            item.PNazwa = name;
+            item.EditorCompilerGUID = editor.PelleRaEditorGUID;
+            item.DefinedSourceLanguage = editor.SupportedLanguageID;
+            if (editor.SupportedLanguageID != (int)STComp04.ObjLanguageID.langST) item.PhysCodeKbd = string.Empty;
+            project.AddItem(item);
+            NotifyWindowTreeProjectChange(project);
+            SelectTreeNodeByProjectItem(item, project);
+            OpenItem(project, item, true);
+        }
+
+        /// <summary>
+        /// A new global variable or task named Base and a number: it is added when its dialog ends
+        /// with OK.
+        /// </summary>
+        private void AddWithProperties(STIdentificator Item, string Base)
+        {
+            CPD_Project project = CurrentProject;
+            Item.PNazwa = project.UniqueName(Base);
+            Item.SetParentCPD_Object(project);
+            STComp04.STVariable variable = Item as STComp04.STVariable;
+            if (variable != null)
+            {
+                variable.VarVisibility = STComp04.STVariable.vvGlobal;
+                variable.VarTypeAsString = "INT";
+            }
+            if (Item.ShowPropPage(this) != DialogResult.OK) return;
+            project.AddItem(Item);
+            NotifyWindowTreeProjectChange(project);
+            SelectTreeNodeByProjectItem(Item, project);
+        }
+
+        private void AddLibrary_Click(object sender, EventArgs e)
+        {
+            CPD_Project project = CurrentProject;
+            using (OpenFileDialog dialog = new OpenFileDialog())
+            {
+                dialog.Filter = "Libraries (*.lcp;*.xml)|*.lcp;*.xml|All files (*.*)|*.*";
+                if (dialog.ShowDialog(this) != DialogResult.OK) return;
+                STComp04.STPackage library = new STComp04.STPackage();
+                LocationList infos = new LocationList();
+                bool loaded = library.LoadBrowseAppLibrary(dialog.FileName, infos, null);
+                foreach (LocationInfo info in infos.Items)
+                    ReportLocation(project, null, info);
+                if (!loaded) return;
+                project.AddOrUpdateLib(library);
+                project.SetModifiedFlag(true);
+                NotifyWindowTreeProjectChange(project);
+            }
+        }
+
+        private void OpenSelected()
+        {
+            STIdentificator item = tvPOU.SelectedNode != null ? tvPOU.SelectedNode.Tag as STIdentificator : null;
+            if (item != null) OpenItem(ProjectOf(item), item, false);
+        }
+
+        private void Properties_Click(object sender, EventArgs e)
+        {
+            CPD_Objs item = tvPOU.SelectedNode != null ? tvPOU.SelectedNode.Tag as CPD_Objs : null;
+            if (item != null && item.ShowPropPage(this) == DialogResult.OK)
+                ExecContentChangedForCtrl(item);
+        }
+
+        private void Remove_Click(object sender, EventArgs e)
+        {
+            STIdentificator item = tvPOU.SelectedNode != null ? tvPOU.SelectedNode.Tag as STIdentificator : null;
+            CPD_Project project = ProjectOf(item);
+            bool classNotFound;
+            if (project != null && MessageBox.Show(this, string.Format("Remove \"{0}\" from the project?", item.LNazwa), Text,
+                MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
+                project.RemoveItemFromProject(this, item, out classNotFound);
+        }
+
+        /// <summary>
+        /// Opens the editor of Item (a POU or the user types of Project), registered for its editor or
+        /// its language; any other item, or one without an editor, shows its properties.
+        /// </summary>
+        private CPDIChild OpenItem(CPD_Project Project, STIdentificator Item, bool NewElement)
+        {
+            foreach (Form f in MdiChildren)
+                if (f is CPDIChild && ((CPDIChild)f).DisplayElement == Item)
+                {
+                    f.Activate();
+                    return (CPDIChild)f;
+                }
+            PelleRaLangEditorCompiler editor = fEditors.Find(ed => ed.PelleRaEditorGUID == Item.EditorCompilerGUID)
+                ?? fEditors.Find(ed => ed.SupportedLanguageID == Item.DefinedSourceLanguage);
+            bool editable = Project != null && Item.ParentCPD_Objs == Project && (STComp04.STUtils.ClassToIntNum(Item) > 0 || Item is CPD_TypeSection);
+            CPDIChild child = editable && editor != null ? CreateInternalEditorWindow(editor.PelleRaEditorGUID, NewElement) : null;
+            if (child == null)
+            {
+                if (Item.ShowPropPage(this) == DialogResult.OK) ExecContentChangedForCtrl(Item);
+                return null;
+            }
+            child.MasterProject = Project;
+            child.DisplayElement = Item;
+            if (!child.SetupContent(editor.SupportedLanguageID, Project.NazwaProjektu, Item.LNazwa, STComp04.STUtils.ClassToIntNum(Item), NewElement))
+            {
+                child.Dispose();
+                ReportMessage(new MessageNotifier(MessageNotifier.mnType.mnError, string.Format("The editor {0} cannot show \"{1}\".", editor.DisplayName, Item.LNazwa)));
+                return null;
+            }
+            child.LoadDataFromMaster();
+            child.LockContents(false);
+            child.Show();
+            return child;
+        }
+
+        /// <summary>
+        /// A message of the compiler in the message list; when its line lies in an item (Map), it
+        /// names the item and the line in it, and a double click opens the item at that line.
+        /// </summary>
+        private MessageNotifier ReportLocation(CPD_Project Project, List<Map_FileLine_POU> Map, LocationInfo Info)
+        {
+            MessageNotifier notif = new MessageNotifier(Info.Kind == CompilerReport.crError ? MessageNotifier.mnType.mnError
+                : Info.Kind == CompilerReport.crWarning ? MessageNotifier.mnType.mnWarning : MessageNotifier.mnType.mnHint, Info.Description);
+            Map_FileLine_POU range = Map == null ? null : Map.Find(m => Info.Position >= m.MinRange && Info.Position < m.MaxRange);
+            if (range != null)
+            {
+                STIdentificator item = (STIdentificator)range.ItemContent;
+                int line = Info.Position - range.MinRange + 1;
+                notif.DispText = string.Format("{0} ({1}): {2}", item.LNazwa, line, Info.Description);
+                notif.pParam = item;
+                notif.handler = delegate
+                {
+                    CPDIChild child = OpenItem(Project, item, false);
+                    if (child != null) child.GotoCodeLine(line, (CompilerReportMode)((int)Info.Kind + 1));
+                };
+            }
+            ReportMessage(notif);
+            return notif;
         }
 
         private void Print_Click(object sender, EventArgs e)
@@ -413,28 +725,164 @@ namespace PelleRa
 
         #endregion
 
-        #region ICPDevAppMainWindow: projects (the project model comes with issue 6)
+        #region ICPDevAppMainWindow: projects
 
-        public IEnumerable<ICPDev_CurrentProjectInfo> PelleRaOpenedProjects() { return new ICPDev_CurrentProjectInfo[0]; }
-        public ICPDev_CurrentProjectInfo GetProjectInfo(object MasterDocument) { return null; }
-        public string GetSTTextFromObject(object DispElement) { return null; }
-        public bool SetSTTextForObject(object DispElement, string NewSTText) { return false; }
-        public string GetCustomEditorData(object DispElement) { return null; }
-        public bool SetCustomEditorData(object DispElement, string NewEditorData) { return false; }
-        public string RenameElement(object DispElement, object MasterDocument, string NewUserName) { return null; }
-        public object OpenProjectFile(string FileName) { return null; }
+        public IEnumerable<ICPDev_CurrentProjectInfo> PelleRaOpenedProjects() { return fProjects.ConvertAll<ICPDev_CurrentProjectInfo>(p => p.fProjectParserUpdater); }
 
+        public ICPDev_CurrentProjectInfo GetProjectInfo(object MasterDocument)
+        {
+            CPD_Project project = MasterDocument as CPD_Project;
+            return project != null ? project.fProjectParserUpdater : null;
+        }
+
+        // an item of a project keeps its ST text in PhysCodeKbd and the text of its editor in
+        // EditorSupportData; an editor embedded in another one works on an EmbeddedEditorData
+        public string GetSTTextFromObject(object DispElement)
+        {
+            STIdentificator item = DispElement as STIdentificator;
+            return item != null ? item.PhysCodeKbd : DispElement is EmbeddedEditorData ? ((EmbeddedEditorData)DispElement).STCode : null;
+        }
+
+        public bool SetSTTextForObject(object DispElement, string NewSTText)
+        {
+            STIdentificator item = DispElement as STIdentificator;
+            if (item != null) item.PhysCodeKbd = NewSTText;
+            else if (DispElement is EmbeddedEditorData) ((EmbeddedEditorData)DispElement).STCode = NewSTText;
+            else return false;
+            SetModified(DispElement);
+            return true;
+        }
+
+        public string GetCustomEditorData(object DispElement)
+        {
+            STIdentificator item = DispElement as STIdentificator;
+            return item != null ? item.EditorSupportData : DispElement is EmbeddedEditorData ? ((EmbeddedEditorData)DispElement).XmlString : null;
+        }
+
+        public bool SetCustomEditorData(object DispElement, string NewEditorData)
+        {
+            STIdentificator item = DispElement as STIdentificator;
+            if (item != null) item.EditorSupportData = NewEditorData;
+            else if (DispElement is EmbeddedEditorData) ((EmbeddedEditorData)DispElement).XmlString = NewEditorData;
+            else return false;
+            SetModified(DispElement);
+            return true;
+        }
+
+        private static void SetModified(object Item)
+        {
+            CPD_Project project = ProjectOf(Item);
+            if (project != null) project.SetModifiedFlag(true);
+        }
+
+        /// <summary>
+        /// Renames an item of a project, and a POU in the heading of its ST text too. A name used
+        /// in the project already is refused: the item keeps its name, which is returned.
+        /// </summary>
+        public string RenameElement(object DispElement, object MasterDocument, string NewUserName)
+        {
+            STIdentificator item = DispElement as STIdentificator;
+            CPD_Project project = MasterDocument as CPD_Project;
+            if (item == null || project == null || !project.IsUniqueIdentifier(NewUserName, item)) return item != null ? item.LNazwa : null;
+            string head, name = null, middle = null, type = null, tail;
+            int syntax = GetCompilerSettingForProject((int)STComp04.ProjectCompilerSettings.ccsSyntaxVer, project);
+            if (item is STComp04.STFunction)
+                STLangHelper.Function_SplitToParts(item.PhysCodeKbd, syntax, out head, out name, out middle, out type, out tail);
+            else if (item is STComp04.STFunctionBlock)
+                STLangHelper.FBlock_SplitToParts(item.PhysCodeKbd, syntax, out head, out name, out tail);
+            else if (item is STComp04.STProgram)
+                STLangHelper.Program_SplitToParts(item.PhysCodeKbd, syntax, out head, out name, out tail);
+            else
+                head = tail = null;
+            if (!string.IsNullOrEmpty(name))
+                item.PhysCodeKbd = STComp04.STUtils.StrMergeNotNull(head, NewUserName, middle, type, tail);
+            item.LNazwa = NewUserName;
+            ExecContentChangedForCtrl(item);
+            return NewUserName;
+        }
+
+        public object OpenProjectFile(string FileName)
+        {
+            bool loaded;
+            string messages;
+            return OpenProjectFileEx(FileName, out loaded, out messages);
+        }
+
+        /// <summary>
+        /// The project of the file, opened now (LoadNewStatus) or before; the messages of loading go
+        /// to the message list and to LoadMsgs.
+        /// </summary>
         public object OpenProjectFileEx(string FileName, out bool LoadNewStatus, out string LoadMsgs)
         {
             LoadNewStatus = false;
             LoadMsgs = null;
-            return null;
+            object open = IsProjectFileOpen(FileName);
+            if (open != null) return open;
+            LocationList infos = new LocationList();
+            CPD_Project project = CPD_Project.LoadFromFile(FileName, infos);
+            foreach (LocationInfo info in infos.Items)
+                LoadMsgs += ReportLocation(project, null, info).DispText + Environment.NewLine;
+            if (project == null) return null;
+            AddProject(project);
+            LoadNewStatus = true;
+            return project;
         }
 
-        public MessageNotifier[] BuildProject(object MasterDocument) { return new MessageNotifier[0]; }
-        public bool CloseProjectFile(object MasterDocument, int ShouldSaveFile) { return false; }
-        public bool SaveFileAsAndCloseProject(object MasterDocument, string NewName) { return false; }
-        public ICPDev_ProjManip GetProjectManip(object MasterDocument) { return null; }
+        public MessageNotifier[] BuildProject(object MasterDocument)
+        {
+            CPD_Project project = MasterDocument as CPD_Project;
+            if (project == null) return new MessageNotifier[0];
+            StoreEditors(project);
+            lvMessages.Items.Clear();
+            string code = Path.ChangeExtension(project.FileLocation, ".xcp");
+            List<Map_FileLine_POU> map;
+            List<MessageNotifier> messages = new List<MessageNotifier>();
+            foreach (LocationInfo info in project.fProjectParserUpdater.Update(code, out map).Items)
+                messages.Add(ReportLocation(project, map, info));
+            bool failed = messages.Exists(m => m.Mode == MessageNotifier.mnType.mnError);
+            messages.Add(new MessageNotifier(failed ? MessageNotifier.mnType.mnError : MessageNotifier.mnType.mnInformation,
+                failed ? string.Format("Build of {0} failed.", project.NazwaProjektu) : string.Format("Build of {0} succeeded: {1}", project.NazwaProjektu, code)));
+            ReportMessage(messages[messages.Count - 1]);
+            return messages.ToArray();
+        }
+
+        /// <summary>
+        /// Closes the editors of the project and the project; ShouldSaveFile: 0 closes without saving,
+        /// 1 saves a modified project, 2 asks. False when the user cancels.
+        /// </summary>
+        public bool CloseProjectFile(object MasterDocument, int ShouldSaveFile)
+        {
+            CPD_Project project = MasterDocument as CPD_Project;
+            if (project == null) return false;
+            foreach (Form f in MdiChildren)
+                if (f is CPDIChild && ((CPDIChild)f).MasterProject == project)
+                {
+                    f.Close();
+                    if (!f.IsDisposed) return false;
+                }
+            if (project.ModifiedFlag && ShouldSaveFile == 2)
+            {
+                DialogResult answer = MessageBox.Show(this, string.Format("Save the changes of project \"{0}\"?", project.NazwaProjektu), Text,
+                    MessageBoxButtons.YesNoCancel, MessageBoxIcon.Warning);
+                if (answer == DialogResult.Cancel) return false;
+                ShouldSaveFile = answer == DialogResult.Yes ? 1 : 0;
+            }
+            if (project.ModifiedFlag && ShouldSaveFile == 1) SaveProject(project, null);
+            fProjects.Remove(project);
+            TreeNode root = FindNodeByTag(tvPOU.Nodes, project);
+            if (root != null) root.Remove();
+            project.NotifyClosed();
+            UpdateCommands();
+            return true;
+        }
+
+        public bool SaveFileAsAndCloseProject(object MasterDocument, string NewName)
+        {
+            SaveProject(MasterDocument as CPD_Project, NewName);
+            return CloseProjectFile(MasterDocument, 0);
+        }
+
+        public ICPDev_ProjManip GetProjectManip(object MasterDocument) { return MasterDocument as CPD_Project; }
 
         public bool LaunchConfigurerTool(object MasterDocument, out string error_message)
         {
@@ -442,19 +890,52 @@ namespace PelleRa
             return false;
         }
 
-        public object IsProjectFileOpen(string FName) { return null; }
+        public object IsProjectFileOpen(string FName)
+        {
+            return fProjects.Find(p => string.Equals(Path.GetFullPath(p.FileLocation), Path.GetFullPath(FName), StringComparison.OrdinalIgnoreCase));
+        }
 
+        /// <summary>
+        /// An empty project, saved at once under NewFileName.
+        /// </summary>
         public object CreateNewProject(string NewFileName, out string FutLoadMsg)
         {
             FutLoadMsg = null;
-            return null;
+            CPD_Project project = new CPD_Project(NewFileName);
+            project.SaveToFile(NewFileName);
+            AddProject(project);
+            return project;
         }
 
         public int GetDefaultCompilerSetting(int SettingType) { return 0; }
         public int GetCompilerSettingForProject(int SettingType, object MasterDocument) { return GetDefaultCompilerSetting(SettingType); }
-        public CPDIChild CreateInternalEditorWindow(string EditorCompilerGUID, bool FillAsNew) { return null; }
-        public void NotifyWindowTreeProjectChange(object MasterDocument) { }
-        public void ExecContentChangedForCtrl(object ChangedItem) { }
+
+        public CPDIChild CreateInternalEditorWindow(string EditorCompilerGUID, bool FillAsNew)
+        {
+            PelleRaLangEditorCompiler editor = fEditors.Find(ed => ed.PelleRaEditorGUID == EditorCompilerGUID);
+            CPDIChild child = editor == null ? null : Activator.CreateInstance(editor.EditorAssemblyModuleName ?? "PelleRa", editor.EditorAssemblyClassName).Unwrap() as CPDIChild;
+            if (child != null) child.MdiParent = this;
+            return child;
+        }
+
+        public void NotifyWindowTreeProjectChange(object MasterDocument)
+        {
+            CPD_Project project = MasterDocument as CPD_Project;
+            if (project == null) return;
+            TreeNode root = FindNodeByTag(tvPOU.Nodes, project);
+            tvPOU.BeginUpdate();
+            project.UpdateNodes(tvPOU.Nodes, root, root != null);
+            tvPOU.EndUpdate();
+        }
+
+        /// <summary>
+        /// An item was changed (renamed, its properties): its project is modified, its tree updated.
+        /// </summary>
+        public void ExecContentChangedForCtrl(object ChangedItem)
+        {
+            SetModified(ChangedItem);
+            NotifyWindowTreeProjectChange(ProjectOf(ChangedItem));
+        }
 
         // the variable list window (FormVariableList) comes with issue 8
         public IFormVariableList PrepareVariableListWindow(object MasterDocument) { return null; }

@@ -1,5 +1,5 @@
 using System;
-using PelleRa.Base.Draw;
+//using PelleRa.Base.Draw;
 using System.IO;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.IO.Compression;

@@ -352,6 +352,7 @@ namespace PelleRa.STComp05
                 reg.VarType = typ;
                 reg.VarTypeAsString = typ.PNazwa;
                 reg.fAllocSize = typ.fAllocSize;
+                reg.fAllocated = typ.fAllocated;
                 reg.fSourceCodeInfo = MasterID.fSourceCodeInfo;
                 reg.fSrcLineOffset = MasterID.fSrcLineOffset;
                 // Registering the new variable with the scope makes it a hidden member there,

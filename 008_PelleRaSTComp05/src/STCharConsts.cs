@@ -31,7 +31,7 @@ namespace PelleRa.STComp05
             "STRING", "WSTRING", "TIME", "DATE", "TIME_OF_DAY", "DATE_AND_TIME"
         };
         public static string[] KeywordsAsOperators = { "AND", "OR", "XOR", "NOT", "MOD" };
-        public static string[] ExprTreeSpecialProcessingOperators = { "[]", "@" };
+        public static string[] ExprTreeSpecialProcessingOperators = { "[]", "@", "." };
         private static string[] fOperators = { "+", "-", "*", "/", "**", "=", "<>", "<", "<=", ">", ">=", "&", "@", ":", ":=", "=>" };
 
         public static bool IsSpaceChar(char c)

@@ -349,8 +349,7 @@ namespace PelleRa.STComp05
             /// <returns>IEnumerable: SCPDev_VarInfo.</returns>
             public IEnumerable<SCPDev_VarInfo> GetLocalVarCtxInfo(string CurrentCodeText)
             {
-                /* Not supported */
-                return null;
+                return GetPOUVarCtxInfo(CurrentCodeText, false);
             }
 
             /// <summary>
@@ -360,8 +359,7 @@ namespace PelleRa.STComp05
             /// <returns>SCPDev_VarInfo.</returns>
             public IEnumerable<SCPDev_VarInfo> GetGlobalVarInLocalCtxInfo(string CurrentCodeText)
             {
-                /* Not supported. */
-                return null;
+                return GetPOUVarCtxInfo(CurrentCodeText, true);
             }
 
             public void UpdatePelleRaInfoForType(ref SCPDev_TypeInfo iter, STAbstractType l)

@@ -314,7 +314,7 @@ namespace PelleRa.STComp05 {
                 return arg.Errors.ReportError(arg.Tokens.it.LiniaKodu, Messages.Parser_E085);
 
             arg.Tokens.NextTo();
-            arg.LeavePrefix(false);
+            arg.LeavePrefix(true);
 
             if (CPD_Objs.HasBitSet(arg.TokenizerFlags, optEnableVCParsing) && (arg.Tokens.it.Typ == STTokenType.ttDelimiter) && (arg.Tokens.it.Tekst.Equals(";")))
                 arg.Tokens.NextTo();

@@ -394,10 +394,12 @@ namespace PelleRa.STComp05
 
         /// <summary>
         /// Name of the standard function that implements an operator node with the given number of
-        /// arguments, or null when the token is no such operator.
+        /// arguments (an IL mnemonic names it itself, a call node is its identifier), or null when the
+        /// token is no such operator.
         /// </summary>
         public static string OpToFun(BasicToken Oper, int ArgCount)
         {
+            if (Oper.Typ == STTokenType.ttIdentifier) return Oper.Tekst;
             if (Oper.Typ != STTokenType.ttOperator && Oper.Typ != STTokenType.ttKeyword) return null;
             switch (Oper.Tekst.ToUpper())
             {
@@ -417,7 +419,7 @@ namespace PelleRa.STComp05
                 case "<=": return "LE";
                 case ">": return "GT";
                 case ">=": return "GE";
-                default: return null;
+                default: return Oper.Typ == STTokenType.ttKeyword ? Oper.Tekst.ToUpper() : null;
             }
         }
 

@@ -402,7 +402,7 @@ namespace PelleRa.STComp05
 		}
 		public int Flags;
 		public const int pfDiscriminatedGlobalShadow = (1 << 0);
-		public enum STPrgFlags { AbsoluteMemoryLocation = (1 << 1) }
+		public enum STPrgFlags { AbsoluteMemoryLocation = pfDiscriminatedGlobalShadow }
     /// <summary>
     /// The overlay map is not serialized. After deserialization it is null until SetOptOverlayMap
     /// is called again.

@@ -814,7 +814,7 @@ namespace CPSimulation
             {
                 XmlDocument doc = new XmlDocument();
                 doc.XmlResolver = null;
-                doc.Load(@"C:\Program Files (x86)\PelleRa32\VM\VM-FPGA.xml");
+                doc.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, PelleRa.SADlg.ConfigManager.ROM.ReadConfigString("INSTALL.VMDescription", "VM/PelleRaVM.xml")));
                 this.navigator = doc.CreateNavigator();
 
                 XPathNodeIterator iter = navigator.Select("/" + PelleRa.SADlg.ConfigManager.ROM.gPelleRaRootConst + "/VMSPEC/FUNCTIONS/function");

@@ -258,11 +258,11 @@ namespace ProcDCP
 							break;
 					}
 					break;
-				case 1:
+				case 2: // the compiler's free-running task
 					data.LoopType = TaskLoopTypes.Continous;
 					data.CycleLength = 0;
 					break;
-				case 2:
+				case 1: // the compiler's event task
 					data.LoopType = TaskLoopTypes.OnDemand;
 					data.CycleLength = 0;
 					break;

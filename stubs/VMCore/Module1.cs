@@ -47,8 +47,9 @@ namespace VMClass
         }
 
         /// <summary>
-        /// Reads the code image into code memory at its load address (MEMORY_MAP code file LoadAddr of the
-        /// .dcp beside it) and clears a data area of datasize bytes. Returns 0, or -1 when the file cannot be read.
+        /// Reads the code image into code memory at its load address and clears a data area of datasize bytes;
+        /// the .dcp beside it gives the load address, the address size and the VM description the program
+        /// was compiled with. Returns 0, or -1 when the image or the description cannot be read.
         /// </summary>
         public static int VMP_LoadProgramAndData(sbyte* file, int datasize)
         {
@@ -57,16 +58,22 @@ namespace VMClass
                 return -1;
             byte[] image = File.ReadAllBytes(name);
             uint load = 0;
+            string spec = null;
+            addressBytes = 2;
             try
             {
                 System.Xml.XmlDocument dcp = new System.Xml.XmlDocument();
                 dcp.Load(Path.ChangeExtension(name, ".dcp"));
-                System.Xml.XmlElement f = dcp.SelectSingleNode("//TARGET/MEMORY_MAP[@Type='code']/file") as System.Xml.XmlElement;
-                load = uint.Parse(f.GetAttribute("LoadAddr"));
+                System.Xml.XmlElement t = dcp.SelectSingleNode("//TARGET") as System.Xml.XmlElement;
+                addressBytes = t.GetAttribute("AddressSize") == "8" ? 4 : 2;
+                spec = t.SelectSingleNode("VMACH/FILE_LOC").InnerText;
+                load = uint.Parse(((System.Xml.XmlElement)t.SelectSingleNode("MEMORY_MAP[@Type='code']/file")).GetAttribute("LoadAddr"));
             }
             catch (Exception)
             {
             }
+            if (LoadSpec(spec, Path.GetDirectoryName(Path.GetFullPath(name))) != 0)
+                return -1;
             pgmCode = new byte[load + image.Length + 16];
             image.CopyTo(pgmCode, load);
             if (pgmData != null)
@@ -85,19 +92,20 @@ namespace VMClass
             wStatus1 = 0;
             bRunMode = 0;
             callSP = dataOfsSP = wDataOfs = 0;
-            wProgramCounter = cycle_start_adr;
-            return LoadSpec();
+            bStop = bPause = false;
+            wProgramCounter = load;
+            return 0;
         }
 
         /// <summary>
-        /// Runs task cycles from cycle_start_adr every task_cycle ms (at once with shrink_time, whose clock
-        /// then runs ahead) until WM_Stop or an error; blocks the calling thread. Bit 0x02 of mode raises
-        /// PreCommand before every instruction.
+        /// Runs task cycles every task_cycle ms (at once with shrink_time, whose clock then runs ahead) until
+        /// WM_Stop, an error or the program's end; blocks the calling thread. The first cycle starts at the load
+        /// address, each later one where the last ended (TRML). Bit 0x02 of mode raises PreCommand before every
+        /// instruction.
         /// </summary>
         public static int WM_Run(ushort mode)
         {
             bRunMode = mode;
-            bStop = bPause = false;
             int rc = 0;
             while (!bStop && rc == 0)
             {
@@ -119,6 +127,7 @@ namespace VMClass
                         if (!bStop)
                             Monitor.Wait(sync, rest);
             }
+            bStop = bPause = false;
             return rc;
         }
 

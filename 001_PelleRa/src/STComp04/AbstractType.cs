@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using PelleRa.CPD_Objects;
 using PelleRa.TreeItems;
 using PelleRa.STComp05;
+using CPD_Objs = PelleRa.CPD_Objects.CPD_Objs;
 
 namespace PelleRa.STComp04
 {

@@ -76,3 +76,29 @@ namespace PelleRa.STComp04
         itLabel
     }
 }
+namespace PelleRa.STComp04
+{
+    /// <summary>
+    /// STVariable.VarVisibility bits by their role; vvInit marks a variable with an initial value.
+    /// </summary>
+    public enum STVariableVisibility
+    {
+        vvInput = STVariable.vvInpFunPar, vvOutput = STVariable.vvOutFunPar, vvInputOutput = STVariable.vvInOutFunPar,
+        vvGlobal = STVariable.vvGlobal, vvInit = 0x2000000, vvInitializedTrue = vvInit
+    }
+    /// <summary>
+    /// Languages of items (the SupportedLanguageID of their editors); ObjLanguageID also indexes
+    /// PelleRaShared.ConfigEditorNames.
+    /// </summary>
+    public enum STDefinedLanguages { STUserDefined = 2 }
+    public enum ObjLanguageID { langST = 2 }
+    public enum ProjectCompilerSettings { ccsSyntaxVer = 1 }
+    /// <summary>
+    /// ReturnClassID of the project items; also the index of their icon in the tree.
+    /// </summary>
+    public enum STClClassID { STidtProgram = 3, STidtFBlock = 4, STidtFunction = 5 }
+    /// <summary>
+    /// Icons of the project tree (MDIForm's image list) beside the class IDs.
+    /// </summary>
+    public enum ts { tsBlock = 3, tsFunctionBlock = 4, tsUserFunction = 5, tsVariable = 6, tsAlertedFolderClosed = 9, tsIOInput = 10, tsIOOutput = 11, tsIOInputOutput = 12 }
+}

@@ -244,6 +244,7 @@ namespace PelleRa.STComp04
         }
     }
 
+#if STCOMP04_LOCATIONLIST // LocationList stands in 008 too (PelleRa.STComp05, with LocationInfo); that copy is built
     // komunikat o bledzie ma wszystko w jednym numerze; Kind mowi co to tak naprawde jest
     public class LocationList
     {
@@ -347,4 +348,5 @@ namespace PelleRa.STComp04
             return ErrorFlag.Pop();
         }
     }
+#endif
 }

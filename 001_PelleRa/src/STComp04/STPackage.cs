@@ -1,4 +1,5 @@
 using System;
+using PelleRa.STComp05;
 
 namespace PelleRa.STComp04
 {

@@ -276,6 +276,7 @@ namespace PelleRa.STComp04 {
             }
             builder.Append(" : ");
             builder.Append(this.VarTypeAsString);
+            builder.Append(this.HasInitValue ? " := " + this.InitValue : string.Empty);
             builder.Append(";");
             builder.Append("\r\nEND_VAR\r\n");
             return builder.ToString();

@@ -649,18 +649,18 @@ namespace PelleRa.FBDEditor.Classes
 
                     if (block == null)
                     {
-                        messages.Add(new MessageNotifier(MessageNotifier.mnType.ERROR, string.Format(Strings.NotFoundImportName, blockName)));
+                        messages.Add(new MessageNotifier(MessageNotifier.mnType.mnError, string.Format(Strings.NotFoundImportName, blockName)));
                     }
                     else
                     {
-                        messages.Add(new MessageNotifier(MessageNotifier.mnType.WARNING, string.Format(Strings.FoundNameFromPrevious, blockName)));
+                        messages.Add(new MessageNotifier(MessageNotifier.mnType.mnWarning, string.Format(Strings.FoundNameFromPrevious, blockName)));
                     }
                 }
 
                 string instanceName = blockNode.Attributes["instanceName"].InnerXml;
                 if (block == null)
                 {
-                    messages.Add(new MessageNotifier(MessageNotifier.mnType.ERROR, string.Format(Strings.CreatedPlaceholder, blockName)));
+                    messages.Add(new MessageNotifier(MessageNotifier.mnType.mnError, string.Format(Strings.CreatedPlaceholder, blockName)));
                     // Unknown types become an invalid placeholder function block. Its inputs and
                     // outputs are rebuilt from the formal parameters saved in the file, so
                     // connections and negation flags can still attach by index.

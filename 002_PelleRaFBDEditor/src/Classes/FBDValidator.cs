@@ -96,7 +96,7 @@ namespace PelleRa.FBDEditor.Classes
                             {
                                 // Extra tokens only warn. Only the first token's type is checked.
                                 if (tokens.Lista.Count > 1) Warnings.Add(new ValidationMessage(String.Format("Constant '{0}' produces more than one token", con.Value), con));
-                                if (tokens.it.Typ != STTokenType.Immediate)
+                                if (tokens.it.Typ != STTokenType.ttImmConstant)
                                     Errors.Add(new ValidationMessage(String.Format("Constant '{0}' is not an immediate value", con.Value), con));
                                 else
                                 {

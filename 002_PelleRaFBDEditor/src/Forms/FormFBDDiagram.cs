@@ -343,7 +343,7 @@ namespace PelleRa.FBDEditor.Forms
                     SCPDev_VarInfo varInfo = new SCPDev_VarInfo();
 
                     varInfo.UserVarName = inputVariable.Name;
-                    varInfo.VariableFlags = VarVarFlags.VARFLAG_INPUT;
+                    varInfo.VariableFlags = VarVarFlags.vffInputPar;
                     varInfo.UserTypeName = inputVariable.Type.ToString();
 
                     varInfoSet.Add(varInfo);
@@ -356,7 +356,7 @@ namespace PelleRa.FBDEditor.Forms
                     SCPDev_VarInfo varInfo = new SCPDev_VarInfo();
 
                     varInfo.UserVarName = outputVariable.Name;
-                    varInfo.VariableFlags = VarVarFlags.VARFLAG_OUTPUT;
+                    varInfo.VariableFlags = VarVarFlags.vffOutputPar;
                     varInfo.UserTypeName = outputVariable.Type.ToString();
 
                     varInfoSet.Add(varInfo);

@@ -16,7 +16,7 @@ namespace PelleRa.GraphicEditor.Classes
 		/// <summary>
 		/// Drops alpha. For example, red gives "255-0-0".
 		/// </summary>
-		public static string ToRgbString(Color color)
+		public static string ToRgbString(this Color color)
 		{
 			return string.Format(CultureInfo.CurrentCulture, "{0}-{1}-{2}", color.R, color.G, color.B);
 		}

@@ -11,7 +11,7 @@ namespace PelleRa.GraphicEditor.Classes
 		/// <summary>
 		/// Snaps to the nearest grid line, rounding half up. With grid 10, (14,15) becomes (10,20).
 		/// </summary>
-		public static Point Round(Point point, int gridSize)
+		public static Point Round(this Point point, int gridSize)
 		{
 			return Round(point.X, point.Y, gridSize);
 		}
@@ -34,7 +34,7 @@ namespace PelleRa.GraphicEditor.Classes
 		/// <summary>
 		/// Throws DivideByZeroException when gridSize is 0.
 		/// </summary>
-		public static int Round(int value, int gridSize)
+		public static int Round(this int value, int gridSize)
 		{
 			int valuePart = value % gridSize;
 			int coordinateInGrid = value / gridSize;
@@ -52,7 +52,7 @@ namespace PelleRa.GraphicEditor.Classes
 		/// <summary>
 		/// For example, 23 with grid 10 gives 30. Multiples stay unchanged.
 		/// </summary>
-		public static int RoundUp(int value, int gridSize)
+		public static int RoundUp(this int value, int gridSize)
 		{
 			int remainder = value % gridSize;
 
@@ -67,7 +67,7 @@ namespace PelleRa.GraphicEditor.Classes
 		/// <summary>
 		/// Rectangle edges count as inside, including Right and Bottom.
 		/// </summary>
-		public static bool IsInRectangle(Point point, Rectangle rectangle)
+		public static bool IsInRectangle(this Point point, Rectangle rectangle)
 		{
 			return point.X >= rectangle.Left && point.X <= rectangle.Right && point.Y >= rectangle.Top && point.Y <= rectangle.Bottom;
 		}

@@ -155,14 +155,14 @@ namespace PelleRa.GraphicEditor.Classes
                 {
                     switch (stIdentifier.TypeCat)
                     {
-                        case STTypeCat.FunNames:
-                        case STTypeCat.Function:
-                        case STTypeCat.BuildInFunc:
+                        case STTypeCat.tcInlineFunction:
+                        case STTypeCat.tcUserFunction:
+                        case STTypeCat.tcBuildInFunction:
                             // All three function categories are cast to STFunNames, so each must
                             // derive from it.
                             info.Functions.Add(this.LoadFunction((STFunNames)stIdentifier, info, LangCode));
                             break;
-                        case STTypeCat.BuildInType:
+                        case STTypeCat.tcBuildInType:
                             {
                                 BuildInTypeInfo type = this.LoadBuildInType((STBuildInType)stIdentifier);
                                 // Check wether this type is already present in current namespace
@@ -175,7 +175,7 @@ namespace PelleRa.GraphicEditor.Classes
                                 info.Types.Add(this.LoadBuildInType((STBuildInType)stIdentifier));
                                 break;
                             }
-                        case STTypeCat.FunBlk:
+                        case STTypeCat.tcFunctionBlock:
                             {
                                 BlockInfo blk = this.LoadBlock((STFunctionBlock)stIdentifier, info);
                                 // For ladder diagram every block gets an EN/ENO variant. The plain

@@ -237,6 +237,7 @@ namespace PelleRa.GraphicEditor.Forms
             // 
             // DrawingPanel
             // 
+            this.DrawingPanel.Dock = System.Windows.Forms.DockStyle.Fill;
             resources.ApplyResources(this.DrawingPanel, "pnlDiagram");
             this.DrawingPanel.AutoScroll = true;
             this.DrawingPanel.AutoScrollMinSize = new System.Drawing.Size(this.BitmapWidth, this.BitmapHeight);
@@ -535,12 +536,14 @@ namespace PelleRa.GraphicEditor.Forms
             // 
             // txtFocus
             // 
+            this.txtFocus.Location = new System.Drawing.Point(-100, -100);
             resources.ApplyResources(this.txtFocus, "txtFocus");
             this.txtFocus.Name = "txtFocus";
             this.ToolTip.SetToolTip(this.txtFocus, resources.GetString("txtFocus.ToolTip"));
             // 
             // ItemsTree
             // 
+            this.ItemsTree.Dock = System.Windows.Forms.DockStyle.Left;
             resources.ApplyResources(this.ItemsTree, "itemsTree");
             this.ItemsTree.Name = "itemsTree";
             this.ItemsTree.Nodes = null;
@@ -1970,13 +1973,13 @@ namespace PelleRa.GraphicEditor.Forms
                     Pen errorRectPen;
                     switch (displayErrorMode)
                     {
-                        case CompilerReportMode.errors:
+                        case CompilerReportMode.crmError:
                             errorRectPen = new Pen(Color.Red);
                             break;
-                        case CompilerReportMode.warnings:
+                        case CompilerReportMode.crmWarning:
                             errorRectPen = new Pen(Color.Yellow);
                             break;
-                        case CompilerReportMode.internals:
+                        case CompilerReportMode.crmHint:
                             errorRectPen = new Pen(Color.Magenta);
                             break;
                         default:
@@ -3251,7 +3254,7 @@ namespace PelleRa.GraphicEditor.Forms
             ICPDevAppMainWindow mainWindow = (MdiParent as ICPDevAppMainWindow);
             InformationProvider.ClearAllInformation(mainWindow);
             displayErrorRect = new Rectangle(0, 0, 0, 0);
-            InformationProvider.AddInformation(Strings.VerificationStarted, MessageNotifier.mnType.Info);
+            InformationProvider.AddInformation(Strings.VerificationStarted, MessageNotifier.mnType.mnInformation);
             Validator.Validate(Diagram);
             if (Validator.Errors.Count + Validator.Warnings.Count > 0)
             {
@@ -3261,10 +3264,10 @@ namespace PelleRa.GraphicEditor.Forms
                 }
                 foreach (ValidationMessage warning in Validator.Warnings)
                 {
-                    InformationProvider.AddInformation(warning.Message, MessageNotifier.mnType.Warning, warning.RelatedElements);
+                    InformationProvider.AddInformation(warning.Message, MessageNotifier.mnType.mnWarning, warning.RelatedElements);
                 }
             }
-            InformationProvider.AddInformation(string.Format(Strings.VerificationFinished, Validator.Errors.Count, Validator.Warnings.Count), MessageNotifier.mnType.Info);
+            InformationProvider.AddInformation(string.Format(Strings.VerificationFinished, Validator.Errors.Count, Validator.Warnings.Count), MessageNotifier.mnType.mnInformation);
             DrawingPanel.Invalidate();
             return Validator.IsValid;
         }

@@ -761,11 +761,11 @@ namespace PelleRa.LDEditor.Classes
                     }
                     if (block == null)
                     {
-                        messages.Add(new MessageNotifier(MessageNotifier.mnType.Critical, string.Format(Strings.NotFoundImportName, typeName)));
+                        messages.Add(new MessageNotifier(MessageNotifier.mnType.mnError, string.Format(Strings.NotFoundImportName, typeName)));
                     }
                     else
                     {
-                        messages.Add(new MessageNotifier(MessageNotifier.mnType.Warning, string.Format(Strings.FoundNameFromPrevious, typeName)));
+                        messages.Add(new MessageNotifier(MessageNotifier.mnType.mnWarning, string.Format(Strings.FoundNameFromPrevious, typeName)));
                     }
                 }
 
@@ -773,7 +773,7 @@ namespace PelleRa.LDEditor.Classes
 
                 if (block == null)
                 {
-                    messages.Add(new MessageNotifier(MessageNotifier.mnType.Critical, string.Format(Strings.CreatedPlaceholder, typeName))); // create fake block that shows the name of the failed to add and that is not a block/function
+                    messages.Add(new MessageNotifier(MessageNotifier.mnType.mnError, string.Format(Strings.CreatedPlaceholder, typeName))); // create fake block that shows the name of the failed to add and that is not a block/function
                     // The placeholder takes its inputs and outputs from the file's variables,
                     // numbered from 0 in file order. This lets connections attach by index as for
                     // a real block.

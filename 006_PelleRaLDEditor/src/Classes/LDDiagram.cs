@@ -279,7 +279,7 @@ namespace PelleRa.LDEditor.Classes
 
                     if (io != null)
                     {
-                        if (io.Direction == DirectionEnum.Output || io.Direction == DirectionEnum.GlobalOutput)
+                        if (io.InputOrOutputType == BranchPointInputOrOutput.TypeEnum.Output)
                         {
                             result.Add(io);
                         }

@@ -52,7 +52,7 @@ namespace PelleRa.LDEditor.Classes
                         return "TRUE";
                 }
 
-                Variable v = this._form.Execution.GetVariableByName(variableName);
+                ProcDCP.Variable v = this._form.Execution.GetVariableByName(variableName);
                 if (v == null) 
                     v = this._form.Execution.GetVariableByName(variableName);
 

@@ -9,7 +9,7 @@ namespace PelleRa.LDEditor.Classes
         public ElementsAnalysisAlgorithmEnum ElementsAnalysisAlgorithm {
             get
             {
-                return ElementsAnalysisAlgorithmEnum.Geometric;
+                return ElementsAnalysisAlgorithmEnum.Fixed;
             }
             set
             {

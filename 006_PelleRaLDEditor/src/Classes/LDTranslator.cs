@@ -4,7 +4,7 @@ using System.Drawing;
 using System.Text;
 using PelleRa.GraphicEditor.Classes;
 using PelleRa.GraphicEditor.Classes.Diagram;
-using PelleRa.GraphicEditor.Classes.FBDNetwork;
+//using PelleRa.GraphicEditor.Classes.FBDNetwork;
 using PelleRa.GraphicEditor.Classes.Menu;
 using PelleRa.GraphicEditor.Forms;
 using PelleRa.GraphicEditor.Interfaces;
@@ -136,14 +136,14 @@ namespace PelleRa.LDEditor.Classes
         public String Translate(String xmlString, LoaderList loaderNamespaces, bool withCode)
         {
             List<MessageNotifier> messages;
-            string result = Translate(new LDConverter().ToDiagram(xmlString, loaderNamespaces, loaderNamespaces, out messages), withCode);
+            string result = Translate((LDDiagram)new LDConverter().ToDiagram(xmlString, loaderNamespaces, loaderNamespaces, out messages), withCode);
             return result;
         }
 
         public String ErrorMsg(String xmlString, LoaderList loaderNamespaces)
         {
             List<MessageNotifier> messages;
-            string result = ErrorMsg(new LDConverter().ToDiagram(xmlString, loaderNamespaces, loaderNamespaces, out messages));
+            string result = ErrorMsg((LDDiagram)new LDConverter().ToDiagram(xmlString, loaderNamespaces, loaderNamespaces, out messages));
             return result;
         }
 
@@ -647,7 +647,7 @@ namespace PelleRa.LDEditor.Classes
             {
                 // Only blocks without an ENO output are added as rung ends here; a block with ENO
                 // is expected to be reached through the element its ENO drives.
-                if (functionBlock.CompilerBlockInfo.HasEnoAttribute == HasEnoEnum.HasNoEnabledOutput)
+                if (functionBlock.CompilerBlockInfo.HasEnoAttribute == EnoAttribute.WithEN)
                 {
                     foreach (Input input in functionBlock.Inputs)
                     {
@@ -745,7 +745,7 @@ namespace PelleRa.LDEditor.Classes
                             List<Output> outputs = functionBlock.Outputs.FindAll(o => o.NextElement != null);
 
                             String statement = "";
-                            if (functionBlock.CompilerBlockInfo.HasEnoAttribute == HasEnoEnum.HasNoEnabledOutput) //-1==false
+                            if (functionBlock.CompilerBlockInfo.HasEnoAttribute == EnoAttribute.WithEN) //-1==false
                             {
                                 foreach (Input input in inputs)
                                 {

@@ -114,7 +114,7 @@ namespace PelleRa.LDEditor.Classes
                                     // Only the first token is type-checked. Extra tokens give just
                                     // a warning, so a value of two tokens still passes if its
                                     // first token is a matching immediate value.
-                                    if (tlist.it.Typ != STTokenType.ImmediateValue)
+                                    if (tlist.it.Typ != STTokenType.ttImmConstant)
                                         this.Errors.Add(new ValidationMessage(string.Format("Constant '{0}' is not an immediate value", constant.Value), constant));
                                     else
                                     {

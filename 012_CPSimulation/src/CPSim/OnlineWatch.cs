@@ -22,7 +22,8 @@ namespace CPSim
 
         public VariableBindingList OnlineVariables { get; private set; }
 
-        /// <summary>Instance path of the POU shown; GetVariable2 tries names below it first.</summary>
+        /// <summary>Instance path of the POU shown; GetVariable2 looks below it first, then matches a full name or
+        /// its end (e.g. "acc.sum" finds "$DEFAULT.T1.Main_01.acc.sum").</summary>
         public string CurrentInstanceOfPOU { get; set; }
 
         public OnlineWatch(ICPSim_Target target, string fileDCP)
@@ -32,6 +33,9 @@ namespace CPSim
             OnlineVariables = new VariableBindingList();
             foreach (Variable v in processor.GetGlobals(8))
                 AddVariable(v);
+            foreach (string task in processor.TaskNames)
+                foreach (Variable v in processor.GetMembers(task, 8))
+                    AddVariable(v);
             target.OnCycleEnd += Target_OnCycleEnd;
             target.OnBreakpoint += Target_OnBreakpoint;
             target.OnStopped += Target_OnStopped;
@@ -73,7 +77,7 @@ namespace CPSim
 
         public Variable GetVariable2(string name)
         {
-            Variable v = Find(CurrentInstanceOfPOU + "." + name) ?? Find(name);
+            Variable v = (CurrentInstanceOfPOU == null ? null : Find(CurrentInstanceOfPOU + "." + name)) ?? Find(name);
             if (v != null)
                 Read(v);
             return v;
@@ -87,10 +91,14 @@ namespace CPSim
             {
                 case "REAL": target.SetDataReal(a, float.Parse(s, CultureInfo.InvariantCulture)); return;
                 case "LREAL": target.SetDataLReal(a, double.Parse(s, CultureInfo.InvariantCulture)); return;
-                case "STRING": case "WSTRING": target.SetDataString(a, s); return;
+            }
+            if (v.TypeStatus == "string type")
+            {
+                target.SetDataString(a, s);
+                return;
             }
             ulong n = s.StartsWith("-") ? (ulong)long.Parse(s) : ulong.Parse(s);
-            switch (Width(v.Type))
+            switch (Math.Abs(Width(v.Type)))
             {
                 case 1: target.SetDataByte(a, (byte)n); break;
                 case 2: target.SetDataWord(a, (ushort)n); break;
@@ -102,7 +110,7 @@ namespace CPSim
         Variable Find(string name)
         {
             foreach (Variable v in OnlineVariables)
-                if (string.Equals(v.Name, name, StringComparison.OrdinalIgnoreCase))
+                if (string.Equals(v.Name, name, StringComparison.OrdinalIgnoreCase) || v.Name.EndsWith("." + name, StringComparison.OrdinalIgnoreCase))
                     return v;
             return null;
         }
@@ -144,7 +152,7 @@ namespace CPSim
                 v.Value = target.GetDataReal(a).ToString("R", CultureInfo.InvariantCulture);
             else if (v.Type == "LREAL")
                 v.Value = target.GetDataLReal(a).ToString("R", CultureInfo.InvariantCulture);
-            else if (v.Type == "STRING" || v.Type == "WSTRING")
+            else if (v.TypeStatus == "string type")
                 v.Value = target.GetDataString(a);
             else
                 return;

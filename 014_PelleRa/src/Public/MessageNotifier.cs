@@ -19,7 +19,7 @@ namespace PelleRa.Public
             /// </summary>
             mnCodePointer,
             mnUncExceptionError //unhandled exception
-            , Error = mnError, InternalError = mnError //names used by callers
+            , Error = mnError, InternalError = mnError, mnWarn = mnWarning //names used by callers
         }
 
         public string DispText; //text to be displayed

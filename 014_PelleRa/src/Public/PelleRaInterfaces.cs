@@ -311,6 +311,7 @@ public interface ICPDev_ProjManip {
 	int GetUpdateVariableStatus();
 	void SetModifiedFlag(bool mask);
 	void ResetModifiedFlag();
+	IEnumerable<SCPDev_VarInfo> GetGlobalVariables();
 }
 
 public delegate void ICPDev_ProjectClosedDelegate(Object ProjectToken, Object Param);

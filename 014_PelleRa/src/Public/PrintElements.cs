@@ -26,6 +26,18 @@ namespace PelleRa.Public
         public RectangleF drawRect;
         public StringFormat drawFormat = new StringFormat();
         public bool redFrame;
+        public Font printFont, printHeaderFont, printTableHeaderFont;
+        public StringFormat drawHeaderFormat = new StringFormat();
+        public float xPos;
+        public bool printStCode;
+
+        /// <summary>Starts a new part of the printout at the left of the content area (and at its top).</summary>
+        public void ContentArea(bool fromTop)
+        {
+            xPos = content.Left;
+            if (fromTop)
+                yPos = content.Top;
+        }
     }
 
     /// <summary>

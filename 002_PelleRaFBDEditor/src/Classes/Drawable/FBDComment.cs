@@ -40,7 +40,7 @@ namespace PelleRa.FBDEditor.Classes.Drawable
             {
                 // The menu is built anew on every read and tied to whichever form is active at
                 // that moment.
-                Form f = PelleRaBridge.GetActiveFormWithFBDDiagram();
+                Forms.FormFBDDiagram f = PelleRaBridge.GetActiveFormWithFBDDiagram();
                 return FBDElementContextMenu.Create(this, f);
             }
         }

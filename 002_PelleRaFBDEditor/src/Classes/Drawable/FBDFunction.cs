@@ -2,7 +2,7 @@ using PelleRa.GraphicEditor.Classes;
 using PelleRa.GraphicEditor.Classes.Diagram;
 using PelleRa.GraphicEditor.Classes.Menu;
 using PelleRa.GraphicEditor.Forms;
-using PelleRa.GraphicEditor.Utils;
+//using PelleRa.GraphicEditor.Utils;
 
 namespace PelleRa.FBDEditor.Classes.Drawable
 {

@@ -2,7 +2,7 @@ namespace PelleRa.FBDEditor.Classes.Drawable
 {
     using System;
     using System.Drawing;
-    using PelleRa.FBDEditor.Classes.Drawable.Actions;
+    //using PelleRa.FBDEditor.Classes.Drawable.Actions;
     using PelleRa.FBDEditor.Forms;
     using PelleRa.GraphicEditor.Classes;
     using PelleRa.GraphicEditor.Classes.Diagram;

@@ -338,7 +338,7 @@ namespace PelleRa.FBDEditor.Forms.ElementsProperties
                     cmbType.Enabled = false;
                     cmbType.SelectedIndex = -1;
                     _variable.IsInvalid = true;
-                    _tokenizer.Errors.ReportStandardError(0, STStandardErrors.InvalidConstant, null);
+                    _tokenizer.Errors.ReportStandardError(0, STStandardErrors.seRangeError, null);
                     errorProvider1.SetError(txtValue, _tokenizer.Errors.Items[_tokenizer.Errors.Items.Count - 1].Description);
                 }
             }

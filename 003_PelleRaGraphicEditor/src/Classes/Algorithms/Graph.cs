@@ -3,7 +3,7 @@ using System.Collections.Generic;
 namespace PelleRa.GraphicEditor.Classes.Algorithms
 {
 	/// <summary>
-	/// Grid graph with four-way adjacency. Empty cells get no node.
+	/// Grid graph with four-way adjacency. Block cells get no node.
 	/// </summary>
 	public class Graph
 	{
@@ -35,7 +35,7 @@ namespace PelleRa.GraphicEditor.Classes.Algorithms
 				{
 					// Each cell links only to its left and upper neighbours, which already exist,
 					// and adds both directions. This way each edge is created exactly once.
-					if (map[i][j] != NodeTypeEnum.Empty)
+					if (map[i][j] != NodeTypeEnum.Block)
 					{
 						// X holds the row index i and Y holds the column index j.
 						Node node = new Node(i, j, map[i][j]);

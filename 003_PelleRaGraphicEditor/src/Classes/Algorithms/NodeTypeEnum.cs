@@ -5,6 +5,10 @@ namespace PelleRa.GraphicEditor.Classes.Algorithms {
     public enum NodeTypeEnum {
         Element,
         Line,
-        Empty
+        Empty,
+        StartNode,
+        WalkableRightDirection,
+        Block = Element,
+        Taken = Element
     }
 }

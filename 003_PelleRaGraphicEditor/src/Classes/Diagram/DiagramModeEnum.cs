@@ -6,6 +6,10 @@ namespace PelleRa.GraphicEditor.Classes.Diagram {
         Drawing,
         Simulation,
         Printing,
-        CopyingScreen
+        CopyingScreen,
+        Normal = Drawing,
+        Debug = Simulation, Execute = Simulation, Execution = Simulation, SIMULATION = Simulation, OnlineEditing = Simulation,
+        Print = Printing,
+        LineDrawing = Drawing, ConditionalJumpDrawing = CopyingScreen // names used by FormLDDiagram
     }
 }

@@ -1,4 +1,5 @@
 using System.Drawing;
+using PelleRa.GraphicEditor.Classes;
 using PelleRa.GraphicEditor.Classes.Diagram;
 using PelleRa.GraphicEditor.Classes.ExtensionMethods;
 using PelleRa.GraphicEditor.Classes.Menu;

@@ -1,4 +1,5 @@
 using System.Drawing;
+using PelleRa.GraphicEditor.Classes;
 using PelleRa.GraphicEditor.Classes.Diagram;
 using PelleRa.GraphicEditor.Classes.ExtensionMethods;
 using PelleRa.GraphicEditor.Classes.Menu;
@@ -27,6 +28,11 @@ namespace PelleRa.LDEditor.Classes.Drawable
 
         public EnControlOutput(OutputInfo info, IParent parent, int? number)
             : base(info, parent, number)
+        {
+        }
+
+        public EnControlOutput(ArgumentInfo info, IParent parent, int number)
+            : base(new OutputInfo { Name = info.Name, Type = info.Type, Comment = info.Comment }, parent, number)
         {
         }
 

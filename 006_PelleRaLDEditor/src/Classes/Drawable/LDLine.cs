@@ -69,7 +69,7 @@ namespace PelleRa.LDEditor.Classes.Drawable
                         else varName = LDTranslator.GetVariableNameForElement(toElement);
                         if (varName != string.Empty)
                         {
-                            Variable v = form.Execution.GetVariableByName(varName);
+                            ProcDCP.Variable v = form.Execution.GetVariableByName(varName);
                             string origVal = string.Empty;
                             // Here the value starts as the name itself; a BOOL variable found on
                             // the next line overrides it.

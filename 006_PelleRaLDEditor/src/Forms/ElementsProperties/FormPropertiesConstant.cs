@@ -95,7 +95,7 @@ namespace PelleRa.LDEditor.Forms.ElementsProperties {
 					cmbType.Enabled = false;
 					cmbType.SelectedIndex = -1;
 					_constant.IsInvalid = true;
-					_tokenizer.Errors.ReportStandardError(0, STStandardErrors.NotAssignableType, null);
+					_tokenizer.Errors.ReportStandardError(0, STStandardErrors.seRangeError, null);
 					errorProvider1.SetError(txtValue, _tokenizer.Errors.Items[_tokenizer.Errors.Items.Count - 1].Description);
 				}
             }

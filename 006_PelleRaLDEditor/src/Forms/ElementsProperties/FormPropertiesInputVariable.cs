@@ -60,7 +60,7 @@ namespace PelleRa.LDEditor.Forms.ElementsProperties {
             }
             // In a function diagram, a variable named like the diagram's ProductName is forced to
             // be checked and locked.
-            if (_parentForm.Diagram.ContentType == ContentTypeEnum.TYPE_FUNCTION) {
+            if (_parentForm.Diagram.ContentType == ContentTypeEnum.Function) {
                 if (variableSelector1.VariableName == _parentForm.Diagram.ProductName) {
                     chkPOUIO.Checked = true;
                     chkPOUIO.Enabled = false;

@@ -51,7 +51,7 @@ namespace PelleRa.LDEditor.Forms.ElementsProperties
                 chkPOUIO.Visible = false;
                 bOrderIO.Visible = false;
             }
-            else if (parentForm.Diagram.ContentType == ContentTypeEnum.Body)
+            else if (parentForm.Diagram.ContentType == ContentTypeEnum.Function)
             {
                 if (_variable != null)
                 {
@@ -77,7 +77,7 @@ namespace PelleRa.LDEditor.Forms.ElementsProperties
             }
             // In a Body, this overrides the global rule above. A variable named like the diagram's
             // ProductName is forced to be POU I/O; any other name is unforced.
-            if (_parentForm.Diagram.ContentType == ContentTypeEnum.Body)
+            if (_parentForm.Diagram.ContentType == ContentTypeEnum.Function)
             {
                 if (variableSelector1.VariableName == _parentForm.Diagram.ProductName)
                 {

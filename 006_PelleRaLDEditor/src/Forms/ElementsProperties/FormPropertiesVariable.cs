@@ -77,7 +77,7 @@ namespace PelleRa.LDEditor.Forms.ElementsProperties
             // designer state when the flag is false.
             chkPOUIO.Checked = _variable.IsPOUInputOrOutput;
 
-            if (parentForm.Diagram.ContentType == Diagram.ContentTypeEnum.ST)
+            if (parentForm.Diagram.ContentType == ContentTypeEnum.ST)
             {
                 chkPOUIO.Visible = false;
                 bOrderIO.Visible = false;
@@ -103,7 +103,7 @@ namespace PelleRa.LDEditor.Forms.ElementsProperties
 
             // Runs after the global check, so in LD a variable named like the product is always
             // forced to be a POU IO and locked.
-            if (_parentForm.Diagram.ContentType == Diagram.ContentTypeEnum.LD &&
+            if (_parentForm.Diagram.ContentType == ContentTypeEnum.Function &&
                 variableSelector1.VariableName == _parentForm.Diagram.ProductName)
             {
                 chkPOUIO.Checked = true;

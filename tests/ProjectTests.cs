@@ -1,0 +1,132 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Xml;
+using PelleRa.CPD_Objects;
+using PelleRa.Public;
+using PelleRa.SADlg;
+using PelleRa.STComp04;
+using ProcDCP;
+using Xunit;
+
+namespace PelleRa.Tests
+{
+    /// <summary>
+    /// Projects as the main window makes, saves, opens and builds them.
+    /// </summary>
+    public class ProjectTests : IDisposable
+    {
+        const string MainCode = "PROGRAM Main\r\nVAR_EXTERNAL\r\n counter : INT;\r\nEND_VAR\r\nVAR\r\n acc : Accu;\r\nEND_VAR\r\n" +
+            " acc(inc := 2);\r\n counter := counter + acc.sum;\r\nEND_PROGRAM";
+        const string AccuCode = "FUNCTION_BLOCK Accu\r\nVAR_INPUT\r\n inc : INT;\r\nEND_VAR\r\nVAR_OUTPUT\r\n sum : INT;\r\nEND_VAR\r\n" +
+            " sum := sum + inc;\r\nEND_FUNCTION_BLOCK";
+
+        readonly MDIForm main;
+
+        public ProjectTests()
+        {
+            Assert.True(ConfigManager.ROM.InitializeConfigManager());
+            ConfigManager.DefaultUsr.InitializeConfigManager();
+            // as Program.Main makes it: Program.MainForm, which the project items give their menus from
+            main = new MDIForm();
+            typeof(MDIForm).Assembly.GetType("PelleRa.Program").GetField("MainForm").SetValue(null, main);
+        }
+
+        public void Dispose()
+        {
+            main.Dispose();
+            ConfigManager.DefaultUsr.FinishConfigManager();
+            ConfigManager.ROM.FinishConfigManager();
+        }
+
+        static STIdentificator Item(CPD_Project project, string name)
+        {
+            return new[] { project.GlobVars, project.POUs, project.Tasks }.Select(l => l.QueryLIdentifier(name, null)).Single(i => i != null);
+        }
+
+        /// <summary>
+        /// A project with a program, a function block, a global variable and a task, saved.
+        /// </summary>
+        CPD_Project CreateProject(string file)
+        {
+            string message;
+            CPD_Project project = Assert.IsType<CPD_Project>(main.CreateNewProject(file, out message));
+            SCPDev_VarInfo counter = new SCPDev_VarInfo { UserVarName = "counter", UserTypeName = "INT", UserInitValue = "5", Comment = "counts" };
+            Assert.True(main.GetProjectManip(project).AddGlobalVariable(ref counter, out message), message);
+            project.AddItem(new STFunctionBlock { PNazwa = "Accu", PhysCodeKbd = AccuCode, DefinedSourceLanguage = 2 });
+            STProgram prg = new STProgram { PNazwa = "Main", PhysCodeKbd = MainCode, DefinedSourceLanguage = 2 };
+            project.AddItem(prg);
+            STTask task = new STTask { PNazwa = "T1", TimeInterval = 100 };
+            task.CallProgram.Add(prg);
+            project.AddItem(task);
+            main.NotifyWindowTreeProjectChange(project);
+            Assert.True(project.ModifiedFlag);
+            Assert.True(main.CloseProjectFile(project, 1));
+            return project;
+        }
+
+        [Fact]
+        public void NewProjectIsSavedOpenedAgainAndBuilt()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "ProjectTests.xml");
+            CreateProject(file);
+            Assert.Empty(main.PelleRaOpenedProjects());
+
+            // the file is what the compiler reads: ITEMs with the ST text under POU, GLOBAL and TASK
+            XmlDocument doc = new XmlDocument();
+            doc.Load(file);
+            XmlElement prj = (XmlElement)doc.SelectSingleNode(ConfigManager.ROM.gPelleRaRootConst + "/PROJECT");
+            Assert.Equal("ProjectTests", prj.GetAttribute("name"));
+            Assert.Equal("FBLK", ((XmlElement)prj.SelectSingleNode("POU/ITEM[@name='Accu']")).GetAttribute("type"));
+            Assert.Contains("counter : INT := 5;", prj.SelectSingleNode("GLOBAL/ITEM[@name='counter']").InnerText);
+            Assert.Equal("100", ((XmlElement)prj.SelectSingleNode("TASK/ITEM[@name='T1']")).GetAttribute("interval"));
+
+            CPD_Project project = Assert.IsType<CPD_Project>(main.OpenProjectFile(file));
+            Assert.Same(project, main.OpenProjectFile(file));
+            STVariable counter = Assert.IsType<STVariable>(Item(project, "counter"));
+            Assert.Equal("INT", counter.VarTypeAsString);
+            Assert.Equal("5", counter.InitValue);
+            Assert.Equal("counts", counter.UserComment);
+            Assert.Equal(AccuCode.Replace("\r", ""), Assert.IsType<STFunctionBlock>(Item(project, "Accu")).PhysCodeKbd.Replace("\r", ""));
+            STProgram prg = Assert.IsType<STProgram>(Item(project, "Main"));
+            Assert.Equal(MainCode.Replace("\r", ""), prg.PhysCodeKbd.Replace("\r", ""));
+            STTask task = Assert.IsType<STTask>(Item(project, "T1"));
+            Assert.Equal(100, task.TimeInterval);
+            Assert.Same(prg, Assert.Single(task.CallProgram));
+            Assert.False(project.ModifiedFlag);
+            Assert.Equal(new[] { "counter" }, main.GetProjectManip(project).GetGlobalVariables().Select(v => v.UserVarName));
+
+            // the tree: the project with its libraries, user types, global variables, POUs and tasks
+            System.Windows.Forms.TreeNode root = main.tvPOU.Nodes.Cast<System.Windows.Forms.TreeNode>().Single(n => n.Tag == project);
+            Assert.Equal(5, root.Nodes.Count);
+            Assert.Contains(root.Nodes[3].Nodes.Cast<System.Windows.Forms.TreeNode>(), n => n.Tag == prg && n.Text == "Main");
+
+            MessageNotifier[] messages = main.BuildProject(project);
+            Assert.DoesNotContain(messages, m => m.Mode == MessageNotifier.mnType.mnError);
+            string code = Path.ChangeExtension(file, ".xcp");
+            Assert.True(new FileInfo(code).Length > 0);
+            ProcessorDCP dcp = ProcessorDCP.CreateInstance(Path.ChangeExtension(file, ".dcp"));
+            Assert.EndsWith("T1", Assert.Single(dcp.TaskNames));
+            Assert.Contains(main.GetProjectInfo(project).GetAllGlobalVarsInfo(), v => v.UserVarName == "counter");
+            Assert.True(main.CloseProjectFile(project, 0));
+        }
+
+        [Fact]
+        public void ErrorOfAProgramIsInTheBuildMessagesAtItsLine()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "ProjectTestsError.xml");
+            CreateProject(file);
+            CPD_Project project = Assert.IsType<CPD_Project>(main.OpenProjectFile(file));
+            STIdentificator prg = Item(project, "Main");
+            Assert.True(main.SetSTTextForObject(prg, MainCode.Replace("counter + acc.sum", "undefinedVar + 1")));
+            Assert.True(project.ModifiedFlag);
+
+            MessageNotifier[] messages = main.BuildProject(project);
+            MessageNotifier error = Assert.Single(messages, m => m.Mode == MessageNotifier.mnType.mnError && m.DispText.Contains("undefinedVar"));
+            Assert.StartsWith("Main (9): ", error.DispText);
+            Assert.Same(prg, error.pParam);
+            Assert.NotNull(error.handler);
+            Assert.True(main.CloseProjectFile(project, 0));
+        }
+    }
+}

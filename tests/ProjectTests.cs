@@ -108,6 +108,42 @@ namespace PelleRa.Tests
             ProcessorDCP dcp = ProcessorDCP.CreateInstance(Path.ChangeExtension(file, ".dcp"));
             Assert.EndsWith("T1", Assert.Single(dcp.TaskNames));
             Assert.Contains(main.GetProjectInfo(project).GetAllGlobalVarsInfo(), v => v.UserVarName == "counter");
+            // as the editors reach the project (003 by reflection on the project info)
+            Assert.NotNull(GraphicEditor.Classes.PelleRaData.GetParserArguments(main, project));
+            Assert.Contains(GraphicEditor.Classes.PelleRaData.GetGlobalVariablesAsVarInfo(main, project), v => v.UserVarName == "counter");
+            Assert.True(main.CloseProjectFile(project, 0));
+        }
+
+        [Fact]
+        public void LibraryOfAProjectIsSavedAndLoadedAgain()
+        {
+            STComp05.STParser.ParserArguments arg = new STComp05.STParser().GetDefaultParserArgumentsInstance();
+            STComp05.STLibrary lib = new STComp05.STLibrary();
+            lib.Nazwa = "TESTLIB";
+            lib.MyVersionStamp = 7;
+            Assert.True(lib.RegisterMember(new STComp05.STBIStringType("NAME20", 20, "'abc'", 0)));
+            XmlDocument doc = new XmlDocument();
+            XmlElement root = doc.CreateElement(ConfigManager.ROM.gPelleRaRootConst);
+            root.SetAttribute("version", "1.0");
+            doc.AppendChild(root);
+            lib.SaveAppLibrary(doc, root, null, arg);
+            string libFile = Path.Combine(Path.GetTempPath(), "ProjectTestsLib.lcp");
+            doc.Save(libFile);
+
+            string file = Path.Combine(Path.GetTempPath(), "ProjectTestsLib.xml");
+            CreateProject(file);
+            CPD_Project project = Assert.IsType<CPD_Project>(main.OpenProjectFile(file));
+            STPackage pkg = new STPackage();
+            Assert.True(pkg.LoadBrowseAppLibrary(libFile));
+            Assert.True(project.AddOrUpdateLib(pkg));
+            project.SetModifiedFlag(true);
+            Assert.True(main.CloseProjectFile(project, 1));
+            project = Assert.IsType<CPD_Project>(main.OpenProjectFile(file));
+            STPackage back = Assert.Single(project.ImpLibs.ImpPkgList);
+            Assert.Equal("TESTLIB", back.PNazwa);
+            Assert.Equal(libFile, back.Lib_DiskFileName);
+            Assert.Contains(back.Members.Lista, m => m.LNazwa == "NAME20");
+            Assert.DoesNotContain(main.BuildProject(project), m => m.Mode == MessageNotifier.mnType.mnError);
             Assert.True(main.CloseProjectFile(project, 0));
         }
 

@@ -65,6 +65,35 @@ namespace PelleRa.Tests
             Assert.Contains(prg.fBodyCode.InstrLst, i => i.InstrName.EndsWith("ADD"));
         }
 
+        [Fact]
+        public void CIODCodeBindsINT_TO_DINT()
+        {
+            STParser.ParserArguments arg = Build("PROGRAM P\r\nEND_PROGRAM\r\n", "STCompileJobCiod", out bool ok);
+            Assert.True(arg.GlobalRoot.SelectAnyVMFunctionByCode("190C", out STIdentifier f));
+            Assert.EndsWith("INT_TO_DINT", f.PNazwa);
+        }
+
+        // POUs that no task calls: an IL program (as ILWrapper stores it), and ST functions beside a task's program
+        [Theory]
+        [InlineData("(*$EMBEDDED_IL_MODE\r\nPROGRAM PIL\r\nVAR\r\nX : INT;\r\nEND_VAR\r\nLD X\r\nADD 1\r\nST X\r\nEND_PROGRAM\r\n*)\r\n")]
+        [InlineData("FUNCTION H : INT\r\nVAR_INPUT\r\n a : INT;\r\nEND_VAR\r\n H := a + 3;\r\nEND_FUNCTION\r\n" +
+            "FUNCTION G : INT\r\nVAR_INPUT\r\n a : INT;\r\nEND_VAR\r\n G := H(a);\r\nEND_FUNCTION\r\n" +
+            "PROGRAM Main\r\nVAR\r\n x : INT;\r\nEND_VAR\r\n x := x + 1;\r\nEND_PROGRAM\r\n(*$TASKS\r\n.TASK T1\r\n.LOOPPARAM 0 100\r\nMain\r\n.END_TASK\r\n*)\r\n")]
+        public void UnusedPOUDoesNotBreakTheBuild(string source)
+        {
+            STParser.ParserArguments arg = Build(source, "STCompileJobUnused", out bool ok);
+            Assert.True(ok, Errors(arg));
+        }
+
+        [Fact]
+        public void ILEditorProgramTemplateCompiles()
+        {
+            // ILWindow's new program, wrapped by ILWrapper: the IL holds the comment (*$AUTO*)
+            string il = string.Format("PROGRAM {0}\r\nVAR_EXTERNAL (*$AUTO*) END_VAR\r\n\r\nEND_PROGRAM", "Program1");
+            STParser.ParserArguments arg = Build(PelleRa.ILSimpleEditor.ILWrapper.ExecTranslate(null, il) + "\r\n(*$TASKS\r\n.TASK T1\r\n.LOOPPARAM 0 100\r\nProgram1\r\n.END_TASK\r\n*)\r\n", "STCompileJobILTemplate", out bool ok);
+            Assert.True(ok, Errors(arg));
+        }
+
         [Theory]
         [InlineData(" i := undefinedVar + 1;", "undefinedVar")]
         [InlineData(" i := r;", "REAL")]

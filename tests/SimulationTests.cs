@@ -89,11 +89,55 @@ namespace PelleRa.Tests
             Assert.False(target.IsOnLine());
         }
 
+        /// <summary>Runs the first cycle of PROGRAM Main and reads a variable back.</summary>
+        static string AfterFirstCycle(string vars, string body, string name, bool wide = false, Func<CPTarget, Variable, string> read = null)
+        {
+            CPTarget target = new CPTarget();
+            OnlineWatch watch = new OnlineWatch(target, Compile("PROGRAM Main\r\nVAR\r\n" + vars + "END_VAR\r\n" + body +
+                "END_PROGRAM\r\n(*$TASKS\r\n.TASK T1\r\n.LOOPPARAM 0 10\r\nMain\r\n.END_TASK\r\n*)\r\n", "simone", wide));
+            int cycles = 0;
+            AutoResetEvent paused = new AutoResetEvent(false);
+            watch.OnCycleEnd += () => { if (++cycles == 1) { watch.Pause(); paused.Set(); } };
+            try
+            {
+                Assert.Equal(0, watch.Start());
+                Assert.True(paused.WaitOne(10000));
+                return read == null ? Value(watch, name) : read(target, watch.GetVariable2(name));
+            }
+            finally { watch.Stop(); }
+        }
+
+        [Fact]
+        public void ForWithoutStepEnds()
+        {
+            Assert.Equal("10", AfterFirstCycle(" i : INT;\r\n n : INT;\r\n", " FOR i := 0 TO 4 DO\r\n  n := n + 2;\r\n END_FOR;\r\n", "n"));
+        }
+
+        [Fact]
+        public void StringAssignmentKeepsItsText()
+        {
+            Assert.Equal("hello", AfterFirstCycle(" s : STRING;\r\n", " s := 'hello';\r\n", "s"));
+        }
+
+        [Fact]
+        public void SizedStringKeepsItsCapacity()
+        {
+            Assert.Equal("10 hi", AfterFirstCycle(" s : STRING[10] := 'hi';\r\n", "", "s", false, (t, v) => t.GetDataByte(v.Address + 1) + " " + v.Value));
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void StructArrayMemberTakesAnIndexedAssignment(bool wide)
+        {
+            Assert.Equal("7", AfterFirstCycle(" a : ARRAY[0..2] OF STRUCT x : INT; y : INT; END_STRUCT;\r\n i : INT := 1;\r\n", " a[i].y := 7;\r\n", "a", wide, (t, v) => t.GetDataWord(v.Address + 6).ToString()));
+        }
+
         [Fact]
         public void BreakpointsPauseTheRunAndRaiseTheEvent()
         {
             const string source = "VAR_GLOBAL\r\n n : INT;\r\nEND_VAR\r\nPROGRAM Main\r\nVAR_EXTERNAL\r\n n : INT;\r\nEND_VAR\r\n" +
-                " n := n + 1;\r\n IF n = 3 THEN (*$SPRCALL*)SCNTF(7); END_IF;\r\nEND_PROGRAM\r\n" +
+                " n := n + 1;\r\n IF n = 3 THEN (*$SYSPROCCALL*)SCNTF(7); END_IF;\r\nEND_PROGRAM\r\n" +
                 "(*$TASKS\r\n.TASK T1\r\n.LOOPPARAM 0 10\r\nMain\r\n.END_TASK\r\n*)\r\n";
             string dcp = Compile(source, "simbp", false);
             CPTarget target = new CPTarget();

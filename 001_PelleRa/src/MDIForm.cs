@@ -410,6 +410,7 @@ namespace PelleRa
             Project.fProjectParserUpdater.Update(null, out map);
             fProjects.Add(Project);
             NotifyWindowTreeProjectChange(Project);
+            FindNodeByTag(tvPOU.Nodes, Project).Expand();
             TreeNode[] roots = new TreeNode[tvPOU.Nodes.Count];
             tvPOU.Nodes.CopyTo(roots, 0);
             Array.Sort(roots, TreeSorterUnitNameAsc.GetInstance());
@@ -695,7 +696,7 @@ namespace PelleRa
 
         public bool RegisterToolsMenuItem(UserMenuItem Item)
         {
-            Item.InsertedMenu = new ToolStripMenuItem(Item.MenuTitle, null, Item.OnClick);
+            Item.InsertedMenu = new ToolStripMenuItem(Item.MenuTitle, null, (s, e) => { if (Item.OnClick != null) Item.OnClick(s, e); });
             Item.InsertedMenu.ToolTipText = Item.MenuHint;
             Item.InsertedMenu.Tag = Item.MenuTag;
             miTools.DropDownItems.Add(Item.InsertedMenu);

@@ -14,7 +14,7 @@ namespace PelleRa.STComp05
         public const string fKeyPROGRAM = "PROGRAM", fKeyFUNCTION = "FUNCTION", fKeyFUNCTION_BLOCK = "FUNCTION_BLOCK";
         public const string fTermCOLON = ":", fTermASSIGN = ":=", fBaseBOOL = "BOOL";
         public const string fDyrektywaError = "ERROR", fDyrektywaWarning = "WARNING", fDyrektywaHint = "HINT", fDyrektywaVMASM = "VMASM";
-        public const string fDyrektywaNS = "NS", fDyrektywaIL = "IL", fDyrektywaSysProcCall = "SPRCALL", fDyrektywaForceDefault = "FORCEDEFAULT";
+        public const string fDyrektywaNS = "NS", fDyrektywaIL = "IL", fDyrektywaSysProcCall = "SYSPROCCALL", fDyrektywaForceDefault = "FORCEDEFAULT";
         public const string fVMInstrJZ = "JZ", fVMInstrJMP = "JMP", fVMInstrJNZ = "JNZ", fVMInstrEQ = "EQ", fVMInstrGE = "GE", fVMInstrLE = "LE";
         public const string fVMInstrNOP = "NOP", fVMInstrRETURN = "RETURN", fVMInstrCALB = "CALB", fVMInstrSTRASGN = "STRASGN";
         public const string fVMInstrMEMCP = "MEMCP", fVMInstrMEMCP4A = "MEMCP4A", fVMInstrHWFBC = "HWFBC", fVMInstrHWFBC4A = "HWFBC4A";

@@ -57,7 +57,7 @@ namespace PelleRa.STComp05
                         // An immediate constant keeps its source text as the value and takes its
                         // type from the built-in type table. The lookup's out code goes into temp
                         // and is not used.
-                        ValType = new KeyValPair(tok.Data.Tekst, arg.GlobalRoot.QueryGlobalNameType(BITypeName, out temp, STTypeCat.tcBuildInType) as STAbstractType);                        
+                        ValType = new KeyValPair(tok.Data.Tekst, arg.GlobalRoot.QueryGlobalNameType(BITypeName, out temp, STTypeCat.tcBuildInType, STTypeCat.tcStringType) as STAbstractType);                        
                         if (ValType.TypeVal == null)
                         {
                             return arg.Errors.ReportStandardError(tok.Data.LiniaKodu, STStandardErrors.ObjNotFound, tok.Data.BuildInTypeName);

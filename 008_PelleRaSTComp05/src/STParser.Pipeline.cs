@@ -125,12 +125,13 @@ namespace PelleRa.STComp05
                 foreach (STIdentifier id in new List<STIdentifier>(pou.Members))
                 {
                     STVariable zm = id as STVariable;
-                    // no initial value for externals, function parameters and helper variables
+                    // no initial value for externals, function parameters and helper variables,
+                    // except constants (a FOR step kept as its own constant) and STRING headers
                     if (zm == null || CPD_Objs.HasBitSet(zm.VarVisibility, 0x20000) || (isFun && CPD_Objs.HasBitSet(zm.VarVisibility, 0x50)))
                         continue;
                     if (zm.fInitCode != null)
                         init.InstrLst.AddRange(zm.fInitCode.InstrLst);
-                    else if (zm.Nazwa.IndexOf('?') < 0)
+                    else if (zm.Nazwa.IndexOf('?') < 0 || CPD_Objs.HasBitSet(zm.VarVisibility, 0x100000) || zm.VarType is STBIStringType)
                         ok &= AddVariableInitCode(zm, pou, init, arg);
                 }
                 VMInstruction ret = NewSysInstr("RETURN", pou.fSrcLineOffset, arg);
@@ -563,6 +564,9 @@ namespace PelleRa.STComp05
         public bool WriteProgramFiles(ParserArguments arg, string CodeFileName, string SourceText)
         {
             VMCodeGenerator gen = new VMCodeGenerator(arg.GeneratorFlags);
+            // the generator lays out only what the tasks reach: drop programs no task calls, then unused types until none is left
+            bool dropped;
+            do if (!RemoveUnusedTypes(arg, out dropped)) return false; while (dropped);
             if (!gen.BeginGenerateCode(arg))
                 return false;
             gen.SaveCodeMemBlockToBinFile(CodeFileName);

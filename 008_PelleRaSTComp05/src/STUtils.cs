@@ -341,9 +341,12 @@ namespace PelleRa.STComp05
                 CultureInfo.InvariantCulture, DateTimeStyles.None, out d);
         }
 
+        /// <summary>
+        /// Seven fields split by '-', ':' and '.', as ParseLibraryDirective reads a library's timestamp.
+        /// </summary>
         public static string DateTimeToString(DateTime dt)
         {
-            return dt.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
+            return dt.ToString("yyyy-MM-dd-HH:mm:ss.fff", CultureInfo.InvariantCulture);
         }
 
         /// <summary>

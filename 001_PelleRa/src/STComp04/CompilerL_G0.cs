@@ -75,9 +75,6 @@ namespace PelleRa.STComp04
         itDirective,
         itLabel
     }
-}
-namespace PelleRa.STComp04
-{
     /// <summary>
     /// STVariable.VarVisibility bits by their role; vvInit marks a variable with an initial value.
     /// </summary>

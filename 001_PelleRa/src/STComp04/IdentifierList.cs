@@ -536,7 +536,7 @@ namespace PelleRa.STComp04
 				nxNode = nxNode.NextNode;
 				if (removeIt != null)
 				{
-					FirstNode.Nodes.Remove(removeIt);
+					removeIt.Remove();
 				}
 			}
 			return nxNode;

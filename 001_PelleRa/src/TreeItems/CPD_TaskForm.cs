@@ -27,6 +27,7 @@ namespace PelleRa.TreeItems
             nuInterval.Maximum = int.MaxValue;
             clPrograms = AddField("Programs:", new CheckedListBox());
             clPrograms.Height = 120;
+            clPrograms.CheckOnClick = true;
         }
 
         protected override void OnLoad(EventArgs e)

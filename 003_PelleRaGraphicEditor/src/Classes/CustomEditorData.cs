@@ -36,11 +36,9 @@ namespace PelleRa.GraphicEditor.Classes
 		{
 		}
 
-		/// <summary>
-		/// Ignores storedData. Call LoadDataFromString to fill the fields.
-		/// </summary>
 		public CustomEditorData(string storedData)
 		{
+			LoadDataFromString(storedData);
 		}
 
 		#endregion

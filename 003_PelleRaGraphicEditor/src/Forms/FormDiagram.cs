@@ -3188,7 +3188,8 @@ namespace PelleRa.GraphicEditor.Forms
             {
                 Name = "elementsAnalysis"
             };
-            ItemsTree.Tree.Nodes.Insert(1, root);
+            // Mono's Insert does not clamp the index as .NET does; an empty palette has no node 0
+            ItemsTree.Tree.Nodes.Insert(Math.Min(1, ItemsTree.Tree.Nodes.Count), root);
             root.Expand();
             ItemsTree.Tree.EndUpdate();
         }

@@ -645,8 +645,8 @@ namespace PelleRa.LDEditor.Classes
 
             foreach (FunctionBlock functionBlock in _diagram.GetElements<FunctionBlock>())
             {
-                // Only blocks without an ENO output are added as rung ends here; a block with ENO
-                // is expected to be reached through the element its ENO drives.
+                // Blocks with EN/ENO (the "Name " variants) are added as rung ends here, as their
+                // ENO may stay unconnected.
                 if (functionBlock.CompilerBlockInfo.HasEnoAttribute == EnoAttribute.WithEN)
                 {
                     foreach (Input input in functionBlock.Inputs)

@@ -551,8 +551,8 @@ namespace PelleRa.LDEditor.Classes
                 {
                     properties = String.Format("  [{0} : {1}] ", LDFuncBlock.Name, outputs[i].Name);
                     // Output 0 counts as ENO only when CompilerBlockInfo exists and its
-                    // HasEnoAttribute is not -1. An unconnected ENO is allowed and skipped.
-                    if (i == 0 && LDFuncBlock.CompilerBlockInfo != null && (int)LDFuncBlock.CompilerBlockInfo.HasEnoAttribute != -1)
+                    // HasEnoAttribute is -1 (WithEN, the "ENO " variant). An unconnected ENO is allowed and skipped.
+                    if (i == 0 && LDFuncBlock.CompilerBlockInfo != null && (int)LDFuncBlock.CompilerBlockInfo.HasEnoAttribute == -1)
                     {
                         if (outputs[0].NextElement == null)
                             continue;

@@ -1,0 +1,194 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.IO.Compression;
+using System.Runtime.Serialization.Formatters.Binary;
+using System.Text.RegularExpressions;
+using System.Windows.Forms;
+using System.Linq;
+using PelleRa.FBDEditor.Classes;
+using PelleRa.FBDEditor.Classes.Drawable;
+using PelleRa.FBDEditor.Forms.ElementsProperties;
+using PelleRa.GraphicEditor.Classes;
+using PelleRa.GraphicEditor.Classes.Diagram;
+using PelleRa.GraphicEditor.Classes.Menu;
+using PelleRa.Public;
+using PelleRa.STComp05;
+using Xunit;
+
+namespace PelleRa.Tests
+{
+    public class FBDEditorTests
+    {
+        static readonly string VMFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "VM", "PelleRaVM.xml");
+
+        const string Library =
+            "FUNCTION_BLOCK Accu\r\nVAR_INPUT\r\n inc : INT;\r\nEND_VAR\r\nVAR_OUTPUT\r\n sum : INT;\r\nEND_VAR\r\n sum := sum + inc;\r\nEND_FUNCTION_BLOCK\r\n";
+
+        static STParser.ParserArguments Build(string source, string name, out bool ok)
+        {
+            string xcp = Path.Combine(Path.GetTempPath(), name + ".xcp");
+            return new STParser().BuildProgramFiles(source + "(*$TASKS\r\n.TASK T1\r\n.LOOPPARAM 0 100\r\nFbdMain\r\n.END_TASK\r\n*)\r\n",
+                VMFile, name + ".st", xcp, out ok, 0, 0, 0, 0);
+        }
+
+        static string Errors(STParser.ParserArguments arg)
+        {
+            return string.Join("\n", arg.Errors.Items.Where(e => e.Kind == CompilerReport.crError).Select(e => e.Position + ": " + e.Description));
+        }
+
+        static LoaderList Namespaces(Loader loader = null)
+        {
+            STParser.ParserArguments arg = Build(Library + "PROGRAM FbdMain\r\nVAR\r\n i : INT;\r\n x : Accu;\r\nEND_VAR\r\n x(inc := ADD(i, 1));\r\nEND_PROGRAM\r\n", "FBDLibrary", out bool ok);
+            Assert.True(ok, Errors(arg));
+            return (loader ?? new Loader()).LoadNamespaces(arg.GlobalRoot.Lista, id => true, DiagramEditorCode);
+        }
+
+        const int DiagramEditorCode = PelleRa.FBDEditor.DiagramEditor.FBD;
+
+        /// <summary>Places an element as FormDiagram.AddNewElement does, then names a variable as its properties window does.</summary>
+        static T Place<T>(FBDDiagram diagram, T element, int x, int y, string name = null) where T : IParent
+        {
+            element.Rectangle = new Rectangle(x, y, element.Rectangle.Width, element.Rectangle.Height);
+            element.LocalId = diagram.GetNextLocalId();
+            diagram.AddElement(element);
+            if (name != null)
+                element.Name = name;
+            return element;
+        }
+
+        static void Connect(FBDDiagram diagram, IConnectable output, IConnectable input)
+        {
+            diagram.ConnectElements(output, input, diagram.GetAllDrawableElements(), new DiagramMapProvider(1000, 600, 10), new FBDElementsFactory());
+        }
+
+        /// <summary>a + b -> ADD -> Accu.inc, Accu.sum -> s, ADD -> r</summary>
+        static FBDDiagram CreateDiagram(LoaderList ns, bool connectB)
+        {
+            FBDDiagram diagram = new FBDDiagram { ContentType = ContentTypeEnum.Program, ProductName = "FbdMain" };
+            diagram.LoadTypes(ns);
+            BuildInTypeInfo INT = new BuildInTypeInfo("INT");
+            InputVariable a = Place(diagram, new InputVariable(new InputInfo()) { Type = INT }, 20, 40, "a");
+            InputVariable b = Place(diagram, new InputVariable(new InputInfo()) { Type = INT }, 20, 120, "b");
+            FBDFunction add = Place(diagram, new FBDFunction(ns.SelectMany(n => n.Functions).First(f => f.Name == "ADD"), 1), 200, 40);
+            FBDFunctionBlock accu = Place(diagram, new FBDFunctionBlock(ns.SelectMany(n => n.Blocks).First(f => f.Name == "Accu"), 2), 400, 40);
+            OutputVariable s = Place(diagram, new OutputVariable(new OutputInfo()) { Type = INT }, 600, 40, "s");
+            OutputVariable r = Place(diagram, new OutputVariable(new OutputInfo()) { Type = INT }, 600, 200, "r");
+            Connect(diagram, a.Output, add.Inputs[0]);
+            if (connectB)
+                Connect(diagram, b.Output, add.Inputs[1]);
+            Connect(diagram, add.Output, accu.Inputs[0]);
+            Connect(diagram, accu.Outputs[0], s.Input);
+            Connect(diagram, add.Output, r.Input);
+            return diagram;
+        }
+
+        static string Messages(List<ValidationMessage> messages)
+        {
+            return string.Join("\n", messages.Select(m => m.Message));
+        }
+
+        [Fact]
+        public void DiagramRoundTripsValidatesAndTranslatesToCompilableST()
+        {
+            LoaderList ns = Namespaces();
+            FBDDiagram diagram = CreateDiagram(ns, true);
+            FBDConverter converter = new FBDConverter();
+
+            string xml = converter.ToXml(diagram);
+            FBDDiagram loaded = (FBDDiagram)converter.ToDiagram(xml, ns, ns, out List<MessageNotifier> messages);
+            Assert.Null(messages);
+            // the file header carries the time of writing
+            Func<string, string> undated = x => Regex.Replace(x, "creationDateTime=\"[^\"]*\"", "");
+            Assert.Equal(undated(xml), undated(converter.ToXml(loaded)));
+            Assert.Equal(diagram.GetElements<Line>().Count, loaded.GetElements<Line>().Count);
+
+            FBDValidator validator = new FBDValidator();
+            validator.Validate(loaded);
+            Assert.True(validator.IsValid, Messages(validator.Errors));
+
+            string st = new FBDTranslator().Translate(loaded, true);
+            Assert.Contains("PROGRAM FbdMain", st);
+            Assert.Contains("ADD", st);
+            STParser.ParserArguments arg = Build(Library + st, "FBDTranslated", out bool ok);
+            Assert.True(ok, st + "\n" + Errors(arg));
+
+            // the module wrapper the host calls to compile an FBD item
+            // the module's compiler entry, with the library list in CompData as the wrapper reads it
+            MemoryStream ms = new MemoryStream();
+            using (GZipStream gz = new GZipStream(ms, CompressionMode.Compress))
+                new BinaryFormatter().Serialize(gz, ns);
+            string data = new CustomEditorData { XmlDiagram = xml, CompData = Convert.ToBase64String(ms.ToArray()) }.SaveDataToString();
+            Assert.Equal(st, PelleRa.FBDEditor.FBDWrapper.ExecTranslate(null, data));
+        }
+
+        [Fact]
+        public void UnconnectedInputIsReported()
+        {
+            FBDDiagram diagram = CreateDiagram(Namespaces(), false);
+            FBDValidator validator = new FBDValidator();
+            validator.Validate(diagram);
+            string name = diagram.GetElements<Function>().Single().Name;
+            Assert.Contains(validator.Warnings, m => m.Message == string.Format(PelleRa.FBDEditor.Resources.Strings.NoConnectionWithInputVariable, name));
+            Assert.Contains(validator.Warnings, m => m.Message == string.Format(PelleRa.FBDEditor.Resources.Strings.NoConnectionWithInputVariable, "b"));
+        }
+    
+        [Fact]
+        public void UndoAndRedoRestoreAConnection()
+        {
+            Loader loader = new Loader();
+            FBDDiagram diagram = CreateDiagram(Namespaces(loader), false);
+            OperationHistory history = new OperationHistory(new FBDConverter(), loader);
+            history.SaveDiagramState(diagram);
+            Connect(diagram, diagram.GetElements<InputVariable>().Single(v => v.Name == "b").Output, diagram.GetElements<Function>()[0].Inputs[1]);
+            history.SaveDiagramState(diagram);
+
+            FBDDiagram undone = (FBDDiagram)history.Undo(diagram);
+            Assert.Null(undone.GetOutputForConnectableElement(undone.GetElements<Function>()[0].Inputs[1]));
+            FBDDiagram redone = (FBDDiagram)history.Redo(undone);
+            Assert.Equal("b", redone.GetOutputForConnectableElement(redone.GetElements<Function>()[0].Inputs[1]).Parent.Name);
+        }
+
+        [Fact]
+        public void MainWindowLoadsTheModuleAndOpensTheEditor()
+        {
+            Assert.True(SADlg.ConfigManager.ROM.InitializeConfigManager());
+            SADlg.ConfigManager.DefaultUsr.InitializeConfigManager();
+            try
+            {
+                using (MDIForm main = new MDIForm())
+                {
+                    main.LoadExternalModules();
+                    Assert.Contains(main.PelleRaLoadedModules(), m => m.ModuleName == "PelleRa.FBDEditor");
+                    PelleRaLangEditorCompiler fbd = Assert.Single(main.PelleRaEditorCompilers(), e => e.PelleRaEditorGUID == "FBDEditor.1");
+                    Assert.Equal((int)SupportedLanguage.slIEC_FBD, fbd.SupportedLanguageID);
+                    CPDIChild child = main.CreateInternalEditorWindow("FBDEditor.1", true);
+                    PelleRa.FBDEditor.Forms.FormFBDDiagram form = Assert.IsType<PelleRa.FBDEditor.Forms.FormFBDDiagram>(child);
+                    // the properties windows of the elements open on the form's diagram
+                    form.Diagram = CreateDiagram(Namespaces(), true);
+                    form.Diagram.AddElement(new Constant(new ConstantInfo()) { Value = "5", Type = new BuildInTypeInfo("INT") });
+                    new FormPropertiesVariable(form.Diagram.GetElements<InputVariable>()[0], form).Dispose();
+                    new FormPropertiesFunction(form.Diagram.GetElements<Function>()[0], form).Dispose();
+                    new FormPropertiesBlock(form.Diagram.GetElements<FunctionBlock>()[0], form).Dispose();
+                    new FormPropertiesConstant(form.Diagram.GetElements<Constant>()[0], form).Dispose();
+                    new FormGlobalVariables(form.Diagram.GlobalVariables).Dispose();
+                    new PelleRa.FBDEditor.Forms.FormTypesColors(form.Profile).Dispose();
+                    new PelleRa.FBDEditor.FormFBDProperties().Dispose();
+                    main.Show();
+                    form.Show();
+                    Application.DoEvents();
+                    Assert.Same(main, PelleRa.FBDEditor.PelleRaBridge.MDIParent.GetMainForm());
+                    Assert.True(form.Visible && form.MdiParent == main);
+                    form.Close();
+                    main.Close();
+                }
+            }
+            finally
+            {
+                SADlg.ConfigManager.DefaultUsr.FinishConfigManager();
+                SADlg.ConfigManager.ROM.FinishConfigManager();
+            }
+        }
+    }
+}

@@ -1,0 +1,232 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using PelleRa.GraphicEditor.Classes;
+using PelleRa.GraphicEditor.Classes.Diagram;
+using PelleRa.GraphicEditor.Classes.ElementsAnalysis;
+using PelleRa.GraphicEditor.Classes.Menu;
+using PelleRa.LDEditor;
+using PelleRa.LDEditor.Classes;
+using PelleRa.LDEditor.Classes.Drawable;
+using PelleRa.Public;
+using PelleRa.STComp05;
+using Xunit;
+
+namespace PelleRa.Tests
+{
+    public class LDEditorTests
+    {
+        static readonly string VMFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "VM", "PelleRaVM.xml");
+        const string Tasks = "(*$TASKS\r\n.TASK T1\r\n.LOOPPARAM 0 100\r\nMain\r\n.END_TASK\r\n*)\r\n";
+        const string Latch =
+            "FUNCTION_BLOCK Latch\r\nVAR_INPUT\r\n s : BOOL;\r\nEND_VAR\r\nVAR_OUTPUT\r\n q : BOOL;\r\nEND_VAR\r\n q := s;\r\nEND_FUNCTION_BLOCK\r\n";
+
+        static STParser.ParserArguments Build(string source, string name, out bool ok)
+        {
+            return new STParser().BuildProgramFiles(source, VMFile, name + ".st", Path.Combine(Path.GetTempPath(), name + ".xcp"), out ok, 0, 0, 0, 0);
+        }
+
+        static string Errors(STParser.ParserArguments arg)
+        {
+            return string.Join("\n", arg.Errors.Items.Where(e => e.Kind == CompilerReport.crError).Select(e => e.Position + ": " + e.Description));
+        }
+
+        /// <summary>The user block Latch as the editor's palette lists it.</summary>
+        static LoaderList Library()
+        {
+            STParser.ParserArguments arg = Build(Latch + "PROGRAM Main\r\nVAR\r\n l : Latch;\r\nEND_VAR\r\n l(s := TRUE);\r\nEND_PROGRAM\r\n" + Tasks, "LDLibrary", out bool ok);
+            Assert.True(ok, Errors(arg));
+            return new Loader().LoadNamespaces(arg.GlobalRoot.Lista, id => true, 6);
+        }
+
+        static LDLine Wire(Point from, Point to, IConnectable previous, IConnectable next)
+        {
+            LDLine line = new LDLine { From = from, To = to, PreviousElement = previous, NextElement = next };
+            if (previous != null) previous.NextElement = line;
+            if (next != null) next.PreviousElement = line;
+            return line;
+        }
+
+        static Coil CoilAt(int localId, string name, Point from)
+        {
+            return new Coil { LocalId = localId, Name = name, Rectangle = new Rectangle(from.X + 30, from.Y - 30, 20, 40) };
+        }
+
+        /// <summary>Left rail - a - NOT b - coil y - right rail.</summary>
+        static LDDiagram ContactsRung()
+        {
+            LDDiagram diagram = new LDDiagram { ProductName = "Main", ContentType = ContentTypeEnum.Program };
+            Contact a = new Contact { LocalId = 2, Name = "a", Rectangle = new Rectangle(40, 40, 20, 40) };
+            Contact b = new Contact { LocalId = 3, Name = "b", Rectangle = new Rectangle(100, 40, 20, 40), ContactType = ContactEnum.NormallyClosedContact };
+            Coil y = CoilAt(4, "y", b.Output.GetConnectionPoint());
+            diagram.Elements.AddRange(new IDrawable[] { a, b, y,
+                Wire(new Point(10, 70), a.Input.GetConnectionPoint(), null, a.Input),
+                Wire(a.Output.GetConnectionPoint(), b.Input.GetConnectionPoint(), a.Output, b.Input),
+                Wire(b.Output.GetConnectionPoint(), y.Input.GetConnectionPoint(), b.Output, y.Input),
+                Wire(y.Output.GetConnectionPoint(), new Point(400, 70), y.Output, null) });
+            diagram.SetNextLocalId(5);
+            return diagram;
+        }
+
+        /// <summary>Left rail - a - NOT b - EN of Latch fb1, left rail - c - its s; its ENO - coil y, its q - coil z; to the right rail.</summary>
+        static LDDiagram Rung(LoaderList library)
+        {
+            LDDiagram diagram = new LDDiagram { ProductName = "Main", ContentType = ContentTypeEnum.Program };
+            Contact a = new Contact { LocalId = 2, Name = "a", Rectangle = new Rectangle(40, 40, 20, 40) };
+            Contact b = new Contact { LocalId = 3, Name = "b", Rectangle = new Rectangle(100, 40, 20, 40), ContactType = ContactEnum.NormallyClosedContact };
+            Contact c = new Contact { LocalId = 4, Name = "c", Rectangle = new Rectangle(100, 60, 20, 40) };
+            // LD lists a user block with EN/ENO ("Latch ": EN, s / ENO, q)
+            BlockInfo latch = library.SelectMany(n => n.ENOBlocks ?? new List<BlockInfo>()).First(i => i.Name == "Latch ");
+            LDFunctionBlock fb = new LDFunctionBlock(latch, 1) { LocalId = 5, Name = "fb1" };
+            fb.Rectangle = new Rectangle(170, 20, fb.Rectangle.Width, fb.Rectangle.Height);
+            Point eno = fb.Outputs[0].GetConnectionPoint(), q = fb.Outputs[1].GetConnectionPoint();
+            Coil y = CoilAt(6, "y", eno), z = CoilAt(7, "z", q);
+            diagram.Elements.AddRange(new IDrawable[] { a, b, c, fb, y, z });
+            diagram.Elements.AddRange(new IDrawable[] {
+                Wire(new Point(10, 70), a.Input.GetConnectionPoint(), null, a.Input),
+                Wire(a.Output.GetConnectionPoint(), b.Input.GetConnectionPoint(), a.Output, b.Input),
+                Wire(b.Output.GetConnectionPoint(), fb.Inputs[0].GetConnectionPoint(), b.Output, fb.Inputs[0]),
+                Wire(new Point(10, 90), c.Input.GetConnectionPoint(), null, c.Input),
+                Wire(c.Output.GetConnectionPoint(), fb.Inputs[1].GetConnectionPoint(), c.Output, fb.Inputs[1]),
+                Wire(eno, y.Input.GetConnectionPoint(), fb.Outputs[0], y.Input),
+                Wire(q, z.Input.GetConnectionPoint(), fb.Outputs[1], z.Input),
+                Wire(y.Output.GetConnectionPoint(), new Point(400, eno.Y), y.Output, null),
+                Wire(z.Output.GetConnectionPoint(), new Point(400, q.Y), z.Output, null) });
+            diagram.SetNextLocalId(8);
+            diagram.LoadTypes(library);
+            return diagram;
+        }
+
+        static string ToXmlAndBack(LDDiagram diagram, LoaderList library, out LDDiagram loaded)
+        {
+            LDConverter converter = new LDConverter();
+            string xml = converter.ToXml(diagram);
+            loaded = (LDDiagram)converter.ToDiagram(xml, library, library, out List<MessageNotifier> messages);
+            Assert.Equal(xml, converter.ToXml(loaded));
+            Assert.Equal(ContactEnum.NormallyClosedContact, loaded.GetElements<Contact>().Single(c => c.Name == "b").ContactType);
+            LDValidator validator = new LDValidator();
+            validator.Validate(loaded);
+            Assert.True(validator.IsValid, string.Join("\n", validator.Errors.Select(e => e.Message)));
+            return xml;
+        }
+
+        [Fact]
+        public void ContactsRungConvertsValidatesAndTranslatesToCompilableST()
+        {
+            LoaderList library = Library();
+            string xml = ToXmlAndBack(ContactsRung(), library, out LDDiagram loaded);
+            string st = new LDTranslator().Translate(loaded, true);
+            Assert.Contains("AND NOT b", st);
+            Assert.Contains("y := ", st);
+            STParser.ParserArguments arg = Build(st + Tasks, "LDRung", out bool ok);
+            Assert.True(ok, Errors(arg) + "\n" + st);
+            // the host's compiler call: the diagram and its palette as the editor stores them
+            var data = new CustomEditorData { XmlDiagram = xml };
+            using (MemoryStream ms = new MemoryStream())
+            {
+                using (var gz = new System.IO.Compression.GZipStream(ms, System.IO.Compression.CompressionMode.Compress))
+                    new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(gz, library);
+                data.CompData = Convert.ToBase64String(ms.ToArray());
+            }
+            Assert.Equal(st, LDWrapper.ExecTranslate(null, data.SaveDataToString()));
+        }
+
+        [Fact]
+        public void ContactsRungRunsInTheVM()
+        {
+            Build(new LDTranslator().Translate(ContactsRung(), true) + Tasks, "LDRun", out bool ok);
+            Assert.True(ok);
+            CPSim.OnlineWatch watch = new CPSim.OnlineWatch(new CPSimulation.CPTarget(), Path.Combine(Path.GetTempPath(), "LDRun.dcp"));
+            int cycles = 0, pauseAt = 1;
+            System.Threading.AutoResetEvent paused = new System.Threading.AutoResetEvent(false);
+            watch.OnCycleEnd += () => { if (++cycles == pauseAt) { watch.Pause(); paused.Set(); } };
+            Func<string, string, string> cycle = (name, value) =>
+            {
+                // y := a AND NOT b, one cycle after the write
+                ProcDCP.Variable v = watch.GetVariable2(name);
+                v.Parse(value);
+                watch.SetVariable(v);
+                pauseAt = cycles + 1;
+                watch.Pause();
+                Assert.True(paused.WaitOne(10000));
+                return watch.GetVariable2("y").Value;
+            };
+            try
+            {
+                Assert.Equal(0, watch.Start());
+                Assert.True(paused.WaitOne(10000));
+                Assert.Equal("0", watch.GetVariable2("y").Value);
+                Assert.Equal("1", cycle("a", "TRUE"));
+                Assert.Equal("0", cycle("b", "TRUE"));
+                Assert.Equal("0", cycle("a", "FALSE"));
+            }
+            finally { watch.Stop(); }
+        }
+
+        [Fact]
+        public void BlockRungConvertsValidatesAndTranslates()
+        {
+            LoaderList library = Library();
+            ToXmlAndBack(Rung(library), library, out LDDiagram loaded);
+            string st = new LDTranslator().Translate(loaded, true);
+            Assert.Contains("fb1: Latch", st);
+            Assert.Contains("IF out_contact_b_130_70 THEN", st);
+            Assert.Contains("fb1(s:=out_contact_c_130_90,ENO =>out_fb1_ENO ,q=>out_fb1_q);", st);
+        }
+
+        [Fact(Skip = "008 knows no ENO of block calls ('ENO' is not a member of function block)")]
+        public void BlockRungTranslatesToCompilableST()
+        {
+            LoaderList library = Library();
+            string st = new LDTranslator().Translate(Rung(library), true);
+            STParser.ParserArguments arg = Build(Latch + st + Tasks, "LDBlockRung", out bool ok);
+            Assert.True(ok, Errors(arg) + "\n" + st);
+        }
+
+        [Fact]
+        public void EditorWindowAndPropertyFormsOpen()
+        {
+            // as the host creates it: by name, with its parameterless constructor
+            using (var form = (PelleRa.LDEditor.Forms.FormLDDiagram)Activator.CreateInstance("PelleRaLDEditor", PelleRaBridge.GetCompilerInstance().EditorAssemblyClassName).Unwrap())
+            {
+                Assert.Equal(6, PelleRaBridge.GetCompilerInstance().SupportedLanguageID);
+                Contact contact = new Contact { Name = "a" };
+                using (var f = new PelleRa.LDEditor.Forms.ElementsProperties.FormPropertiesVariable(contact, form))
+                    Assert.Equal(ContactEnum.NormallyOpenContact, contact.ContactType);
+                using (new PelleRa.LDEditor.Forms.ElementsProperties.FormPropertiesOutputVariable(new OutputVariable { Name = "o" }, form)) { }
+                using (new PelleRa.LDEditor.Forms.ElementsProperties.FormPropertiesInputVariable(new PelleRa.LDEditor.Classes.Drawable.Constant { Value = "i" }, form)) { }
+            }
+            using (FormLDProperties properties = new FormLDProperties())
+                Assert.Equal(System.Drawing.Color.Lime, properties.prop.lineBoolTrueColor);
+        }
+
+        [Fact]
+        public void UnconnectedContactFailsValidation()
+        {
+            LDDiagram diagram = Rung(Library());
+            diagram.Elements.Add(new Contact { LocalId = 9, Name = "loose", Rectangle = new Rectangle(40, 120, 20, 40) });
+            LDValidator validator = new LDValidator();
+            validator.Validate(diagram);
+            Assert.False(validator.IsValid);
+            Assert.Contains(validator.Errors, e => e.Message == string.Format(PelleRa.GraphicEditor.Resources.Strings.NoConnectionWithInputVariable, "loose"));
+        }
+
+        [Fact]
+        public void ElementsAnalysisFollowsTheSetting()
+        {
+            // LD always offers its fixed list; the general algorithm ranks by use
+            ElementsAnalysisAlgorithmEnum ld = new LDProfile().ElementsAnalysisAlgorithm;
+            Assert.Equal(ElementsAnalysisAlgorithmEnum.Fixed, ld);
+            Assert.Equal("fb:TON", ElementsAnalysis.GetInstanceByEnum(ld).GetItems()[0]);
+            PelleRa.GraphicEditor.Properties.Settings.Default.ElementsAnalysis = "f:MOVE;fb:RS|fb:RS;fb:TON|fb:RS|";
+            ElementsAnalysis general = ElementsAnalysis.GetInstanceByEnum(ElementsAnalysisAlgorithmEnum.General);
+            general.Load();
+            List<string> items = general.GetItems();
+            Assert.Equal("fb:RS", items[0]);
+            Assert.Equal(new[] { "f:MOVE", "fb:RS", "fb:TON" }, items.Where(i => i != "").OrderBy(i => i, StringComparer.Ordinal));
+            Assert.Null(ElementsAnalysis.GetInstanceByEnum(ElementsAnalysisAlgorithmEnum.None));
+        }
+    }
+}

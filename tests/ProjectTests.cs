@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Xml;
 using PelleRa.CPD_Objects;
 using PelleRa.Public;
@@ -111,6 +112,36 @@ namespace PelleRa.Tests
             // as the editors reach the project (003 by reflection on the project info)
             Assert.NotNull(GraphicEditor.Classes.PelleRaData.GetParserArguments(main, project));
             Assert.Contains(GraphicEditor.Classes.PelleRaData.GetGlobalVariablesAsVarInfo(main, project), v => v.UserVarName == "counter");
+            Assert.True(main.CloseProjectFile(project, 0));
+        }
+
+        object Call(string method)
+        {
+            MethodInfo m = typeof(MDIForm).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance);
+            m.Invoke(main, new object[] { main, EventArgs.Empty });
+            return typeof(MDIForm).GetField("fOnlineWatch", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(main);
+        }
+
+        [Fact]
+        public void ProjectGoesOnlineAndItsCounterCounts()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "ProjectTestsOnline.xml");
+            CreateProject(file);
+            File.Delete(Path.ChangeExtension(file, ".dcp"));
+            CPD_Project project = Assert.IsType<CPD_Project>(main.OpenProjectFile(file));
+            // the data sources as Program.Main finds them and the window lists them when shown
+            GlobalDataSources.UpdateTargetList();
+            Call("MDIForm_Shown");
+
+            // not built yet: the Online command builds, then runs Main in T1 (counter += 2, 4, 6, ...)
+            CPSim.OnlineWatch watch = Assert.IsType<CPSim.OnlineWatch>(Call("StartSimulation_Click"));
+            Assert.True(File.Exists(Path.ChangeExtension(file, ".dcp")));
+            DateTime timeout = DateTime.Now.AddSeconds(20);
+            while (int.Parse(watch.GetVariable2("counter").Value) < 17 && DateTime.Now < timeout)
+                System.Threading.Thread.Sleep(50);
+            Assert.True(int.Parse(watch.GetVariable2("counter").Value) >= 17);
+            Assert.Null(Call("StopSimulation_Click"));
+            Assert.False(GlobalDataSources.Targets[0].IsOnLine());
             Assert.True(main.CloseProjectFile(project, 0));
         }
 

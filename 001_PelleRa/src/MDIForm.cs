@@ -38,7 +38,10 @@ namespace PelleRa
 
         private const string ProjectFilter = "Projects (*.xml)|*.xml|All files (*.*)|*.*";
         private ToolStripMenuItem miFile, miTools;
-        private ToolStripItem miPrint, tbPrint, miSave, miSaveAs, miClose, miBuild, tbBuild;
+        private ToolStripItem miPrint, tbPrint, miSave, miSaveAs, miClose, miBuild, tbBuild, miStartSim, miStopSim, tbOnline;
+        private ToolStripMenuItem miPauseSim;
+        private CPSim.OnlineWatch fOnlineWatch;
+        private CPD_Project fOnlineProject;
         private ToolStripMenuItem[] miAddPOU;
         private List<CPD_Project> fProjects = new List<CPD_Project>();
         private ToolStrip toolStrip;
@@ -71,7 +74,6 @@ namespace PelleRa
             miFile = AddMenu(mainMenu, "&File");
             AddItem(miFile, "&New project...", Keys.Control | Keys.N, NewProject_Click);
             AddItem(miFile, "&Open project...", Keys.Control | Keys.O, OpenProject_Click);
-            // the simulation commands are wired with the simulation (issue 7)
             miSave = AddItem(miFile, "&Save", Keys.Control | Keys.S, delegate { SaveProject(CurrentProject, null); });
             miSaveAs = AddItem(miFile, "Save &as...", Keys.None, SaveProjectAs_Click);
             miClose = AddItem(miFile, "&Close project", Keys.None, delegate { CloseProjectFile(CurrentProject, 2); });
@@ -81,8 +83,9 @@ namespace PelleRa
             AddItem(miFile, "E&xit", Keys.Alt | Keys.F4, delegate { Close(); });
             miBuild = AddItem(AddMenu(mainMenu, "&Build"), "&Build project", Keys.Control | Keys.Shift | Keys.B, delegate { BuildProject(CurrentProject); });
             ToolStripMenuItem miOnline = AddMenu(mainMenu, "&Online");
-            AddItem(miOnline, "&Start simulation", Keys.None, null).Enabled = false;
-            AddItem(miOnline, "S&top simulation", Keys.None, null).Enabled = false;
+            miStartSim = AddItem(miOnline, "&Start simulation", Keys.None, StartSimulation_Click);
+            miPauseSim = AddItem(miOnline, "&Pause simulation", Keys.None, PauseSimulation_Click);
+            miStopSim = AddItem(miOnline, "S&top simulation", Keys.None, StopSimulation_Click);
             miTools = AddMenu(mainMenu, "&Tools");
             ToolStripMenuItem miWindow = AddMenu(mainMenu, "&Window");
             ToolStripMenuItem miHelp = AddMenu(mainMenu, "&Help");
@@ -93,7 +96,7 @@ namespace PelleRa
             toolStrip = new ToolStrip();
             tbPrint = AddButton("Print", Properties.Resources.PrintDocLogo, Print_Click);
             tbBuild = AddButton("Build", Properties.Resources.BuildSolution, delegate { BuildProject(CurrentProject); });
-            AddButton("Go online", Properties.Resources.toolStripGoOnline__Image, null).Enabled = false;
+            tbOnline = AddButton("Go online", Properties.Resources.toolStripGoOnline__Image, StartSimulation_Click);
             cbDataSources = new ToolStripComboBox();
             cbDataSources.DropDownStyle = ComboBoxStyle.DropDownList;
             cbDataSources.Visible = false;
@@ -149,7 +152,7 @@ namespace PelleRa
             this.ClientSize = new Size(1000, 700);
             this.Text = ConfigManager.ROM.gPelleRaRootConstFriendlyName;
             this.Shown += MDIForm_Shown;
-            this.MdiChildActivate += delegate { miPrint.Enabled = tbPrint.Enabled = this.ActiveMdiChild is CPDIChild; };
+            this.MdiChildActivate += delegate { miPrint.Enabled = tbPrint.Enabled = this.ActiveMdiChild is CPDIChild; SetOnlineInstance(this.ActiveMdiChild as CPDIChild); };
             this.FormClosing += MDIForm_FormClosing;
             this.FormClosed += MDIForm_FormClosed;
             UpdateCommands();
@@ -380,6 +383,8 @@ namespace PelleRa
         private void UpdateCommands()
         {
             miSave.Enabled = miSaveAs.Enabled = miClose.Enabled = miBuild.Enabled = tbBuild.Enabled = fProjects.Count > 0;
+            miStartSim.Enabled = tbOnline.Enabled = fProjects.Count > 0 && fOnlineWatch == null;
+            miPauseSim.Enabled = miStopSim.Enabled = fOnlineWatch != null;
         }
 
         /// <summary>
@@ -550,6 +555,7 @@ namespace PelleRa
             child.LoadDataFromMaster();
             child.LockContents(false);
             child.Show();
+            if (fOnlineWatch != null && Project == fOnlineProject) child.EnterExecutionMode(fOnlineWatch);
             return child;
         }
 
@@ -583,6 +589,95 @@ namespace PelleRa
             CPDIChild child = this.ActiveMdiChild as CPDIChild;
             if (child != null)
                 child.DoPrintCurrentDocumentEx(true, null, null);
+        }
+
+        /// <summary>
+        /// Runs the built project (built first when its DCP is missing) on the data source chosen;
+        /// its open editors show it online.
+        /// </summary>
+        private void StartSimulation_Click(object sender, EventArgs e)
+        {
+            CPD_Project project = CurrentProject;
+            if (project == null || fOnlineWatch != null) return;
+            string dcp = Path.ChangeExtension(project.FileLocation, ".dcp");
+            if (!File.Exists(dcp) && Array.Exists(BuildProject(project), m => m.Mode == MessageNotifier.mnType.mnError)) return;
+            if (cbDataSources.SelectedIndex < 0)
+            {
+                ReportMessage(new MessageNotifier(MessageNotifier.mnType.mnError, "No data source to run the simulation on."));
+                return;
+            }
+            CPSim.OnlineWatch watch = new CPSim.OnlineWatch(GlobalDataSources.Targets[cbDataSources.SelectedIndex], dcp);
+            int rc = watch.Start();
+            if (rc != 0)
+            {
+                ReportMessage(new MessageNotifier(MessageNotifier.mnType.mnError, string.Format("The simulation of {0} could not start ({1}).", project.NazwaProjektu, rc)));
+                return;
+            }
+            fOnlineWatch = watch;
+            fOnlineProject = project;
+            watch.OnStopped += OnlineWatch_OnStopped;
+            foreach (Form f in MdiChildren)
+                if (f is CPDIChild && ((CPDIChild)f).MasterProject == project)
+                {
+                    SetOnlineInstance((CPDIChild)f);
+                    ((CPDIChild)f).EnterExecutionMode(watch);
+                }
+            SetOnlineInstance(ActiveMdiChild as CPDIChild);
+            miPauseSim.Checked = false;
+            UpdateCommands();
+            SetStatusMessage(string.Format("Simulation of {0} running: {1}", project.NazwaProjektu, dcp));
+        }
+
+        private void PauseSimulation_Click(object sender, EventArgs e)
+        {
+            if (fOnlineWatch == null) return;
+            fOnlineWatch.Pause();
+            miPauseSim.Checked = !miPauseSim.Checked;
+            SetStatusMessage(miPauseSim.Checked ? "Simulation paused." : "Simulation running.");
+        }
+
+        private void StopSimulation_Click(object sender, EventArgs e)
+        {
+            if (fOnlineWatch == null) return;
+            fOnlineWatch.Stop();
+            OnlineWatch_OnStopped(-5);
+        }
+
+        /// <summary>
+        /// The run ended (stopped, or an error of the program): the editors leave execution mode.
+        /// </summary>
+        private void OnlineWatch_OnStopped(int reason)
+        {
+            if (InvokeRequired)
+            {
+                BeginInvoke(new StoppedEvent(OnlineWatch_OnStopped), reason);
+                return;
+            }
+            if (fOnlineWatch == null) return;
+            fOnlineWatch.OnStopped -= OnlineWatch_OnStopped;
+            foreach (Form f in MdiChildren)
+                if (f is CPDIChild && ((CPDIChild)f).MasterProject == fOnlineProject)
+                    ((CPDIChild)f).ExitExecutionMode();
+            fOnlineWatch = null;
+            fOnlineProject = null;
+            UpdateCommands();
+            SetStatusMessage(string.Format("Simulation stopped ({0}).", reason));
+        }
+
+        /// <summary>
+        /// The watch reads the variables of the editor's POU below its instance: the first of the DCP
+        /// of the POU's type (e.g. Project.T1.Main_01 of type Project.Main).
+        /// </summary>
+        private void SetOnlineInstance(CPDIChild Child)
+        {
+            STIdentificator item = Child != null ? Child.DisplayElement as STIdentificator : null;
+            if (fOnlineWatch == null || item == null || Child.MasterProject != fOnlineProject) return;
+            foreach (ProcDCP.Variable v in fOnlineWatch.OnlineVariables)
+                if (v.Type != null && v.Type.EndsWith("." + item.LNazwa, StringComparison.OrdinalIgnoreCase))
+                {
+                    fOnlineWatch.CurrentInstanceOfPOU = v.Name;
+                    return;
+                }
         }
 
         private void DataSource_Click(object sender, EventArgs e)
@@ -869,6 +964,7 @@ namespace PelleRa
                 ShouldSaveFile = answer == DialogResult.Yes ? 1 : 0;
             }
             if (project.ModifiedFlag && ShouldSaveFile == 1) SaveProject(project, null);
+            if (project == fOnlineProject) StopSimulation_Click(this, EventArgs.Empty);
             fProjects.Remove(project);
             TreeNode root = FindNodeByTag(tvPOU.Nodes, project);
             if (root != null) root.Remove();

@@ -175,6 +175,11 @@ namespace PelleRa.Tests
                     new FormGlobalVariables(form.Diagram.GlobalVariables).Dispose();
                     new PelleRa.FBDEditor.Forms.FormTypesColors(form.Profile).Dispose();
                     new PelleRa.FBDEditor.FormFBDProperties().Dispose();
+                    // the diagram area paints; its page lines come from the printer's paper (none under Xvfb)
+                    typeof(MDIForm).Assembly.GetType("PelleRa.Program").GetField("MainForm").SetValue(null, main);
+                    form.MasterProject = main.CreateNewProject(Path.Combine(Path.GetTempPath(), "FBDPaint.xml"), out string message);
+                    using (Bitmap bitmap = new Bitmap(200, 200))
+                        form.DrawingPanel.DrawToBitmap(bitmap, new Rectangle(0, 0, 200, 200));
                     main.Show();
                     form.Show();
                     Application.DoEvents();

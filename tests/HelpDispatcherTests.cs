@@ -22,6 +22,7 @@ namespace PelleRa.Tests
             PelleRaHelp.HelpDirectoryRoot = Path.Combine(bin, "help");
             PelleRaHelp.UseSumatraPDFBrowser = 1;
             PelleRaHelp.SumatraExecutable = Path.GetFullPath(Path.Combine(bin, "..", "stubs", "SumatraPDF", "SumatraPDF"));
+            PelleRaHelp.MDIParent = null; // no main window in these tests
             Environment.SetEnvironmentVariable("SUMATRA_STUB_LOG", Log);
         }
 

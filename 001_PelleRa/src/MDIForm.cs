@@ -56,16 +56,21 @@ namespace PelleRa
         public MDIForm()
         {
             PelleRaShared.Culture = CultureInfo.GetCultureInfo(ConfigManager.DefaultUsr.ReadConfigInt("Global.UserLangUICode", 1033));
-            // "$Name\..." paths: the APPPATHS.Name install settings, a user setting of the same key wins
+            // "$Name\..." paths: the APPPATHS.Name install settings (beside the program), a user setting of the same key wins
             EnvironmentVars = new FileNameConvert();
             EnvironmentVars.ApplicationVariables = new Dictionary<string, string>();
             foreach (string key in ConfigManager.ROM.EnumConfigKeyNames())
                 if (key.StartsWith("APPPATHS.", StringComparison.Ordinal))
-                    EnvironmentVars.ApplicationVariables[key.Substring(9)] = ConfigManager.DefaultUsr.ReadConfigString(key, ConfigManager.ROM.ReadConfigString(key, string.Empty));
+                    EnvironmentVars.ApplicationVariables[key.Substring(9)] = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ConfigManager.DefaultUsr.ReadConfigString(key, string.Empty));
             InitializeComponent();
             RecentFiles.LoadConfFromString(ConfigManager.DefaultUsr.ReadConfigString("Global.RecentFiles", string.Empty));
             RecentFiles.InstallAtMenu(miFile, miFile.DropDownItems.Count - 1, false, true);
             RecentFiles.OnOpenFile += RecentFiles_OnOpenFile;
+            RegisterEditor(PelleRa.Editors.ST.STColorized.GetEditorProvider());
+            // the help chooser and books ship in help/ beside the program
+            PelleRa.HelpDispatcher.PelleRaHelp.HelpDirectoryRoot = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "help");
+            PelleRa.HelpDispatcher.PelleRaHelp.FileHelpChooser = Path.Combine(PelleRa.HelpDispatcher.PelleRaHelp.HelpDirectoryRoot, "HelpChooser.xml");
+            PelleRa.HelpDispatcher.PelleRaHelp.MDIParent = this;
         }
 
         private void InitializeComponent()
@@ -82,6 +87,7 @@ namespace PelleRa
             miFile.DropDownItems.Add(new ToolStripSeparator());
             AddItem(miFile, "E&xit", Keys.Alt | Keys.F4, delegate { Close(); });
             miBuild = AddItem(AddMenu(mainMenu, "&Build"), "&Build project", Keys.Control | Keys.Shift | Keys.B, delegate { BuildProject(CurrentProject); });
+            AddItem((ToolStripMenuItem)miBuild.OwnerItem, "&Unused global variables...", Keys.None, UnusedVariables_Click);
             ToolStripMenuItem miOnline = AddMenu(mainMenu, "&Online");
             miStartSim = AddItem(miOnline, "&Start simulation", Keys.None, StartSimulation_Click);
             miPauseSim = AddItem(miOnline, "&Pause simulation", Keys.None, PauseSimulation_Click);
@@ -89,7 +95,7 @@ namespace PelleRa
             miTools = AddMenu(mainMenu, "&Tools");
             ToolStripMenuItem miWindow = AddMenu(mainMenu, "&Window");
             ToolStripMenuItem miHelp = AddMenu(mainMenu, "&Help");
-            AddItem(miHelp, "&Help index", Keys.None, null);
+            AddItem(miHelp, "&Help index", Keys.None, HelpIndex_Click);
             AddItem(miHelp, "&About...", Keys.None, About_Click);
             mainMenu.MdiWindowListItem = miWindow;
 
@@ -103,7 +109,7 @@ namespace PelleRa
             toolStrip.Items.Add(cbDataSources);
             tbDataSource = AddButton("Data source", Properties.Resources.dataSourceAction__Image, DataSource_Click);
             tbDataSource.Visible = false;
-            AddButton("Help", Properties.Resources.Help1, null);
+            AddButton("Help", Properties.Resources.Help1, HelpIndex_Click);
             miPrint.Enabled = tbPrint.Enabled = false;
 
             tvPOU = new TreeView();
@@ -686,6 +692,21 @@ namespace PelleRa
                 GlobalDataSources.Targets[cbDataSources.SelectedIndex].Configure();
         }
 
+        private void HelpIndex_Click(object sender, EventArgs e)
+        {
+            PelleRa.HelpDispatcher.PelleRaHelp.ShowHelpIndex(PelleRaShared.Culture, "Help index", PelleRaShared.HelpTitleWindow);
+        }
+
+        private void UnusedVariables_Click(object sender, EventArgs e)
+        {
+            if (CurrentProject == null) return;
+            Viewers.VariableUsage viewer = new Viewers.VariableUsage();
+            viewer.MasterProject = CurrentProject;
+            viewer.MdiParent = this;
+            viewer.LoadDataFromMaster();
+            viewer.Show();
+        }
+
         private void About_Click(object sender, EventArgs e)
         {
             MessageBox.Show(this, string.Format("{0} v. {1}\r\n{2}", ConfigManager.ROM.gPelleRaRootConstFriendlyName, ApplicationVersion.PhysBuildVersion, Program.BuildDateTime),
@@ -1034,8 +1055,7 @@ namespace PelleRa
             NotifyWindowTreeProjectChange(ProjectOf(ChangedItem));
         }
 
-        // the variable list window (FormVariableList) comes with issue 8
-        public IFormVariableList PrepareVariableListWindow(object MasterDocument) { return null; }
+        public IFormVariableList PrepareVariableListWindow(object MasterDocument) { return new FormVariableList(MasterDocument as CPD_Project); }
 
         #endregion
     }

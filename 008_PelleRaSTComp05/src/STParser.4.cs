@@ -730,6 +730,7 @@ namespace PelleRa.STComp05
    }
   }
 
+  public Boolean ParseFloatI(string s, out double r, IdentRoot GlobalRoot) { return ParseFloat(s, out r, GlobalRoot); }
   public static Boolean ParseFloat(string s, out double r, IdentRoot GlobalRoot)
   {
    int i = s.IndexOf('#');

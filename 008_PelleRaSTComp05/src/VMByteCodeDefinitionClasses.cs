@@ -365,7 +365,8 @@ namespace PelleRa.STComp05 {
     tcInlineFunction,
 
     tcVarType = tcBuildInType, tcStructure = tcStructType,
-    tcConstVar = tcVariable, tcMemberVariable = tcVariable, tcPackageVariable = tcVariable, tcUnknown = tcVariable
+    tcConstVar = tcVariable, tcMemberVariable = tcVariable, tcPackageVariable = tcVariable, tcUnknown = tcVariable,
+    Function = tcSysProc, FunctionBlockInstance = tcFunctionBlock, FunctInstanceID = tcUserFunction
   };
 
   /// <summary>

@@ -58,7 +58,7 @@ namespace PelleRa.STComp05 {
     /// </summary>
     itSourceData,
 
-    itCallFunction = itStandard, itOperation = itStandard, itOperand = itStandard, itVarOperand = itStandard
+    itCallFunction = itStandard, itOperation = itStandard, itOperand = itStandard, itVarOperand = itStandard, Command = itStandard
   };
 
   /// <summary>

@@ -2,8 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Drawing;
-using PelleRa.STComp04;
+//using PelleRa.STComp04; (its names clash with STComp05, which the viewer works on)
 using PelleRa.STComp05;
+using CPD_Objs = PelleRa.CPD_Objects.CPD_Objs;
+using STIdentificator = PelleRa.STComp04.STIdentificator;
 using PelleRa.CPD_Objects;
 using PelleRa.Public;
 

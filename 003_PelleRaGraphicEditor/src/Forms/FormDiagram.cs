@@ -1084,8 +1084,9 @@ namespace PelleRa.GraphicEditor.Forms
 
         private void PrepareContent()
         {
-            int paperWidth = printDocument.DefaultPageSettings.PaperSize.Width;       // szerokosc kartki
-            int paperHeight = printDocument.DefaultPageSettings.PaperSize.Height;     // wysokosc kartki
+            PaperSize paper = printDocument.PrinterSettings.IsValid ? printDocument.DefaultPageSettings.PaperSize : new PaperSize("A4", 827, 1169); // no printer: A4
+            int paperWidth = paper.Width;       // szerokosc kartki
+            int paperHeight = paper.Height;     // wysokosc kartki
 
             int defaultPaperLandscape = ConfigManager.DefaultUsr.ReadConfigInt("PelleRa.Printing.Orientation", 0);
 

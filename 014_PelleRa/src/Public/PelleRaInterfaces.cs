@@ -216,18 +216,21 @@ public enum VarVarFlags {
 	vffInOutPar = 0x0040,
 	vffVarProcs = 0x0080,
 	vffVarGlobal = 0x4000,
-	vffOptInputPar = 0x8000
+	vffOptInputPar = 0x8000,
+	kVff_IsInput = vffInputPar, kVff_IsOutput = vffOutputPar, kVff_IsInOut = vffInOutPar, kVff_InitBind = vffOptInputPar
 }
 
 public enum FuncImplType { fitBuildIn, fitUserDef, fitInLineFun, fitUnknown,
-	BuildIn = fitBuildIn, User = fitUserDef, Inline = fitInLineFun, Unspecified = fitUnknown }
+	BuildIn = fitBuildIn, User = fitUserDef, Inline = fitInLineFun, Unspecified = fitUnknown,
+	ftyBuildIn = fitBuildIn, ftyUser = fitUserDef, ftyInline = fitInLineFun }
 
 public enum VarTypeTypes {
 	vttBuildInType, vttArrayType, vttStructType, vttEnumType,
 	vttAliasType, vttStringType, vttFunctionBlock,
 	vttPackage, vttUnknown,
 	BuildInType = vttBuildInType, Array = vttArrayType, RecItems = vttStructType, RecOneOf = vttEnumType, Alias = vttAliasType,
-	String = vttStringType, FunctionBlock = vttFunctionBlock, Namespace = vttPackage, Unspecified = vttUnknown
+	String = vttStringType, FunctionBlock = vttFunctionBlock, Namespace = vttPackage, Unspecified = vttUnknown,
+	typBuildIn = vttBuildInType, typFunBlock = vttFunctionBlock, typAlias = vttAliasType, typArray = vttArrayType, typLibrary = vttPackage, typStruct = vttStructType
 }
 
 //-------------------

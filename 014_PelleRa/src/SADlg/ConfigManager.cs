@@ -132,7 +132,8 @@ namespace PelleRa.SADlg
             lock (fValues)
                 if (fCached.TryGetValue(key, out value) || fValues.TryGetValue(key, out value))
                     return value;
-            return defaultValue;
+            // a user setting not yet made takes the install default of the same key
+            return fReadOnly ? defaultValue : ROM.ReadConfigString(key, defaultValue);
         }
 
         public int ReadConfigInt(string key, int defaultValue)

@@ -405,6 +405,8 @@ namespace PelleRa.Editors.ST
             this.Controls.Add(this.Spliter);
             this.Name = "STDoubleColorized";
             this.Load += new System.EventHandler(this.STDoubleColorized_Load);
+            this.Activated += new System.EventHandler(this.SetKeyboardShcut);
+            this.Deactivate += new System.EventHandler(this.ReleaseKbdShcut);
             this.Spliter.Panel1.ResumeLayout(false);
             this.Spliter.Panel2.ResumeLayout(false);
             this.Spliter.ResumeLayout(false);

@@ -13,6 +13,9 @@ using PelleRa.Public;
 using PelleRa.SADlg;
 using PelleRa.CPD_Objects;
 using PelleRa.STComp04;
+using CPD_Objs = PelleRa.CPD_Objects.CPD_Objs;
+using STTypeCat = PelleRa.STComp04.STTypeCat;
+using STFunction = PelleRa.STComp04.STFunction;
 using PelleRa.STComp05;
 using PelleRa.HelpDispatcher;
 using DalreLia;
@@ -1539,7 +1542,8 @@ namespace PelleRa.Editors.ST
                     String LcfRightPatt;
                     String LcfMiddlePatt;
 
-                    switch (ContentType)
+                    // ContentType comes as PelleRaConstants.elProgram/elFunction/elFunctionBlock
+                    switch (ContentType == PelleRaConstants.elProgram ? (int)STTypeCat.tcProgram : ContentType == PelleRaConstants.elFunction ? (int)STTypeCat.tcUserFunction : ContentType == PelleRaConstants.elFunctionBlock ? (int)STTypeCat.tcFunctionBlock : ContentType)
                     {
                         case (int)STTypeCat.tcFunctionBlock:
                             {

@@ -1,0 +1,106 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using PelleRa.CPD_Objects;
+using PelleRa.Editors.ST;
+using PelleRa.Public;
+using PelleRa.SADlg;
+using PelleRa.STComp04;
+using Xunit;
+
+namespace PelleRa.Tests
+{
+    /// <summary>
+    /// The ST editor (on the stand-in editor control) and the unused-variables viewer on a project of the main window.
+    /// </summary>
+    public class STEditorTests : IDisposable
+    {
+        const string MainCode = "PROGRAM Main\r\nVAR_EXTERNAL\r\n counter : INT;\r\nEND_VAR\r\n counter := counter + 1;\r\nEND_PROGRAM";
+        readonly MDIForm main;
+        readonly CPD_Project project;
+        readonly STProgram prg;
+
+        public STEditorTests()
+        {
+            Assert.True(ConfigManager.ROM.InitializeConfigManager());
+            ConfigManager.DefaultUsr.InitializeConfigManager();
+            main = new MDIForm();
+            typeof(MDIForm).Assembly.GetType("PelleRa.Program").GetField("MainForm").SetValue(null, main);
+            string message;
+            project = Assert.IsType<CPD_Project>(main.CreateNewProject(Path.Combine(Path.GetTempPath(), "STEditorTests.xml"), out message));
+            foreach (string name in new[] { "counter", "spare" })
+            {
+                SCPDev_VarInfo v = new SCPDev_VarInfo { UserVarName = name, UserTypeName = "INT" };
+                Assert.True(main.GetProjectManip(project).AddGlobalVariable(ref v, out message), message);
+            }
+            prg = new STProgram { PNazwa = "Main", PhysCodeKbd = MainCode, DefinedSourceLanguage = 2 };
+            project.AddItem(prg);
+            STTask task = new STTask { PNazwa = "T1", TimeInterval = 100 };
+            task.CallProgram.Add(prg);
+            project.AddItem(task);
+            main.NotifyWindowTreeProjectChange(project);
+        }
+
+        public void Dispose()
+        {
+            main.CloseProjectFile(project, 0);
+            main.Dispose();
+            ConfigManager.DefaultUsr.FinishConfigManager();
+            ConfigManager.ROM.FinishConfigManager();
+        }
+
+        /// <summary>Opens the program as the project tree does; gives the editor and its editor control.</summary>
+        AxDalreLia.AxDalreLiaor Open(out STColorized editor)
+        {
+            main.Show();
+            object child = typeof(MDIForm).GetMethod("OpenItem", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(main, new object[] { project, prg, false });
+            editor = Assert.IsType<STColorized>(child);
+            return (AxDalreLia.AxDalreLiaor)typeof(STColorized).GetField("axDalreLiaor1", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(editor);
+        }
+
+        [Fact]
+        public void ProgramIsEditedStoredAndBuilt()
+        {
+            STColorized editor;
+            AxDalreLia.AxDalreLiaor text = Open(out editor);
+            Assert.Contains("counter := counter + 1;", text.ShowText);
+            text.ShowText = text.ShowText.Replace("counter + 1", "counter + 2");
+            Assert.True(editor.StoreDataToMaster());
+            Assert.Contains("counter := counter + 2;", prg.PhysCodeKbd);
+            Assert.DoesNotContain(main.BuildProject(project), m => m.Mode == MessageNotifier.mnType.mnError);
+        }
+
+        [Fact]
+        public void CompletionOffersADeclaredVariable()
+        {
+            STColorized editor;
+            AxDalreLia.AxDalreLiaor text = Open(out editor);
+            main.BuildProject(project);
+            // as the control raises it on Ctrl+Space
+            Delegate showCtx = (Delegate)typeof(AxDalreLia.AxDalreLiaor).GetField("OnShowCtx", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(text);
+            AxDalreLia.IDalreLiaorEvents_OnShowCtxEvent e = new AxDalreLia.IDalreLiaorEvents_OnShowCtxEvent(" co", 4, "co");
+            showCtx.DynamicInvoke(text, e);
+            Assert.Contains("counter", e.completeList.Split(','));
+            // the code templates shipped beside the program (PelleRa.ST.STColorized.TemplateFile)
+            var templates = (System.Collections.Generic.List<CodeTemplateMenuItem>)typeof(STColorized).GetField("CodeSnipset", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(editor);
+            Assert.Contains(templates, t => t.ShortKey == "if" && t.CodeToInsert.StartsWith("IF | THEN"));
+        }
+
+        [Fact]
+        public void UnusedGlobalIsFound()
+        {
+            Assert.DoesNotContain(main.BuildProject(project), m => m.Mode == MessageNotifier.mnType.mnError);
+            // as the main window's command opens it
+            typeof(MDIForm).GetMethod("UnusedVariables_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(main, new object[] { main, EventArgs.Empty });
+            Viewers.VariableUsage viewer = Assert.IsType<Viewers.VariableUsage>(Assert.Single(main.MdiChildren));
+            typeof(Viewers.VariableUsage).GetMethod("AnalyzeButton_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(viewer, new object[] { viewer, EventArgs.Empty });
+            ListView results = (ListView)typeof(Viewers.VariableUsage).GetField("lvResults", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(viewer);
+            string[] unused = results.Items.Cast<ListViewItem>().Select(i => i.Text).ToArray();
+            Assert.Contains("spare", unused);
+            Assert.DoesNotContain("counter", unused);
+            viewer.Dispose();
+        }
+    }
+}

@@ -142,6 +142,8 @@ namespace PelleRa.Tests
             Assert.True(int.Parse(watch.GetVariable2("counter").Value) >= 17);
             Assert.Null(Call("StopSimulation_Click"));
             Assert.False(GlobalDataSources.Targets[0].IsOnLine());
+            // the stopped watch no longer reads the target's cycles
+            Assert.Null(GlobalDataSources.Targets[0].GetType().GetField("cycleEndHandler", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(GlobalDataSources.Targets[0]));
             Assert.True(main.CloseProjectFile(project, 0));
         }
 

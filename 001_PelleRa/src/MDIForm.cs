@@ -417,8 +417,6 @@ namespace PelleRa
 
         private void AddProject(CPD_Project Project)
         {
-            List<Map_FileLine_POU> map;
-            Project.fProjectParserUpdater.Update(null, out map);
             fProjects.Add(Project);
             NotifyWindowTreeProjectChange(Project);
             FindNodeByTag(tvPOU.Nodes, Project).Expand();
@@ -1040,6 +1038,9 @@ namespace PelleRa
         {
             CPD_Project project = MasterDocument as CPD_Project;
             if (project == null) return;
+            // the editors' dictionary (ProjectParsed) follows the items of the project
+            List<Map_FileLine_POU> map;
+            project.fProjectParserUpdater.Update(null, out map);
             TreeNode root = FindNodeByTag(tvPOU.Nodes, project);
             tvPOU.BeginUpdate();
             project.UpdateNodes(tvPOU.Nodes, root, root != null);

@@ -176,6 +176,9 @@ namespace CPSim
 
         void Target_OnStopped(int reason)
         {
+            target.OnCycleEnd -= Target_OnCycleEnd;
+            target.OnBreakpoint -= Target_OnBreakpoint;
+            target.OnStopped -= Target_OnStopped;
             if (OnStopped != null)
                 OnStopped(reason);
         }

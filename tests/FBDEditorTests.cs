@@ -7,6 +7,7 @@ using System.Runtime.Serialization.Formatters.Binary;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using System.Linq;
+using System.Reflection;
 using PelleRa.FBDEditor.Classes;
 using PelleRa.FBDEditor.Classes.Drawable;
 using PelleRa.FBDEditor.Forms.ElementsProperties;
@@ -114,13 +115,6 @@ namespace PelleRa.Tests
             STParser.ParserArguments arg = Build(Library + st, "FBDTranslated", out bool ok);
             Assert.True(ok, st + "\n" + Errors(arg));
 
-            // the module wrapper the host calls to compile an FBD item
-            // the module's compiler entry, with the library list in CompData as the wrapper reads it
-            MemoryStream ms = new MemoryStream();
-            using (GZipStream gz = new GZipStream(ms, CompressionMode.Compress))
-                new BinaryFormatter().Serialize(gz, ns);
-            string data = new CustomEditorData { XmlDiagram = xml, CompData = Convert.ToBase64String(ms.ToArray()) }.SaveDataToString();
-            Assert.Equal(st, PelleRa.FBDEditor.FBDWrapper.ExecTranslate(null, data));
         }
 
         [Fact]
@@ -163,10 +157,27 @@ namespace PelleRa.Tests
                     Assert.Contains(main.PelleRaLoadedModules(), m => m.ModuleName == "PelleRa.FBDEditor");
                     PelleRaLangEditorCompiler fbd = Assert.Single(main.PelleRaEditorCompilers(), e => e.PelleRaEditorGUID == "FBDEditor.1");
                     Assert.Equal((int)SupportedLanguage.slIEC_FBD, fbd.SupportedLanguageID);
-                    CPDIChild child = main.CreateInternalEditorWindow("FBDEditor.1", true);
+                    typeof(MDIForm).Assembly.GetType("PelleRa.Program").GetField("MainForm").SetValue(null, main);
+                    CPD_Objects.CPD_Project project = (CPD_Objects.CPD_Project)main.CreateNewProject(Path.Combine(Path.GetTempPath(), "FBDWindow.xml"), out string message);
+                    project.AddItem(new STComp04.STFunctionBlock { PNazwa = "Accu", PhysCodeKbd = Library, DefinedSourceLanguage = 2 });
+                    STComp04.STProgram prg = new STComp04.STProgram { PNazwa = "FbdMain", DefinedSourceLanguage = (int)SupportedLanguage.slIEC_FBD };
+                    project.AddItem(prg);
+                    STComp04.STTask task = new STComp04.STTask { PNazwa = "T1", TimeInterval = 100 };
+                    task.CallProgram.Add(prg);
+                    project.AddItem(task);
+                    main.NotifyWindowTreeProjectChange(project);
+                    main.BuildProject(project);
+                    main.Show();
+                    // opened from the project tree, a diagram placed and connected, stored and built
+                    object child = typeof(MDIForm).GetMethod("OpenItem", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(main, new object[] { project, prg, false });
                     PelleRa.FBDEditor.Forms.FormFBDDiagram form = Assert.IsType<PelleRa.FBDEditor.Forms.FormFBDDiagram>(child);
-                    // the properties windows of the elements open on the form's diagram
                     form.Diagram = CreateDiagram(Namespaces(), true);
+                    Assert.True(form.StoreDataToMaster());
+                    Assert.Contains("accu1(inc:=out_add1", prg.PhysCodeKbd);
+                    Assert.DoesNotContain(main.BuildProject(project), m => m.Mode == MessageNotifier.mnType.mnError);
+                    // the module's compiler entry translates the stored item as the window did
+                    Assert.Equal(prg.PhysCodeKbd, PelleRa.FBDEditor.FBDWrapper.ExecTranslate(null, prg.EditorSupportData));
+                    // the properties windows of the elements open on the form's diagram
                     form.Diagram.AddElement(new Constant(new ConstantInfo()) { Value = "5", Type = new BuildInTypeInfo("INT") });
                     new FormPropertiesVariable(form.Diagram.GetElements<InputVariable>()[0], form).Dispose();
                     new FormPropertiesFunction(form.Diagram.GetElements<Function>()[0], form).Dispose();
@@ -176,16 +187,12 @@ namespace PelleRa.Tests
                     new PelleRa.FBDEditor.Forms.FormTypesColors(form.Profile).Dispose();
                     new PelleRa.FBDEditor.FormFBDProperties().Dispose();
                     // the diagram area paints; its page lines come from the printer's paper (none under Xvfb)
-                    typeof(MDIForm).Assembly.GetType("PelleRa.Program").GetField("MainForm").SetValue(null, main);
-                    form.MasterProject = main.CreateNewProject(Path.Combine(Path.GetTempPath(), "FBDPaint.xml"), out string message);
                     using (Bitmap bitmap = new Bitmap(200, 200))
                         form.DrawingPanel.DrawToBitmap(bitmap, new Rectangle(0, 0, 200, 200));
-                    main.Show();
-                    form.Show();
                     Application.DoEvents();
                     Assert.Same(main, PelleRa.FBDEditor.PelleRaBridge.MDIParent.GetMainForm());
                     Assert.True(form.Visible && form.MdiParent == main);
-                    form.Close();
+                    Assert.True(main.CloseProjectFile(project, 0));
                     main.Close();
                 }
             }

@@ -6,6 +6,7 @@ using System.Drawing.Imaging;
 using System.IO;
 
 using PelleRa;                                //Definition av masterproject objekt
+using PelleRa.Public;
 using PelleRa.CPD_Objects;                    //Definition av CPD_Project objekt
 using PelleRa.SFCEditor;
 using PelleRa.SFCEditor.Resources;

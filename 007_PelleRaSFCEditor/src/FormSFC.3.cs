@@ -6,10 +6,11 @@ using System.Drawing;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using PelleRa.Public;
+using PelleRa.SFCEditor.SubForms;
 
 namespace PelleRa.SFCEditor
 {
-    public partial class FormSFC : PelleRa.Public.CPDIChild
+    public partial class FormSFC : PelleRa.CPDIChild
     {
         /// <summary>
         /// Metoda rekurencyjna generujaca niestandarowe elementy rysunku diagramu.

@@ -12,6 +12,10 @@ using PelleRa.CPD_Objects;
 using PelleRa.Public;
 using PelleRa.STComp05;
 using Message = PelleRa.Public.MessageNotifier;
+using STAbstractType = PelleRa.STComp05.STAbstractType;
+using STTypeCat = PelleRa.STComp05.STTypeCat;
+using CPD_Objs = PelleRa.STComp05.CPD_Objs;
+using PelleRa.SFCEditor.SubForms;
 
 namespace PelleRa.SFCEditor
 {
@@ -647,7 +651,7 @@ namespace PelleRa.SFCEditor
         string typename;
         foreach (STAbstractType id in identList)
         {
-          if (id.Nazwa.IndexOfAny (zakaz) == -1 && id.TypeCat == STTypeCat.CUSTTYPE)
+          if (id.Nazwa.IndexOfAny (zakaz) == -1 && id.TypeCat == STTypeCat.tcStructType)
           {
             typename = ppa.GlobalRoot.ShortestUniqueTypeName (id, out foo);
             Column2.Items.Add (typename);
@@ -685,13 +689,13 @@ namespace PelleRa.SFCEditor
     {
       switch (a.TypeCat)
       {
-        case STTypeCat.FUB:
-          if (b.TypeCat == STTypeCat.FUB)
+        case STTypeCat.tcFunctionBlock:
+          if (b.TypeCat == STTypeCat.tcFunctionBlock)
             return 0;
           else
             return -1;
-        case STTypeCat.CUSTTYPE:
-          if (b.TypeCat == STTypeCat.CUSTTYPE)
+        case STTypeCat.tcStructType:
+          if (b.TypeCat == STTypeCat.tcStructType)
             return 0;
           else
             return 1;

@@ -4,15 +4,14 @@ using System.Drawing;
 using System.Windows.Forms;
 using PelleRa.SADlg;
 using PelleRa.Public;
-using PelleRa.Manager;
-using PelleRa.Simulator;
 using PelleRa.TreeItems;
 using PelleRa.STComp04;
 using PelleRa.STComp05;
 using PelleRa.CPD_Objects;
-using PelleRa.STCompIL;
+using STProgram = PelleRa.STComp04.STProgram;
 using System.Drawing.Printing;
 using PelleRa.SFCEditor.Resources;
+using PelleRa.SFCEditor.SubForms;
 
 namespace PelleRa.SFCEditor  {
     public partial class FormSFC : CPDIChild {
@@ -175,7 +174,7 @@ namespace PelleRa.SFCEditor  {
                 }
             }
 
-            int hardMarginX = printDocument.DefaultPageSettings.HardMarginX;
+            int hardMarginX = (int)printDocument.DefaultPageSettings.HardMarginX;
             PrintArea = printDocument.DefaultPageSettings.PrintableArea;
             RectangleF bounds = printDocument.DefaultPageSettings.Bounds;
             Margins marigins = printDocument.DefaultPageSettings.Margins;

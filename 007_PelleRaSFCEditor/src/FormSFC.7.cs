@@ -8,7 +8,6 @@ using PelleRa.STComp05;
 using PelleRa.Public;
 using PelleRa.CPD_Objects;
 using PelleRa.TreeItems;
-using Proc = CPSim.Processor;
 using PelleRa;
 using System.Xml.Schema;
 using CPSim;

@@ -3,6 +3,7 @@ using System.Drawing.Printing;
 using System.Windows.Forms;
 using System.Xml.Serialization;
 using PelleRa;
+using PelleRa.Public;
 using PelleRa.SFCEditor.Resources;
 
 namespace PelleRa.SFCEditor

@@ -1,3 +1,4 @@
+using PelleRa.Public;
 using System.Collections.Generic;
 
 namespace PelleRa.SFCEditor

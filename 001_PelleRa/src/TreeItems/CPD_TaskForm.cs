@@ -60,10 +60,11 @@ namespace PelleRa.TreeItems
     /// </summary>
     public class CPD_LibraryForm : CPD_ItemForm
     {
-        public enum CurrentOperation { coShowContentLib }
+        public enum CurrentOperation { coShowContentLib, UPDATE }
 
         public CurrentOperation WykOper;
         public STPackage Item;
+        public CPD_Project ProjectPtr;
         public ListView lvObjects = new ListView();
 
         public CPD_LibraryForm()
@@ -83,6 +84,20 @@ namespace PelleRa.TreeItems
 
         protected override void OnLoad(EventArgs e)
         {
+            // UPDATE: the library file is chosen here and loaded into Item; OK takes it
+            if (WykOper == CurrentOperation.UPDATE)
+                using (OpenFileDialog dialog = new OpenFileDialog())
+                {
+                    dialog.Filter = "Libraries (*.lcp;*.xml)|*.lcp;*.xml|All files (*.*)|*.*";
+                    dialog.InitialDirectory = System.IO.Path.GetDirectoryName(ProjectPtr.FileLocation);
+                    if (dialog.ShowDialog() != DialogResult.OK || !Item.LoadBrowseAppLibrary(dialog.FileName))
+                    {
+                        DialogResult = DialogResult.Cancel;
+                        return;
+                    }
+                    btOK.Visible = true;
+                    btCancel.Text = "Cancel";
+                }
             foreach (string[] row in new string[][] { new string[] { "File:", Item.Lib_DiskFileName }, new string[] { "Version:", STComp05.STUtils.IntValToVerStrig(Item.MyVersionStamp) },
                 new string[] { "Copyright:", Item.CopyrightString }, new string[] { "Created:", STComp05.STUtils.DateTimeToString(Item.CreatedStamp) } })
                 AddField(row[0], new Label()).Text = row[1];

@@ -874,6 +874,12 @@ namespace PelleRa.GraphicEditor.Forms
             this.VerifyDiagram();
             
             _editingProjectData.XmlDiagram = Converter.ToXml(Diagram);
+            using (MemoryStream ms = new MemoryStream())
+            {
+                using (GZipStream gzip = new GZipStream(ms, CompressionMode.Compress))
+                    new BinaryFormatter().Serialize(gzip, this._activeLoader.LastLoadedNamespaces);
+                _editingProjectData.CompData = Convert.ToBase64String(ms.ToArray());
+            }
             _editingProjectData.OtherData = SaveEditorPropsToString();
             string userProgramData = this._editingProjectData.SaveDataToString();
             mainWindow.SetCustomEditorData(DisplayElement, userProgramData);

@@ -19,7 +19,7 @@ namespace PelleRa.Public
             /// </summary>
             mnCodePointer,
             mnUncExceptionError //unhandled exception
-            , Error = mnError, InternalError = mnError, mnWarn = mnWarning, MsgError = mnError, MsgWarning = mnWarning, MsgInformation = mnInformation //names used by callers
+            , Error = mnError, InternalError = mnError, mnWarn = mnWarning, MsgError = mnError, MsgWarning = mnWarning, MsgInformation = mnInformation, Info = mnInformation, Warning = mnWarning, WARNING = mnWarning //names used by callers
         }
 
         public string DispText; //text to be displayed

@@ -199,7 +199,7 @@ public struct VMTaskState {
 /// Values match PelleRaConstants.crError, crWarning and crHint, so either form can be compared with
 /// the other.
 /// </summary>
-public enum CompilerReportMode { crmError = 1, crmWarning = 2, crmHint = 3 }
+public enum CompilerReportMode { crmError = 1, crmWarning = 2, crmHint = 3, Error = crmError, Warning = crmWarning, Message = crmHint /*names used by callers*/ }
 
 /// <summary>
 /// Bit flags combine, e.g. a retained constant is vffRetain | vffConstant = 0x0005; values 0x0100

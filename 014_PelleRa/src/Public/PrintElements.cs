@@ -30,6 +30,7 @@ namespace PelleRa.Public
         public StringFormat drawHeaderFormat = new StringFormat();
         public float xPos;
         public bool printStCode;
+        public int orientation;
 
         /// <summary>Starts a new part of the printout at the left of the content area (and at its top).</summary>
         public void ContentArea(bool fromTop)

@@ -133,36 +133,43 @@ namespace PelleRa.Tests
             Assert.Equal(st, LDWrapper.ExecTranslate(null, data.SaveDataToString()));
         }
 
+        /// <summary>Runs the compiled rung; step writes a variable, runs one cycle and reads another.</summary>
+        static void RunInVM(string name, Action<Func<string, string, string, string>> body)
+        {
+            CPSim.OnlineWatch watch = new CPSim.OnlineWatch(new CPSimulation.CPTarget(), Path.Combine(Path.GetTempPath(), name + ".dcp"));
+            int cycles = 0, pauseAt = 1;
+            System.Threading.AutoResetEvent paused = new System.Threading.AutoResetEvent(false);
+            watch.OnCycleEnd += () => { if (++cycles == pauseAt) { watch.Pause(); paused.Set(); } };
+            try
+            {
+                Assert.Equal(0, watch.Start());
+                Assert.True(paused.WaitOne(10000));
+                body((write, value, read) =>
+                {
+                    ProcDCP.Variable v = watch.GetVariable2(write);
+                    v.Parse(value);
+                    watch.SetVariable(v);
+                    pauseAt = cycles + 1;
+                    watch.Pause();
+                    Assert.True(paused.WaitOne(10000));
+                    return watch.GetVariable2(read).Value;
+                });
+            }
+            finally { watch.Stop(); }
+        }
+
         [Fact]
         public void ContactsRungRunsInTheVM()
         {
             Build(new LDTranslator().Translate(ContactsRung(), true) + Tasks, "LDRun", out bool ok);
             Assert.True(ok);
-            CPSim.OnlineWatch watch = new CPSim.OnlineWatch(new CPSimulation.CPTarget(), Path.Combine(Path.GetTempPath(), "LDRun.dcp"));
-            int cycles = 0, pauseAt = 1;
-            System.Threading.AutoResetEvent paused = new System.Threading.AutoResetEvent(false);
-            watch.OnCycleEnd += () => { if (++cycles == pauseAt) { watch.Pause(); paused.Set(); } };
-            Func<string, string, string> cycle = (name, value) =>
+            // y := a AND NOT b, one cycle after the write
+            RunInVM("LDRun", step =>
             {
-                // y := a AND NOT b, one cycle after the write
-                ProcDCP.Variable v = watch.GetVariable2(name);
-                v.Parse(value);
-                watch.SetVariable(v);
-                pauseAt = cycles + 1;
-                watch.Pause();
-                Assert.True(paused.WaitOne(10000));
-                return watch.GetVariable2("y").Value;
-            };
-            try
-            {
-                Assert.Equal(0, watch.Start());
-                Assert.True(paused.WaitOne(10000));
-                Assert.Equal("0", watch.GetVariable2("y").Value);
-                Assert.Equal("1", cycle("a", "TRUE"));
-                Assert.Equal("0", cycle("b", "TRUE"));
-                Assert.Equal("0", cycle("a", "FALSE"));
-            }
-            finally { watch.Stop(); }
+                Assert.Equal("1", step("a", "TRUE", "y"));
+                Assert.Equal("0", step("b", "TRUE", "y"));
+                Assert.Equal("0", step("a", "FALSE", "y"));
+            });
         }
 
         [Fact]
@@ -173,16 +180,24 @@ namespace PelleRa.Tests
             string st = new LDTranslator().Translate(loaded, true);
             Assert.Contains("fb1: Latch", st);
             Assert.Contains("IF out_contact_b_130_70 THEN", st);
-            Assert.Contains("fb1(s:=out_contact_c_130_90,ENO =>out_fb1_ENO ,q=>out_fb1_q);", st);
+            Assert.Contains("fb1(s:=out_contact_c_130_90,q=>out_fb1_q);", st);
         }
 
-        [Fact(Skip = "008 knows no ENO of block calls ('ENO' is not a member of function block)")]
-        public void BlockRungTranslatesToCompilableST()
+        [Fact]
+        public void BlockRungRunsInTheVM()
         {
-            LoaderList library = Library();
-            string st = new LDTranslator().Translate(Rung(library), true);
+            string st = new LDTranslator().Translate(Rung(Library()), true);
             STParser.ParserArguments arg = Build(Latch + st + Tasks, "LDBlockRung", out bool ok);
             Assert.True(ok, Errors(arg) + "\n" + st);
+            // the block runs while a AND NOT b (its EN): y is its ENO, z its q (= c); disabled, z keeps its value
+            RunInVM("LDBlockRung", step =>
+            {
+                Assert.Equal("0", step("c", "TRUE", "z"));
+                Assert.Equal("1", step("a", "TRUE", "y"));
+                Assert.Equal("1", step("b", "TRUE", "z"));
+                Assert.Equal("1", step("c", "FALSE", "z"));
+                Assert.Equal("0", step("b", "FALSE", "z"));
+            });
         }
 
         [Fact]

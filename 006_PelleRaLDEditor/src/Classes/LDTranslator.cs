@@ -786,7 +786,7 @@ namespace PelleRa.LDEditor.Classes
                                     statement += String.Format("{0}:={1},", input.Name, GetValueForInput(input));
                                 }
                             }
-                            foreach (Output output in outputs)
+                            foreach (Output output in outputs.FindAll(o => o.Name != "ENO "))
                             {
                                 // Block outputs are bound with => to hidden out_<block>_<output>
                                 // variables, which downstream elements read.
@@ -797,6 +797,8 @@ namespace PelleRa.LDEditor.Classes
                             statement = statement.TrimEnd(',');
                             statement += ");";
                             AddLine(statement);
+                            // ENO is no output of the call: it is TRUE where the block ran
+                            outputs.FindAll(o => o.Name == "ENO ").ForEach(o => AddLine("{0} := TRUE;", GetVariableNameForElement(o)));
                             // Elements driven by the block's outputs are written inside the open
                             // IF, so they run only when the block is enabled.
                             outputs.ForEach(o => AnalysePartOfDiagram(o, GetVariableNameForElement(o)));

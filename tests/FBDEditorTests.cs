@@ -177,6 +177,17 @@ namespace PelleRa.Tests
                     Assert.DoesNotContain(main.BuildProject(project), m => m.Mode == MessageNotifier.mnType.mnError);
                     // the module's compiler entry translates the stored item as the window did
                     Assert.Equal(prg.PhysCodeKbd, PelleRa.FBDEditor.FBDWrapper.ExecTranslate(null, prg.EditorSupportData));
+                    // the main window's Edit menu: select all, copy and paste double the diagram, undo takes the paste back
+                    ToolStripMenuItem edit = main.MainMenuStrip.Items.OfType<ToolStripMenuItem>().Single(m => m.Text == "&Edit");
+                    Func<string, ToolStripItem> item = text => edit.DropDownItems.Cast<ToolStripItem>().Single(m => m.Text == text);
+                    Assert.Same(form, main.ActiveMdiChild);
+                    int inputs = form.Diagram.GetElements<InputVariable>().Count;
+                    foreach (string text in new[] { "Select &all", "&Copy", "&Paste" })
+                        item(text).PerformClick();
+                    Assert.Equal(2 * inputs, form.Diagram.GetElements<InputVariable>().Count);
+                    item("&Undo").PerformClick();
+                    Assert.Equal(inputs, form.Diagram.GetElements<InputVariable>().Count);
+                    Assert.True(form.StoreDataToMaster());
                     // the properties windows of the elements open on the form's diagram
                     form.Diagram.AddElement(new Constant(new ConstantInfo()) { Value = "5", Type = new BuildInTypeInfo("INT") });
                     new FormPropertiesVariable(form.Diagram.GetElements<InputVariable>()[0], form).Dispose();

@@ -86,6 +86,14 @@ namespace PelleRa
             miPrint = AddItem(miFile, "&Print...", Keys.Control | Keys.P, Print_Click);
             miFile.DropDownItems.Add(new ToolStripSeparator());
             AddItem(miFile, "E&xit", Keys.Alt | Keys.F4, delegate { Close(); });
+            // the editors' DoAction numbers, in this order (diagram editors: Cut, Copy, Paste, Undo, Redo, SelectAll)
+            ToolStripMenuItem miEdit = AddMenu(mainMenu, "&Edit");
+            string[] actions = { "Cu&t", "&Copy", "&Paste", "&Undo", "&Redo", "Select &all" };
+            for (int i = 0; i < actions.Length; i++)
+            {
+                int action = i;
+                AddItem(miEdit, actions[i], Keys.None, delegate { if (ActiveMdiChild is CPDIChild) ((CPDIChild)ActiveMdiChild).DoAction(action); });
+            }
             miBuild = AddItem(AddMenu(mainMenu, "&Build"), "&Build project", Keys.Control | Keys.Shift | Keys.B, delegate { BuildProject(CurrentProject); });
             AddItem((ToolStripMenuItem)miBuild.OwnerItem, "&Unused global variables...", Keys.None, UnusedVariables_Click);
             ToolStripMenuItem miOnline = AddMenu(mainMenu, "&Online");

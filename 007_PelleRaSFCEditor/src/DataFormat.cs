@@ -21,7 +21,6 @@ namespace PelleRa.SFCEditor
             if (timeStr2.StartsWith("time#"))
             {
                 timeStr2 = timeStr2.Substring(5);
-                Convert.ToUInt32(timeStr);
             }
             //Remove '_'
             timeStr2 = timeStr2.Replace("_", "");

@@ -621,6 +621,7 @@ namespace PelleRa.SFCEditor
             {
                 FormSfcHelp frmHelp = new FormSfcHelp();
                 frmHelp.file = "SFC_help.htm";
+                frmHelp.Show();
             }
         }
 

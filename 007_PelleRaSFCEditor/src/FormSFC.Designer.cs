@@ -185,9 +185,8 @@ namespace PelleRa.SFCEditor
             this.pictureBox1.PreviewKeyDown += new System.Windows.Forms.PreviewKeyDownEventHandler(this.pictureBox1_PreviewKeyDown);
             this.splitter1.Dock = System.Windows.Forms.DockStyle.Right;
             // 
-            // panel2: variables (upper half) and actions (lower half), see panel2_SizeChanged
+            // panel2: variables (upper half); the actions grid lies over its lower half, see panel2_SizeChanged
             // 
-            this.panel2.Controls.Add(this.dataGridViewActions);
             this.panel2.Controls.Add(this.tabControlVars);
             this.panel2.Dock = System.Windows.Forms.DockStyle.Right;
             this.panel2.Name = "panel2";
@@ -231,7 +230,8 @@ namespace PelleRa.SFCEditor
             this.dataGridViewActions.CellClick += new System.Windows.Forms.DataGridViewCellEventHandler(this.dataGridViewActions_CellClick);
             this.dataGridViewActions.CellDoubleClick += new System.Windows.Forms.DataGridViewCellEventHandler(this.dataGridViewActions_CellDoubleClick);
             this.dataGridViewActions.CellValidating += new System.Windows.Forms.DataGridViewCellValidatingEventHandler(this.dataGridViewActions_CellValidating);
-            this.dataGridViewActions.UserAddedRow += new System.Windows.Forms.DataGridViewRowEventHandler(this.dataGridViewActions_UserAddedRow);
+            // a row is added when the user edits the new row; Mono raises UserAddedRow already when the new row is entered
+            this.dataGridViewActions.UserAddedRow += (s, e) => { if (this.dataGridViewActions.IsCurrentCellInEditMode) this.dataGridViewActions_UserAddedRow(s, e); };
             // 
             // statusStrip1, timer1, printing
             // 
@@ -247,6 +247,7 @@ namespace PelleRa.SFCEditor
             // FormSFC
             // 
             this.ClientSize = new System.Drawing.Size(1000, 600);
+            this.Controls.Add(this.dataGridViewActions);
             this.Controls.Add(this.panel1);
             this.Controls.Add(this.splitter1);
             this.Controls.Add(this.panel2);

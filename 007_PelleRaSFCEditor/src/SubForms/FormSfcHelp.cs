@@ -14,7 +14,7 @@ namespace PelleRa.SFCEditor.SubForms
         }
 
         /// <summary>
-        /// Loads the help file (next to the editor assembly) and shows the window. HTML is shown as
+        /// Loads the help file (next to the editor assembly). HTML is shown as
         /// plain text, as in the help dispatcher's HelpWindow (WebBrowser shows nothing under Mono).
         /// </summary>
         public string file
@@ -29,7 +29,6 @@ namespace PelleRa.SFCEditor.SubForms
                 {
                     textBoxHelp.Text = String.Format("The help page \"{0}\" is unavailable. System exception: \"{1}\".", value, E.Message);
                 }
-                Show();
             }
         }
     }

@@ -74,12 +74,12 @@ namespace PelleRa.Tests
         }
 
         /// <summary>S1 -T1 start- S2 (N Action1: cnt := cnt + 1) -T2- jump to S1; with selection: T1 | T3 before S2.</summary>
-        static void Draw(FormSFC form, string t2, bool selection)
+        static void Draw(FormSFC form, string t1, string t2, bool selection)
         {
             ClickOn(form, Tree(form).Nodes[1].Data, "toolStripButtonStepTran");
             SimpleTreeNode<Item> tree = Tree(form);
             Assert.Equal("S1 T1 S2 T2 J1", string.Join(" ", Enumerable.Range(0, tree.Nodes.Count).Select(i => tree.Nodes[i].Data.name)));
-            tree.Nodes[1].Data.tran.expr = "start";
+            tree.Nodes[1].Data.tran.expr = t1;
             tree.Nodes[3].Data.tran.expr = t2;
             tree.Nodes[2].Data.step.actions.Add(new StepAction { name = "Action1", qual = 0 });
             if (selection)
@@ -113,7 +113,7 @@ namespace PelleRa.Tests
             Assert.Contains(main.PelleRaLoadedModules(), m => m.ModuleName == "PelleRa.SFCEditor");
             Assert.Equal((int)SupportedLanguage.slIEC_SFC, Assert.Single(main.PelleRaEditorCompilers(), e => e.PelleRaEditorGUID == "SFCEditor.1").SupportedLanguageID);
             Assert.True(form.MdiParent == main && form.Visible);
-            Draw(form, "cnt >= 3", false);
+            Draw(form, "start", "cnt >= 3", false);
             MessageNotifier[] build = StoreAndBuild(form);
             Assert.Contains("T2 := cnt >= 3;", prg.PhysCodeKbd);
             Assert.DoesNotContain(build, m => m.Mode == MessageNotifier.mnType.mnError);
@@ -148,7 +148,7 @@ namespace PelleRa.Tests
         public void DiagramIsWrittenToXmlAndReadBackUnchanged(bool selection)
         {
             FormSFC form = Open();
-            Draw(form, "cnt >= 3", selection);
+            Draw(form, "start", "cnt >= 3", selection);
             string xml = ToXml(form);
             Assert.Contains(selection ? "Type=\"SeqSelectBranch\"" : "<JUMP NextStep=\"S1\"", xml);
             using (FormSFC other = new FormSFC())
@@ -164,11 +164,13 @@ namespace PelleRa.Tests
             Assert.DoesNotContain(StoreAndBuild(form), m => m.Mode == MessageNotifier.mnType.mnError);
         }
 
-        [Fact]
-        public void InvalidConditionIsReportedAtItsTransition()
+        [Theory]
+        [InlineData(1, "T1")]
+        [InlineData(3, "T2")]
+        public void InvalidConditionIsReportedAtItsTransition(int node, string name)
         {
             FormSFC form = Open();
-            Draw(form, "undeclared_x", false);
+            Draw(form, node == 1 ? "undeclared_x" : "start", node == 3 ? "undeclared_x" : "cnt >= 3", false);
             MessageNotifier error = StoreAndBuild(form).First(m => m.Mode == MessageNotifier.mnType.mnError);
             Assert.Same(prg, error.pParam);
             Assert.StartsWith("SfcMain (", error.DispText);
@@ -188,8 +190,8 @@ namespace PelleRa.Tests
                 error.handler(error.pParam);
             }
             FormTranProp prop = Assert.IsType<FormTranProp>(Assert.Single(shown));
-            Assert.Same(Tree(form).Nodes[3].Data.tran, prop.tran);
-            Assert.Equal("T2", prop.tran.name);
+            Assert.Same(Tree(form).Nodes[node].Data.tran, prop.tran);
+            Assert.Equal(name, prop.tran.name);
         }
     }
 }

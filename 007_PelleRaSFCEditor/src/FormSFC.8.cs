@@ -40,6 +40,9 @@ namespace PelleRa.SFCEditor
         string outputCode, fProjectName;
         int stepNum, tranNum, jumpNum, sfcStepId, sfcStateNum, fContentType, scrolX, scrolY;
         bool fNewElement, isModified;
+
+        // the window's own flag, as the other editors keep theirs (the base counts an unlocked window as modified)
+        public override bool Modified { get { return isModified; } set { isModified = value; } }
         double sfcVerion;
         float gdScale = 1.0F;
         PaintEventArgs gd;

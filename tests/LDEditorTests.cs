@@ -212,6 +212,12 @@ namespace PelleRa.Tests
                     Assert.Equal(ContactEnum.NormallyOpenContact, contact.ContactType);
                 using (new PelleRa.LDEditor.Forms.ElementsProperties.FormPropertiesOutputVariable(new OutputVariable { Name = "o" }, form)) { }
                 using (new PelleRa.LDEditor.Forms.ElementsProperties.FormPropertiesInputVariable(new PelleRa.LDEditor.Classes.Drawable.Constant { Value = "i" }, form)) { }
+                // the host's Edit commands (CPDIChild.DoAction): the rung copied and pasted is there twice
+                form.Diagram = Rung(Library());
+                foreach (ActionEnum action in new[] { ActionEnum.SelectAll, ActionEnum.Copy, ActionEnum.Paste })
+                    form.DoAction((int)action);
+                Assert.Equal(6, form.Diagram.GetElements<Contact>().Count);
+                Assert.Equal(2, form.Diagram.GetElements<LDFunctionBlock>().Count);
             }
             using (FormLDProperties properties = new FormLDProperties())
                 Assert.Equal(System.Drawing.Color.Lime, properties.prop.lineBoolTrueColor);

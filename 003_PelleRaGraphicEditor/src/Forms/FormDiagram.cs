@@ -1152,7 +1152,8 @@ namespace PelleRa.GraphicEditor.Forms
         {
             RectangleF area = e.Graphics.VisibleClipBounds;
             int adjustWidth = (int)area.Width - e.PageBounds.Width;
-            if (adjustWidth > 0) adjustWidth = 0;
+            // Mono's printer graphics report an empty visible area
+            if (adjustWidth > 0 || area.IsEmpty) adjustWidth = 0;
             Rectangle borderDraw = new Rectangle(e.MarginBounds.Left, e.MarginBounds.Top, e.MarginBounds.Width + adjustWidth, e.MarginBounds.Height);
             Rectangle pageDraw = new Rectangle((int)e.Graphics.VisibleClipBounds.Left, (int)e.Graphics.VisibleClipBounds.Top,
                     (int)e.Graphics.VisibleClipBounds.Width, (int)e.Graphics.VisibleClipBounds.Height);

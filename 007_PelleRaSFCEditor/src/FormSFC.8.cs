@@ -43,6 +43,23 @@ namespace PelleRa.SFCEditor
 
         // the window's own flag, as the other editors keep theirs (the base counts an unlocked window as modified)
         public override bool Modified { get { return isModified; } set { isModified = value; } }
+
+        // Mono removes a grid's selected rows on Delete without raising UserDeletingRow: here they go through it
+        protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
+        {
+            DataGridView grid = ActiveControl as DataGridView;
+            if (keyData != Keys.Delete || grid == null || grid.IsCurrentCellInEditMode || Type.GetType("Mono.Runtime") == null)
+                return base.ProcessCmdKey(ref msg, keyData);
+            foreach (DataGridViewRow row in grid.SelectedRows)
+            {
+                DataGridViewRowCancelEventArgs e = new DataGridViewRowCancelEventArgs(row);
+                if (!row.IsNewRow)
+                    typeof(DataGridView).GetMethod("OnUserDeletingRow", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(grid, new object[] { e });
+                if (!row.IsNewRow && !e.Cancel)
+                    grid.Rows.Remove(row);
+            }
+            return true;
+        }
         double sfcVerion;
         float gdScale = 1.0F;
         PaintEventArgs gd;

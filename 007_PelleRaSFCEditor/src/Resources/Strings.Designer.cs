@@ -33,24 +33,17 @@ namespace PelleRa.SFCEditor.Resources {
         internal static string DeleteAction { get { return ResourceManager.GetString("DeleteAction", resourceCulture); } }
         internal static string DeleteAssociation { get { return ResourceManager.GetString("DeleteAssociation", resourceCulture); } }
         internal static string DeleteAssociationWithStep { get { return ResourceManager.GetString("DeleteAssociationWithStep", resourceCulture); } }
-        internal static string DescreaseBranchesCount { get { return ResourceManager.GetString("DescreaseBranchesCount", resourceCulture); } }
         internal static string DiagramVerificationFailed { get { return ResourceManager.GetString("DiagramVerificationFailed", resourceCulture); } }
         internal static string DrawDiagram { get { return ResourceManager.GetString("DrawDiagram", resourceCulture); } }
         internal static string DuplicatedJump { get { return ResourceManager.GetString("DuplicatedJump", resourceCulture); } }
         internal static string DuplicatedStep { get { return ResourceManager.GetString("DuplicatedStep", resourceCulture); } }
         internal static string DuplicatedVariable { get { return ResourceManager.GetString("DuplicatedVariable", resourceCulture); } }
-        internal static string Edit { get { return ResourceManager.GetString("Edit", resourceCulture); } }
-        internal static string Elements { get { return ResourceManager.GetString("Elements", resourceCulture); } }
         internal static string EmptyActionName { get { return ResourceManager.GetString("EmptyActionName", resourceCulture); } }
         internal static string ErrorDuringPrinting { get { return ResourceManager.GetString("ErrorDuringPrinting", resourceCulture); } }
-        internal static string IncreaseBranchesCount { get { return ResourceManager.GetString("IncreaseBranchesCount", resourceCulture); } }
-        internal static string InitialStep { get { return ResourceManager.GetString("InitialStep", resourceCulture); } }
         internal static string InsertJump { get { return ResourceManager.GetString("InsertJump", resourceCulture); } }
         internal static string InsertSequenceSelection { get { return ResourceManager.GetString("InsertSequenceSelection", resourceCulture); } }
         internal static string InsertSimultaneousSequence { get { return ResourceManager.GetString("InsertSimultaneousSequence", resourceCulture); } }
         internal static string Jump { get { return ResourceManager.GetString("Jump", resourceCulture); } }
-        internal static string MoveDown { get { return ResourceManager.GetString("MoveDown", resourceCulture); } }
-        internal static string MoveUp { get { return ResourceManager.GetString("MoveUp", resourceCulture); } }
         internal static string NoActionDefined { get { return ResourceManager.GetString("NoActionDefined", resourceCulture); } }
         internal static string NoItemSelected { get { return ResourceManager.GetString("NoItemSelected", resourceCulture); } }
         internal static string NullItemType { get { return ResourceManager.GetString("NullItemType", resourceCulture); } }
@@ -58,7 +51,6 @@ namespace PelleRa.SFCEditor.Resources {
         internal static string PasteUnavailable { get { return ResourceManager.GetString("PasteUnavailable", resourceCulture); } }
         internal static string PrintSTcode { get { return ResourceManager.GetString("PrintSTcode", resourceCulture); } }
         internal static string PrintingTemplateMissing { get { return ResourceManager.GetString("PrintingTemplateMissing", resourceCulture); } }
-        internal static string Properties { get { return ResourceManager.GetString("Properties", resourceCulture); } }
         internal static string Redo { get { return ResourceManager.GetString("Redo", resourceCulture); } }
         internal static string RenumberingMayChangeNames { get { return ResourceManager.GetString("RenumberingMayChangeNames", resourceCulture); } }
         internal static string SFCLibraryNotFound { get { return ResourceManager.GetString("SFCLibraryNotFound", resourceCulture); } }
@@ -66,15 +58,8 @@ namespace PelleRa.SFCEditor.Resources {
         internal static string SFCeditor { get { return ResourceManager.GetString("SFCeditor", resourceCulture); } }
         internal static string STcode { get { return ResourceManager.GetString("STcode", resourceCulture); } }
         internal static string SelectAtLeastOneStepTrans { get { return ResourceManager.GetString("SelectAtLeastOneStepTrans", resourceCulture); } }
-        internal static string SequenceEnd { get { return ResourceManager.GetString("SequenceEnd", resourceCulture); } }
-        internal static string SequenceStart { get { return ResourceManager.GetString("SequenceStart", resourceCulture); } }
-        internal static string SimultaneousSequenceEnd { get { return ResourceManager.GetString("SimultaneousSequenceEnd", resourceCulture); } }
-        internal static string SimultaneousSequenceStart { get { return ResourceManager.GetString("SimultaneousSequenceStart", resourceCulture); } }
         internal static string SourceMapNotContain { get { return ResourceManager.GetString("SourceMapNotContain", resourceCulture); } }
-        internal static string Step { get { return ResourceManager.GetString("Step", resourceCulture); } }
-        internal static string StepProperties { get { return ResourceManager.GetString("StepProperties", resourceCulture); } }
         internal static string StructureCorrect { get { return ResourceManager.GetString("StructureCorrect", resourceCulture); } }
-        internal static string Transition { get { return ResourceManager.GetString("Transition", resourceCulture); } }
         internal static string Unavailable { get { return ResourceManager.GetString("Unavailable", resourceCulture); } }
         internal static string UnavailableOperation { get { return ResourceManager.GetString("UnavailableOperation", resourceCulture); } }
         internal static string Undo { get { return ResourceManager.GetString("Undo", resourceCulture); } }

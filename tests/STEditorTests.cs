@@ -89,6 +89,21 @@ namespace PelleRa.Tests
         }
 
         [Fact]
+        public void F1OpensTheBookPageInTheConfiguredViewer()
+        {
+            STColorized editor;
+            AxDalreLia.AxDalreLiaor text = Open(out editor);
+            string log = Path.GetTempFileName();
+            Environment.SetEnvironmentVariable("SUMATRA_STUB_LOG", log);
+            // as the control raises it on F1; the viewer is the stand-in that PelleRa.rom names beside the program
+            Delegate help = (Delegate)typeof(AxDalreLia.AxDalreLiaor).GetField("OnContextHelp", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(text);
+            help.DynamicInvoke(text, new AxDalreLia.IDalreLiaorEvents_OnContextHelpEvent("IF", " IF x THEN", 2));
+            for (int i = 0; i < 50 && new FileInfo(log).Length == 0; i++) System.Threading.Thread.Sleep(100);
+            Assert.Contains("-page 2 " + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "help", "en", "PelleRaST.pdf"), File.ReadAllText(log));
+            File.Delete(log);
+        }
+
+        [Fact]
         public void UnusedGlobalIsFound()
         {
             Assert.DoesNotContain(main.BuildProject(project), m => m.Mode == MessageNotifier.mnType.mnError);

@@ -71,6 +71,9 @@ namespace PelleRa
             PelleRa.HelpDispatcher.PelleRaHelp.HelpDirectoryRoot = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "help");
             PelleRa.HelpDispatcher.PelleRaHelp.FileHelpChooser = Path.Combine(PelleRa.HelpDispatcher.PelleRaHelp.HelpDirectoryRoot, "HelpChooser.xml");
             PelleRa.HelpDispatcher.PelleRaHelp.MDIParent = this;
+            // the PDF viewer that help pages go to (1: SumatraHelpWindow), from the settings as PelleRa.rom ships them
+            PelleRa.HelpDispatcher.PelleRaHelp.UseSumatraPDFBrowser = ConfigManager.DefaultUsr.ReadConfigInt("PelleRa.HelpDispatcher.UseSumatraPDFBrowser", 0);
+            PelleRa.HelpDispatcher.PelleRaHelp.SumatraExecutable = EnvironmentVars.UnfoldApplicationVariable(ConfigManager.DefaultUsr.ReadConfigString("PelleRa.HelpDispatcher.SumatraExecutable", string.Empty));
         }
 
         private void InitializeComponent()

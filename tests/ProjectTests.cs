@@ -115,6 +115,31 @@ namespace PelleRa.Tests
             Assert.True(main.CloseProjectFile(project, 0));
         }
 
+        [Fact]
+        public void ProjectWithTwoTasksBuilds()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "ProjectTestsTwoTasks.xml");
+            CreateProject(file);
+            CPD_Project project = Assert.IsType<CPD_Project>(main.OpenProjectFile(file));
+            STProgram second = new STProgram { PNazwa = "Second", DefinedSourceLanguage = 2,
+                PhysCodeKbd = "PROGRAM Second\r\nVAR_EXTERNAL\r\n counter : INT;\r\nEND_VAR\r\n counter := counter - 1;\r\nEND_PROGRAM" };
+            project.AddItem(second);
+            STTask task = new STTask { PNazwa = "T2", TimeInterval = 50 };
+            task.CallProgram.Add(second);
+            project.AddItem(task);
+            main.NotifyWindowTreeProjectChange(project);
+
+            Assert.DoesNotContain(main.BuildProject(project), m => m.Mode == MessageNotifier.mnType.mnError);
+            ProcessorDCP dcp = ProcessorDCP.CreateInstance(Path.ChangeExtension(file, ".dcp"));
+            Assert.Equal(new[] { "ProjectTestsTwoTasks.T1", "ProjectTestsTwoTasks.T2" }, dcp.TaskNames);
+            Assert.Equal(new uint[] { 100, 50 }, dcp.TaskNames.Select(t => dcp.GetTaskData(t).CycleLength));
+            // each task's loop calls its own program
+            string code = File.ReadAllText(Path.ChangeExtension(file, ".dcp"));
+            Assert.Matches(@"T1\?TSKLOOP\s*\n[^\n]*:\?ProjectTestsTwoTasks\.Main\?CODE", code);
+            Assert.Matches(@"T2\?TSKLOOP\s*\n[^\n]*:\?ProjectTestsTwoTasks\.Second\?CODE", code);
+            Assert.True(main.CloseProjectFile(project, 0));
+        }
+
         object Call(string method)
         {
             MethodInfo m = typeof(MDIForm).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance);

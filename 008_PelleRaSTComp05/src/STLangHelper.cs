@@ -867,8 +867,9 @@ namespace PelleRa.STComp05
           }
         }
 
-        message.AppendLine("(*$TASKS ");
+        // one (*$TASKS *) directive per task: the compiler takes one task per directive
         foreach(var kvp in tasks) {
+          message.AppendLine("(*$TASKS ");
           message.AppendLine(string.Format(".TASK {0}", kvp.Key.Nazwa));
           message.AppendLine(string.Format(".LOOPPARAM {0} {1}", kvp.Key.TaskType, kvp.Key.TimeInterval));
           string[] vstr = kvp.Value.Split(new char[]{'\r', '\n'}, StringSplitOptions.RemoveEmptyEntries);
@@ -886,8 +887,8 @@ namespace PelleRa.STComp05
             }
           }
           message.AppendLine(".END_TASK");
+          message.AppendLine("*)");
         }
-        message.AppendLine("*)");
 
         message.AppendLine("(*$END_LIBRARY*)");
         Dest = message.ToString();

@@ -116,6 +116,51 @@ namespace PelleRa.Tests
         }
 
         [Fact]
+        public void AndOrDiagramBuildsAndRunsInTheVM()
+        {
+            // x AND y -> OR w -> z: the translator calls AND(x, y) and OR(out_and1, w)
+            LoaderList ns = Namespaces();
+            FBDDiagram diagram = new FBDDiagram { ContentType = ContentTypeEnum.Program, ProductName = "FbdMain" };
+            diagram.LoadTypes(ns);
+            Func<string, int, InputVariable> input = (name, y) => Place(diagram, new InputVariable(new InputInfo()) { Type = new BuildInTypeInfo("BOOL") }, 20, y, name);
+            Func<string, int, FBDFunction> function = (name, x) => Place(diagram, new FBDFunction(ns.SelectMany(n => n.Functions).First(f => f.Name == name), 1), x, 40);
+            FBDFunction and = function("AND", 200), or = function("OR", 400);
+            OutputVariable z = Place(diagram, new OutputVariable(new OutputInfo()) { Type = new BuildInTypeInfo("BOOL") }, 600, 40, "z");
+            Connect(diagram, input("x", 40).Output, and.Inputs[0]);
+            Connect(diagram, input("y", 120).Output, and.Inputs[1]);
+            Connect(diagram, and.Output, or.Inputs[0]);
+            Connect(diagram, input("w", 200).Output, or.Inputs[1]);
+            Connect(diagram, or.Output, z.Input);
+            string st = new FBDTranslator().Translate(diagram, true);
+            Assert.Contains(" := AND(x, y);", st);
+            STParser.ParserArguments arg = Build(st, "FBDAndOr", out bool ok);
+            Assert.True(ok, st + "\n" + Errors(arg));
+            // online, z follows (x AND y) OR w one cycle after each write
+            CPSim.OnlineWatch watch = new CPSim.OnlineWatch(new CPSimulation.CPTarget(), Path.Combine(Path.GetTempPath(), "FBDAndOr.dcp"));
+            System.Threading.AutoResetEvent paused = new System.Threading.AutoResetEvent(false);
+            watch.OnCycleEnd += () => { watch.Pause(); paused.Set(); };
+            Func<string, string, string> step = (name, value) =>
+            {
+                ProcDCP.Variable v = watch.GetVariable2(name);
+                v.Parse(value);
+                watch.SetVariable(v);
+                watch.Pause();
+                Assert.True(paused.WaitOne(10000));
+                return watch.GetVariable2("z").Value;
+            };
+            Assert.Equal(0, watch.Start());
+            try
+            {
+                Assert.True(paused.WaitOne(10000));
+                Assert.Equal("0", step("x", "TRUE"));
+                Assert.Equal("1", step("y", "TRUE"));
+                Assert.Equal("0", step("x", "FALSE"));
+                Assert.Equal("1", step("w", "TRUE"));
+            }
+            finally { watch.Stop(); }
+        }
+
+        [Fact]
         public void UnconnectedInputIsReported()
         {
             FBDDiagram diagram = CreateDiagram(Namespaces(), false);
@@ -186,6 +231,27 @@ namespace PelleRa.Tests
                     item("&Undo").PerformClick();
                     Assert.Equal(inputs, form.Diagram.GetElements<InputVariable>().Count);
                     Assert.True(form.StoreDataToMaster());
+                    // the window's own menu is merged into the main menu: Verify lists the diagram's messages,
+                    // View/Scale zooms and Properties opens the diagram's properties
+                    ToolStripMenuItem diagram = main.MainMenuStrip.Items.OfType<ToolStripMenuItem>().Single(m => m.Text == "&Diagram");
+                    Func<ToolStripMenuItem, string, ToolStripMenuItem> sub = (menu, text) => menu.DropDownItems.OfType<ToolStripMenuItem>().Single(m => m.Text == text);
+                    ListView messages = (ListView)typeof(MDIForm).GetField("lvMessages", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(main);
+                    sub(diagram, "Verify").PerformClick();
+                    Assert.Contains(messages.Items.Cast<ListViewItem>(), m => m.Text == PelleRa.GraphicEditor.Resources.Strings.VerificationStarted);
+                    Size size = form.DrawingPanel.AutoScrollMinSize;
+                    sub(sub(sub(diagram, "View"), "Scale"), "200%").PerformClick();
+                    Assert.Equal(2 * size.Width, form.DrawingPanel.AutoScrollMinSize.Width);
+                    Form shown = null;
+                    Timer close = new Timer { Interval = 100 };
+                    close.Tick += delegate
+                    {
+                        shown = Application.OpenForms.OfType<PelleRa.GraphicEditor.Forms.FormDiagramProperties>().FirstOrDefault();
+                        if (shown != null) { close.Stop(); shown.Close(); }
+                    };
+                    close.Start();
+                    sub(diagram, "Properties").PerformClick();
+                    close.Dispose();
+                    Assert.NotNull(shown);
                     // the properties windows of the elements open on the form's diagram
                     form.Diagram.AddElement(new Constant(new ConstantInfo()) { Value = "5", Type = new BuildInTypeInfo("INT") });
                     new FormPropertiesVariable(form.Diagram.GetElements<InputVariable>()[0], form).Dispose();

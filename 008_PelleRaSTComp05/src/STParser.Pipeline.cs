@@ -283,10 +283,13 @@ namespace PelleRa.STComp05
                     return null;
                 n.Nodes.Add(val);
             }
-            else if (tk.Typ == STTokenType.ttIdentifier && IsExprToken(t, p, "("))
+            else if ((tk.Typ == STTokenType.ttIdentifier || (tk.Typ == STTokenType.ttKeyword &&
+                     arg.GlobalRoot.GetTreeCustomFunctionsWithName(tk.Tekst, STTypeCat.tcBuildInFunction).Count > 0)) && IsExprToken(t, p, "("))
             {
-                // function call, formal argument names ("x :=") are skipped
+                // function call, formal argument names ("x :=") are skipped; a library function
+                // named like an operator (AND, OR, XOR, MOD) is called as the diagram editors write it
                 n = new ExpressionNode(new BasicToken(tk));
+                n.Data.Typ = STTokenType.ttIdentifier;
                 p++;
                 while (!IsExprToken(t, p, ")"))
                 {

@@ -242,7 +242,6 @@ namespace PelleRa.GraphicEditor.Forms
             this.DrawingPanel.AutoScroll = true;
             this.DrawingPanel.AutoScrollMinSize = new System.Drawing.Size(this.BitmapWidth, this.BitmapHeight);
             this.DrawingPanel.BackColor = System.Drawing.Color.White;
-            this.DrawingPanel.Controls.Add(this.mnuStripEditor);
             this.DrawingPanel.Controls.Add(this.txtFocus);
             this.DrawingPanel.Name = "pnlDiagram";
             this.ToolTip.SetToolTip(this.DrawingPanel, resources.GetString("pnlDiagram.ToolTip"));
@@ -267,6 +266,9 @@ namespace PelleRa.GraphicEditor.Forms
             this.mnuStripEditor.Name = "menuEditor";
             this.mnuStripEditor.TabStop = true;
             this.mnuStripEditor.Visible = false;
+            // merged into the main window's menu, mnuEditor is no longer among this strip's items, which
+            // the strip repaints when the window is enabled again after a modal dialog
+            this.mnuStripEditor.EnabledChanged += delegate { this.mnuEditor.Invalidate(); };
             this.ToolTip.SetToolTip(this.mnuStripEditor, resources.GetString("menuEditor.ToolTip"));
             // 
             // mnuEditor
@@ -284,6 +286,7 @@ namespace PelleRa.GraphicEditor.Forms
             this.mnuEditorSeparator4,
             this.mnuEditorElementsAnalysisAlgorithm});
             this.mnuEditor.Name = "mnuEditor";
+            this.mnuEditor.Text = Strings.Diagram;
             this.mnuEditor.MergeAction = System.Windows.Forms.MergeAction.Insert;
             this.mnuEditor.MergeIndex = 3;
             // 
@@ -569,6 +572,8 @@ namespace PelleRa.GraphicEditor.Forms
             this.Controls.Add(this.DrawingPanel);
             this.Controls.Add(this.splitterDiagram);
             this.Controls.Add(this.ItemsTree);
+            // among the window's own controls, where the MDI parent looks for the menu to merge
+            this.Controls.Add(this.mnuStripEditor);
             this.KeyPreview = true;
             this.MainMenuStrip = this.mnuStripEditor;
             this.Name = "FormDiagram";

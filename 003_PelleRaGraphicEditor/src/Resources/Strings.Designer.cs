@@ -195,6 +195,15 @@ namespace PelleRa.GraphicEditor.Resources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to &amp;Diagram.
+        /// </summary>
+        public static string Diagram {
+            get {
+                return ResourceManager.GetString("Diagram", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Kod wyłączony z użytku!.
         /// </summary>
         public static string DisabledCodeMessage {

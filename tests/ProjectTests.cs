@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Windows.Forms;
 using System.Xml;
 using PelleRa.CPD_Objects;
 using PelleRa.Public;
@@ -177,6 +178,92 @@ namespace PelleRa.Tests
             Assert.Equal(libFile, back.Lib_DiskFileName);
             Assert.Contains(back.Members.Lista, m => m.LNazwa == "NAME20");
             Assert.DoesNotContain(main.BuildProject(project), m => m.Mode == MessageNotifier.mnType.mnError);
+            Assert.True(main.CloseProjectFile(project, 0));
+        }
+
+        /// <summary>
+        /// Clicks the item of Menu (a menu bar or a context menu) at the path Names ("&File/&Save").
+        /// </summary>
+        static void Click(ToolStrip Menu, string Names)
+        {
+            string[] names = Names.Split('/');
+            ToolStripItemCollection items = Menu.Items;
+            for (int i = 0; i < names.Length - 1; i++)
+                items = ((ToolStripMenuItem)items.OfType<ToolStripItem>().Single(m => m.Text == names[i])).DropDownItems;
+            items.OfType<ToolStripItem>().Single(m => m.Text == names[names.Length - 1]).PerformClick();
+        }
+
+        [Fact]
+        public void ProgramRenamedWhileItsEditorIsOpenKeepsTheNewName()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "ProjectTestsRename.xml");
+            CreateProject(file);
+            CPD_Project project = Assert.IsType<CPD_Project>(main.OpenProjectFile(file));
+            main.Show();
+            STIdentificator prg = Item(project, "Main");
+            CPDIChild editor = (CPDIChild)typeof(MDIForm).GetMethod("OpenItem", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(main, new object[] { project, prg, false });
+            // as OK of its properties dialog renames it
+            Assert.Equal("MainProg", main.RenameElement(prg, project, "MainProg"));
+            Assert.Equal("Program ProjectTestsRename.MainProg", editor.Text);
+            Click(main.MainMenuStrip, "&File/&Save");
+            Assert.False(editor.Modified);
+            Assert.True(main.CloseProjectFile(project, 0));
+
+            project = Assert.IsType<CPD_Project>(main.OpenProjectFile(file));
+            prg = Assert.IsType<STProgram>(Item(project, "MainProg"));
+            Assert.StartsWith("PROGRAM MainProg", prg.PhysCodeKbd);
+            Assert.Same(prg, Assert.Single(((STTask)Item(project, "T1")).CallProgram));
+            Assert.DoesNotContain(main.BuildProject(project), m => m.Mode == MessageNotifier.mnType.mnError);
+            Assert.True(main.CloseProjectFile(project, 0));
+        }
+
+        [Fact]
+        public void EditorsNoLongerCountAsChangedAfterSave()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "ProjectTestsEditors.xml");
+            CreateProject(file);
+            CPD_Project project = Assert.IsType<CPD_Project>(main.OpenProjectFile(file));
+            main.LoadExternalModules();
+            main.Show();
+            // a new program in each editor: it opens changed
+            foreach (string editor in new[] { "ST", "IL simple editor", "FBD editor", "LDEditor", "SFC editor" })
+            {
+                main.pmProjectCtx.Show(main, System.Drawing.Point.Empty);
+                main.pmProjectCtx.Close();
+                Click(main.pmProjectCtx, "Add &program/" + editor);
+            }
+            Assert.Equal(5, main.MdiChildren.Length);
+            Click(main.MainMenuStrip, "&File/&Save");
+            // closing them would not ask
+            Assert.Empty(main.MdiChildren.Cast<CPDIChild>().Where(c => c.Modified).Select(c => c.Text));
+            Assert.True(main.CloseProjectFile(project, 0));
+        }
+
+        [Fact]
+        public void ProjectPropertiesAreSavedInItsFile()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "ProjectTestsProperties.xml");
+            CreateProject(file);
+            CPD_Project project = Assert.IsType<CPD_Project>(main.OpenProjectFile(file));
+            main.tvPOU.SelectedNode = main.tvPOU.Nodes.Cast<TreeNode>().Single(n => n.Tag == project);
+            // the dialog, filled and OK'd by the timer
+            using (Timer timer = new Timer { Interval = 100 })
+            {
+                timer.Tick += delegate
+                {
+                    Form f = Application.OpenForms.Cast<Form>().FirstOrDefault(x => x.Modal);
+                    if (f == null) return;
+                    timer.Stop();
+                    f.Controls.OfType<TableLayoutPanel>().Single().Controls.OfType<TextBox>().First().Text = "Mixing line";
+                    ((Button)typeof(TreeItems.CPD_ItemForm).GetField("btOK", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f)).PerformClick();
+                };
+                timer.Start();
+                Click(main.pmProjectCtx, "&Properties...");
+            }
+            Assert.True(project.ModifiedFlag);
+            Assert.True(main.CloseProjectFile(project, 1));
+            project = Assert.IsType<CPD_Project>(main.OpenProjectFile(file));
+            Assert.Equal("Mixing line", project.Subject);
             Assert.True(main.CloseProjectFile(project, 0));
         }
 

@@ -402,13 +402,16 @@ namespace PelleRa
         }
 
         /// <summary>
-        /// The editors of Project store what they show into it (they stay open).
+        /// The editors of Project store what they show into it (they stay open, no longer changed).
         /// </summary>
         private void StoreEditors(CPD_Project Project)
         {
             foreach (Form f in MdiChildren)
                 if (f is CPDIChild && ((CPDIChild)f).MasterProject == Project)
+                {
                     ((CPDIChild)f).DoContentShapshot();
+                    ((CPDIChild)f).Modified = false;
+                }
         }
 
         /// <summary>
@@ -920,6 +923,10 @@ namespace PelleRa
             if (!string.IsNullOrEmpty(name))
                 item.PhysCodeKbd = STComp04.STUtils.StrMergeNotNull(head, NewUserName, middle, type, tail);
             item.LNazwa = NewUserName;
+            // an open editor of the item takes the new name too (heading, title), else it stores the old one back
+            foreach (Form f in MdiChildren)
+                if (f is CPDIChild && ((CPDIChild)f).DisplayElement == item)
+                    ((CPDIChild)f).SetupContent(item.DefinedSourceLanguage, project.NazwaProjektu, NewUserName, STComp04.STUtils.ClassToIntNum(item), false);
             ExecContentChangedForCtrl(item);
             return NewUserName;
         }

@@ -33,6 +33,25 @@ namespace PelleRa.ILSimpleEditor
             base.ContentName = ContentName;
             fContentType = ContentType;
             fNewElement = NewElement;
+            // Set up again on a shown item (it was renamed): its heading and title take the new
+            // name, and the text counts as changed until it is stored.
+            if (!NewElement && ItemCode.Text.Length > 0)
+            {
+                string head, name, middle = null, type = null, tail;
+                int syntax = (MdiParent as ICPDevAppMainWindow).GetCompilerSettingForProject(1 /* ccsSyntaxVer */, MasterProject);
+                if (ContentType == 2)
+                    STLangHelper.Function_SplitToParts(ItemCode.Text, syntax, out head, out name, out middle, out type, out tail);
+                else if (ContentType == 3)
+                    STLangHelper.FBlock_SplitToParts(ItemCode.Text, syntax, out head, out name, out tail);
+                else
+                    STLangHelper.Program_SplitToParts(ItemCode.Text, syntax, out head, out name, out tail);
+                if (!string.IsNullOrEmpty(name) && name != ContentName)
+                {
+                    ItemCode.Text = head + ContentName + middle + type + tail;
+                    ItemCode.Modified = true;
+                }
+                UpdateTitle();
+            }
             // Only language 3 is accepted, with content types 1 (program), 2 (function) or 3
             // (function block).
             return (LanguageCode == 3) &&

@@ -954,6 +954,8 @@ namespace PelleRa.SFCEditor
       base.ContentName = ContentName;
       fContentType = ContentType;
       fNewElement = NewElement;
+      // also when set up again on a renamed item
+      UpdateTitle ();
       // Accepted only for language code 5 and content types 1 or 3; a function, type 2, is
       // rejected even though UpdateTitle has a title for it.
       return (LanguageCode == 5) && (ContentType == 3 || ContentType == 1);

@@ -61,6 +61,11 @@ namespace PelleRa.CPD_Objects
 
         public override ContextMenuStrip ReturnPopupMenu() { return Program.MainForm.pmProjectCtx; }
 
+        public override DialogResult ShowPropPage(Form parent)
+        {
+            return new TreeItems.CPD_ProjectForm() { Item = this }.ShowDialog(parent);
+        }
+
         /// <summary>
         /// True when no global variable, POU, task or library but IdentToSkip is named Name.
         /// </summary>

@@ -143,6 +143,44 @@ namespace PelleRa.Tests
         }
 
         [Fact]
+        public void BreakpointStoppedAtIsDrawnActiveAndIgnoredAlone()
+        {
+            Assert.True(SADlg.ConfigManager.ROM.InitializeConfigManager());
+            SADlg.ConfigManager.DefaultUsr.InitializeConfigManager();
+            try
+            {
+                using (PelleRa.FBDEditor.Forms.FormFBDDiagram form = new PelleRa.FBDEditor.Forms.FormFBDDiagram())
+                using (Timer answer = new Timer { Interval = 50 })
+                {
+                    DiagramExecution execution = form.Execution;
+                    MethodInfo hit = typeof(DiagramExecution).GetMethod("Target_OnBreakpoint", BindingFlags.NonPublic | BindingFlags.Instance);
+                    int active = 0;
+                    // the breakpoint dialog answered "Ignore this one", the breakpoint drawn as active noted meanwhile
+                    answer.Tick += delegate
+                    {
+                        Form dialog = Application.OpenForms.OfType<PelleRa.GraphicEditor.Forms.FormBreakpoint>().FirstOrDefault();
+                        if (dialog == null) return;
+                        active = execution.ActiveBreakpointNumber;
+                        dialog.DialogResult = DialogResult.Yes;
+                    };
+                    answer.Start();
+                    // as the watch passes on the VM's SCNTF(1) and SCNTF(2): the number in the address, command 16
+                    hit.Invoke(execution, new object[] { 1u, (ushort)16 });
+                    Assert.Equal(1, active);
+                    Assert.Equal(new ushort[] { 1 }, execution.IgnoredBreakpoints);
+                    hit.Invoke(execution, new object[] { 2u, (ushort)16 });
+                    Assert.Equal(2, active);
+                    Assert.Equal(new ushort[] { 1, 2 }, execution.IgnoredBreakpoints);
+                }
+            }
+            finally
+            {
+                SADlg.ConfigManager.DefaultUsr.FinishConfigManager();
+                SADlg.ConfigManager.ROM.FinishConfigManager();
+            }
+        }
+
+        [Fact]
         public void MainWindowLoadsTheModuleAndOpensTheEditor()
         {
             Assert.True(SADlg.ConfigManager.ROM.InitializeConfigManager());

@@ -147,6 +147,58 @@ namespace PelleRa.Tests
             Assert.True(main.CloseProjectFile(project, 0));
         }
 
+        object Field(string name)
+        {
+            return typeof(MDIForm).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(main);
+        }
+
+        [Fact]
+        public void GoingOnlineRunsTheChangedProgramAndStopsAtItsBreakpoint()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "ProjectTestsBreakpoint.xml");
+            CreateProject(file);
+            CPD_Project project = Assert.IsType<CPD_Project>(main.OpenProjectFile(file));
+            GlobalDataSources.UpdateTargetList();
+            Call("MDIForm_Shown");
+            // the run's events reach the window through its handle
+            Assert.NotEqual(IntPtr.Zero, main.Handle);
+            Assert.DoesNotContain(main.BuildProject(project), m => m.Mode == MessageNotifier.mnType.mnError);
+
+            // changed after the build: Go online runs the new code, which stops when counter is 5 + 2 + 4 + 6 + 8
+            Assert.True(main.SetSTTextForObject(Item(project, "Main"), MainCode.Replace("END_PROGRAM", " IF counter = 25 THEN (*$SYSPROCCALL*)SCNTF(7); END_IF;\r\nEND_PROGRAM")));
+            CPSim.OnlineWatch watch = Assert.IsType<CPSim.OnlineWatch>(Call("StartSimulation_Click"));
+            System.Windows.Forms.ToolStripMenuItem pause = (System.Windows.Forms.ToolStripMenuItem)Field("miPauseSim");
+            DateTime timeout = DateTime.Now.AddSeconds(20);
+            while (!pause.Checked && DateTime.Now < timeout)
+            {
+                System.Windows.Forms.Application.DoEvents();
+                System.Threading.Thread.Sleep(20);
+            }
+            Assert.True(pause.Checked);
+            Assert.Equal("Simulation stopped at breakpoint 7.", ((System.Windows.Forms.ToolStripItem)Field("slStatus")).Text);
+            // the values are those at the stop, not at the cycle end before it
+            Assert.Equal("25", watch.OnlineVariables.FindByName("COUNTER", true).Value);
+
+            // Pause lets the stopped run go on
+            Call("PauseSimulation_Click");
+            Assert.False(watch.Paused);
+            Assert.False(pause.Checked);
+            Assert.True(main.CloseProjectFile(project, 0));
+        }
+
+        [Fact]
+        public void ProjectWithoutATaskSaysWhyItDoesNotGoOnline()
+        {
+            string message;
+            CPD_Project project = Assert.IsType<CPD_Project>(main.CreateNewProject(Path.Combine(Path.GetTempPath(), "ProjectTestsNoTask.xml"), out message));
+            GlobalDataSources.UpdateTargetList();
+            Call("MDIForm_Shown");
+            Assert.Null(Call("StartSimulation_Click"));
+            System.Windows.Forms.ListView messages = (System.Windows.Forms.ListView)Field("lvMessages");
+            Assert.Contains(messages.Items.Cast<System.Windows.Forms.ListViewItem>(), i => i.Text == "ProjectTestsNoTask has no task to run: add a task that calls a program to go online.");
+            Assert.True(main.CloseProjectFile(project, 0));
+        }
+
         [Fact]
         public void LibraryOfAProjectIsSavedAndLoadedAgain()
         {

@@ -89,6 +89,23 @@ namespace PelleRa.Tests
         }
 
         [Fact]
+        public void HoverInScrolledTextNamesTheLineUnderTheMouse()
+        {
+            STColorized editor;
+            AxDalreLia.AxDalreLiaor text = Open(out editor);
+            text.ShowText = string.Join("\r\n", Enumerable.Range(1, 100).Select(i => " counter := " + i + ";"));
+            // scrolled to the last line, which stands at the bottom of the control
+            text.Select(text.TextLength, 0);
+            text.ScrollToCaret();
+            Application.DoEvents();
+            int line = 0;
+            text.OnEditorMouseCursor += (sender, e) => line = e.lineIndex;
+            typeof(Control).GetMethod("OnMouseMove", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(text,
+                new object[] { new MouseEventArgs(MouseButtons.None, 0, 5, text.ClientSize.Height - 25, 0) });
+            Assert.InRange(line, 90, 100);
+        }
+
+        [Fact]
         public void UnusedGlobalIsFound()
         {
             Assert.DoesNotContain(main.BuildProject(project), m => m.Mode == MessageNotifier.mnType.mnError);

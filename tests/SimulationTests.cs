@@ -151,6 +151,8 @@ namespace PelleRa.Tests
             Assert.True(hit.WaitOne(10000));
             Assert.Equal(7u, where);
             Assert.Equal((ushort)0x10, command);
+            // read at the stop, not at the cycle end before it
+            Assert.Equal("3", watch.OnlineVariables.FindByName("N", true).Value);
             Thread.Sleep(100);
             Assert.Equal("3", Value(watch, "n"));
             Assert.Equal(2ul, target.GetTaskState().Cycles);

@@ -42,6 +42,8 @@ namespace PelleRa
         private ToolStripMenuItem miPauseSim;
         private CPSim.OnlineWatch fOnlineWatch;
         private CPD_Project fOnlineProject;
+        // the document of each project as its last build took it, when that build succeeded
+        private Dictionary<CPD_Project, string> fBuiltDocuments = new Dictionary<CPD_Project, string>();
         private ToolStripMenuItem[] miAddPOU;
         private List<CPD_Project> fProjects = new List<CPD_Project>();
         private ToolStrip toolStrip;
@@ -604,15 +606,22 @@ namespace PelleRa
         }
 
         /// <summary>
-        /// Runs the built project (built first when its DCP is missing) on the data source chosen;
-        /// its open editors show it online.
+        /// Runs the built project (built first when its DCP is missing or it or an open editor changed
+        /// since its last build) on the data source chosen; its open editors show it online.
         /// </summary>
         private void StartSimulation_Click(object sender, EventArgs e)
         {
             CPD_Project project = CurrentProject;
             if (project == null || fOnlineWatch != null) return;
-            string dcp = Path.ChangeExtension(project.FileLocation, ".dcp");
-            if (!File.Exists(dcp) && Array.Exists(BuildProject(project), m => m.Mode == MessageNotifier.mnType.mnError)) return;
+            string dcp = Path.ChangeExtension(project.FileLocation, ".dcp"), built;
+            StoreEditors(project);
+            if ((!File.Exists(dcp) || !fBuiltDocuments.TryGetValue(project, out built) || built != project.CreateDocument().OuterXml)
+                && Array.Exists(BuildProject(project), m => m.Mode == MessageNotifier.mnType.mnError)) return;
+            if (ProcDCP.ProcessorDCP.CreateInstance(dcp).TaskNames.Count == 0)
+            {
+                ReportMessage(new MessageNotifier(MessageNotifier.mnType.mnError, string.Format("{0} has no task to run: add a task that calls a program to go online.", project.NazwaProjektu)));
+                return;
+            }
             if (cbDataSources.SelectedIndex < 0)
             {
                 ReportMessage(new MessageNotifier(MessageNotifier.mnType.mnError, "No data source to run the simulation on."));
@@ -628,6 +637,8 @@ namespace PelleRa
             fOnlineWatch = watch;
             fOnlineProject = project;
             watch.OnStopped += OnlineWatch_OnStopped;
+            watch.OnBreakpoint += OnlineWatch_OnBreakpoint;
+            watch.OnCycleEnd += OnlineWatch_OnCycleEnd;
             foreach (Form f in MdiChildren)
                 if (f is CPDIChild && ((CPDIChild)f).MasterProject == project)
                 {
@@ -644,7 +655,7 @@ namespace PelleRa
         {
             if (fOnlineWatch == null) return;
             fOnlineWatch.Pause();
-            miPauseSim.Checked = !miPauseSim.Checked;
+            miPauseSim.Checked = fOnlineWatch.Paused;
             SetStatusMessage(miPauseSim.Checked ? "Simulation paused." : "Simulation running.");
         }
 
@@ -653,6 +664,37 @@ namespace PelleRa
             if (fOnlineWatch == null) return;
             fOnlineWatch.Stop();
             OnlineWatch_OnStopped(-5);
+        }
+
+        /// <summary>
+        /// The run stopped at a breakpoint (SCNTF's number, or the code address): the window says so
+        /// and Pause, checked, lets it run on.
+        /// </summary>
+        private void OnlineWatch_OnBreakpoint(uint Address, ushort Command)
+        {
+            if (InvokeRequired)
+            {
+                BeginInvoke(new BreakpointEvent(OnlineWatch_OnBreakpoint), Address, Command);
+                return;
+            }
+            if (fOnlineWatch == null || !fOnlineWatch.Paused) return;
+            miPauseSim.Checked = true;
+            SetStatusMessage(string.Format("Simulation stopped at breakpoint {0}.", Address));
+        }
+
+        /// <summary>
+        /// A cycle ended while the window shows a stop: the run went on (e.g. from an editor's
+        /// breakpoint dialog), and the window says so.
+        /// </summary>
+        private void OnlineWatch_OnCycleEnd()
+        {
+            if (miPauseSim.Checked)
+                BeginInvoke(new MethodInvoker(delegate
+                {
+                    if (fOnlineWatch == null || fOnlineWatch.Paused) return;
+                    miPauseSim.Checked = false;
+                    SetStatusMessage("Simulation running.");
+                }));
         }
 
         /// <summary>
@@ -667,6 +709,8 @@ namespace PelleRa
             }
             if (fOnlineWatch == null) return;
             fOnlineWatch.OnStopped -= OnlineWatch_OnStopped;
+            fOnlineWatch.OnBreakpoint -= OnlineWatch_OnBreakpoint;
+            fOnlineWatch.OnCycleEnd -= OnlineWatch_OnCycleEnd;
             foreach (Form f in MdiChildren)
                 if (f is CPDIChild && ((CPDIChild)f).MasterProject == fOnlineProject)
                     ((CPDIChild)f).ExitExecutionMode();
@@ -956,6 +1000,7 @@ namespace PelleRa
             CPD_Project project = MasterDocument as CPD_Project;
             if (project == null) return new MessageNotifier[0];
             StoreEditors(project);
+            string document = project.CreateDocument().OuterXml;
             lvMessages.Items.Clear();
             string code = Path.ChangeExtension(project.FileLocation, ".xcp");
             List<Map_FileLine_POU> map;
@@ -963,6 +1008,7 @@ namespace PelleRa
             foreach (LocationInfo info in project.fProjectParserUpdater.Update(code, out map).Items)
                 messages.Add(ReportLocation(project, map, info));
             bool failed = messages.Exists(m => m.Mode == MessageNotifier.mnType.mnError);
+            fBuiltDocuments[project] = failed ? null : document;
             messages.Add(new MessageNotifier(failed ? MessageNotifier.mnType.mnError : MessageNotifier.mnType.mnInformation,
                 failed ? string.Format("Build of {0} failed.", project.NazwaProjektu) : string.Format("Build of {0} succeeded: {1}", project.NazwaProjektu, code)));
             ReportMessage(messages[messages.Count - 1]);

@@ -235,7 +235,15 @@ namespace AxDalreLia
         {
             if (OnEditorMouseCursor != null && TextLength > 0)
             {
-                Point p = XY(GetCharIndexFromPosition(e.Location));
+                // Mono's GetCharIndexFromPosition leaves out the pixels scrolled, which its (internal) scroll bars hold
+                Point at = e.Location;
+                foreach (string name in new[] { "UIAHScrollBar", "UIAVScrollBar" })
+                {
+                    System.Reflection.PropertyInfo bar = typeof(TextBoxBase).GetProperty(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+                    ScrollBar s = bar != null ? bar.GetValue(this, null) as ScrollBar : null;
+                    if (s != null) at.Offset(s is HScrollBar ? s.Value : 0, s is VScrollBar ? s.Value : 0);
+                }
+                Point p = XY(GetCharIndexFromPosition(at));
                 OnEditorMouseCursor(this, new IDalreLiaorEvents_OnEditorMouseCursorEvent(p.X, p.Y, 0));
             }
             base.OnMouseMove(e);

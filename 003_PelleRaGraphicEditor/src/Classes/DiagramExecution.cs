@@ -204,25 +204,25 @@ namespace PelleRa.GraphicEditor.Classes
 
         protected void Target_OnBreakpoint(uint address, ushort command)
         {
-            // Only command 16 is treated as a breakpoint; every other command is ignored.
+            // Only command 16 (SCNTF) is treated as a breakpoint, its number in address; every other command is ignored.
             if (command == 16)
             {
                 //console fix
                 Thread.CurrentThread.CurrentUICulture = _cultureInfo;
 
-                ActiveBreakpointNumber = command;
+                ActiveBreakpointNumber = (int)address;
 
                 _form.RefreshDiagram();
 
                 // Yes ignores this breakpoint from now on, Ignore skips all breakpoints, and any
                 // other answer leaves the settings unchanged.
-                if (!IgnoreAllBreakpoints && !IgnoredBreakpoints.Contains(command))
+                if (!IgnoreAllBreakpoints && !IgnoredBreakpoints.Contains((ushort)address))
                 {
                     FormBreakpoint formBreakpoint = new FormBreakpoint();
                     switch (formBreakpoint.ShowDialog())
                     {
                         case DialogResult.Yes:
-                            IgnoredBreakpoints.Add(command);
+                            IgnoredBreakpoints.Add((ushort)address);
                             break;
                         case DialogResult.Ignore:
                             IgnoreAllBreakpoints = true;

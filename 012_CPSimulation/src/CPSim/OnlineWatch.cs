@@ -7,7 +7,7 @@ namespace CPSim
 {
     /// <summary>
     /// Online manager between the editors and a simulation target: the variables of the program's DCP
-    /// (refreshed from the target at every cycle end), writes back to the target, and the target's cycle end,
+    /// (refreshed from the target at every cycle end and breakpoint), writes back to the target, and the target's cycle end,
     /// breakpoint and stop events. It runs the DCP's first task, the one task the target knows.
     /// </summary>
     public class OnlineWatch
@@ -67,6 +67,9 @@ namespace CPSim
         {
             return target.Stop();
         }
+
+        /// <summary>True while the run is paused: by Pause, or stopped at a breakpoint.</summary>
+        public bool Paused { get { return paused; } }
 
         /// <summary>Pauses a running target, or lets a paused one (e.g. after a breakpoint) run on.</summary>
         public void Pause()
@@ -170,6 +173,8 @@ namespace CPSim
         void Target_OnBreakpoint(uint address, ushort command)
         {
             paused = true;
+            foreach (Variable v in OnlineVariables)
+                Read(v);
             if (OnBreakpoint != null)
                 OnBreakpoint(address, command);
         }

@@ -99,12 +99,48 @@ namespace PelleRa.Tests
             return diagram;
         }
 
+        /// <summary>Left rail - a - EN of TON t1 (LD_blocks), left rail - c - its IN, T#600ms its PT, T#200ms its CYCLE; its ENO - coil y, its Q - coil z.</summary>
+        static LDDiagram TimerRung(LoaderList library)
+        {
+            LDDiagram diagram = new LDDiagram { ProductName = "Main", ContentType = ContentTypeEnum.Program };
+            BlockInfo ton = library.SelectMany(n => n.ENOBlocks ?? new List<BlockInfo>()).First(i => i.Name == "TON ");
+            LDFunctionBlock fb = new LDFunctionBlock(ton, 1) { LocalId = 2, Name = "t1" };
+            fb.Rectangle = new Rectangle(200, 20, fb.Rectangle.Width, fb.Rectangle.Height);
+            Contact a = new Contact { LocalId = 3, Name = "a", Rectangle = new Rectangle(40, fb.Inputs[0].GetConnectionPoint().Y - 30, 20, 40) };
+            Contact c = new Contact { LocalId = 4, Name = "c", Rectangle = new Rectangle(40, fb.Inputs[1].GetConnectionPoint().Y - 30, 20, 40) };
+            diagram.Elements.AddRange(new IDrawable[] { fb, a, c });
+            int id = 5;
+            foreach (string value in new[] { "T#600ms", "T#200ms" })
+            {
+                Input pin = fb.Inputs[id - 3];
+                PelleRa.LDEditor.Classes.Drawable.Constant constant = new PelleRa.LDEditor.Classes.Drawable.Constant(new ConstantInfo { Name = "cnstvar" }) { LocalId = id++, Value = value, Type = new BuildInTypeInfo("TIME") };
+                constant.Rectangle = new Rectangle(80, pin.GetConnectionPoint().Y - 10, constant.Rectangle.Width, constant.Rectangle.Height);
+                diagram.Elements.AddRange(new IDrawable[] { constant, Wire(constant.Output.GetConnectionPoint(), pin.GetConnectionPoint(), constant.Output, pin) });
+            }
+            Point eno = fb.Outputs[0].GetConnectionPoint(), q = fb.Outputs[1].GetConnectionPoint();
+            Coil y = CoilAt(id++, "y", eno), z = CoilAt(id++, "z", q);
+            diagram.Elements.AddRange(new IDrawable[] { y, z,
+                Wire(new Point(10, a.Input.GetConnectionPoint().Y), a.Input.GetConnectionPoint(), null, a.Input),
+                Wire(a.Output.GetConnectionPoint(), fb.Inputs[0].GetConnectionPoint(), a.Output, fb.Inputs[0]),
+                Wire(new Point(10, c.Input.GetConnectionPoint().Y), c.Input.GetConnectionPoint(), null, c.Input),
+                Wire(c.Output.GetConnectionPoint(), fb.Inputs[1].GetConnectionPoint(), c.Output, fb.Inputs[1]),
+                Wire(eno, y.Input.GetConnectionPoint(), fb.Outputs[0], y.Input),
+                Wire(q, z.Input.GetConnectionPoint(), fb.Outputs[1], z.Input),
+                Wire(y.Output.GetConnectionPoint(), new Point(400, eno.Y), y.Output, null),
+                Wire(z.Output.GetConnectionPoint(), new Point(400, q.Y), z.Output, null) });
+            diagram.SetNextLocalId(id);
+            diagram.LoadTypes(library);
+            return diagram;
+        }
+
         static string ToXmlAndBack(LDDiagram diagram, LoaderList library, out LDDiagram loaded)
         {
             LDConverter converter = new LDConverter();
             string xml = converter.ToXml(diagram);
             loaded = (LDDiagram)converter.ToDiagram(xml, library, library, out List<MessageNotifier> messages);
-            Assert.Equal(xml, converter.ToXml(loaded));
+            // the file header carries the time of writing
+            Func<string, string> undated = x => System.Text.RegularExpressions.Regex.Replace(x, "creationDateTime=\"[^\"]*\"", "");
+            Assert.Equal(undated(xml), undated(converter.ToXml(loaded)));
             Assert.Equal(ContactEnum.NormallyClosedContact, loaded.GetElements<Contact>().Single(c => c.Name == "b").ContactType);
             LDValidator validator = new LDValidator();
             validator.Validate(loaded);
@@ -201,6 +237,55 @@ namespace PelleRa.Tests
         }
 
         [Fact]
+        public void TimerRungOfTheWindowBuildsAndRunsInTheVM()
+        {
+            Assert.True(PelleRa.SADlg.ConfigManager.ROM.InitializeConfigManager());
+            PelleRa.SADlg.ConfigManager.DefaultUsr.InitializeConfigManager();
+            try
+            {
+                using (MDIForm main = new MDIForm())
+                {
+                    typeof(MDIForm).Assembly.GetType("PelleRa.Program").GetField("MainForm").SetValue(null, main);
+                    main.LoadExternalModules();
+                    var project = (PelleRa.CPD_Objects.CPD_Project)main.CreateNewProject(Path.Combine(Path.GetTempPath(), "LDWindow.xml"), out string message);
+                    var prg = new PelleRa.STComp04.STProgram { PNazwa = "Main", DefinedSourceLanguage = (int)SupportedLanguage.slIEC_LD, EditorCompilerGUID = "LDEditor.1", PhysCodeKbd = "" };
+                    project.AddItem(prg);
+                    var task = new PelleRa.STComp04.STTask { PNazwa = "T1", TimeInterval = 200 };
+                    task.CallProgram.Add(prg);
+                    project.AddItem(task);
+                    main.NotifyWindowTreeProjectChange(project);
+                    main.Show();
+                    // opened from the project tree: titled as its item, the project given LD_blocks, the palette's
+                    // fixed list found in the compiler's functions and the library's blocks
+                    var form = Assert.IsType<PelleRa.LDEditor.Forms.FormLDDiagram>(typeof(MDIForm).GetMethod("OpenItem",
+                        System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(main, new object[] { project, prg, true }));
+                    Assert.Equal("LDWindow - program Main [LD]", form.Text);
+                    System.Windows.Forms.Application.DoEvents();
+                    System.Windows.Forms.TreeNode used = form.ItemsTree.Tree.Nodes["elementsAnalysis"];
+                    Assert.Equal(new[] { "TON", "TOF", "R_TRIG", "RS", "MOVE", "EQ" }, used.Nodes.Cast<System.Windows.Forms.TreeNode>().Select(n => n.Text.Trim()));
+                    form.Diagram = TimerRung(form._activeLoader.LastLoadedNamespaces);
+                    Assert.True(form.StoreDataToMaster());
+                    Assert.DoesNotContain(main.BuildProject(project), m => m.Mode == MessageNotifier.mnType.mnError);
+                    // y is ENO (a); z is Q, TRUE when IN has been TRUE for PT (600 ms, three cycles of 200 ms);
+                    // c's contact is set after the block's call, so IN follows c one cycle later
+                    RunInVM("LDWindow", step =>
+                    {
+                        Assert.Equal("1", step("a", "TRUE", "y"));
+                        Assert.Equal("000011", string.Concat(Enumerable.Range(0, 6).Select(i => step("c", "TRUE", "z"))));
+                        Assert.Equal("10", step("c", "FALSE", "z") + step("c", "FALSE", "z"));
+                    });
+                    Assert.True(main.CloseProjectFile(project, 0));
+                    main.Close();
+                }
+            }
+            finally
+            {
+                PelleRa.SADlg.ConfigManager.DefaultUsr.FinishConfigManager();
+                PelleRa.SADlg.ConfigManager.ROM.FinishConfigManager();
+            }
+        }
+
+        [Fact]
         public void EditorWindowAndPropertyFormsOpen()
         {
             // as the host creates it: by name, with its parameterless constructor
@@ -208,10 +293,20 @@ namespace PelleRa.Tests
             {
                 Assert.Equal(6, PelleRaBridge.GetCompilerInstance().SupportedLanguageID);
                 Contact contact = new Contact { Name = "a" };
+                // the dialogs' layout (their .resx): name, type and value above the POU I/O box and the contact kinds
+                Func<System.Windows.Forms.Form, string, bool> below = (f, name) => f.Controls["variableSelector1"].Bottom <= f.Controls[name].Top && f.Controls[name].Bottom <= f.ClientSize.Height;
                 using (var f = new PelleRa.LDEditor.Forms.ElementsProperties.FormPropertiesVariable(contact, form))
+                {
                     Assert.Equal(ContactEnum.NormallyOpenContact, contact.ContactType);
-                using (new PelleRa.LDEditor.Forms.ElementsProperties.FormPropertiesOutputVariable(new OutputVariable { Name = "o" }, form)) { }
-                using (new PelleRa.LDEditor.Forms.ElementsProperties.FormPropertiesInputVariable(new PelleRa.LDEditor.Classes.Drawable.Constant { Value = "i" }, form)) { }
+                    Assert.True(below(f, "chkPOUIO") && below(f, "pnlContacts"));
+                    Assert.Equal("Normally closed contact", f.Controls["pnlContacts"].Controls["radContactsNormallyClosed"].Text);
+                    ((PelleRa.GraphicEditor.Controls.VariableSelector)f.Controls["variableSelector1"]).VariableName = "start";
+                    Assert.Equal("start", contact.Name);
+                }
+                using (var f = new PelleRa.LDEditor.Forms.ElementsProperties.FormPropertiesOutputVariable(new OutputVariable { Name = "o" }, form))
+                    Assert.True(below(f, "chkPOUIO"));
+                using (var f = new PelleRa.LDEditor.Forms.ElementsProperties.FormPropertiesInputVariable(new PelleRa.LDEditor.Classes.Drawable.Constant { Value = "i" }, form))
+                    Assert.True(below(f, "chkPOUIO"));
                 // the host's Edit commands (CPDIChild.DoAction): the rung copied and pasted is there twice
                 form.Diagram = Rung(Library());
                 foreach (ActionEnum action in new[] { ActionEnum.SelectAll, ActionEnum.Copy, ActionEnum.Paste })
@@ -240,7 +335,7 @@ namespace PelleRa.Tests
             // LD always offers its fixed list; the general algorithm ranks by use
             ElementsAnalysisAlgorithmEnum ld = new LDProfile().ElementsAnalysisAlgorithm;
             Assert.Equal(ElementsAnalysisAlgorithmEnum.Fixed, ld);
-            Assert.Equal("fb:TON", ElementsAnalysis.GetInstanceByEnum(ld).GetItems()[0]);
+            Assert.Equal("fb:TON ", ElementsAnalysis.GetInstanceByEnum(ld).GetItems()[0]);
             PelleRa.GraphicEditor.Properties.Settings.Default.ElementsAnalysis = "f:MOVE;fb:RS|fb:RS;fb:TON|fb:RS|";
             ElementsAnalysis general = ElementsAnalysis.GetInstanceByEnum(ElementsAnalysisAlgorithmEnum.General);
             general.Load();

@@ -80,12 +80,13 @@ namespace PelleRa.GraphicEditor.Controls
             var collapse = new List<TreeNode>();
 
             Predicate<NamespaceInfo> isLDorFBD;
-            // With language code 6 a namespace is listed only if it has blocks, but once it passes
-            // its functions are still added. Other codes list a namespace that has any block or
-            // function.
+            // With language code 6 a namespace is listed if it has blocks, and once it passes its
+            // functions are still added; a namespace of functions alone (the compiler's) is listed
+            // too unless it has EN/ENO blocks, whose list AddNamespacesENO adds with its functions.
+            // Other codes list a namespace that has any block or function.
             if(LanguageCode == 6)
             {
-                isLDorFBD = n => n.Blocks.Count > 0;
+                isLDorFBD = n => n.Blocks.Count > 0 || (n.ENOBlocks == null && n.Functions.Count > 0);
             }
             else
             {

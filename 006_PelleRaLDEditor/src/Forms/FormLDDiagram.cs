@@ -1288,6 +1288,29 @@ namespace PelleRa.LDEditor.Forms
       }
     }
 
+    /// <summary>
+    /// Also makes the project import the LD_blocks library (TON, TOF, R_TRIG, RS of the palette)
+    /// from the library directory, as the SFC editor does with its blocks; the project is flagged
+    /// modified only when both loading and adding succeed.
+    /// </summary>
+    public override bool LoadDataFromMaster()
+    {
+      bool result = base.LoadDataFromMaster();
+      CPD_Objects.CPD_Project prj = MasterProject as CPD_Objects.CPD_Project;
+      if (prj != null && !prj.ImpLibs.ImpPkgList.Exists(p => p.Nazwa == "LD_blocks"))
+      {
+        STComp04.STPackage lib = new STComp04.STPackage();
+        if (lib.LoadBrowseAppLibrary(PelleRaBridge.MDIParent.UnfoldApplicationVariable(
+              "$LibDir" + System.IO.Path.DirectorySeparatorChar + "LD_blocks.lcp")) &&
+            prj.AddOrUpdateLib(lib))
+        {
+          prj.SetModifiedFlag(true);
+          PelleRaBridge.MDIParent.NotifyWindowTreeProjectChange(prj);
+        }
+      }
+      return result;
+    }
+
     public override bool SetupContent(int languageCode, string projectName,
       string contentName, int contentType, bool newElement)
     {

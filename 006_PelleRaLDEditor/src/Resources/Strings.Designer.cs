@@ -327,7 +327,7 @@ namespace PelleRa.LDEditor.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to LD Editor.
+        ///   Looks up a localized string similar to {0} - program {1} [LD].
         /// </summary>
         internal static string WindowTitle {
             get {
@@ -336,7 +336,7 @@ namespace PelleRa.LDEditor.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to LD Function Editor.
+        ///   Looks up a localized string similar to {0} - function {1} [LD].
         /// </summary>
         internal static string WindowTitleFunction {
             get {
@@ -345,7 +345,7 @@ namespace PelleRa.LDEditor.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to LD Function Block Editor.
+        ///   Looks up a localized string similar to {0} - function block {1} [LD].
         /// </summary>
         internal static string WindowTitleFunctionBlock {
             get {

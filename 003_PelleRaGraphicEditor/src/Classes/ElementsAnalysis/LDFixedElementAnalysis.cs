@@ -9,10 +9,11 @@ namespace PelleRa.GraphicEditor.Classes.ElementsAnalysis
     {
         /// <summary>
         /// Fixed palette of elements; the "fb:" prefix marks function blocks and "f:" marks
-        /// functions.
+        /// functions. The blocks are named as LD lists them, their EN/ENO variants (a space at the
+        /// end, Loader.ExtendLDFunctionBlock).
         /// </summary>
         private readonly List<String> Elementy
-            = new List<String>(new[] {"fb:TON", "fb:TOF", "fb:R_TRIG", "fb:RS",
+            = new List<String>(new[] {"fb:TON ", "fb:TOF ", "fb:R_TRIG ", "fb:RS ",
                                       "f:MOVE", "f:EQ"});
 
         /// <summary>

@@ -308,11 +308,16 @@ namespace PelleRa.Tests
                 using (var f = new PelleRa.LDEditor.Forms.ElementsProperties.FormPropertiesInputVariable(new PelleRa.LDEditor.Classes.Drawable.Constant { Value = "i" }, form))
                     Assert.True(below(f, "chkPOUIO"));
                 // the host's Edit commands (CPDIChild.DoAction): the rung copied and pasted is there twice
-                form.Diagram = Rung(Library());
+                LoaderList library = Library();
+                form.Diagram = Rung(library);
                 foreach (ActionEnum action in new[] { ActionEnum.SelectAll, ActionEnum.Copy, ActionEnum.Paste })
                     form.DoAction((int)action);
                 Assert.Equal(6, form.Diagram.GetElements<Contact>().Count);
                 Assert.Equal(2, form.Diagram.GetElements<LDFunctionBlock>().Count);
+                // the block's, a constant's and a function's dialogs find their layout too
+                new PelleRa.LDEditor.Forms.ElementsProperties.FormPropertiesBlock(form.Diagram.GetElements<LDFunctionBlock>()[0], form).Dispose();
+                new PelleRa.LDEditor.Forms.ElementsProperties.FormPropertiesConstant(new PelleRa.LDEditor.Classes.Drawable.Constant(new ConstantInfo { Name = "cnstvar" }), form).Dispose();
+                new PelleRa.LDEditor.Forms.ElementsProperties.FormPropertiesFunction(new LDFunction(library.SelectMany(n => n.Functions).First(f => f.Name == "EQ"), 1), form).Dispose();
             }
             using (FormLDProperties properties = new FormLDProperties())
                 Assert.Equal(System.Drawing.Color.Lime, properties.prop.lineBoolTrueColor);

@@ -1297,7 +1297,7 @@ namespace PelleRa.LDEditor.Forms
     {
       bool result = base.LoadDataFromMaster();
       CPD_Objects.CPD_Project prj = MasterProject as CPD_Objects.CPD_Project;
-      if (prj != null && !prj.ImpLibs.ImpPkgList.Exists(p => p.Nazwa == "LD_blocks"))
+      if (!prj.ImpLibs.ImpPkgList.Exists(p => p.Nazwa == "LD_blocks"))
       {
         STComp04.STPackage lib = new STComp04.STPackage();
         if (lib.LoadBrowseAppLibrary(PelleRaBridge.MDIParent.UnfoldApplicationVariable(

@@ -73,6 +73,64 @@ namespace PelleRa.Tests
         }
 
         [Fact]
+        public void EditMenuCopiesPastesAndUndoesInTheText()
+        {
+            STColorized editor;
+            AxDalreLia.AxDalreLiaor text = Open(out editor);
+            ToolStripMenuItem edit = main.MainMenuStrip.Items.OfType<ToolStripMenuItem>().Single(m => m.Text == "&Edit");
+            Action<string> command = name => edit.DropDownItems.OfType<ToolStripItem>().Single(i => i.Text == name).PerformClick();
+            text.Select(MainCode.IndexOf("counter"), 7);
+            command("&Copy");
+            text.Select(MainCode.Length, 0);
+            command("&Paste");
+            Assert.Equal(MainCode + "counter", text.ShowText);
+            command("&Undo");
+            Assert.Equal(MainCode, text.ShowText);
+            command("&Redo");
+            Assert.Equal(MainCode + "counter", text.ShowText);
+            editor.Modified = false;
+        }
+
+        [Fact]
+        public void RightClickOpensTheWindowMenuWhoseBookmarkIsReached()
+        {
+            STColorized editor;
+            AxDalreLia.AxDalreLiaor text = Open(out editor);
+            Func<string, ToolStripMenuItem> field = name => (ToolStripMenuItem)typeof(STColorized).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(editor);
+            // the right-click's WM_CONTEXTMENU, as the control gets it; the text box's own menu (Mono's, which would wait for a choice) must not open
+            ContextMenu own = typeof(TextBox).GetField("menu", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(text) as ContextMenu;
+            if (own != null) own.Popup += delegate { throw new InvalidOperationException("the text box's own menu opened"); };
+            text.GetType().GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(text, new object[] { Message.Create(text.Handle, 0x7B, text.Handle, IntPtr.Zero) });
+            Assert.True(editor.ContextMenuStrip.Visible);
+            text.YCoord = 5;
+            text.XCoord = 3;
+            field("misBookmark3").PerformClick();
+            editor.ContextMenuStrip.Close();
+            text.TextCursorIndex = 0;
+            field("migBookmark3").PerformClick();
+            Assert.Equal(new[] { 3, 5 }, new[] { text.XCoord, text.YCoord });
+        }
+
+        [Fact]
+        public void SecondSTEditorIsOfferedEditsAndBuilds()
+        {
+            main.Show();
+            main.pmProjectCtx.Show(main, System.Drawing.Point.Empty);
+            ToolStripMenuItem add = main.pmProjectCtx.Items.OfType<ToolStripMenuItem>().Single(i => i.Text == "Add &program");
+            main.pmProjectCtx.Close();
+            add.DropDownItems.OfType<ToolStripItem>().Single(i => i.Text == STDoubleColorized.GetEditorProvider().DisplayName).PerformClick();
+            STDoubleColorized editor = Assert.IsType<STDoubleColorized>(main.ActiveMdiChild);
+            Func<string, AxDalreLia.AxDalreLiaor> pane = name => (AxDalreLia.AxDalreLiaor)typeof(STDoubleColorized).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(editor);
+            pane("STVarDecl").ShowText = pane("STVarDecl").ShowText.Replace(" VAR\r\n", " VAR\r\n x : INT;\r\n");
+            pane("STCodeDecl").ShowText = " x := x + 1;\r\n" + pane("STCodeDecl").ShowText;
+            Assert.DoesNotContain(main.BuildProject(project), m => m.Mode == MessageNotifier.mnType.mnError);
+            STIdentificator item = (STIdentificator)editor.DisplayElement;
+            Assert.Equal("PelleRa.ST-I3", item.EditorCompilerGUID);
+            Assert.Contains("x := x + 1;", item.PhysCodeKbd);
+            editor.Modified = false;
+        }
+
+        [Fact]
         public void CompletionOffersADeclaredVariable()
         {
             STColorized editor;

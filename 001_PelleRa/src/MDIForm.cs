@@ -67,6 +67,7 @@ namespace PelleRa
             RecentFiles.InstallAtMenu(miFile, miFile.DropDownItems.Count - 1, false, true);
             RecentFiles.OnOpenFile += RecentFiles_OnOpenFile;
             RegisterEditor(PelleRa.Editors.ST.STColorized.GetEditorProvider());
+            RegisterEditor(PelleRa.Editors.ST.STDoubleColorized.GetEditorProvider());
             // the help chooser and books ship in help/ beside the program
             PelleRa.HelpDispatcher.PelleRaHelp.HelpDirectoryRoot = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "help");
             PelleRa.HelpDispatcher.PelleRaHelp.FileHelpChooser = Path.Combine(PelleRa.HelpDispatcher.PelleRaHelp.HelpDirectoryRoot, "HelpChooser.xml");

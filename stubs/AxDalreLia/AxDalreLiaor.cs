@@ -12,7 +12,8 @@ namespace AxDalreLia
     /// A multi-line text box with the members the ST editors use. Lines and columns (XCoord,
     /// YCoord and the event indexes) count from 1, TextCursorIndex is an index into ShowText.
     /// Keys: Ctrl+Space raises OnShowCtx and lists what the handler returns, F1 raises
-    /// OnContextHelp, Ctrl+F opens the find/replace window.
+    /// OnContextHelp, Ctrl+F opens the find/replace window. A right-click opens the menu of the
+    /// window it is in. Undo_Clip/Redo_Clip step through the text as edited since ShowText was set.
     /// </summary>
     public class AxDalreLiaor : TextBox, ISupportInitialize
     {
@@ -23,7 +24,9 @@ namespace AxDalreLia
         private string[] inserts;
         // 0: no list, 1: prime list (OnShowCtx), 2: second list (SecondProposalExecute)
         private int shown;
-        private bool primeCancelled, hint;
+        private bool primeCancelled, hint, restoring;
+        private Stack<string> undo = new Stack<string>(), redo = new Stack<string>();
+        private string last = string.Empty;
 
         public event IDalreLiaorEvents_OnShowCtxEventHandler OnShowCtx;
         public event IDalreLiaorEvents_OnContextHelpEventHandler OnContextHelp;
@@ -74,7 +77,7 @@ namespace AxDalreLia
         public string ShowText
         {
             get { return Text; }
-            set { int m = ModifiedFlag; Text = value; ModifiedFlag = m; }
+            set { int m = ModifiedFlag; Text = value; ModifiedFlag = m; undo.Clear(); redo.Clear(); }
         }
 
         public new int ReadOnly
@@ -180,6 +183,21 @@ namespace AxDalreLia
             outResult = findDlg != null && !findDlg.IsDisposed && findDlg.Visible ? 1 : 0;
         }
 
+        public void Undo_Clip()
+        {
+            Restore(undo, redo);
+        }
+
+        public void Redo_Clip()
+        {
+            Restore(redo, undo);
+        }
+
+        public void SelectAll_Clip()
+        {
+            SelectAll();
+        }
+
         void ISupportInitialize.BeginInit() { }
 
         void ISupportInitialize.EndInit() { }
@@ -187,7 +205,20 @@ namespace AxDalreLia
         protected override void OnTextChanged(EventArgs e)
         {
             ModifiedFlag = 1;
+            if (!restoring) { undo.Push(last); redo.Clear(); }
+            last = Text;
             base.OnTextChanged(e);
+        }
+
+        /// <summary>
+        /// The right-click (WM_CONTEXTMENU) is left to the window: the menu of the nearest container
+        /// that has one opens, not the text box's own.
+        /// </summary>
+        protected override void WndProc(ref Message m)
+        {
+            if (m.Msg != 0x7B) { base.WndProc(ref m); return; }
+            for (Control c = Parent; c != null; c = c.Parent)
+                if (c.ContextMenuStrip != null) { c.ContextMenuStrip.Show(Cursor.Position); break; }
         }
 
         protected override bool IsInputKey(Keys keyData)
@@ -246,6 +277,24 @@ namespace AxDalreLia
             if (disposing && popup != null) popup.Dispose();
             if (disposing && findDlg != null) findDlg.Dispose();
             base.Dispose(disposing);
+        }
+
+        /// <summary>
+        /// Puts back the text on top of from (the current text goes on to), the cursor where they
+        /// start to differ.
+        /// </summary>
+        private void Restore(Stack<string> from, Stack<string> to)
+        {
+            if (from.Count == 0 || base.ReadOnly) return;
+            string t = from.Pop(), was = Text;
+            int i = 0;
+            while (i < t.Length && i < was.Length && t[i] == was[i]) i++;
+            to.Push(was);
+            restoring = true;
+            Text = t;
+            restoring = false;
+            Select(i, 0);
+            ScrollToCaret();
         }
 
         private bool HasOption(DalreLia.TxEditorOptions option)

@@ -245,6 +245,19 @@ namespace PelleRa.Editors.ST
                 System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Information);
         }
 
+        /// <summary>
+        /// The main window's Edit commands (Cut, Copy, Paste, Undo, Redo, Select all) on the pane
+        /// last focused.
+        /// </summary>
+        public override void DoAction(int action)
+        {
+            AxDalreLia.AxDalreLiaor pane = this.Spliter.ActiveControl == this.STVarDecl ? this.STVarDecl : this.STCodeDecl;
+            if (action <= (int)XCVAction.xcvaPaste) Program.MainForm.DoXCVActionOnObject(pane, (XCVAction)action);
+            else if (action == 3) pane.Undo_Clip();
+            else if (action == 4) pane.Redo_Clip();
+            else if (action == 5) pane.SelectAll_Clip();
+        }
+
 		private void STVarDecl_OnEditorKeyDown(object sender, AxDalreLia.IDalreLiaorEvents_OnEditorKeyDownEvent e)
 		{
             // Tab with shift state 4 moves focus to the statement pane. The key handler below does

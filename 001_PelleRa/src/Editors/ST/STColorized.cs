@@ -1471,6 +1471,17 @@ namespace PelleRa.Editors.ST
             Program.MainForm.DoXCVActionOnObject(this.axDalreLiaor1, XCVAction.xcvaPaste);
         }
 
+        /// <summary>
+        /// The main window's Edit commands (Cut, Copy, Paste, Undo, Redo, Select all) on the text.
+        /// </summary>
+        public override void DoAction(int action)
+        {
+            if (action <= (int)XCVAction.xcvaPaste) Program.MainForm.DoXCVActionOnObject(this.axDalreLiaor1, (XCVAction)action);
+            else if (action == 3) this.axDalreLiaor1.Undo_Clip();
+            else if (action == 4) this.axDalreLiaor1.Redo_Clip();
+            else if (action == 5) this.axDalreLiaor1.SelectAll_Clip();
+        }
+
         #region Editor provider
 
         private static PelleRaLangEditorCompiler fEditorProvider = null;

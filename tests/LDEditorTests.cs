@@ -99,7 +99,8 @@ namespace PelleRa.Tests
             return diagram;
         }
 
-        /// <summary>Left rail - a - EN of TON t1 (LD_blocks), left rail - c - its IN, T#600ms its PT, T#200ms its CYCLE; its ENO - coil y, its Q - coil z.</summary>
+        /// <summary>Left rail - a - EN of TON t1 (LD_blocks), left rail - c - its IN, T#600ms its PT, T#200ms its CYCLE; its Q - coil z
+        /// (LD draws no ENO of a block, so the user wires none).</summary>
         static LDDiagram TimerRung(LoaderList library)
         {
             LDDiagram diagram = new LDDiagram { ProductName = "Main", ContentType = ContentTypeEnum.Program };
@@ -117,16 +118,14 @@ namespace PelleRa.Tests
                 constant.Rectangle = new Rectangle(80, pin.GetConnectionPoint().Y - 10, constant.Rectangle.Width, constant.Rectangle.Height);
                 diagram.Elements.AddRange(new IDrawable[] { constant, Wire(constant.Output.GetConnectionPoint(), pin.GetConnectionPoint(), constant.Output, pin) });
             }
-            Point eno = fb.Outputs[0].GetConnectionPoint(), q = fb.Outputs[1].GetConnectionPoint();
-            Coil y = CoilAt(id++, "y", eno), z = CoilAt(id++, "z", q);
-            diagram.Elements.AddRange(new IDrawable[] { y, z,
+            Point q = fb.Outputs[1].GetConnectionPoint();
+            Coil z = CoilAt(id++, "z", q);
+            diagram.Elements.AddRange(new IDrawable[] { z,
                 Wire(new Point(10, a.Input.GetConnectionPoint().Y), a.Input.GetConnectionPoint(), null, a.Input),
                 Wire(a.Output.GetConnectionPoint(), fb.Inputs[0].GetConnectionPoint(), a.Output, fb.Inputs[0]),
                 Wire(new Point(10, c.Input.GetConnectionPoint().Y), c.Input.GetConnectionPoint(), null, c.Input),
                 Wire(c.Output.GetConnectionPoint(), fb.Inputs[1].GetConnectionPoint(), c.Output, fb.Inputs[1]),
-                Wire(eno, y.Input.GetConnectionPoint(), fb.Outputs[0], y.Input),
                 Wire(q, z.Input.GetConnectionPoint(), fb.Outputs[1], z.Input),
-                Wire(y.Output.GetConnectionPoint(), new Point(400, eno.Y), y.Output, null),
                 Wire(z.Output.GetConnectionPoint(), new Point(400, q.Y), z.Output, null) });
             diagram.SetNextLocalId(id);
             diagram.LoadTypes(library);
@@ -266,13 +265,16 @@ namespace PelleRa.Tests
                     form.Diagram = TimerRung(form._activeLoader.LastLoadedNamespaces);
                     Assert.True(form.StoreDataToMaster());
                     Assert.DoesNotContain(main.BuildProject(project), m => m.Mode == MessageNotifier.mnType.mnError);
-                    // y is ENO (a); z is Q, TRUE when IN has been TRUE for PT (600 ms, three cycles of 200 ms);
-                    // c's contact is set after the block's call, so IN follows c one cycle later
+                    // the diagram's verification stays in the Messages list beside the build's
+                    var messages = (System.Windows.Forms.ListView)typeof(MDIForm).GetField("lvMessages", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(main);
+                    Assert.Contains(messages.Items.Cast<System.Windows.Forms.ListViewItem>(), i => i.Text == string.Format(PelleRa.GraphicEditor.Resources.Strings.VerificationFinished, 0, 0));
+                    // z is Q, TRUE when IN has been TRUE for PT (600 ms, three cycles of 200 ms) while a enables it;
+                    // c's contact is set before the block's call, so IN follows c in the same cycle
                     RunInVM("LDWindow", step =>
                     {
-                        Assert.Equal("1", step("a", "TRUE", "y"));
-                        Assert.Equal("000011", string.Concat(Enumerable.Range(0, 6).Select(i => step("c", "TRUE", "z"))));
-                        Assert.Equal("10", step("c", "FALSE", "z") + step("c", "FALSE", "z"));
+                        Assert.Equal("0", step("a", "TRUE", "z"));
+                        Assert.Equal("000111", string.Concat(Enumerable.Range(0, 6).Select(i => step("c", "TRUE", "z"))));
+                        Assert.Equal("00", step("c", "FALSE", "z") + step("c", "FALSE", "z"));
                     });
                     Assert.True(main.CloseProjectFile(project, 0));
                     main.Close();

@@ -1009,9 +1009,10 @@ namespace PelleRa
         {
             CPD_Project project = MasterDocument as CPD_Project;
             if (project == null) return new MessageNotifier[0];
+            // the editors' own messages (a diagram's verification) stay listed with the build's
+            lvMessages.Items.Clear();
             StoreEditors(project);
             string document = project.CreateDocument().OuterXml;
-            lvMessages.Items.Clear();
             string code = Path.ChangeExtension(project.FileLocation, ".xcp");
             List<Map_FileLine_POU> map;
             List<MessageNotifier> messages = new List<MessageNotifier>();

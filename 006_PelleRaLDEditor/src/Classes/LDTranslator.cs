@@ -733,9 +733,11 @@ namespace PelleRa.LDEditor.Classes
                         // cleared between calls.
                         if (!_analysedFunctionsAndBlocks.Contains(functionBlock))
                         {
+                            _analysedFunctionsAndBlocks.Add(functionBlock);
+                            // the rungs feeding its other inputs are written first, so the call reads this cycle's values
+                            functionBlock.Inputs.FindAll(i => i.Name != "EN " && i.PreviousElement is Line).ForEach(i => _diagram.GetLinesConnectedToLeftPowerRail(i).ForEach(l => AnalysePartOfDiagram(l, String.Empty)));
                             TranslateBreakpoint(parentElement);
 
-                            _analysedFunctionsAndBlocks.Add(functionBlock);
                             Boolean openedIfStatement = false;
 
                             Map_FileLine_POU mapping = new Map_FileLine_POU();

@@ -602,6 +602,8 @@ namespace PelleRa.LDEditor.Classes
                             f = true;
                         }
                     }
+                    else
+                        boolENO = true;
 
                     if (f)
                     {
@@ -611,7 +613,7 @@ namespace PelleRa.LDEditor.Classes
                 }
 
                 // boolENO stays false unless some output passed its check. With SingleRailForFuncs
-                // off, only a connected ENO sets it. Otherwise a block with no such output gets
+                // off, any connected output sets it (LD draws no ENO of a block to wire). Otherwise a block with no such output gets
                 // one "[name : ???]" error.
                 if (!boolENO)
                 {

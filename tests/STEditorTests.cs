@@ -123,10 +123,14 @@ namespace PelleRa.Tests
             Func<string, AxDalreLia.AxDalreLiaor> pane = name => (AxDalreLia.AxDalreLiaor)typeof(STDoubleColorized).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(editor);
             pane("STVarDecl").ShowText = pane("STVarDecl").ShowText.Replace(" VAR\r\n", " VAR\r\n x : INT;\r\n");
             pane("STCodeDecl").ShowText = " x := x + 1;\r\n" + pane("STCodeDecl").ShowText;
-            Assert.DoesNotContain(main.BuildProject(project), m => m.Mode == MessageNotifier.mnType.mnError);
             STIdentificator item = (STIdentificator)editor.DisplayElement;
+            // renamed (Properties) while open: the window and its heading take the new name
+            Assert.Equal("Renamed", main.RenameElement(item, project, "Renamed"));
+            Assert.Equal("Program " + project.NazwaProjektu + ".Renamed", editor.Text);
+            Assert.DoesNotContain(main.BuildProject(project), m => m.Mode == MessageNotifier.mnType.mnError);
             Assert.Equal("PelleRa.ST-I3", item.EditorCompilerGUID);
             Assert.Contains("x := x + 1;", item.PhysCodeKbd);
+            Assert.StartsWith("PROGRAM Renamed", item.PhysCodeKbd.TrimStart());
             editor.Modified = false;
         }
 

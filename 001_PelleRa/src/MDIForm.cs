@@ -958,18 +958,7 @@ namespace PelleRa
             STIdentificator item = DispElement as STIdentificator;
             CPD_Project project = MasterDocument as CPD_Project;
             if (item == null || project == null || !project.IsUniqueIdentifier(NewUserName, item)) return item != null ? item.LNazwa : null;
-            string head, name = null, middle = null, type = null, tail;
-            int syntax = GetCompilerSettingForProject((int)STComp04.ProjectCompilerSettings.ccsSyntaxVer, project);
-            if (item is STComp04.STFunction)
-                STLangHelper.Function_SplitToParts(item.PhysCodeKbd, syntax, out head, out name, out middle, out type, out tail);
-            else if (item is STComp04.STFunctionBlock)
-                STLangHelper.FBlock_SplitToParts(item.PhysCodeKbd, syntax, out head, out name, out tail);
-            else if (item is STComp04.STProgram)
-                STLangHelper.Program_SplitToParts(item.PhysCodeKbd, syntax, out head, out name, out tail);
-            else
-                head = tail = null;
-            if (!string.IsNullOrEmpty(name))
-                item.PhysCodeKbd = STComp04.STUtils.StrMergeNotNull(head, NewUserName, middle, type, tail);
+            item.PhysCodeKbd = HeadingRenamed(item, item.PhysCodeKbd, GetCompilerSettingForProject((int)STComp04.ProjectCompilerSettings.ccsSyntaxVer, project), NewUserName);
             item.LNazwa = NewUserName;
             // an open editor of the item takes the new name too (heading, title), else it stores the old one back
             foreach (Form f in MdiChildren)
@@ -977,6 +966,23 @@ namespace PelleRa
                     ((CPDIChild)f).SetupContent(item.DefinedSourceLanguage, project.NazwaProjektu, NewUserName, STComp04.STUtils.ClassToIntNum(item), false);
             ExecContentChangedForCtrl(item);
             return NewUserName;
+        }
+
+        /// <summary>
+        /// Text (of the POU Item) with NewUserName in its heading; unchanged when it has no heading.
+        /// </summary>
+        internal static string HeadingRenamed(STIdentificator Item, string Text, int Syntax, string NewUserName)
+        {
+            string head, name = null, middle = null, type = null, tail;
+            if (Item is STComp04.STFunction)
+                STLangHelper.Function_SplitToParts(Text, Syntax, out head, out name, out middle, out type, out tail);
+            else if (Item is STComp04.STFunctionBlock)
+                STLangHelper.FBlock_SplitToParts(Text, Syntax, out head, out name, out tail);
+            else if (Item is STComp04.STProgram)
+                STLangHelper.Program_SplitToParts(Text, Syntax, out head, out name, out tail);
+            else
+                head = tail = null;
+            return string.IsNullOrEmpty(name) ? Text : STComp04.STUtils.StrMergeNotNull(head, NewUserName, middle, type, tail);
         }
 
         public object OpenProjectFile(string FileName)

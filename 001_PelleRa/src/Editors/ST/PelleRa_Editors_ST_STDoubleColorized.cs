@@ -91,6 +91,29 @@ namespace PelleRa.Editors.ST
             return false;
         }
 
+        /// <summary>
+        /// Keeps the name of the item and shows it with its project in the window title, as
+        /// STColorized does; an existing item takes ContentName in the heading in the declaration
+        /// pane, else StoreDataToMaster writes the old name back.
+        /// </summary>
+        public override bool SetupContent(int LanguageCode, string ProjectName, string ContentName, int ContentType, bool NewElement)
+        {
+            PelleRa.STComp04.STIdentificator item = this.DisplayElement as PelleRa.STComp04.STIdentificator;
+            if (item == null) return false;
+            base.ContentName = ContentName;
+            if (!NewElement)
+            {
+                string decl = MDIForm.HeadingRenamed(item, this.STVarDecl.ShowText, ((PelleRa.Public.ICPDevAppMainWindow)this.ParentForm).GetCompilerSettingForProject(
+                    (int)PelleRa.STComp04.ProjectCompilerSettings.ccsSyntaxVer, this.MasterProject), ContentName);
+                if (decl != this.STVarDecl.ShowText) this.STVarDecl.ShowText = decl;
+            }
+            string title = string.Format("{0}.{1}", ProjectName, ContentName);
+            if (item.TypeCat == PelleRa.STComp04.STTypeCat.tcFunctionBlock) this.Text = string.Format(PelleRaShared.msg_a017, title);
+            else if (item.TypeCat == PelleRa.STComp04.STTypeCat.tcUserFunction) this.Text = string.Format(PelleRaShared.msg_a018, title);
+            else if (item.TypeCat == PelleRa.STComp04.STTypeCat.tcProgram) this.Text = string.Format(PelleRaShared.msg_a019, title);
+            return LanguageCode == (int)PelleRa.STComp04.ObjLanguageID.langST;
+        }
+
         public override void LockContents(bool Lock_Unlock)
         {
             base.LockContents(Lock_Unlock);

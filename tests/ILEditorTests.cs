@@ -152,5 +152,32 @@ namespace PelleRa.Tests
             }
             Assert.True(main.CloseProjectFile(project, 0));
         }
+
+        [Fact]
+        public void ILProgramRenamedWhileItsEditorIsClosedBuildsUnderTheNewName()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "ILEditorTestsRename.xml"), message;
+            CPD_Project project = Assert.IsType<CPD_Project>(main.CreateNewProject(file, out message));
+            ILWindow prg = AddPOU("Add &program");
+            // the new program's template, (*$AUTO*) in its heading, and code
+            Code(prg).Text = Code(prg).Text.Replace("END_PROGRAM", "VAR\r\nX : INT;\r\nEND_VAR\r\nLD X\r\nADD 1\r\nST X\r\nEND_PROGRAM");
+            STComp04.STProgram item = (STComp04.STProgram)prg.DisplayElement;
+            STComp04.STTask task = new STComp04.STTask { PNazwa = "T1", TimeInterval = 100 };
+            task.CallProgram.Add(item);
+            project.AddItem(task);
+            prg.StoreDataToMaster();
+            prg.Modified = false;
+            prg.Close();
+
+            // as OK of its properties dialog renames it
+            Assert.Equal("IlMain", main.RenameElement(item, project, "IlMain"));
+            Assert.DoesNotContain(main.BuildProject(project), m => m.Mode == MessageNotifier.mnType.mnError);
+            Assert.Contains(":?ILEditorTestsRename.ILMAIN?CODE", File.ReadAllText(Path.ChangeExtension(file, ".dcp")));
+            prg = Assert.IsType<ILWindow>(typeof(MDIForm).GetMethod("OpenItem", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(main, new object[] { project, item, false }));
+            Assert.Equal("ILEditorTestsRename - program IlMain", prg.Text);
+            Assert.StartsWith("PROGRAM IlMain\r\n", Code(prg).Text);
+            prg.Close();
+            Assert.True(main.CloseProjectFile(project, 0));
+        }
     }
 }

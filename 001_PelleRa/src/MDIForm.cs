@@ -958,7 +958,16 @@ namespace PelleRa
             STIdentificator item = DispElement as STIdentificator;
             CPD_Project project = MasterDocument as CPD_Project;
             if (item == null || project == null || !project.IsUniqueIdentifier(NewUserName, item)) return item != null ? item.LNazwa : null;
-            item.PhysCodeKbd = HeadingRenamed(item, item.PhysCodeKbd, GetCompilerSettingForProject((int)STComp04.ProjectCompilerSettings.ccsSyntaxVer, project), NewUserName);
+            int syntax = GetCompilerSettingForProject((int)STComp04.ProjectCompilerSettings.ccsSyntaxVer, project);
+            // an IL item's text is its editor data, which its ST text embeds as it stands (ILWrapper)
+            if (item.DefinedSourceLanguage == 3 && !string.IsNullOrEmpty(item.EditorSupportData))
+            {
+                string data = HeadingRenamed(item, item.EditorSupportData, syntax, NewUserName);
+                item.PhysCodeKbd = item.PhysCodeKbd.Replace(item.EditorSupportData, data);
+                item.EditorSupportData = data;
+            }
+            else
+                item.PhysCodeKbd = HeadingRenamed(item, item.PhysCodeKbd, syntax, NewUserName);
             item.LNazwa = NewUserName;
             // an open editor of the item takes the new name too (heading, title), else it stores the old one back
             foreach (Form f in MdiChildren)

@@ -48,7 +48,7 @@ namespace PelleRa.ILSimpleEditor {
         }
 
         /// <summary>
-        ///   Looks up a localized string similar to Clear code.
+        ///   Looks up a localized string similar to IL editor - Close.
         /// </summary>
         internal static string ClosingTitle {
             get {
@@ -187,7 +187,7 @@ namespace PelleRa.ILSimpleEditor {
             }
         }
         /// <summary>
-        ///   Looks up a localized string similar to Program contains unsaved changes.
+        ///   Looks up a localized string similar to Item "{0}" contains unsaved changes.
         ///
         ///Would you like to save changes
         ///before closing?.

@@ -190,8 +190,8 @@ namespace PelleRa.Tests
             Assert.NotEqual(IntPtr.Zero, main.Handle);
             Assert.DoesNotContain(main.BuildProject(project), m => m.Mode == MessageNotifier.mnType.mnError);
 
-            // changed after the build: Go online runs the new code, which stops when counter is 5 + 2 + 4 + 6 + 8
-            Assert.True(main.SetSTTextForObject(Item(project, "Main"), MainCode.Replace("END_PROGRAM", " IF counter = 25 THEN (*$SYSPROCCALL*)SCNTF(7); END_IF;\r\nEND_PROGRAM")));
+            // changed after the build: Go online runs the new code, which stops in its first cycle (counter 5 + 2): the window sees it
+            Assert.True(main.SetSTTextForObject(Item(project, "Main"), MainCode.Replace("END_PROGRAM", " IF counter = 7 THEN (*$SYSPROCCALL*)SCNTF(7); END_IF;\r\nEND_PROGRAM")));
             CPSim.OnlineWatch watch = Assert.IsType<CPSim.OnlineWatch>(Call("StartSimulation_Click"));
             System.Windows.Forms.ToolStripMenuItem pause = (System.Windows.Forms.ToolStripMenuItem)Field("miPauseSim");
             DateTime timeout = DateTime.Now.AddSeconds(20);
@@ -203,11 +203,15 @@ namespace PelleRa.Tests
             Assert.True(pause.Checked);
             Assert.Equal("Simulation stopped at breakpoint 7.", ((System.Windows.Forms.ToolStripItem)Field("slStatus")).Text);
             // the values are those at the stop, not at the cycle end before it
-            Assert.Equal("25", watch.OnlineVariables.FindByName("COUNTER", true).Value);
+            Assert.Equal("7", watch.OnlineVariables.FindByName("COUNTER", true).Value);
 
             // Pause lets the stopped run go on
             Call("PauseSimulation_Click");
             Assert.False(watch.Paused);
+            Assert.False(pause.Checked);
+            // paused, then stopped: Pause is left unchecked
+            Call("PauseSimulation_Click");
+            Assert.Null(Call("StopSimulation_Click"));
             Assert.False(pause.Checked);
             Assert.True(main.CloseProjectFile(project, 0));
         }

@@ -635,12 +635,7 @@ namespace PelleRa
                 return;
             }
             CPSim.OnlineWatch watch = new CPSim.OnlineWatch(GlobalDataSources.Targets[cbDataSources.SelectedIndex], dcp);
-            int rc = watch.Start();
-            if (rc != 0)
-            {
-                ReportMessage(new MessageNotifier(MessageNotifier.mnType.mnError, string.Format("The simulation of {0} could not start ({1}).", project.NazwaProjektu, rc)));
-                return;
-            }
+            // the window and the editors are joined to the run before it starts, so they see its first cycle
             fOnlineWatch = watch;
             fOnlineProject = project;
             watch.OnStopped += OnlineWatch_OnStopped;
@@ -654,6 +649,13 @@ namespace PelleRa
                 }
             SetOnlineInstance(ActiveMdiChild as CPDIChild);
             miPauseSim.Checked = false;
+            int rc = watch.Start();
+            if (rc != 0)
+            {
+                OnlineWatch_OnStopped(rc);
+                ReportMessage(new MessageNotifier(MessageNotifier.mnType.mnError, string.Format("The simulation of {0} could not start ({1}).", project.NazwaProjektu, rc)));
+                return;
+            }
             UpdateCommands();
             SetStatusMessage(string.Format("Simulation of {0} running: {1}", project.NazwaProjektu, dcp));
         }
@@ -723,6 +725,7 @@ namespace PelleRa
                     ((CPDIChild)f).ExitExecutionMode();
             fOnlineWatch = null;
             fOnlineProject = null;
+            miPauseSim.Checked = false;
             UpdateCommands();
             SetStatusMessage(string.Format("Simulation stopped ({0}).", reason));
         }

@@ -277,7 +277,8 @@ namespace PelleRa
             else if (!fInstalled)
             {
                 // InstallAtMenu calls UpdateMenuOrder itself once it inserts, hence the return.
-                InstallAtMenu(InstalledInMenu, fInstallIndex,
+                if (InstalledInMenu != null)
+                    InstallAtMenu(InstalledInMenu, fInstallIndex,
                     (SepBef == null) == false, (SepAft == null) == false);
                 return;
             }

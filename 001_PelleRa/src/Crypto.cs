@@ -49,7 +49,8 @@ namespace PelleRa
                 // Decrypted data is never longer than the ciphertext, so a buffer of the input
                 // length holds it.
                 byte[] poin = new byte[inputByteArray.Length];
-                int readed = cs.Read(poin, 0, poin.Length);
+                int readed = 0, n;
+                while ((n = cs.Read(poin, readed, poin.Length - readed)) > 0) readed += n;
                 return Encoding.Unicode.GetString(poin, 0, readed);
             }
         }

@@ -78,7 +78,8 @@ namespace PelleRa.Editors.ST
                         else
                         {
                             // If the split fails, the whole text goes to the statement pane and
-                            // the declaration pane keeps its previous contents.
+                            // the declaration pane is emptied.
+                            this.STVarDecl.ShowText = string.Empty;
                             this.STCodeDecl.ShowText = allTokens.ToTextStr(false);
                         }
                     }

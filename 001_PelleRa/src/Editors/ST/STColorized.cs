@@ -643,9 +643,14 @@ namespace PelleRa.Editors.ST
             {
                 LcfStop = CursorPos - 1;
             }
-            // The backward scan stops at the first character for which STCharConsts.ReadAheadChars
-            // is false, or at index 0.
-            while ((LcfStop > 0) && STCharConsts.ReadAheadChars(LineString[LcfStop]))
+            if (LcfStop < 0)
+            {
+                return String.Empty;
+            }
+            // When the character before the cursor satisfies STCharConsts.ReadAheadChars, the
+            // backward scan moves left to the start of that run or to index 0.
+            while ((LcfStop > 0) && STCharConsts.ReadAheadChars(LineString[LcfStop]) &&
+                STCharConsts.ReadAheadChars(LineString[LcfStop - 1]))
             {
                 LcfStop--;
             }
@@ -1059,6 +1064,7 @@ namespace PelleRa.Editors.ST
                         LcfNewText.AppendFormat("{0} => ",
                             LcfFoundFBInfo.OutputPar[LcfFoundState].UserVarName);
                     }
+                    if (LcfNewText.ToString().EndsWith(", ")) LcfNewText.Length -= 2;
                     LcfNewText.Append(");");
                     axDalreLiaor1.InsertAtCursor(LcfNewText.ToString());
                     Program.MainForm.SetStatusMessage(String.Empty);

@@ -87,7 +87,9 @@ namespace PelleRa
 
             // The mutex is owned only while settings are initialised and arguments parsed. The
             // finally block releases it even on an early return.
-            using (Mutex Running = new Mutex(true, "PelleRa.RomCreator"))
+            bool MutexOwned;
+
+            using (Mutex Running = new Mutex(true, "PelleRa.RomCreator", out MutexOwned))
             {
                 try
                 {
@@ -175,7 +177,10 @@ namespace PelleRa
                 }
                 finally
                 {
-                    Running.ReleaseMutex();
+                    if (MutexOwned)
+                    {
+                        Running.ReleaseMutex();
+                    }
                     Running.Close();
                 }
             }

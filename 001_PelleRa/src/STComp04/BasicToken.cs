@@ -291,12 +291,11 @@ namespace PelleRa.STComp04
             return retVal;
         }
         /// <summary>
-        /// If the list is empty, it is null and reading it.Typ throws.
+        /// If the list is empty, it is null and false is returned.
         /// </summary>
         public bool StartImportant()
         {
-            bool retVal = true;
-            AdjustToZeroItem();
+            bool retVal = AdjustToZeroItem();
             while (retVal && (it.Typ == STTokenType.ttComment || it.Typ == STTokenType.ttWhiteSpace))
                 retVal = NextTo();
             return retVal;

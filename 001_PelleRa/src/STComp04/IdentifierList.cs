@@ -446,12 +446,15 @@ namespace PelleRa.STComp04
 				if (ForceNewOrder)
 				{
 					// Rebuilds the children in Lista order and reuses existing nodes so their
-					// subtrees are kept. Every direct child must carry an STIdentificator tag, and
+					// subtrees are kept. Children without an STIdentificator tag (virtual folders)
+					// are dropped and the entries in them get new nodes under their folder path;
 					// two children with the same tag make Add throw.
 					Dictionary<STIdentificator, TreeNode> RegNodes = new Dictionary<STIdentificator, TreeNode>();
 					for (TreeNode jN = Parent.FirstNode; jN != null; jN = jN.NextNode)
 					{
-						RegNodes.Add((STIdentificator)jN.Tag, jN);
+						STIdentificator jId = jN.Tag as STIdentificator;
+						if (jId != null)
+							RegNodes.Add(jId, jN);
 					}
 					Parent.Nodes.Clear();
 					for (int i = 0; i < Lista.Count; i++)
@@ -461,7 +464,7 @@ namespace PelleRa.STComp04
 						RegNodes.TryGetValue(now, out NextNode);
 						if (NextNode == null)
 						{
-							now.UpdateNodes(Kolekcja, Parent, false);
+							now.UpdateNodes(Kolekcja, Parent.CreateVirtualFolderPath(now), false);
 						}
 						else
 						{
@@ -557,9 +560,8 @@ namespace PelleRa.STComp04
 		public static string RenamePrefixIdentifier(string OldName, string NewPrefix)
 		{
 			string[] segmOldName = OldName.Split(new char[] { '.' });
-			// Replaces as many leading segments of OldName as NewPrefix has, keeping the rest:
-			// "a.b.c" with "x.y" gives "x.y.c", "a.b.c" with "x" gives "x.b.c". When NewPrefix has
-			// as many or more segments, the result is NewPrefix alone.
+			// Replaces the leading segments of OldName (its namespace) with NewPrefix, keeping the
+			// last segment: "a.b.c" with "x.y" gives "x.y.c", "a.b.c" with "x" gives "x.c".
 			string[] segmNewPrefix = NewPrefix.Split(new char[] { '.' });
 			System.Text.StringBuilder result = new System.Text.StringBuilder();
 			{
@@ -570,9 +572,9 @@ namespace PelleRa.STComp04
 						result.Append('.');
 					result.Append(segmNewPrefix[i]);
 				}
-				for (; i < segmOldName.Length; ++i)
+				for (i = segmOldName.Length - 1; i < segmOldName.Length; ++i)
 				{
-					if (i != 0)
+					if (result.Length != 0)
 						result.Append('.');
 					result.Append(segmOldName[i]);
 				}

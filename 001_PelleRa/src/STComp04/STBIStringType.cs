@@ -35,6 +35,7 @@ namespace PelleRa.STComp04
         public STBIStringType(string Nazwa,int MaxLengthBytes,string InitValue):base(Nazwa,MaxLengthBytes+InternalStringSize,InitValue)
         { 
             SpaceSize=MaxLengthBytes; 
+            TypeCat = STTypeCat.tcStringType;
         }
 
         /// <summary>

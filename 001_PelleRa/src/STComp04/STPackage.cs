@@ -276,6 +276,7 @@ namespace PelleRa.STComp04
       //---
       Attr = doc.CreateAttribute("return");
       Attr.Value = SFun.ReturnTypeAsString;
+      Node.Attributes.Append(Attr);
       //------------------------------------------------------
       // interface entries parsing :
       foreach (STVariable IfaceVar in SFun.Parametry)

@@ -237,6 +237,8 @@ namespace PelleRa.STComp04 {
             }
             base.Assign(src, Flags);
             this.InitValue = variable.InitValue;
+            this.HasInitValue = variable.HasInitValue;
+            this.VarLocDescr = variable.VarLocDescr;
             this.Reserved1 = variable.Reserved1;
             this.VarType = variable.VarType;
             this.VarTypeAsString = variable.VarTypeAsString;

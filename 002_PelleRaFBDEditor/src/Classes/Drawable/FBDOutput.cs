@@ -130,9 +130,9 @@ namespace PelleRa.FBDEditor.Classes.Drawable
 
             var form = PelleRaBridge.GetActiveFormWithFBDDiagram();
             // The type colour is used only when highlighting is on and styles are loaded. Type
-            // must then be a key of TypesStyles, because the dictionary indexer throws
+            // is checked as a key of TypesStyles first, because the dictionary indexer throws
             // KeyNotFoundException for a missing key.
-            if (form != null && form.HighlightTypes && form.Profile.TypesStyles.Count > 0)
+            if (form != null && form.HighlightTypes && form.Profile.TypesStyles.Count > 0 && form.Profile.TypesStyles.ContainsKey(Type))
             {
                 pen = new Pen(form.Profile.TypesStyles[Type].Color);
             }            

@@ -561,9 +561,8 @@ namespace PelleRa.FBDEditor.Classes
                             if (functionInfo != null)
                             {
                                 block = new FBDFunction(fun, localNumberForExecution, blockName);
-                                // Breaks only the inner loop over functions. The outer loop over
-                                // namespaces keeps running and can overwrite block with a match
-                                // from a later namespace.
+                                // Breaks the inner loop over functions. The check after the
+                                // loops then ends the loop over namespaces.
                                 break;
                             }
 
@@ -592,6 +591,11 @@ namespace PelleRa.FBDEditor.Classes
                                 break;
                             }
                         }
+                    }
+
+                    if (block != null)
+                    {
+                        break;
                     }
                 }
 

@@ -252,12 +252,12 @@ namespace PelleRa.FBDEditor.Classes
                 IConnectable inputConnectable = null;
                 if (inputElement != null)
                 {
-                    GetOutputOrBranchPointForConnectableElement(inputElement);
+                    outputConnectable = GetOutputOrBranchPointForConnectableElement(inputElement);
                     DeleteConnectedLineToInput(inputElement);                   
                 }
                 if (outputElement != null)
                 {
-                    GetInputOrBranchPointForConnectableElement(outputElement);
+                    inputConnectable = GetInputOrBranchPointForConnectableElement(outputElement);
                     DeleteConnectedLineToOutput(outputElement);
                 }
 

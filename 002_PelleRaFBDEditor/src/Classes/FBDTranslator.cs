@@ -406,8 +406,7 @@ namespace PelleRa.FBDEditor.Classes
             if (_diagram.ContentType == ContentTypeEnum.Function)
                 // a special function name self declaration
                 variableList.Add(_diagram.ProductName);
-            // otherwise - skip all variables which are declared global
-            else
+            // in all cases - skip all variables which are declared global
             {
                 // global variables are already declared, set their names on variable list
                 foreach (InputVariable inputVariable in _diagram.GetElements<InputVariable>().FindAll(v => _diagram.GlobalVariables.Contains(v.Name)))
@@ -620,7 +619,7 @@ namespace PelleRa.FBDEditor.Classes
             // Removes the trailing comma. A block with nothing connected becomes "TON1();".
             statement = statement.TrimEnd(',');
             statement += ");";
-            AddLine(statement);
+            AddLine("{0}", statement);
 
             // for connected outputs with an input of the same name build an assignment after the call
             foreach (Output output in outputVariables)
@@ -744,7 +743,7 @@ namespace PelleRa.FBDEditor.Classes
                         continue;
                     TranslateBreakpoint(outputVariable);
                     String line = String.Format("{0} := {1};", outputVariable.Name, GetVariableNameForInput(outputVariable.Input));
-                    AddLine(line);
+                    AddLine("{0}", line);
                 }
             }
         }

@@ -232,7 +232,8 @@ namespace PelleRa.FBDEditor.Forms.ElementsProperties
             _variable.IsPOUInputOrOutput = chkPOUIO.Checked;
             bOrderIO.Enabled = chkPOUIO.Checked;
             // Reapplies local mode so the value box follows the check box in functions.
-            SetAsGlobal(false);
+            if (chkPOUIO.Enabled)
+                SetAsGlobal(false);
         }
 
         private void bOrderIO_Click(object sender, EventArgs e)

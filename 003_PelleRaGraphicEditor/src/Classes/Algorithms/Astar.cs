@@ -130,13 +130,12 @@ namespace PelleRa.GraphicEditor.Classes.Algorithms
 		{
 			Node x = end;
 			List<Node> nodes = new List<Node>() { end };
-			do
+			while (x != start)
 			{
 				// Assumes start is reachable through CameFrom, and throws on null otherwise.
 				x = x.CameFrom;
 				nodes.Add(x);
 			}
-			while (x != start);
 
 			nodes.Reverse();
 

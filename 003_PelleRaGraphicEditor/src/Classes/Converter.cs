@@ -394,9 +394,9 @@ namespace PelleRa.GraphicEditor.Classes
                 Point position = ReadPosition(positionNode);
                 comment.Rectangle = new Rectangle(position.X, position.Y, width, height);
                 var expressionNode = commentNode.SelectSingleNode("expression");
-                // InnerXml returns the text still escaped, so a comment saved with '<' reads back
-                // as "&lt;".
-                string expression = expressionNode.InnerXml;
+                // InnerText returns the text unescaped, so a comment saved with '<' reads back
+                // as '<'.
+                string expression = expressionNode.InnerText;
                 comment.Text = expression;
                 
                 diagram.Elements.Add(comment);

@@ -55,9 +55,8 @@ namespace PelleRa.GraphicEditor.Classes.Diagram
             : this()
         {
             FunctionInfo elementInfo = info.Versions[0];
-            // Without vmcode the first version is used; when no version matches, elementInfo
-            // becomes null and PrepareInputs fails on it.
-            if (vmcode != null) elementInfo = info.Versions.Find(v => v.VMCode == vmcode);
+            // Without vmcode, or when no version matches, the first version is used.
+            if (vmcode != null) elementInfo = info.Versions.Find(v => v.VMCode == vmcode) ?? info.Versions[0];
 
             // since names chan't contain spaces
             Name = info.Name.Replace(' ', '_');

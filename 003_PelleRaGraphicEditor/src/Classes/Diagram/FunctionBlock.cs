@@ -57,12 +57,12 @@ namespace PelleRa.GraphicEditor.Classes.Diagram
 			SizeF instanceNameSize = graphics.MeasureString(Name, fontInstanceName.WithScale(scale));
 			x = (Rectangle.Width.WithScale(scale) - (int)instanceNameSize.Width) / 2;
 			y = (20.WithScale(scale) - (int)instanceNameSize.Height) / 2;
-			// A white band covers the top 20-unit row, one unit past each edge, so the instance
+			// A white band covers the top 20-unit row inside the border, so the instance
 			// name always has a white background whatever the fill.
-			graphics.FillRectangle(Brushes.White, Rectangle.X.WithScale(scale) - 1,
-				Rectangle.Y.WithScale(scale) - 1,
-				Rectangle.Width.WithScale(scale) + 2,
-				20f.WithScale(scale) + 1);
+			graphics.FillRectangle(Brushes.White, Rectangle.X.WithScale(scale) + 1,
+				Rectangle.Y.WithScale(scale) + 1,
+				Rectangle.Width.WithScale(scale) - 1,
+				20f.WithScale(scale) - 1);
 			graphics.DrawString(Name, fontInstanceName.WithScale(scale), Brushes.Black,
 				new PointF(Rectangle.X.WithScale(scale) + x,
 				(Rectangle.Y.WithScale(scale) + y)));

@@ -107,35 +107,35 @@ namespace PelleRa.GraphicEditor.Classes
                     int leftModifier, rightModifier, topModifier, bottomModifier;
                     parent.GetMapModifiers(out leftModifier, out rightModifier, out topModifier, out bottomModifier);
 
-                    // Uses a fixed 10-pixel cell here rather than _gridSize, so the map matches
-                    // only when the grid is 10. Blocks widen by their modifiers, and rows gain one
+                    // Uses _gridSize-pixel cells, matching the bounds from GetSmallerArea. Blocks
+                    // widen by their modifiers, and rows gain one
                     // extra cell above and below.
-                    xLeft = element.Rectangle.Left / 10 - leftModifier - left;
-                    xRight = element.Rectangle.Right / 10 + rightModifier - left;
-                    yTop = element.Rectangle.Top / 10 - 1 - top + topModifier;
-                    yBottom = element.Rectangle.Bottom / 10 + 1 - top - bottomModifier;
+                    xLeft = element.Rectangle.Left / _gridSize - leftModifier - left;
+                    xRight = element.Rectangle.Right / _gridSize + rightModifier - left;
+                    yTop = element.Rectangle.Top / _gridSize - 1 - top + topModifier;
+                    yBottom = element.Rectangle.Bottom / _gridSize + 1 - top - bottomModifier;
                 }
                 else if (element is Line)
                 {
                     Line line = (Line)element;
 
-                    xLeft = line.SmallerRectangle.Left / 10 - left;
-                    xRight = line.SmallerRectangle.Right / 10 - left;
-                    yTop = line.SmallerRectangle.Top / 10 - 1 - top;
-                    yBottom = line.SmallerRectangle.Bottom / 10 + 1 - top;
+                    xLeft = line.SmallerRectangle.Left / _gridSize - left;
+                    xRight = line.SmallerRectangle.Right / _gridSize - left;
+                    yTop = line.SmallerRectangle.Top / _gridSize - 1 - top;
+                    yBottom = line.SmallerRectangle.Bottom / _gridSize + 1 - top;
                 }
 
                 // Clamped against the whole bitmap, not the map size; the i < map.Length check
                 // below covers the column side, but a row past vectorHeight is not checked.
                 if (xLeft < 0)
                     xLeft = 0;
-                if (xRight >= _bitmapWidth / 10)
-                    xRight = _bitmapWidth / 10 - 1;
+                if (xRight >= _bitmapWidth / _gridSize)
+                    xRight = _bitmapWidth / _gridSize - 1;
 
                 if (yTop < 0)
                     yTop = 0;
-                if (yBottom >= _bitmapHeight / 10)
-                    yBottom = _bitmapHeight / 10 - 1;
+                if (yBottom >= _bitmapHeight / _gridSize)
+                    yBottom = _bitmapHeight / _gridSize - 1;
 
                 for (int i = xLeft; i <= xRight; i++)
                 {

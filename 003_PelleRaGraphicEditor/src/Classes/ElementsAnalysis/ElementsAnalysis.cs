@@ -113,7 +113,7 @@ namespace PelleRa.GraphicEditor.Classes.ElementsAnalysis
 
         /// <summary>
         /// Appends rather than replaces, so history grows with every call. _transactionString is
-        /// not cleared, so repeated calls re-append earlier items.
+        /// cleared after saving, so each call records only items added since the previous call.
         /// </summary>
         public void EndTransaction()
         {
@@ -122,6 +122,7 @@ namespace PelleRa.GraphicEditor.Classes.ElementsAnalysis
                 string.Format("{0}|",
                     _transactionString.ToString().TrimEnd(';'));
             PelleRa.GraphicEditor.Properties.Settings.Default.Save();
+            _transactionString.Length = 0;
         }
 
         public void AddItemToTransaction(IMenuElement menuElement)

@@ -287,7 +287,7 @@ namespace PelleRa.GraphicEditor.Controls
                 var haveDisableBlocks = false;
                 var unclassifiedGroup = GroupName.GetGroupName(0);  //未分類（GroupOrder = 0）のグループ名を取ってくる
                 //未分類以外のブロックが一つでもあったらhaveDisableBlocksを有効化する
-                if (ns.ENOBlocks.FindAll(e => !e.Groups.Contains(unclassifiedGroup)).Count + ns.Functions.FindAll(e => !e.Groups.Contains(unclassifiedGroup)).Count > 0)
+                if ((ns.ENOBlocks != null ? ns.ENOBlocks.FindAll(e => !e.Groups.Contains(unclassifiedGroup)).Count : 0) + ns.Functions.FindAll(e => !e.Groups.Contains(unclassifiedGroup)).Count > 0)
                 {
                     haveDisableBlocks = true;
                 }
@@ -301,7 +301,7 @@ namespace PelleRa.GraphicEditor.Controls
                 // Same layout as in AddNamespaces: index 0 for functions, index 1 for blocks.
                 var defaultItems = new List<TreeNode>[] { new List<TreeNode>(), new List<TreeNode>() };
 
-                foreach (var block in ns.ENOBlocks)
+                foreach (var block in (IEnumerable<BlockInfo>)ns.ENOBlocks ?? new BlockInfo[0])
                 {
                     var add = isDefault ? defaultItems[1] : items;
                     var node = CreateBlockNode(block);

@@ -703,7 +703,7 @@ namespace PelleRa.GraphicEditor.Forms
             get {
                 return _scaleRatio / this.GetSystemScale();
             }
-            set { _scaleRatio = value; }
+            set { _scaleRatio = value * this.GetSystemScale(); }
         }
 
         public double GDIScaleRatio {

@@ -320,6 +320,13 @@ namespace PelleRa.HelpDispatcher
             SelectBookWin.label1.Text = DictionarySelectBook; // message
 
             XmlElement HelpRootNode = SelectCultureIndex(CultureLang, xdoc);
+            if (HelpRootNode == null)
+            {
+              MessageBox.Show(NoLanguageRootFound,
+                string.Format("{0} - {1}", DictionaryHelpDispatcherName, DictionaryError),
+                MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
+              return false;
+            }
 
             List<XmlElement> SelectedBookNode = new List<XmlElement>(HelpEntryNodeList.Count);
 
@@ -328,9 +335,9 @@ namespace PelleRa.HelpDispatcher
               XmlElement xel = HelpEntryNodeList[i];
               // Each matching context entry is mapped to the book element of the current culture
               // to get its description; the list box order follows HelpEntryNodeList.
-              xel = HelpRootNode.SelectSingleNode(string.Format("./{0}", xel.GetAttribute("help"))) as XmlElement;
-              SelectedBookNode.Add(xel);
-              SelectBookWin.listBox1.Items.Add(xel.GetAttribute("description"));
+              XmlElement book = HelpRootNode.SelectSingleNode(string.Format("./{0}", xel.GetAttribute("help"))) as XmlElement;
+              SelectedBookNode.Add(book);
+              SelectBookWin.listBox1.Items.Add(book != null ? book.GetAttribute("description") : xel.GetAttribute("help"));
             }
             DialogResult Ret;
 

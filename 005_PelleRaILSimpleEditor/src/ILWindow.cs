@@ -94,7 +94,7 @@ namespace PelleRa.ILSimpleEditor
                                 "LD 0\r\nST {0}\r\n\r\nEND_FUNCTION", ContentName);
                             break;
                         case 3: // fb
-                            ItemCode.Text = String.Format("FUNCTION_BLOCK {0}\r\nVAR_INPUT \r\nEND_VAR\r\n\r\nVAR_OUTPUT\r\nEND_VAR\r\n\r\nEND_FUNCTION", ContentName);
+                            ItemCode.Text = String.Format("FUNCTION_BLOCK {0}\r\nVAR_INPUT \r\nEND_VAR\r\n\r\nVAR_OUTPUT\r\nEND_VAR\r\n\r\nEND_FUNCTION_BLOCK", ContentName);
                             break;
                     }
                     // The template and its ST translation are stored right away, so the project

@@ -706,6 +706,10 @@ namespace PelleRa.LDEditor.Classes
                             break;
                         }
                     }
+                    if (block != null)
+                    {
+                        break;
+                    }
                 }
 
                 // at least blocks and functions to load should be in the namespace
@@ -750,6 +754,10 @@ namespace PelleRa.LDEditor.Classes
                                 block.IsMissingImport = true;
                                 break;
                             }
+                        }
+                        if (block != null)
+                        {
+                            break;
                         }
                     }
 

@@ -867,10 +867,14 @@ namespace PelleRa.LDEditor.Classes
                             statement = statement.Trim().TrimEnd(',');
                             statement += ");";
                             // For MOVE the first collected input is treated as the enable and the
-                            // second as the value, so at least two connected non-EN inputs are
-                            // needed or the indexing throws.
+                            // second as the value; when only the value is connected, the enable
+                            // reads as TRUE.
                             if (function.TypeName == "MOVE")
                             {
+                                if (inputValues.Count == 1 && inputs[0].Name != "EN")
+                                {
+                                    inputValues.Insert(0, "TRUE");
+                                }
                                 openedIfStatement = true;
                                 if (inputValues[0].Equals("TRUE", StringComparison.CurrentCultureIgnoreCase))
                                 {

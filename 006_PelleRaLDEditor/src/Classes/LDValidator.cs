@@ -663,7 +663,11 @@ namespace PelleRa.LDEditor.Classes
                                  }
                             }
                             else
-                                f = true;
+                            {
+                                List<Output> outList = diagram.GetOutputsForConnectableElement(inputs[i].PreviousElement);
+                                if (outList.Count != 1 || !(diagram.GetOutputForConnectableElement(inputs[i].PreviousElement).Parent is VarConst))
+                                    f = true;
+                            }
                     }
                     else
                     {

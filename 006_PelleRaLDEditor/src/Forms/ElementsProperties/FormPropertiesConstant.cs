@@ -84,6 +84,7 @@ namespace PelleRa.LDEditor.Forms.ElementsProperties {
 								// also assigns Type.
 								cmbType.SelectedIndex = i; _constant.Type = new BuildInTypeInfo(cmbType.Items[i].ToString());
                                 _constant.IsInvalid = false;
+								cmbType.Enabled = true;
 								errorProvider1.SetError(txtValue, string.Empty);
 								break;
 							}

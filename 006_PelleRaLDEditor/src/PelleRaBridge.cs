@@ -177,7 +177,7 @@ namespace PelleRa.LDEditor {
             // Colours are written back however the dialog was closed.
             frmLDProp.ShowDialog();
             bool stChanged;
-            // Repeats until the commit succeeds, discarding the cached writes before each retry.
+            // Repeats while the commit fails and the user chooses to retry, discarding the cached writes before each retry.
             do {
                 //Save configuration
                 SADlg.ConfigManager.DefaultUsr.WriteConfigInt("PelleRa.LDEditor.1.LineBoolTrueColor", frmLDProp.prop.lineBoolTrueColor.ToArgb());
@@ -185,7 +185,8 @@ namespace PelleRa.LDEditor {
                 stChanged = SADlg.ConfigManager.DefaultUsr.CommitCachedChanges();
                 if (!stChanged)
                     SADlg.ConfigManager.DefaultUsr.AbortCachedChanges();
-            } while (!stChanged);
+            } while (!stChanged && MessageBox.Show("Saving LD editor configuration failed.", "PelleRa.LDEditor",
+                MessageBoxButtons.RetryCancel, MessageBoxIcon.Warning) == DialogResult.Retry);
             // A form shown with ShowDialog is not disposed on close, so it is disposed here.
             frmLDProp.Dispose();
         }

@@ -34,7 +34,7 @@ namespace PelleRa.SFCEditor.Classes
                 base.Print(e, diagram, projectName);
                 // The next call starts on the actions. If no step has actions, printing stops
                 // after the diagram page.
-                _sfcPagePrinting = !_sfcPagePrinting;
+                _sfcPagePrinting = actions.Count == 0;
                 e.HasMorePages = actions.Count > 0;
             }
             else
@@ -105,6 +105,7 @@ namespace PelleRa.SFCEditor.Classes
                 {
                     _actionIndex = 0;
                     _printFromLine = 0;
+                    _sfcPagePrinting = true;
                 }
             }
         }

@@ -45,7 +45,7 @@ namespace PelleRa.SFCEditor.Classes
         }
 
         /// <summary>
-        /// Returns the declarations between VAR and the first END_VAR, and the text after that
+        /// Returns the declarations of every VAR and VAR CONSTANT block, and the text after the last
         /// END_VAR. The word boundaries treat underscore as part of a word, so VAR_INPUT or END_VAR
         /// never match VAR. Example: "VAR x:INT; END_VAR x:=1;" gives [" x:INT; ", " x:=1;"].
         /// Without END_VAR, the whole text is code.
@@ -56,10 +56,18 @@ namespace PelleRa.SFCEditor.Classes
             {
                 string[] parts = System.Text.RegularExpressions.Regex.Split(code, @"\bEND_VAR\b");
 
-                string varsAndOtherCode = parts[0];
-                string[] varAndOtherCode = System.Text.RegularExpressions.Regex.Split(varsAndOtherCode, @"\bVAR\b");
+                string varsPart = string.Empty;
+                for (int i = 0; i < parts.Length - 1; i++)
+                {
+                    string varsAndOtherCode = parts[i];
+                    string[] varAndOtherCode = System.Text.RegularExpressions.Regex.Split(varsAndOtherCode, @"\bVAR\b(?:\s+CONSTANT\b)?");
+                    if (varAndOtherCode.Length > 1)
+                    {
+                        varsPart += varAndOtherCode[1];
+                    }
+                }
 
-                return new string[] { varAndOtherCode[1], parts[1] };
+                return new string[] { varsPart, parts[parts.Length - 1] };
             }
             else return new string[] { string.Empty, code };
         }
@@ -721,8 +729,8 @@ namespace PelleRa.SFCEditor.Classes
                 Breakpoint b = _diagram.Breakpoints[element];
                 bool hasCondition = !string.IsNullOrEmpty(b.Condition);
                 // Prefixed to the step body. Example: number 3 with condition X gives "IF X THEN
-                // (*$SYSPROCCALL*)SCNTF(3); END_IF ".
-                return string.Format("{0}(*$SYSPROCCALL*)SCNTF({1});{2} ", hasCondition ? "IF " + b.Condition + " THEN " : string.Empty, b.Number, hasCondition ? " END_IF" : string.Empty);
+                // (*$SYSPROCCALL*)SCNTF(3); END_IF; ".
+                return string.Format("{0}(*$SYSPROCCALL*)SCNTF({1});{2} ", hasCondition ? "IF " + b.Condition + " THEN " : string.Empty, b.Number, hasCondition ? " END_IF;" : string.Empty);
             }
             else return string.Empty;
         }

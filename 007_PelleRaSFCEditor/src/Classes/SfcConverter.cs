@@ -396,9 +396,9 @@ namespace PelleRa.SFCEditor.Classes
                 transition.Rectangle = new Rectangle(position.X, position.Y, width, height);
                 transition.Name = node.Attributes["name"].InnerXml;
                 transition.Condition = node.SelectSingleNode("condition/inline/ST").InnerXml;
-                // InnerXml keeps entity escapes. Only &gt; and &lt; are turned back here, matching
+                // InnerXml keeps entity escapes. &gt;, &lt; and &amp; are turned back here, matching
                 // the characters WriteValue escapes in conditions.
-                transition.Condition = transition.Condition.Replace("&gt;", ">").Replace("&lt;", "<");
+                transition.Condition = transition.Condition.Replace("&gt;", ">").Replace("&lt;", "<").Replace("&amp;", "&");
                 transition.UpdateInputAndOutputPosition();
 
                 var connectionData = new ConnectionData { ConnectionNode = node.SelectSingleNode("connectionPointIn/connection"), Element = transition, Position = this.ReadPosition(node.SelectSingleNode("connectionPointIn/relPosition")) };
@@ -516,11 +516,12 @@ namespace PelleRa.SFCEditor.Classes
                 var indicator = node.Attributes["indicator"] != null ? node.Attributes["indicator"].InnerXml : "I";
                 action.ActionType = (StepActionTypeEnum)Enum.Parse(typeof(StepActionTypeEnum), indicator);
                 action.XmlString = inlineNode.FirstChild.InnerXml;
-                // InnerXml keeps entity escapes. Only &gt; and &lt; are turned back into
-                // characters here.
-                action.XmlString = action.XmlString.Replace("&gt;", ">").Replace("&lt;", "<");
+                // InnerXml keeps entity escapes. For ST actions only &gt; and &lt; are turned back
+                // into characters here.
+                if (action.Language == SupportedLanguage.slIEC_ST)
+                    action.XmlString = action.XmlString.Replace("&gt;", ">").Replace("&lt;", "<");
                 if (action.Language != SupportedLanguage.slIEC_ST)
-                    action.STCode = inlineNode.FirstChild.NextSibling.InnerXml;
+                    action.STCode = inlineNode.FirstChild.NextSibling.InnerText;
                 else
                     action.STCode = action.XmlString;
                 var localId = Convert.ToInt16(node.Attributes["localId"].InnerXml);

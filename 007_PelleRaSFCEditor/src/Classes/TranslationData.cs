@@ -39,7 +39,14 @@ namespace PelleRa.SFCEditor.Classes
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            unchecked
+            {
+                int hash = 17;
+                hash = hash * 31 + StartStepId;
+                hash = hash * 31 + EndStepId;
+                hash = hash * 31 + (Condition?.GetHashCode() ?? 0);
+                return hash;
+            }
         }
 
 

@@ -178,8 +178,8 @@ namespace PelleRa.SFCEditor
                             // name cell next to it takes the live state colour.
                             gd.FillRectangle(normalActionBrush, childItem.posX + ActionPaddingX, childItem.posY + (j + j1) * propPOU.actionSizeY + 1, propPOU.actionQualSizeX, propPOU.actionSizeY - 2);
                             gd.DrawRectangle(grayPen1, childItem.posX + ActionPaddingX, childItem.posY + (j + j1) * propPOU.actionSizeY + 1, propPOU.actionQualSizeX, propPOU.actionSizeY - 2);
-                            gd.FillRectangle(actionBrush, childItem.posX + ActionPaddingX + propPOU.actionQualSizeX, childItem.posY + (j + j1) * propPOU.actionSizeY + 1, propPOU.actionQualSizeX, propPOU.actionSizeY - 2);
-                            gd.DrawRectangle(grayPen1, childItem.posX + ActionPaddingX + propPOU.actionQualSizeX, childItem.posY + (j + j1) * propPOU.actionSizeY + 1, propPOU.actionQualSizeX, propPOU.actionSizeY - 2);
+                            gd.FillRectangle(actionBrush, childItem.posX + ActionPaddingX + propPOU.actionQualSizeX, childItem.posY + (j + j1) * propPOU.actionSizeY + 1, propPOU.actionNameSizeX, propPOU.actionSizeY - 2);
+                            gd.DrawRectangle(grayPen1, childItem.posX + ActionPaddingX + propPOU.actionQualSizeX, childItem.posY + (j + j1) * propPOU.actionSizeY + 1, propPOU.actionNameSizeX, propPOU.actionSizeY - 2);
                             // qual indexes qualText directly, so it must be inside that array's
                             // bounds.
                             string temp = qualText[childItem.step.actions[j].qual];
@@ -196,7 +196,7 @@ namespace PelleRa.SFCEditor
                                     break;
                             }
                             gd.DrawString(temp, font, blackBrush, new RectangleF(childItem.posX + ActionPaddingX + 2, childItem.posY + (j + j1) * propPOU.actionSizeY, propPOU.actionQualSizeX - 4, propPOU.actionSizeY), drawFormat);
-                            gd.DrawString(childItem.step.actions[j].name, font, blackBrush, new RectangleF(childItem.posX + ActionPaddingX + propPOU.actionQualSizeX + 2, childItem.posY + (j + j1) * propPOU.actionSizeY, propPOU.actionQualSizeX - 4, propPOU.actionSizeY), drawFormat);
+                            gd.DrawString(childItem.step.actions[j].name, font, blackBrush, new RectangleF(childItem.posX + ActionPaddingX + propPOU.actionQualSizeX + 2, childItem.posY + (j + j1) * propPOU.actionSizeY, propPOU.actionNameSizeX - 4, propPOU.actionSizeY), drawFormat);
                         }
                         break;
                     case itemType.Tran:
@@ -603,10 +603,10 @@ namespace PelleRa.SFCEditor
                     // later items shift down into that index each time.
                     selBox.boxNode.Nodes.RemoveAt(SelIndexFromX);
                 }
-                // This needs an item in front of the cut range. If the range starts at index 0,
-                // SelIndexFromX - 1 is -1 and the indexer throws.
-                selBox.Node1 = selBox.boxNode.Nodes[SelIndexFromX - 1];
-                selBox.Node2 = selBox.boxNode.Nodes[SelIndexFromX - 1];
+                // The selection moves to the item in front of the cut range, or to the first
+                // remaining item when the range started at index 0.
+                selBox.Node1 = selBox.boxNode.Nodes[Math.Max(SelIndexFromX - 1, 0)];
+                selBox.Node2 = selBox.boxNode.Nodes[Math.Max(SelIndexFromX - 1, 0)];
             }
             return copyClone;
         } 
@@ -679,9 +679,8 @@ namespace PelleRa.SFCEditor
         {
             try
             {
-                // A range that goes from a step or simultaneous branch to a transition or
-                // selective branch is the only case that clears the clipboard first. The other
-                // valid ranges append to what is already in copyClone.
+                // Every valid range clears the clipboard first, so copyClone holds only the
+                // latest copy.
                 if ((selBox.Node1.Data.type == itemType.Step || selBox.Node1.Data.type == itemType.SimultSeq) && (selBox.Node2.Data.type == itemType.Tran || selBox.Node2.Data.type == itemType.SelectSeq))
                 {
                     copyClone.Nodes.Clear();
@@ -696,6 +695,7 @@ namespace PelleRa.SFCEditor
                 }
                 else if ((selBox.Node1.Data.type == itemType.Tran || selBox.Node1.Data.type == itemType.SelectSeq) && (selBox.Node2.Data.type == itemType.Step || selBox.Node2.Data.type == itemType.SimultSeq))
                 {
+                    copyClone.Nodes.Clear();
                     cutCopyNodes(copyClone, bv);
                     RecalcDiagram(tree);
                     if (bv)
@@ -704,6 +704,7 @@ namespace PelleRa.SFCEditor
                 }
                 else if ((selBox.Node1.Data.type == itemType.SelectSeqRung) && (selBox.Node2.Data.type == itemType.SelectSeqRung))
                 {
+                    copyClone.Nodes.Clear();
                     cutCopyNodes(copyClone, bv);
                     RecalcDiagram(tree);
                     if (bv)
@@ -714,6 +715,7 @@ namespace PelleRa.SFCEditor
                 }
                 else if ((selBox.Node1.Data.type == itemType.SimultSeqRung) && (selBox.Node2.Data.type == itemType.SimultSeqRung))
                 {
+                    copyClone.Nodes.Clear();
                     cutCopyNodes(copyClone, bv);
                     RecalcDiagram(tree);
                     if (bv)

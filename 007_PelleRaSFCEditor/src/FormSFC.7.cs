@@ -255,9 +255,9 @@ namespace PelleRa.SFCEditor
                     // Comparison is case-insensitive, so "Step1" and "STEP1" count as duplicates.
                     // The first duplicate found marks both nodes as Duplicated for display and
                     // stops the check.
-                    for (i = 1; i < flatList.Count; i++)
+                    for (i = 0; i < flatList.Count; i++)
                     {
-                        if (flatList[i].Data.name.ToUpper() == flatList[i-1].Data.name.ToUpper() )
+                        if (i > 0 && flatList[i].Data.name.ToUpper() == flatList[i-1].Data.name.ToUpper() )
                         {
                             // Step name is duplicated.
                             switch (flatList[i].Data.type)
@@ -434,7 +434,7 @@ namespace PelleRa.SFCEditor
                         STPackage pkg = new STPackage();
                         bool imp = pkg.LoadBrowseAppLibrary(PelleRaBridge.MDIParent.UnfoldApplicationVariable("$LibDir" + Path.DirectorySeparatorChar + "SFC_blocks.lcp"));
                         // When the library file fails to load the user may pick it by hand; when
-                        // it loads, 26 is returned.
+                        // it loads, it is added to the project.
                         if (!imp)
                         {
 							if (MessageBox.Show(Resources.Strings.SFCLibraryNotFound, Resources.Strings.SFCblocks,
@@ -456,7 +456,11 @@ namespace PelleRa.SFCEditor
                         }
                         else
                         {
-                            return 26;
+                            if (prj.AddOrUpdateLib(pkg))
+                            {
+                                prj.SetModifiedFlag(true);
+                                PelleRaBridge.MDIParent.NotifyWindowTreeProjectChange(prj);
+                            }
                         }
                     }
                 }

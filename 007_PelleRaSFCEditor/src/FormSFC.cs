@@ -601,9 +601,9 @@ namespace PelleRa.SFCEditor
                                     int start = selBox.Node1.Index;
                                     int end = selBox.Node2.Index;
 
-                                    // There must be an item above the selection, and the selection
-                                    // must not cover the whole list.
-                                    if ((end - start < selBox.boxNode.Nodes.Count - 1) && (start > 0))
+                                    // There must be an item above and one below the selection, and
+                                    // the selection must not cover the whole list.
+                                    if ((end - start < selBox.boxNode.Nodes.Count - 1) && (start > 0) && (end < selBox.boxNode.Nodes.Count - 1))
                                     {
                                         // A temporary node holds the lower neighbour while it is
                                         // overwritten.
@@ -635,7 +635,7 @@ namespace PelleRa.SFCEditor
                                     int start = selBox.Node1.Index;
                                     int end = selBox.Node2.Index;
 
-                                    if ((end - start < selBox.boxNode.Nodes.Count - 1) && (start > 0))
+                                    if ((end - start < selBox.boxNode.Nodes.Count - 1) && (start > 0) && (end < selBox.boxNode.Nodes.Count - 1))
                                     {
                                         SimpleTreeNode<Item> tmp = new SimpleTreeNode<Item>();
 

@@ -21,12 +21,13 @@ namespace PelleRa.STComp05
 		}
 
 		/// <summary>
-		/// IsValidPosition keeps the field default of false here; ReportError(int, string) uses
-		/// this path, so its items stay marked as having no valid position.
+		/// IsValidPosition is set to true here; ReportError(int, string) uses
+		/// this path, so its items are marked as having a valid position.
 		/// </summary>
 		public LocationInfo(int Pos, string Desc, CompilerReport Kind)
 		{
 			this.Position = Pos;
+			this.IsValidPosition = true;
 			this.Description = Desc;
 			this.Kind = Kind;
 		}
@@ -255,7 +256,9 @@ namespace PelleRa.STComp05
 		/// <returns></returns>
 		public void ReportWarning(string Desc)
 		{
-			this.Items.Add(new LocationInfo(0, Desc, CompilerReport.crWarning));
+			LocationInfo li = new LocationInfo(0, Desc, CompilerReport.crWarning);
+			li.IsValidPosition = false;
+			this.Items.Add(li);
 		}
 
 		/// <summary>

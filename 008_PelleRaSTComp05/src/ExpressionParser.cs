@@ -518,6 +518,10 @@ namespace PelleRa.STComp05
             set
             {
                 fLst[index] = value;
+                if (value != null)
+                {
+                    value.Parent = this.fParent;
+                }
             }
         } 
         

@@ -159,8 +159,12 @@ namespace PelleRa.STComp05
             {
                 nIn = 0;
                 nOut = wy.IndexOf(Path.DirectorySeparatorChar);
-                // nOut is the first separator. A "$Name" with no separator gives -1 here, and the
-                // Substring call then throws.
+                // nOut is the first separator. A "$Name" with no separator is treated as "$Name\".
+                if (nOut == -1)
+                {
+                    wy = wy + Path.DirectorySeparatorChar;
+                    nOut = wy.Length - 1;
+                }
                 vName = wy.Substring(nIn + 1, nOut - 1);
                 vPath = wy.Substring(nOut + 1, wy.Length - nOut - 1);
                 foreach (KeyValuePair<string, string> GrupPath in ApplicationVariables)
@@ -195,10 +199,10 @@ namespace PelleRa.STComp05
             IDictionary evas;
             if (nIn != -1)
             {
-                // The second search starts at index 1 and the length is nOut-1, so the results
-                // only line up when the '%' is the first character.
-                nOut = wy.IndexOf('%', 1);
-                vName = wy.Substring(nIn + 1, nOut - 1);
+                // The second search starts after the first '%'; the name lies between the two.
+                nOut = wy.IndexOf('%', nIn + 1);
+                if (nOut == -1) return wy;
+                vName = wy.Substring(nIn + 1, nOut - nIn - 1);
                 vPath = wy.Substring(nOut + 1, wy.Length - nOut - 1);
 
                 evas = Environment.GetEnvironmentVariables();
@@ -206,7 +210,7 @@ namespace PelleRa.STComp05
                 {
                     if (string.Compare(vName.ToString(), GrupPath.Key.ToString()) == 0)
                     {
-                        actPath = GrupPath.Value + vPath;
+                        actPath = wy.Substring(0, nIn) + GrupPath.Value + vPath;
                         break;
                     }
                 }

@@ -427,8 +427,10 @@ namespace PelleRa.STComp05
             if (TypeToDet != null)
             {
                 STAbstractType retType = this.GetBasicType(TypeToDet);
-                // retType can be null when an alias cannot be resolved, and this line would then
-                // throw.
+                // retType can be null when an alias cannot be resolved; the category is then
+                // unknown.
+                if (retType == null)
+                    return CategoryType.ctUnknownType;
                 switch (retType.Nazwa.ToUpper())
                 {
                     case "BOOL":

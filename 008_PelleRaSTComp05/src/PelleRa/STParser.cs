@@ -41,8 +41,14 @@ public partial class STParser {
 
 		// Size and allocation come from the type found for the target, and must be set before the
 		// temporary is registered in MasterID.
-		tempresvar.fAllocSize = tempresvar.VarType.fAllocSize;
-		tempresvar.fAllocated = tempresvar.VarType.fAllocated;
+		if(tempresvar.VarType == null && !String.IsNullOrEmpty(tempresvar.VarTypeAsString)) {
+			int iTypePrefix;
+			tempresvar.VarType = arg.GlobalRoot.QueryGlobalNameType(tempresvar.VarTypeAsString, out iTypePrefix) as STAbstractType;
+		}
+		if(tempresvar.VarType != null) {
+			tempresvar.fAllocSize = tempresvar.VarType.fAllocSize;
+			tempresvar.fAllocated = tempresvar.VarType.fAllocated;
+		}
 
 		if(!MasterID.RegisterMemberEx(tempresvar, arg.Errors, tempresvar.fSrcLineOffset)) {
 			return false;

@@ -62,13 +62,11 @@ namespace PelleRa.STComp05
 
 		public static void FormatTokensRec(TokenList we, TokenList wy, bool bFormatted, int cur_ident, string[] EndKeywords)
 		{
-			// Walks from the current position to the end of the input; keyword tokens are dropped
-			// and every other token is appended to the output.
+			// Walks from the current position to the end of the input; every token, keywords
+			// included, is appended to the output.
 			for (bool bMore = we.nit < we.Lista.Count; bMore; bMore = we.NextTo())
 			{
-				STTokenType tt = we.it.Typ;
-				if (tt != STTokenType.ttKeyword)
-					wy.Lista.Add(we.it);
+				wy.Lista.Add(we.it);
 			}
 		}
 	}

@@ -502,11 +502,11 @@ namespace PelleRa.STComp05
 
       // Turns the offset into a byte position, adds the size of the previous variable, and
       // converts back to units of the declared width. For example, %QW0010 with size 4: 16 + 2*10
-      // = 36, plus 4 is 40, divided by 2 is 20, minus 16 gives %QW0004.
+      // = 36, plus 4 is 40, minus 16 is 24, divided by 2 gives %QW0012.
       int prevdecl = shift + (vmul * (int)ix);
       prevdecl += PreviousVarSize;
-      prevdecl /= vmul;
       prevdecl -= shift;
+      prevdecl /= vmul;
       NewDeclaration = string.Format("%{0}{1}{2:D04}",
          chr == 0 ? string.Empty : chr.ToString(),
          vchr == 0 ? string.Empty : vchr.ToString(),
@@ -1121,9 +1121,9 @@ namespace PelleRa.STComp05
                 _nit = true;
                 break;
               case "{":
-                // Unlike the struct case, _nit is not set after a nested array here, so one token
-                // after it is skipped.
+                // The nested call has already moved forward, so the next NextTo is skipped once.
                 _sb.Append(ParseArrayInit(tlist));
+                _nit = true;
                 break;
               case "}":
                 _anit = false;
@@ -1334,8 +1334,9 @@ namespace PelleRa.STComp05
           for(int k = 0; k < x1.CorelRepeat; k++)
             sb.Append(x1.CorelText);
           // The run is expanded here before the length check, so even when no merge happens x1 is
-          // stored as a literal text that is still marked with its old repeat count.
+          // stored as a literal text with a repeat count of one.
           x1.CorelText = sb.ToString();
+          x1.CorelRepeat = 1;
           if(x1.CorelText.Length + x.CorelText.Length > 510) {
             if(x1.CorelText.Length < 510) {
               int od = 510 - x1.CorelText.Length;
@@ -1365,18 +1366,16 @@ namespace PelleRa.STComp05
     }
 
     /// <summary>
-    /// Replaces the numeric parts at the end of a '#'-separated constant with newval. The join
-    /// keeps one part past the last non-number. For example, "INT#5" with "7" gives "INT#7".
+    /// Replaces the value of a '#'-separated constant with newval. Only the first part can be a
+    /// type name; everything after it is the value, a based one such as 16#FF included. For
+    /// example, "INT#5" with "7" gives "INT#7" and "16#FF" with "255" gives "255".
     /// </summary>
     public static string RetypeValueConstAsVal(string wholeVal, string newval)
     {
       string[] sx = wholeVal.Split('#');
-      int ax = sx.Length - 1;
-      for(; ax >= 0; ax--) {
-        int iz;
-        if(!int.TryParse(sx[ax], out iz)) break;
-        sx[ax] = newval;
-      }
+      int iz;
+      int ax = (sx.Length > 1 && !int.TryParse(sx[0], out iz)) ? 0 : -1;
+      sx[ax + 1] = newval;
       return string.Join("#", sx, 0, ax + 2);
     }
 

@@ -1823,6 +1823,11 @@ namespace PelleRa.STComp05
                                         return arg.Errors.ReportError(Drzewo.Data.LiniaKodu, String.Format(Messages.Parser_E19B, Drzewo.Data.Tekst));
                                     default:
                                         {
+                                            if (Val == null)
+                                            {
+                                                return arg.Errors.ReportStandardError(Drzewo.Data.LiniaKodu, STStandardErrors.seVarIdentNotFound, Drzewo.Data.Tekst);
+                                            }
+
                                             if (!arg.GlobalRoot.SubCompareTypes(ZapisWynik.VarType, Val.VarType))
                                             {
                                                 return arg.Errors.ReportError(Drzewo.Data.LiniaKodu, String.Format(Messages.Parser_E0FA));

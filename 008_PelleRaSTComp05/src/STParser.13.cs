@@ -366,10 +366,10 @@ namespace PelleRa.STComp05
                     foreach (byte b in cv)
                     {
                         sbstr2.AppendFormat("{0:X02}", b);
-                        // The counter drops once per byte, not per character, so each two-byte
-                        // character uses up two units of space before padding starts.
-                        sSpaceSize--;
                     }
+                    // The counter drops once per character, so each two-byte character uses up
+                    // one unit of space before padding starts.
+                    sSpaceSize -= cv.Length / 2;
                     // additional zeroes to sSpaceSize
                     for (; sSpaceSize > 0; sSpaceSize--)
                         sbstr2.Append("0000");

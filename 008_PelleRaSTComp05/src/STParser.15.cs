@@ -74,6 +74,7 @@ namespace PelleRa.STComp05
 								Status = LocStatus;
 								return ret_val.ToString();
 							}
+							tl.PrevTo();
 						}
 						else if (STLangHelper.CheckIfIsArrayInit(tl, false))
 						{
@@ -84,6 +85,7 @@ namespace PelleRa.STComp05
 								Status = LocStatus;
 								return ret_val.ToString();
 							}
+							tl.PrevTo();
 						}
 						else
 						{
@@ -132,7 +134,7 @@ namespace PelleRa.STComp05
 				// A "(" right after an element makes that element a repeat count. For example,
 				// 3(1,2) expands to 1,2,1,2,1,2, with the parenthesised list copied count times
 				// and separated by commas.
-				if (tl.it.Typ == STTokenType.ttDelimiter && tl.it.Tekst.Equals("("))
+				if (tmp_arg != null && tl.it.Typ == STTokenType.ttDelimiter && tl.it.Tekst.Equals("("))
 				{
 					if (ParseInt(tmp_arg, out int arg_count, arg.GlobalRoot))
 					{
@@ -188,8 +190,8 @@ namespace PelleRa.STComp05
 					else
 					{
 						Status = 2;
-						// The unparsed count text itself is used as the format string here.
-						arg.Errors.ReportError(tl.it.LiniaKodu, String.Format(tmp_arg, MasterId.PNazwa));
+						// The unparsed count text is reported as the offending element.
+						arg.Errors.ReportError(tl.it.LiniaKodu, String.Format(Messages.Parser_E20D, tmp_arg, MasterId.PNazwa));
 						return ret_val.ToString();
 					}
 				}

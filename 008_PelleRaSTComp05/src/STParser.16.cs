@@ -486,8 +486,9 @@ namespace PelleRa.STComp05
 
                                     bool expr_result = true;
                                     // true means an identifier that is not defined is reported as
-                                    // an error rather than read as FALSE.
-                                    if (!PrepareDirectiveCondExpression(arg, n, true, out expr_result))
+                                    // an error rather than read as FALSE. Inside an inactive region
+                                    // the condition is not evaluated; the block is still pushed.
+                                    if (bMergeResult && !PrepareDirectiveCondExpression(arg, n, true, out expr_result))
                                         retValue = arg.Errors.ReportError(cit.LiniaKodu, Messages.Parser_E2A6);
 
                                     cstack.Push(cit);

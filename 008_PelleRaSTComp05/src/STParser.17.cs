@@ -601,9 +601,10 @@ namespace PelleRa.STComp05
                 // Per-parse state such as scopes, stacks, errors, root and regions is created
                 // fresh. Settings, tokens and source info are shared by reference. CustomFields
                 // and ActiveConvContexts are shared with the original, so changes made through
-                // either object show in both. OtherFlags, OptimizeLevel and the Force* masks are
-                // not carried over.
+                // either object show in both. The stored OtherFlags value is copied as is;
+                // OptimizeLevel and the Force* masks are not carried over.
                 ParserArguments ASTc = new ParserArguments();
+                ASTc.fOtherFlags = this.fOtherFlags;
                 ASTc.AfterErrorSkipToNextSection = this.AfterErrorSkipToNextSection;
                 ASTc.AlignGlobalVarsToMultItSize = this.AlignGlobalVarsToMultItSize;
                 ASTc.AlignLocalVarsToMultItSize = this.AlignLocalVarsToMultItSize;

@@ -259,10 +259,11 @@ namespace PelleRa.STComp05
                     PelleRa.SADlg.ConfigManager.ROM.gPelleRaRootConst + "/VMSPEC/COMPILER_SWITCH") as XmlElement;
                 if (ssElem != null)
                 {
-                    // Children that are not elements come through as null from the foreach cast
+                    // Children that are not elements come through as null from the as cast
                     // and are skipped by the null check.
-                    foreach (XmlElement x_e in ssElem.ChildNodes)
+                    foreach (XmlNode x_n in ssElem.ChildNodes)
                     {
+                        XmlElement x_e = x_n as XmlElement;
                         if (x_e != null)
                         {
                             // A flags attribute that is missing, blank or unparsable counts as 0,

@@ -57,7 +57,10 @@ namespace PelleRa.STComp05
                             StringComparison.CurrentCultureIgnoreCase))
                         {
                             vbtype = arg.Tokens.it.Tekst;
-                            arg.Tokens.NextTo();
+                            if (!arg.Tokens.NextTo())
+                                return arg.Errors.ReportStandardError(
+                                    arg.Tokens.it.LiniaKodu, STStandardErrors.seUnexpEOF,
+                                    null);
                             if (arg.Tokens.it.Typ == STTokenType.ttIdentifier
                                 || arg.Tokens.it.Typ == STTokenType.ttDirective)
                             {

@@ -598,6 +598,7 @@ namespace PelleRa.STComp05
         {
          if (sym[j] == '-')
          up=-up;
+         continue;
         }
         else
          return false;
@@ -614,7 +615,7 @@ namespace PelleRa.STComp05
         // Letters count from 10 ('A' or 'a' is 10), and every digit must be below the base, so
         // "8#9" and "10#A" fail. Overflow is not checked and wraps silently.
         i = System.Convert.ToInt32(Char.ToUpper(sym[j])) - System.Convert.ToInt32('A') + 10;
-        if (i >= k)
+        if ((i < 10) || (i > 35) || (i >= k))
          return false;
         r = r + i;
        }
@@ -691,6 +692,7 @@ namespace PelleRa.STComp05
         {
          if (sym[i] == '-')
          up=-up;
+         continue;
         }
         else
          return false;
@@ -792,6 +794,7 @@ namespace PelleRa.STComp05
    // pushed.
    arg.Errors.PushErrorFlag();
    nwPrg = null;
+   bool prefixEntered = false;
    if ((arg.Tokens.it.Typ == STTokenType.ttKeyword) &&
        (arg.Tokens.it.Tekst.Equals("PROGRAM", StringComparison.CurrentCultureIgnoreCase)))
    {
@@ -807,6 +810,7 @@ namespace PelleRa.STComp05
      // The program name becomes the search prefix for names declared inside it, and LeavePrefix
      // undoes this after END_PROGRAM; an early error return leaves the prefix entered.
      arg.EnterPrefix(PrgBlkName); // Limit searching paths for below
+     prefixEntered = true;
      if (!arg.Tokens.NextTo())
       return arg.Errors.ReportStandardError(arg.Tokens.it.LiniaKodu, STStandardErrors.seUnexpEOF);
      // Visual Components purporse
@@ -914,7 +918,8 @@ namespace PelleRa.STComp05
       if (!locStatus)
        return arg.Errors.ReportError(arg.Tokens.it.LiniaKodu, String.Format(Messages.Parser_E05A, nwPrg.PNazwa));
       // Leave current prog block prefix
-      arg.LeavePrefix();
+      if (prefixEntered)
+       arg.LeavePrefix();
       // Change into Next token
       arg.Tokens.NextTo();
       // Visual Components semicolon

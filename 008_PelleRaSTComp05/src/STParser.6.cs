@@ -55,6 +55,7 @@ namespace PelleRa.STComp05
                                 //szukaj do końca TYPE, analizuj
                                 int itpoczatek = arg.Tokens.nit;
                                 bool Kontynuowac = true;
+                                bool znalezionoKoniec = false;
                                 // Removes every whitespace token from TYPE up to and including
                                 // END_TYPE in place, so the list shrinks while scanning and the
                                 // index advances only past kept tokens.
@@ -66,6 +67,7 @@ namespace PelleRa.STComp05
                                     && (ttemp.Tekst.Equals("END_TYPE", StringComparison.CurrentCultureIgnoreCase)))
                                     {
                                         Kontynuowac = false;
+                                        znalezionoKoniec = true;
                                     }
                                     if (ttemp.Typ == STTokenType.ttWhiteSpace)
                                     {
@@ -76,13 +78,13 @@ namespace PelleRa.STComp05
                                     {
                                         itpoczatek++;
                                     }
-                                    // Stops at the end of the list, so a missing END_TYPE leaves
-                                    // itpoczatek equal to Count, which the next check treats as an
-                                    // unterminated block.
+                                    // Stops at the end of the list. The check below uses the
+                                    // found flag, so an END_TYPE that is the last token still
+                                    // closes the block.
                                     Kontynuowac = Kontynuowac && (itpoczatek < arg.Tokens.Lista.Count);
 
                                 } //szukanie Endtype
-                                if (itpoczatek == arg.Tokens.Lista.Count)
+                                if (!znalezionoKoniec)
                                 { // nie ma EndType w zasadzie
                                     // Returns at once, so later blocks in the source are not
                                     // parsed after this error, whatever the skip setting is.

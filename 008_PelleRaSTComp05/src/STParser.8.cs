@@ -198,8 +198,8 @@ namespace PelleRa.STComp05
                             {
                                 int IntArg1, IntArg2;
 
-                                // When both operands are integers, each must fit in an int,
-                                // because the power is computed in 32-bit arithmetic.
+                                // When both operands are integers, each must fit in an int;
+                                // the power itself is computed in 64-bit arithmetic.
                                 if (!ParseInt(args[0].Value, out IntArg1, arg.GlobalRoot))
                                 {
                                     return arg.Errors.ReportError(tok.Data.LiniaKodu, string.Format(TmpRErrStrConv, args[0].Value));                                    
@@ -230,14 +230,14 @@ namespace PelleRa.STComp05
                                 }
 
                                 // The power is computed by repeated multiplication on the absolute
-                                // exponent, in an int. For example, 3**4 gives 3*3*3*3 = 81. With
-                                // exponent 1 the loop does not run and the base is returned
-                                // unchanged.
+                                // exponent, in a long; a result beyond 64 bits throws and is reported
+                                // below. For example, 3**4 gives 3*3*3*3 = 81. With exponent 1 the
+                                // loop does not run and the base is returned unchanged.
                                 int indpow = Math.Abs(IntArg2);
-                                int curval = IntArg1;
+                                long curval = IntArg1;
                                 for (int k = 2; k <= indpow; k++)
                                 {
-                                    curval *= IntArg1;
+                                    curval = checked(curval * IntArg1);
                                 }
                                 //If the power is negative, use a real number for the conversion
                                 if (IntArg2 < 0)
@@ -1020,7 +1020,7 @@ namespace PelleRa.STComp05
                                 else
                                 {
                                     Status = 1;
-                                    arg.Errors.ReportError(tok.Data.LiniaKodu, string.Format(TmpRErrStrBin, tok.Data.Tekst));
+                                    return arg.Errors.ReportError(tok.Data.LiniaKodu, string.Format(TmpRErrStrBin, tok.Data.Tekst));
                                 }
                                 break;
                             default:

@@ -2239,9 +2239,8 @@ namespace PelleRa.STComp05 {
                                     return arg.Errors.ReportError(InputTokens.it.LiniaKodu, Messages.Parser_E0BA);
                                 }
 
-                                // This compares ordinally and is case-sensitive, unlike the
-                                // END_WHILE check.
-                                if ((InputTokens.it.Typ != STTokenType.ttKeyword) || !InputTokens.it.Tekst.Equals(Language.fKeyEND_FOR)) {
+                                // This compares case-insensitively, like the END_WHILE check.
+                                if ((InputTokens.it.Typ != STTokenType.ttKeyword) || !InputTokens.it.Tekst.Equals(Language.fKeyEND_FOR, StringComparison.CurrentCultureIgnoreCase)) {
                                     arg.Errors.ReportError(InputTokens.it.LiniaKodu, string.Format(Messages.Parser_E253, MasterID.PNazwa));
                                     BasicToken RepEx = arg.ExitLabels.Peek();
                                     arg.Errors.ReportHint(RepEx.LiniaKodu, string.Format(Messages.Parser_H00A, RepEx.Tekst));

@@ -34,6 +34,7 @@ namespace PelleRa.STComp05
             // The caller's list is kept here because pp.Errors is cleared before every trial
             // evaluation; it is put back on every exit path.
             LocationList errLoc = pp.Errors;            // pierwotna lista błędów, przywracana na koniec
+            pp.Errors = new LocationList();             // osobna lista robocza dla prób wyliczenia
             List<ExpressionNode> lin = new List<ExpressionNode>();      // drzewo zawsze zamienione na format liniowy
             
             // 1. zamiana wszystkich węzłów wyliczalnych na końcowe z drzewa

@@ -516,7 +516,12 @@ namespace PelleRa.STComp05 {
                                 tt[j] = (j < 3) ? 1 : 0;
                             }
                         }
-                        tm = new DateTime(tt[0], tt[1], tt[2], tt[3], tt[4], tt[5], tt[6]);
+                        try {
+                            tm = new DateTime(tt[0], tt[1], tt[2], tt[3], tt[4], tt[5], tt[6]);
+                        }
+                        catch (ArgumentOutOfRangeException) {
+                            arg.Errors.ReportWarning(arg.Tokens.it.LiniaKodu, string.Format(Messages.Parser_W031, timestamp));
+                        }
                         continue;
                     default:
                         arg.Errors.ReportWarning(arg.Tokens.it.LiniaKodu, string.Format(Messages.Parser_W032, s));

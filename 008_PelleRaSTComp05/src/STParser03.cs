@@ -87,7 +87,7 @@ namespace PelleRa.STComp05
                             // members and the current register is stored into "instance.member".
                             // Every other case is a user function call.
                             BasicToken peekList = InputTokens.PeekNextToken();
-                            if (peekList.Typ == STTokenType.ttIdentifier)
+                            if (peekList != null && peekList.Typ == STTokenType.ttIdentifier)
                             {
                                 int code;
                                 STIdentifier p = MasterID.BrowseIdent(peekList.Tekst, arg.GlobalRoot, out code);
@@ -95,7 +95,7 @@ namespace PelleRa.STComp05
                                 {
                                     STVariable ppVar = p as STVariable;
                                     string identList = InputTokens.it.Tekst;
-                                    if (ppVar.VarType.TypeCat == STTypeCat.tcFunctionBlock)
+                                    if (ppVar != null && ppVar.VarType.TypeCat == STTypeCat.tcFunctionBlock)
                                     {
                                         STVariable v = ppVar.QueryMemberName(identList) as STVariable;
                                         if (v != null)
@@ -161,7 +161,7 @@ namespace PelleRa.STComp05
                         // caller continues from that keyword.
                         if (STUtils.IsInStringArray(InputTokens.it.Tekst, EndingKeywords, StringComparison.CurrentCultureIgnoreCase))
                         {
-                            return RetVal;
+                            return !errors.PopErrorFlag();
                         }
                         int k_Old = InputTokens.nit;
                         if (!InputTokens.NextTo())
@@ -242,6 +242,10 @@ namespace PelleRa.STComp05
                                     {
                                         AddJumpEnd(MasterID, StoreResult, arg, SkipLabel, InputTokens.it.LiniaKodu);
                                     }
+                                    else
+                                    {
+                                        return errors.ReportError(InputTokens.it.LiniaKodu, PelleRa.STComp05.Messages.Parser_E0F0);
+                                    }
                                 }
                                 break;
                             case "S":
@@ -256,6 +260,10 @@ namespace PelleRa.STComp05
                                     if (expression.FirstChildNode.Data.Typ == STTokenType.ttIdentifier && SetReset(MasterID, expression, StoreResult, arg, "1"))
                                     {
                                         AddJumpEnd(MasterID, StoreResult, arg, SkipLabel, InputTokens.it.LiniaKodu);
+                                    }
+                                    else
+                                    {
+                                        return errors.ReportError(InputTokens.it.LiniaKodu, PelleRa.STComp05.Messages.Parser_E0F1);
                                     }
                                 }
                                 break;
@@ -434,7 +442,7 @@ namespace PelleRa.STComp05
                                     STVariable arrayIdent = p as STVariable;
                                     if (arrayIdent == null)
                                     {
-                                        return errors.ReportError(InputTokens.it.LiniaKodu, string.Format(PelleRa.STComp05.Messages.Parser_E150, p.PNazwa));
+                                        return errors.ReportError(InputTokens.it.LiniaKodu, string.Format(PelleRa.STComp05.Messages.Parser_E150, p != null ? p.PNazwa : expression.FirstChildNode.Nodes[0].Data.Tekst));
                                     }
                                     STArrayType arType = arrayIdent.VarType as STArrayType;
                                     if (arType == null)

@@ -400,9 +400,8 @@ namespace PelleRa.STComp05
                 newsvar1.Nazwa = string.Format("?{0}?LC", NazwaTypu);
                 stdAliasType.LowConstraint = newsvar1;
                 
-                // ParseExpression leaves the cursor on the last token of the expression, so one
-                // step moves onto "..".
-                Tokens.NextTo();
+                // ParseExpression leaves the cursor on the token after the expression, which
+                // must be "..".
                 if (!Tokens.it.Tekst.Equals(".."))
                   return loce.ReportError(Tokens.it.LiniaKodu, Messages.Parser_E042); // syntax
                 
@@ -430,8 +429,6 @@ namespace PelleRa.STComp05
                 
                 if (!stdAliasType.RegisterMember(newsvar1))
                   loce.ReportWarningNUC(STParser.MessageEWHCodes.ewhc0018, String.Format(Messages.Parser_W01F, stdAliasType.Nazwa));
-                
-                Tokens.NextTo();
                 
                 if (!Tokens.it.Tekst.Equals(")"))
                   return loce.ReportError(Tokens.it.LiniaKodu, Messages.Parser_E044); // syntax
@@ -612,6 +609,7 @@ namespace PelleRa.STComp05
                 break;
               
               case "STRING":
+              case "WSTRING":
                 string accs = Tokens.PeekNextTekst();
                 // A plain STRING without a size stays a built-in name; only a size in () or []
                 // makes an anonymous sized type.

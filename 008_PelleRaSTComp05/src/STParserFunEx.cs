@@ -125,7 +125,8 @@ namespace PelleRa.STComp05
             loc_var.Nazwa = lblname;
             loc_var.VarVisibility = 0x00200000;
             MasterID.RegisterMemberEx(loc_var, arg.Errors, Exn.Data.LiniaKodu);
-            MakeCodeFromExpressionTree(Exn, ref loc_var, arg, MasterID, StoreResult, true);
+            if (!MakeCodeFromExpressionTree(Exn, ref loc_var, arg, MasterID, StoreResult, true))
+                return arg.Errors.ReportError(Exn.Data.LiniaKodu, String.Format(Messages.Parser_E0BF));
             if (loc_var == null)
                 return arg.Errors.ReportError(Exn.Data.LiniaKodu,
                        String.Format(Messages.Parser_E0DB, Exn.Data.Tekst));

@@ -122,7 +122,7 @@ namespace PelleRa.STComp05 {
                         else {
                             // An identifier outside MasterID is accepted only as a structure,
                             // whose offset is loaded directly into destAddr; any other category
-                            // throws instead of being reported as a source error.
+                            // is reported as a source error.
                             switch (id.TypeCat) {
                                 case STTypeCat.tcStructure:
                                     VMInstruction var_addr_instr = new VMInstruction();
@@ -135,7 +135,7 @@ namespace PelleRa.STComp05 {
                                     StoreResult.AddInstr(var_addr_instr);
                                     break;
                                 default:
-                                    throw new NotSupportedException("Unsupported identifier category: " + id.TypeCat);
+                                    return arg.Errors.ReportError(id_node.Data.LiniaKodu, "Unsupported identifier category: " + id.TypeCat);
                             }
                         }
                         break;

@@ -557,7 +557,7 @@ namespace PelleRa.STComp05
 								case '$': sb.Append( ch1 ); break;
 								case 'l': case 'L': sb.Append( '\n' ); break;
 								case 'n': case 'N': sb.Append( "\r\n" ); break;
-								case 'p': case 'P': sb.Append( (char)11 ); break;
+								case 'p': case 'P': sb.Append( (char)12 ); break;
 								case 'r': case 'R': sb.Append( '\r' ); break;
 								case 't': case 'T': sb.Append( '\t' ); break;
 								case '\'': case '"': sb.Append( ch1 ); break;
@@ -833,6 +833,10 @@ namespace PelleRa.STComp05
 							catch( FormatException )
 							{
 								n = 0;
+							}
+							catch( OverflowException )
+							{
+								n = int.MaxValue;
 							}
 
 							bool wasErr = false;

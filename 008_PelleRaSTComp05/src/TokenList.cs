@@ -332,10 +332,9 @@ public class TokenList
         }
     public bool StartImportant()
         {
-        bool b = true;
-        AdjustToZeroItem();
-        // Begins with the first token; the loop assumes the list is not empty, because
-        // AdjustToZeroItem leaves it null otherwise.
+        bool b = AdjustToZeroItem();
+        // Begins with the first token; an empty list returns false at once, because
+        // AdjustToZeroItem leaves it null then.
         for (; b && ((it.Typ == STTokenType.ttComment) || (it.Typ == STTokenType.ttWhiteSpace)); b = NextTo()) ;
         return b;
         }
@@ -437,11 +436,11 @@ public class TokenList
         if (adjToLine)
             {
             // Move locators of run down to begining of line
-            for (; (t0 > 0) && (SourceText[t0] != '\n') && (SourceText[t0] != '\r'); --t0) ;
+            for (; (t0 > 0) && ((t0 >= SourceText.Length) || ((SourceText[t0] != '\n') && (SourceText[t0] != '\r'))); --t0) ;
             // After the backward scan t0 rests on a line break or at index 0; stepping past the
             // break starts the excerpt on the first character of the line.
-            if ((SourceText[t0] == '\n') ||
-                (SourceText[t0] == '\r')
+            if ((t0 < SourceText.Length) && ((SourceText[t0] == '\n') ||
+                (SourceText[t0] == '\r'))
                 ) t0++;
             // Move locators of run up to end of line
             for (; t1 < SourceText.Length; ++t1)

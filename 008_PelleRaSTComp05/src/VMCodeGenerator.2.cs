@@ -282,13 +282,13 @@ namespace PelleRa.STComp05
                     {
                         int levelo;
                         STVariable glbVar = root.QueryGlobalNameType(stv.Nazwa, out levelo, STTypeCat.tcVariable) as STVariable;
-                        // The error is reported, but the code below still reads glbVar.
+                        // The error is reported; a missing global leaves the location unset.
                         if (glbVar == null || levelo != 0)
                             Errors.ReportError(prg.fSrcLineOffset, string.Format(Messages.Generator_E017, levelo));
                         CPD_Objs.SetBitSet(ref stv.VarVisibility, true, 4194304);
                         if (stv.fMemLocale != null)
                             Errors.ReportWarning(stv.fSrcLineOffset, string.Format(Messages.Generator_W00A, stv.PNazwa));
-                        stv.fMemLocale = glbVar.fMemLocale;
+                        stv.fMemLocale = glbVar != null ? glbVar.fMemLocale : null;
                         Backup.Add(stv);
                     }
                     // When the global already had a location, the variable now takes the placed

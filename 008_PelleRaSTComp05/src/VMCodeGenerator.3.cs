@@ -39,6 +39,7 @@ namespace PelleRa.STComp05
                             return 3;
                         }
                         loc_map.CleanInstance();
+                        STVariable addedUid = null;
                         if (CPD_Objs.HasBitSet(fb.fbFunBlkParams, 64))
                         {
                             if (CPD_Objs.HasBitSet(fb.fbFunBlkParams, 128))
@@ -63,11 +64,16 @@ namespace PelleRa.STComp05
                                 // The UID is inserted before allocation, so every other member's
                                 // offset and the block hash include it.
                                 fb.Members.Insert(0, uid);
+                                addedUid = uid;
                             }
                             // The named-variables path passes the hardware alignment explicitly,
                             // so the UID member inserted above is laid out at offset 0 with the
                             // same alignment as the rest.
                             retVar = AllocateLocalVarsEx(fb, arg, loc_map, UndefinedPOUs, true, fb.hwParam.NamedVariablesAlign);
+                            if (retVar == 1 && addedUid != null)
+                            {
+                                fb.Members.Remove(addedUid);
+                            }
                         }
                         else
                         {

@@ -370,7 +370,7 @@ namespace PelleRa.STComp05
             foreach (STTask task in index.tskIndex)
             {
                 if (task == null)
-                { return errors.ReportError(-1, String.Format(PelleRa.STComp05.Messages.Generator_E034, task.PNazwa)); }
+                { return errors.ReportError(-1, String.Format(PelleRa.STComp05.Messages.Generator_E034, "null")); }
                 // The task size is rebuilt from zero as the sum of its programs' sizes.
                 task.fAllocSize = 0;
                 for (int i = 0; i < task.CallPrgData.Count; i++)

@@ -179,6 +179,7 @@ namespace PelleRa.STComp05
                     int chj;
                     bool Modified;
                     STVariable tempvar = null;
+                    List<STVariable> shared = new List<STVariable>();
                     CtxFlowVars contA, contB;
 
                     chj = coui + 1;
@@ -200,6 +201,7 @@ namespace PelleRa.STComp05
                                 {
                                     contB.UsedVars.RemoveAt(j);
                                     Modified = true;
+                                    shared.Add(tempvar);
                                     continue;
                                 }
                                 j++;
@@ -210,13 +212,12 @@ namespace PelleRa.STComp05
                     // remove variable from previous context if it is not used in new context
                     if (Modified)
                     {
-                        // tempvar holds only the last variable checked in the loops above, so only
-                        // that variable is removed from contA here, not every variable that was
-                        // found in a later context.
+                        // shared holds every variable that was found in a later context, and each
+                        // of them is removed from contA here.
                         chj = 0;
                         while (chj < contA.UsedVars.Count)
                         {
-                            if (tempvar == contA.UsedVars[chj].Key)
+                            if (shared.Contains(contA.UsedVars[chj].Key))
                             {
                                 contA.UsedVars.RemoveAt(chj);
                                 continue;

@@ -215,8 +215,8 @@ namespace CPSimulation
                 vmachine.CodeErrorReached += new PelleRa.Public.CodeErrorEvent(CodeError);
                 vmachine.CycleStartReached += new PelleRa.Public.CycleStartEvent(CycleStart);
                 vmachine.CycleEndReached += new PelleRa.Public.CycleEndEvent(CycleEnd);
-                // PreCommand is attached here every time, so Configure adds a second handler if
-                // statistics are switched on after loading.
+                // PreCommand is attached here every time; Configure detaches it before attaching
+                // it again when statistics are switched on after loading.
                 vmachine.PreCommandReached += new PelleRa.Public.PreCommandEvent(PreCommand);
                 vmachine.BreakpointReached += new PelleRa.Public.BreakpointEvent(Breakpoint);
                 t = vmachine.LoadProgram(sProgramName, datasize);
@@ -482,6 +482,7 @@ namespace CPSimulation
                 {
                     if (vmachine != null)
                     {
+                        vmachine.PreCommandReached -= new PelleRa.Public.PreCommandEvent(PreCommand);
                         vmachine.PreCommandReached += new PelleRa.Public.PreCommandEvent(PreCommand);
                     }
                 }

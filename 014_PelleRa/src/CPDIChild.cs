@@ -267,11 +267,12 @@ public class CPDIChild : Form
     {}
 
     /// <summary>
-    /// Throws NullReferenceException if nobody has subscribed to EmbeddedXMLStringChanged.
+    /// Raises EmbeddedXMLStringChanged; does nothing if nobody has subscribed.
     /// </summary>
     protected void XMLStringChanged()
     {
-        EmbeddedXMLStringChanged(this, EventArgs.Empty);
+        EventHandler handler = EmbeddedXMLStringChanged;
+        if (handler != null) handler(this, EventArgs.Empty);
     }
     //------------------- EMBEDDED EDITOR FEATURES ------------------------
 
@@ -301,16 +302,16 @@ public class CPDIChild : Form
     public int MarginRight { get { return marginRight; } set { marginRight = value; } }
     public double ContentScale { get { return contentScale; } set { contentScale = value; } }
     /// <summary>
-    /// These setters can only set a bit. Assigning false leaves frameCheckBoxes unchanged.
+    /// These setters set the bit for true and clear it for false.
     /// </summary>
-    public bool IsBorder { get { return ((frameCheckBoxes & 0x01) > 0); } set { frameCheckBoxes = (value ? frameCheckBoxes | 0x01 : frameCheckBoxes); } }
-    public bool IsTable { get { return ((frameCheckBoxes & 0x02) > 0); } set { frameCheckBoxes = (value ? frameCheckBoxes | 0x02 : frameCheckBoxes); } }
-    public bool IsTitle { get { return ((frameCheckBoxes & 0x04) > 0); } set { frameCheckBoxes = (value ? frameCheckBoxes | 0x04 : frameCheckBoxes); } }
-    public bool IsProjectName { get { return ((frameCheckBoxes & 0x08) > 0); } set { frameCheckBoxes = (value ? frameCheckBoxes | 0x08 : frameCheckBoxes); } }
-    public bool IsPouName { get { return ((frameCheckBoxes & 0x10) > 0); } set { frameCheckBoxes = (value ? frameCheckBoxes | 0x10 : frameCheckBoxes); } }
-    public bool IsFilename { get { return ((frameCheckBoxes & 0x20) > 0); } set { frameCheckBoxes = (value ? frameCheckBoxes | 0x20 : frameCheckBoxes); } }
-    public bool IsDate { get { return ((frameCheckBoxes & 0x40) > 0); } set { frameCheckBoxes = (value ? frameCheckBoxes | 0x40 : frameCheckBoxes); } }
-    public bool IsPageNumber { get { return ((frameCheckBoxes & 0x80) > 0); } set { frameCheckBoxes = (value ? frameCheckBoxes | 0x80 : frameCheckBoxes); } }
+    public bool IsBorder { get { return ((frameCheckBoxes & 0x01) > 0); } set { frameCheckBoxes = (value ? frameCheckBoxes | 0x01 : frameCheckBoxes & ~0x01); } }
+    public bool IsTable { get { return ((frameCheckBoxes & 0x02) > 0); } set { frameCheckBoxes = (value ? frameCheckBoxes | 0x02 : frameCheckBoxes & ~0x02); } }
+    public bool IsTitle { get { return ((frameCheckBoxes & 0x04) > 0); } set { frameCheckBoxes = (value ? frameCheckBoxes | 0x04 : frameCheckBoxes & ~0x04); } }
+    public bool IsProjectName { get { return ((frameCheckBoxes & 0x08) > 0); } set { frameCheckBoxes = (value ? frameCheckBoxes | 0x08 : frameCheckBoxes & ~0x08); } }
+    public bool IsPouName { get { return ((frameCheckBoxes & 0x10) > 0); } set { frameCheckBoxes = (value ? frameCheckBoxes | 0x10 : frameCheckBoxes & ~0x10); } }
+    public bool IsFilename { get { return ((frameCheckBoxes & 0x20) > 0); } set { frameCheckBoxes = (value ? frameCheckBoxes | 0x20 : frameCheckBoxes & ~0x20); } }
+    public bool IsDate { get { return ((frameCheckBoxes & 0x40) > 0); } set { frameCheckBoxes = (value ? frameCheckBoxes | 0x40 : frameCheckBoxes & ~0x40); } }
+    public bool IsPageNumber { get { return ((frameCheckBoxes & 0x80) > 0); } set { frameCheckBoxes = (value ? frameCheckBoxes | 0x80 : frameCheckBoxes & ~0x80); } }
     //bits of UserPrintSetup frameCheckBoxes
 
     protected FrameTable frameTable = new FrameTable(0, 0);  //<--- Frame/title-box element

@@ -103,13 +103,13 @@ namespace loOPCServerStub
             {
                 ServiceInteropClass.Helper.Seek(16, System.IO.SeekOrigin.Begin);
                 ServiceInteropClass.HeBrwr.Write(val);
-            }
             vals = new byte[4];
             i2 = 0;
             for (i = 16; i < (16 + 4); i++)
             {
                 vals[i2] = ServiceInteropClass.VMHelper[i];
                 i2 += 1;
+            }
             }
             ServiceInteropClass.DoCallbackSetNewVal(address, vals);
         }
@@ -142,13 +142,13 @@ namespace loOPCServerStub
             {
                 ServiceInteropClass.Helper.Seek(24, System.IO.SeekOrigin.Begin);
                 ServiceInteropClass.HeBrwr.Write(val);
-            }
             vals = new byte[8];
             i2 = 0;
             for (i = 24; i < (24 + 8); i++)
             {
                 vals[i2] = ServiceInteropClass.VMHelper[i];
                 i2 += 1;
+            }
             }
             ServiceInteropClass.DoCallbackSetNewVal(address, vals);
         }
@@ -261,11 +261,14 @@ namespace loOPCServerStub
         public void SetInt64(UInt16 address, Int64 val)
         {
             byte[] vals = new byte[8];
+            lock (ServiceInteropClass.hWriteRoot)
+            {
             ServiceInteropClass.Helper.Seek(0, System.IO.SeekOrigin.Begin);
             ServiceInteropClass.HeBrwr.Write(val);
             for (int i = 0; i < 8; i++)
             {
                 vals[i] = ServiceInteropClass.VMHelper[i];
+            }
             }
             ServiceInteropClass.DoCallbackSetNewVal(address, vals);
         }

@@ -154,14 +154,14 @@ namespace ProcDCP
 				case CPTypes.BYTE: return 1;
 				case CPTypes.USINT: return 1;
 				case CPTypes.INT: return 2;
-				case CPTypes.SINT: return 2;
+				case CPTypes.SINT: return 1;
 				case CPTypes.WORD: return 2;
 				case CPTypes.UINT: return 2;
 				case CPTypes.REAL: return 4;
 				case CPTypes.LREAL: return 8;
 				case CPTypes.DINT: return 4;
 				case CPTypes.UDINT: return 4;
-				case CPTypes.DWORD: return 8;
+				case CPTypes.DWORD: return 4;
 				case CPTypes.TIME: return 4;
 				case CPTypes.DATE: return 4;
 				case CPTypes.TIME_OF_DAY: return 4;

@@ -692,10 +692,8 @@ namespace ProcDCP
 						vo.Value = variableArray.DisplayType;
 						variableArray.AddMember(v);
 
-						// The post-decrement passes the current depth, so every row of this
-						// dimension is expanded with the same depth while later rows see it one
-						// lower.
-						MakeArrayLevel(vo, downToLevel--);
+						// Every row of this dimension is expanded with the same depth.
+						MakeArrayLevel(vo, downToLevel);
 					}
 					else
 					{
@@ -706,7 +704,7 @@ namespace ProcDCP
 						v.Address = variableArray.Address + ((uint)index * (uint)variableArray.ElementSize);
 						variableArray.AddMember(v);
 
-						MakeSubMembers(v, downToLevel--);
+						MakeSubMembers(v, downToLevel);
 					}
 
 					index++;
@@ -783,9 +781,12 @@ namespace ProcDCP
 						// Each field is renamed to the parent's path plus its LName, so nested
 						// fields get dotted names such as "A.B.C".
 						Field.AddAttribute("PName", string.Format("{0}.{1}", variable.Name, Field.Attributes["LName"].Value));
+						// The packed offset gives the field's address before GetVariable reads it,
+						// because TYPE_DESCR fields carry their own Size but no offset. It goes into
+						// CAddr, which GetVariable reads before Addr.
+						Field.AddAttribute("CAddr", (variable.Address + FieldOffset).ToString("X"));
+						Field.AddAttribute("CAdrType", "gdlabel");
 						Variable v = GetVariable(Field as XmlElement, downToLevel, includeTemp);
-						// The address GetVariable computed is replaced by the packed offset,
-						// because TYPE_DESCR fields carry their own Size but no offset.
 						v.Address = variable.Address + FieldOffset;
 						FieldOffset += uint.Parse(Field.Attributes["Size"].Value);
 						variable.AddMember(v);

@@ -23,9 +23,9 @@ namespace ProcDCP
         public int Count
         {
             get {
-                int iCount = 0;
+                int iCount = this.Dimensions.Count > 0 ? 1 : 0;
                 foreach (ArrayDimensions dim in this.Dimensions) {
-                    iCount += dim.Size;
+                    iCount *= dim.Size;
                 }
 
                 return iCount;

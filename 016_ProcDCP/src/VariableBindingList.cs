@@ -93,7 +93,7 @@ namespace ProcDCP
         /// <summary>
         /// The property argument is ignored, and the list is always sorted naturally by ShortName.
         /// Items are refilled on the inner list, which bypasses InsertItem and RemoveItem, so
-        /// handlers stay attached. One ItemMoved notification tells bound views to refresh.
+        /// handlers stay attached. One Reset notification tells bound views to refresh.
         /// </summary>
         protected override void ApplySortCore(PropertyDescriptor prop, ListSortDirection direction)
         {
@@ -115,7 +115,7 @@ namespace ProcDCP
             {
                 this.Items.Add(v);
             }
-            OnListChanged(new ListChangedEventArgs(ListChangedType.ItemMoved, 0));
+            OnListChanged(new ListChangedEventArgs(ListChangedType.Reset, -1));
         }
         /// <summary>
         /// Removing the sort does not restore the earlier order.

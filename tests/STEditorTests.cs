@@ -151,6 +151,26 @@ namespace PelleRa.Tests
         }
 
         [Fact]
+        public void CompletionIsCancelledOnlyWhileANumberIsTyped()
+        {
+            STColorized editor;
+            AxDalreLia.AxDalreLiaor text = Open(out editor);
+            main.BuildProject(project);
+            Delegate showCtx = (Delegate)typeof(AxDalreLia.AxDalreLiaor).GetField("OnShowCtx", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(text);
+            Func<string, int, string> show = (line, pos) =>
+            {
+                AxDalreLia.IDalreLiaorEvents_OnShowCtxEvent e = new AxDalreLia.IDalreLiaorEvents_OnShowCtxEvent(line, pos, "");
+                showCtx.DynamicInvoke(text, e);
+                return e.completeList;
+            };
+            // a number typed after other text: no list
+            Assert.Null(show(" counter := 12", 15));
+            // after a space, and at the start of a line: the list
+            Assert.Contains("counter", show(" counter := 12 ", 16).Split(','));
+            Assert.Contains("counter", show(" counter", 1).Split(','));
+        }
+
+        [Fact]
         public void F1OpensTheBookPageInTheConfiguredViewer()
         {
             STColorized editor;

@@ -297,6 +297,7 @@ namespace PelleRa.STComp05
                             {
                                 int itpoczatek = arg.Tokens.nit;
                                 bool Kontynuowac = true;
+                                bool znalezionoKoniec = false;
                                 // Same in-place whitespace removal as for TYPE, ending at the
                                 // first END_VAR.
                                 while (Kontynuowac)
@@ -307,6 +308,7 @@ namespace PelleRa.STComp05
                                     && (ttemp.Tekst.Equals("END_VAR", StringComparison.CurrentCultureIgnoreCase)))
                                     {
                                         Kontynuowac = false;
+                                        znalezionoKoniec = true;
                                     }
                                     if (ttemp.Typ == STTokenType.ttWhiteSpace)
                                     {
@@ -322,7 +324,7 @@ namespace PelleRa.STComp05
                                 }
                                 // Uses the same message as the VAR CONSTANT branch for an
                                 // unterminated block.
-                                if (itpoczatek == arg.Tokens.Lista.Count)
+                                if (!znalezionoKoniec)
                                 {
                                     return arg.Errors.ReportError(arg.Tokens.it.Pozycja, Messages.Parser_E06C);
                                 }
@@ -362,6 +364,7 @@ namespace PelleRa.STComp05
                                 {
                                     int itpoczatek = arg.Tokens.nit;
                                     bool nise = true;
+                                    bool znalezionoKoniec = false;
                                     while (nise)
                                     {
                                         BasicToken ttemp = arg.Tokens.Lista[itpoczatek];
@@ -369,6 +372,7 @@ namespace PelleRa.STComp05
                                         && (ttemp.Tekst.Equals("END_VAR", StringComparison.CurrentCultureIgnoreCase)))
                                         {
                                             nise = false;
+                                            znalezionoKoniec = true;
                                         }
                                         if (ttemp.Typ == STTokenType.ttWhiteSpace)
                                         {
@@ -381,7 +385,7 @@ namespace PelleRa.STComp05
                                         }
                                         nise = nise && (itpoczatek < arg.Tokens.Lista.Count);
                                     }
-                                    if (itpoczatek == arg.Tokens.Lista.Count)
+                                    if (!znalezionoKoniec)
                                     {
                                         return arg.Errors.ReportError(arg.Tokens.it.Pozycja, Messages.Parser_E06C);
                                     }

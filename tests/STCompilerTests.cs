@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Text;
 using System.Xml;
 using PelleRa.SADlg;
 using PelleRa.STComp05;
@@ -23,6 +24,18 @@ namespace PelleRa.Tests
             // the literals around the error are read whole
             Assert.Contains(tokens.Lista, t => t.Tekst == "16#FF" && t.Typ == STTokenType.ttImmConstant);
             Assert.Contains(tokens.Lista, t => t.Tekst == "T#1s" && t.Typ == STTokenType.ttImmConstant && t.LiniaKodu == 2);
+        }
+
+        [Fact]
+        public void InitImageRunsAndLiteralsExpandBackToTheImage()
+        {
+            // a short run before literal bytes is folded into the literal; the expanded entries must give the image back
+            string image = "AAAAAA0102030405060708";
+            StringBuilder back = new StringBuilder();
+            foreach (Corelation c in STLangHelper.FindColerations(image))
+                for (int k = 0; k < c.CorelRepeat; k++)
+                    back.Append(c.CorelText);
+            Assert.Equal(image, back.ToString());
         }
 
         [Fact]

@@ -94,6 +94,17 @@ namespace PelleRa.Tests
             Assert.True(ok, Errors(arg));
         }
 
+        [Fact]
+        public void BasedIntegerConstantAssignsToREAL()
+        {
+            string src = "PROGRAM Main\r\nVAR\r\n r : REAL;\r\nEND_VAR\r\n r := 16#FF;\r\nEND_PROGRAM\r\n" +
+                "(*$TASKS\r\n.TASK T1\r\n.LOOPPARAM 0 100\r\nMain\r\n.END_TASK\r\n*)\r\n";
+            STParser.ParserArguments arg = Build(src, "STCompileJobBasedReal", out bool ok);
+            Assert.True(ok, Errors(arg));
+            // 255.0 as a little-endian REAL
+            Assert.Contains("#00007F43", File.ReadAllText(Path.Combine(Path.GetTempPath(), "STCompileJobBasedReal.vmasm")));
+        }
+
         [Theory]
         [InlineData(" i := undefinedVar + 1;", "undefinedVar")]
         [InlineData(" i := r;", "REAL")]

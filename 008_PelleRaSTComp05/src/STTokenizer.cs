@@ -1417,7 +1417,7 @@ namespace PelleRa.STComp05
 
 								case 'p':
 								case 'P': 
-									sb.Append( (char)11 ); 
+									sb.Append( (char)12 ); 
 									break;
 
 								case 'r':
@@ -1675,6 +1675,10 @@ namespace PelleRa.STComp05
 							catch( FormatException )
 							{
 								n = 0;
+							}
+							catch( OverflowException )
+							{
+								n = int.MaxValue;
 							}
 							
 							bool wasErr = false;

@@ -39,6 +39,16 @@ namespace PelleRa.Tests
         }
 
         [Fact]
+        public void StringEscapePIsFormFeed()
+        {
+            // $P in a string constant is the page (form feed) character, in ST and in IL
+            TokenList st = new STTokenizer().TokenizeSTStream("s := 'a$Pb';\r\n".ToCharArray(), 1);
+            Assert.Contains(st.Lista, t => t.Typ == STTokenType.ttImmConstant && t.Tekst.Contains("a\fb"));
+            TokenList il = new STTokenizer().TokenizeILStream("LD 'a$Pb'\r\n".ToCharArray(), 1);
+            Assert.Contains(il.Lista, t => t.Typ == STTokenType.ttImmConstant && t.Tekst == "a\fb");
+        }
+
+        [Fact]
         public void LibrarySavedByCompilerLoadsBack()
         {
             STParser.ParserArguments arg = new STParser().GetDefaultParserArgumentsInstance();

@@ -86,6 +86,15 @@ namespace PelleRa.Tests
         }
 
         [Fact]
+        public void ForLoopClosedInLowerCaseCompiles()
+        {
+            string src = "PROGRAM Main\r\nVAR\r\n i : INT;\r\n x : INT;\r\nEND_VAR\r\n for i := 1 to 3 do\r\n  x := x + i;\r\n end_for;\r\nEND_PROGRAM\r\n" +
+                "(*$TASKS\r\n.TASK T1\r\n.LOOPPARAM 0 100\r\nMain\r\n.END_TASK\r\n*)\r\n";
+            STParser.ParserArguments arg = Build(src, "STCompileJobEndFor", out bool ok);
+            Assert.True(ok, Errors(arg));
+        }
+
+        [Fact]
         public void ILEditorProgramTemplateCompiles()
         {
             // ILWindow's new program, wrapped by ILWrapper: the IL holds the comment (*$AUTO*)

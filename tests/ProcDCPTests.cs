@@ -51,6 +51,40 @@ namespace PelleRa.Tests
         }
 
         [Fact]
+        public void ExpandsArraysAndTypeDescriptorsAtTheirAddresses()
+        {
+            string f = Path.Combine(Path.GetTempPath(), "pellera_test_arrays.dcp");
+            File.WriteAllText(f, @"<PelleRa><TARGET AddressSize='4'>
+  <GLOBAL>
+    <TYPE PName='POINT' Status='struct type' Size='4'><FIELDS>
+      <FIELD LName='X' PType='INT' ParentOffset='0' Size='2'/><FIELD LName='Y' PType='INT' ParentOffset='2' Size='2'/>
+    </FIELDS></TYPE>
+  </GLOBAL>
+  <DATA_MAP>
+    <OBJ ObjType='VAR' PName='M' LName='M' PType='?ARRAY?DWORD' ArrayBaseP='DWORD' Addr='40' AdrType='gdlabel' Size='24'>
+      <DIMENSIONS><LEVEL LoBound='0' UpBound='1'/><LEVEL LoBound='0' UpBound='2'/></DIMENSIONS></OBJ>
+    <OBJ ObjType='VAR' PName='B' LName='B' PType='?ARRAY?FBT' TypeStatus='array' ArrayBaseP='FBT' Addr='100' AdrType='gdlabel' Size='12'>
+      <DIMENSIONS><LEVEL LoBound='0' UpBound='1'/></DIMENSIONS>
+      <TYPE_DESCR Name='FBT' PName='FBT'><OBJ ObjType='FBLK' LName='FBT' PName='FBT' Size='6'>
+        <OBJ ObjType='VAR' LName='N' PName='FBT.N' Addr='0' AdrType='rdlabel' CAddr='0' CAdrType='gdlabel' Size='2' PType='INT'/>
+        <OBJ ObjType='VAR' LName='P' PName='FBT.P' Addr='2' AdrType='rdlabel' CAddr='2' CAdrType='gdlabel' Size='4' PType='POINT' TypeStatus='struct type'/>
+      </OBJ></TYPE_DESCR></OBJ>
+  </DATA_MAP>
+</TARGET></PelleRa>");
+            ProcessorDCP p = ProcessorDCP.CreateInstance(f);
+
+            var globals = p.GetGlobals(2).ToList();
+            // DWORD is 4 bytes, and every row of a two-dimensional array is expanded.
+            var rows = globals.Single(v => v.Name == "M").SubMembers;
+            Assert.Equal(new uint[] { 0x40, 0x4C }, rows.Select(r => r.Address));
+            Assert.Equal(new uint[] { 0x4C, 0x50, 0x54 }, rows[1].SubMembers.Select(m => m.Address));
+            // A struct field of a TYPE_DESCR element gets its members from the field's own address.
+            var pt = globals.Single(v => v.Name == "B").SubMembers[1].SubMembers[1];
+            Assert.Equal(0x108u, pt.Address);
+            Assert.Equal(new uint[] { 0x108, 0x10A }, pt.SubMembers.Select(m => m.Address));
+        }
+
+        [Fact]
         public void Crc16OfFile()
         {
             string f = Path.GetTempFileName();

@@ -141,7 +141,8 @@ namespace PelleRa.FBDEditor {
                 stChanged = SADlg.ConfigManager.DefaultUsr.CommitCachedChanges();
                 if (!stChanged)
                     SADlg.ConfigManager.DefaultUsr.AbortCachedChanges();
-            } while (!stChanged);
+            } while (!stChanged && MessageBox.Show("Saving FBD editor configuration failed.", "PelleRa.FBDEditor",
+                MessageBoxButtons.RetryCancel, MessageBoxIcon.Warning) == DialogResult.Retry);
             frmFBDProp.Dispose();
         }
 

@@ -1066,7 +1066,8 @@ namespace PelleRa.GraphicEditor.Forms
                             ConfigManager.DefaultUsr.WriteConfigInt("PelleRa.Printing.Orientation", printDocument.DefaultPageSettings.Landscape ? 1 : 0);
                             ConfigManager.DefaultUsr.WriteConfigDouble("PelleRa.Printing.UserScale", userScale);
                         }
-                        while (ConfigManager.DefaultUsr.CommitCachedChanges() == false);
+                        while (ConfigManager.DefaultUsr.CommitCachedChanges() == false && MessageBox.Show("Saving print settings failed.", "PelleRa",
+                            MessageBoxButtons.RetryCancel, MessageBoxIcon.Warning) == DialogResult.Retry);
                     }
                 }
             }

@@ -236,6 +236,33 @@ namespace PelleRa.Tests
         }
 
         [Fact]
+        public void MoveWithOnlyItsValueWiredTranslatesAndBuilds()
+        {
+            // MOVE as the window adds it to the palette (EN, IN): left rail - a - its IN, EN left open; its result to y
+            LoaderList library = Library();
+            using (var form = new PelleRa.LDEditor.Forms.FormLDDiagram())
+                form.GetAdditionalFunctionsAndFunctionBlocks(library);
+            LDFunction move = new LDFunction(library.SelectMany(n => n.Functions).First(f => f.Name == "MOVE"), 1, "9000") { LocalId = 2 };
+            move.Rectangle = new Rectangle(200, 20, move.Rectangle.Width, move.Rectangle.Height);
+            Point value = move.Inputs[1].GetConnectionPoint(), result = move.Output.GetConnectionPoint();
+            Contact a = new Contact { LocalId = 3, Name = "a", Rectangle = new Rectangle(40, value.Y - 30, 20, 40) };
+            Coil y = CoilAt(4, "y", result);
+            LDDiagram diagram = new LDDiagram { ProductName = "Main", ContentType = ContentTypeEnum.Program };
+            diagram.Elements.AddRange(new IDrawable[] { move, a, y,
+                Wire(new Point(10, value.Y), a.Input.GetConnectionPoint(), null, a.Input),
+                Wire(a.Output.GetConnectionPoint(), value, a.Output, move.Inputs[1]),
+                Wire(result, y.Input.GetConnectionPoint(), move.Output, y.Input),
+                Wire(y.Output.GetConnectionPoint(), new Point(400, result.Y), y.Output, null) });
+            diagram.SetNextLocalId(5);
+            diagram.LoadTypes(library);
+            string st = new LDTranslator().Translate(diagram, true);
+            Assert.Contains("out_MOVE := out_contact_a_70_50;", st);
+            Assert.Contains("y := out_MOVE;", st);
+            STParser.ParserArguments arg = Build(st + Tasks, "LDMove", out bool ok);
+            Assert.True(ok, Errors(arg) + "\n" + st);
+        }
+
+        [Fact]
         public void TimerRungOfTheWindowBuildsAndRunsInTheVM()
         {
             Assert.True(PelleRa.SADlg.ConfigManager.ROM.InitializeConfigManager());

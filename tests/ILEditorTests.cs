@@ -154,6 +154,20 @@ namespace PelleRa.Tests
         }
 
         [Fact]
+        public void ILFunctionBlockTemplateBuilds()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "ILEditorTestsBlock.xml"), message;
+            CPD_Project project = Assert.IsType<CPD_Project>(main.CreateNewProject(file, out message));
+            // the new block's template, stored as it is
+            ILWindow fb = AddPOU("Add function &block");
+            Assert.StartsWith("FUNCTION_BLOCK " + fb.ContentName, Code(fb).Text);
+            Assert.DoesNotContain(main.BuildProject(project), m => m.Mode == MessageNotifier.mnType.mnError);
+            fb.Modified = false;
+            fb.Close();
+            Assert.True(main.CloseProjectFile(project, 0));
+        }
+
+        [Fact]
         public void ILProgramRenamedWhileItsEditorIsClosedBuildsUnderTheNewName()
         {
             string file = Path.Combine(Path.GetTempPath(), "ILEditorTestsRename.xml"), message;

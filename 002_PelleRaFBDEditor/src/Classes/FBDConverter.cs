@@ -641,6 +641,11 @@ namespace PelleRa.FBDEditor.Classes
                                 break;
                             }
                         }
+
+                        if (block != null)
+                        {
+                            break;
+                        }
                     }
 
                     // messages is created only when at least one block needs this fallback. The

@@ -696,7 +696,7 @@ namespace PelleRa.FBDEditor.Classes
             // connected inputs the call is "out_F := ADD();".
             statement = statement.Trim().TrimEnd(',');
             statement += ");";
-            AddLine(statement);
+            AddLine("{0}", statement);
             // Unlike TranslateBlock, the function's range is closed here. It includes its
             // breakpoint line but not the output-variable assignments written below.
             map.MaxRange = _linePos;

@@ -86,7 +86,7 @@ namespace PelleRa.FBDEditor.Classes.Drawable
             Pen pen = (base.IsSelected ? Pens.Red : Pens.Black);
             FormFBDDiagram activeForm = PelleRaBridge.GetActiveFormWithFBDDiagram();
             // With type highlighting on, the type colour replaces the red used for selection.
-            if (activeForm != null && activeForm.HighlightTypes && activeForm.Profile.TypesStyles.Count > 0)
+            if (activeForm != null && activeForm.HighlightTypes && activeForm.Profile.TypesStyles.Count > 0 && activeForm.Profile.TypesStyles.ContainsKey(Type))
             {
                 pen = new Pen(activeForm.Profile.TypesStyles[Type].Color);
             }

@@ -415,7 +415,7 @@ namespace PelleRa.GraphicEditor.Classes
             {
                 int elementId = Convert.ToInt32(breakpointNode.Attributes["elementId"].InnerXml);
                 int number = Convert.ToInt32(breakpointNode.Attributes["number"].InnerXml);
-                string condition = breakpointNode.Attributes["condition"].InnerXml;
+                string condition = breakpointNode.Attributes["condition"].InnerText;
 
                 var element = diagram.GetElementByLocalId(elementId);
                 if(element != null)
@@ -423,7 +423,7 @@ namespace PelleRa.GraphicEditor.Classes
                     var breakPoint = new Classes.Diagram.Breakpoint
                     {
                         Number = number,
-                        Condition = condition.Replace("&gt;", ">").Replace("&lt;", "<")
+                        Condition = condition
                     };
                     // Adding a second breakpoint for the same element throws if Breakpoints is a
                     // dictionary.
@@ -444,8 +444,7 @@ namespace PelleRa.GraphicEditor.Classes
             var conditionNodes = xmlDoc.SelectNodes("/project/conditions/precondition");
             foreach (XmlNode conditionNode in conditionNodes)
             {
-                string expression = conditionNode.Attributes["expression"].InnerXml;
-                expression = expression.Replace("&gt;", ">").Replace("&lt;", "<");
+                string expression = conditionNode.Attributes["expression"].InnerText;
                 var condition = new Condition
                 {
                     Expression = expression,
@@ -458,8 +457,7 @@ namespace PelleRa.GraphicEditor.Classes
             var conditionPostNodes = xmlDoc.SelectNodes("/project/conditions/postcondition");
             foreach (XmlNode conditionNode in conditionPostNodes)
             {
-                string expression = conditionNode.Attributes["expression"].InnerXml;
-                expression = expression.Replace("&gt;", ">").Replace("&lt;", "<");
+                string expression = conditionNode.Attributes["expression"].InnerText;
                 var condition = new Condition
                 {
                     Expression = expression,
@@ -481,7 +479,7 @@ namespace PelleRa.GraphicEditor.Classes
             foreach (XmlNode safeStateValueNode in safeStateValueNodes)
             {
                 string variable = safeStateValueNode.Attributes["variable"].InnerXml;
-                string value = safeStateValueNode.Attributes["value"].InnerXml;
+                string value = safeStateValueNode.Attributes["value"].InnerText;
                 
                 var safeStateValue = new SafeStateValue
                 {

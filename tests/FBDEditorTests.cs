@@ -116,6 +116,27 @@ namespace PelleRa.Tests
         }
 
         [Fact]
+        public void StringConstantsWithBracesAreTranslatedAsTheyStand()
+        {
+            // '{x}' -> s and '{y}' -> EQ -> t: the literals reach the code as they stand
+            LoaderList ns = Namespaces();
+            FBDDiagram diagram = new FBDDiagram { ContentType = ContentTypeEnum.Program, ProductName = "FbdMain" };
+            diagram.LoadTypes(ns);
+            BuildInTypeInfo STRING = new BuildInTypeInfo("STRING");
+            Constant x = Place(diagram, new Constant(new ConstantInfo()) { Value = "'{x}'", Type = STRING }, 20, 40);
+            Constant y = Place(diagram, new Constant(new ConstantInfo()) { Value = "'{y}'", Type = STRING }, 20, 200);
+            FBDFunction eq = Place(diagram, new FBDFunction(ns.SelectMany(n => n.Functions).First(f => f.Name == "EQ"), 1), 200, 200);
+            OutputVariable s = Place(diagram, new OutputVariable(new OutputInfo()) { Type = STRING }, 600, 40, "s");
+            OutputVariable t = Place(diagram, new OutputVariable(new OutputInfo()) { Type = new BuildInTypeInfo("BOOL") }, 600, 200, "t");
+            Connect(diagram, x.Output, s.Input);
+            Connect(diagram, y.Output, eq.Inputs[0]);
+            Connect(diagram, eq.Output, t.Input);
+            string st = new FBDTranslator().Translate(diagram, true);
+            Assert.Contains("s := '{x}';", st);
+            Assert.Contains(" := EQ('{y}');", st);
+        }
+
+        [Fact]
         public void AndOrDiagramBuildsAndRunsInTheVM()
         {
             // x AND y -> OR w -> z: the translator calls AND(x, y) and OR(out_and1, w)

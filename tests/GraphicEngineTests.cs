@@ -106,6 +106,20 @@ namespace PelleRa.Tests
         }
 
         [Fact]
+        public void CommentAndConditionTextSurviveSaveAndLoad()
+        {
+            // '<', '>' and '&' are escaped in the file and read back as they were, save after save
+            TestConverter converter = new TestConverter();
+            GraphicDiagram diagram = new TestDiagram();
+            diagram.Elements.Add(new TestComment { LocalId = 1, Text = "a < b & c", Rectangle = new Rectangle(10, 10, 100, 20) });
+            diagram.Conditions.Add(new Condition { Type = ConditionTypeEnum.Pre, Expression = "x > 1 & y < 2" });
+            for (int i = 0; i < 2; i++)
+                diagram = converter.ToDiagram(converter.ToXml(diagram), null, null, out List<MessageNotifier> messages);
+            Assert.Equal("a < b & c", Assert.Single(diagram.GetElements<Comment>()).Text);
+            Assert.Equal("x > 1 & y < 2", Assert.Single(diagram.Conditions).Expression);
+        }
+
+        [Fact]
         public void LoaderListsFunctionsAndBlocksOfACompiledProject()
         {
             const string source =

@@ -723,7 +723,7 @@ namespace PelleRa.LDEditor.Classes
                         mapping.MaxRange = _linePos;
                         mapping.ItemContent = outputVariable;
                         _mapping.Add(mapping);
-                        AddLine(tmpStr);
+                        AddLine("{0}", tmpStr);
                     }
                     else if (parentElement is FunctionBlock)
                     {
@@ -769,7 +769,7 @@ namespace PelleRa.LDEditor.Classes
                                         }
                                         // When the enable is TRUE, statement is still empty here,
                                         // so a blank line is written.
-                                        AddLine(statement);
+                                        AddLine("{0}", statement);
                                         // The call text starts only after the enable, so inputs
                                         // met before EN in the list are dropped from the call.
                                         statement = functionBlock.Name + "(";
@@ -798,7 +798,7 @@ namespace PelleRa.LDEditor.Classes
                             // with no connected pins yields "Name();".
                             statement = statement.TrimEnd(',');
                             statement += ");";
-                            AddLine(statement);
+                            AddLine("{0}", statement);
                             // ENO is no output of the call: it is TRUE where the block ran
                             outputs.FindAll(o => o.Name == "ENO ").ForEach(o => AddLine("{0} := TRUE;", GetVariableNameForElement(o)));
                             // Elements driven by the block's outputs are written inside the open
@@ -889,7 +889,7 @@ namespace PelleRa.LDEditor.Classes
                                     statement = String.Format("IF {0} THEN\n{1} := {2};", inputValues[0], variableName, inputValues[1]);
                                 }
                             }
-                            AddLine(statement);
+                            AddLine("{0}", statement);
                             function.Outputs.ForEach(o => AnalysePartOfDiagram(o, GetVariableNameForElement(o)));
 
                             if (openedIfStatement)
@@ -921,11 +921,11 @@ namespace PelleRa.LDEditor.Classes
                                 // so only its own term is assigned.
                                 if (tmpString == "TRUE")
                                 {
-                                    AddLine(String.Format("{0} := {1};", GetVariableNameForElement(output), GetValueForOutput(output)));
+                                    AddLine("{0} := {1};", GetVariableNameForElement(output), GetValueForOutput(output));
                                 }
                                 else
                                 {
-                                    AddLine(String.Format("{0} := {1} AND {2};", GetVariableNameForElement(output), tmpString, GetValueForOutput(output)));
+                                    AddLine("{0} := {1} AND {2};", GetVariableNameForElement(output), tmpString, GetValueForOutput(output));
                                 }
                                 mapping.MaxRange = _linePos;
                                 mapping.ItemContent = parentElement;
@@ -1008,7 +1008,7 @@ namespace PelleRa.LDEditor.Classes
                                 inputOfBranchPoint += " OR ";
                             }
                         }
-                        AddLine(String.Format("{0} := {1};", branchPointOutputVariableName, inputOfBranchPoint));
+                        AddLine("{0} := {1};", branchPointOutputVariableName, inputOfBranchPoint);
 
                         mapping.MaxRange = _linePos;
                         mapping.ItemContent = branchPointInputOrOutput;

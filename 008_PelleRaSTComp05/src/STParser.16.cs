@@ -212,7 +212,7 @@ namespace PelleRa.STComp05
                                     break;
                                 case 'p':
                                 case 'P':
-                                    ch = '\v';
+                                    ch = '\f';
                                     break;
                                 case 'r':
                                 case 'R':

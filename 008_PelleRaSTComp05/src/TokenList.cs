@@ -193,9 +193,9 @@ public class TokenList
         Find = true;
         TokenList text = new TokenList(this);
         // Collection starts at the current token and stops at the first token whose text is in
-        // Delims, which is not copied, or at the end of the list, where Find becomes false. It
-        // assumes it is not null.
-        while (Find && (!STUtils.IsInStringArray(it.Tekst, Delims, StringComparison.CurrentCulture)))
+        // Delims in any case, which is not copied, or at the end of the list, where Find becomes
+        // false. It assumes it is not null.
+        while (Find && (!STUtils.IsInStringArray(it.Tekst, Delims, StringComparison.CurrentCultureIgnoreCase)))
             {
             text.Lista.Add(new BasicToken(it));
             Find = NextTo();

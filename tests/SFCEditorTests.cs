@@ -164,6 +164,16 @@ namespace PelleRa.Tests
             Assert.DoesNotContain(StoreAndBuild(form), m => m.Mode == MessageNotifier.mnType.mnError);
         }
 
+        [Fact]
+        public void BuildImportsTheBlocksLibraryTheProjectLacks()
+        {
+            FormSFC form = Open();
+            Draw(form, "start", "cnt >= 3", false);
+            project.ImpLibs.ImpPkgList.RemoveAll(p => p.Nazwa == "SFC_blocks");
+            Assert.DoesNotContain(StoreAndBuild(form), m => m.Mode == MessageNotifier.mnType.mnError);
+            Assert.Contains(project.ImpLibs.ImpPkgList, p => p.Nazwa == "SFC_blocks");
+        }
+
         [Theory]
         [InlineData(1, "T1")]
         [InlineData(3, "T2")]

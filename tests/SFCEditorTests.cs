@@ -174,6 +174,25 @@ namespace PelleRa.Tests
             Assert.Contains(project.ImpLibs.ImpPkgList, p => p.Nazwa == "SFC_blocks");
         }
 
+        [Fact]
+        public void CopyingTwiceThenPastingInsertsOnlyTheLastCopy()
+        {
+            FormSFC form = Open();
+            Draw(form, "start", "cnt >= 3", false);
+            SimpleTreeNode<Item> tree = Tree(form);
+            SelBox sel = (SelBox)Get(form, "selBox");
+            sel.boxNode = tree;
+            sel.Node1 = tree.Nodes[1];
+            sel.Node2 = tree.Nodes[2];
+            Call(form, "WykonajKopiowanieLubWycinanie", false);
+            Call(form, "WykonajKopiowanieLubWycinanie", false);
+            sel.Node1 = sel.Node2 = tree.Nodes[1];
+            Call(form, "WykonajWklejanie");
+            Assert.True(form.StoreDataToMaster());
+            // T1 S2 pasted once in front of T1
+            Assert.Equal(7, tree.Nodes.Count);
+        }
+
         [Theory]
         [InlineData(1, "T1")]
         [InlineData(3, "T2")]

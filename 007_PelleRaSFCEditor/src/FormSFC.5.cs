@@ -254,8 +254,8 @@ namespace PelleRa.SFCEditor  {
 
                 // Bit 0x0800 of the frame options controls whether the page settings chosen in the
                 // dialog are saved. Any uncommitted cached changes are dropped first, and the
-                // write is retried until the commit succeeds. A3 is stored as 0 and every other
-                // paper as 1.
+                // write is retried while the commit fails and the user chooses to retry. A3 is
+                // stored as 0 and every other paper as 1.
                 if ((frameCheckBoxes & 0x0800) != 0) {
                     do {
                         ConfigManager.DefaultUsr.AbortCachedChanges();
@@ -266,7 +266,8 @@ namespace PelleRa.SFCEditor  {
                         }
                         ConfigManager.DefaultUsr.WriteConfigInt("PelleRa.Printing.Orientation", printDocument.DefaultPageSettings.Landscape ? 1 : 0);
                         ConfigManager.DefaultUsr.WriteConfigDouble("PelleRa.Printing.UserScale", userScale);
-                    } while (!ConfigManager.DefaultUsr.CommitCachedChanges());
+                    } while (!ConfigManager.DefaultUsr.CommitCachedChanges() && MessageBox.Show("Saving print settings failed.", "PelleRa",
+                        MessageBoxButtons.RetryCancel, MessageBoxIcon.Warning) == DialogResult.Retry);
                 }
             }
 

@@ -290,7 +290,7 @@ namespace PelleRa.SFCEditor.Classes
 
                 foreach (string localVariable in localVariables)
                 {
-                    AddLine(2, localVariable.Trim());
+                    AddLine(2, "{0}", localVariable.Trim());
                 }
 
                 AddLine(1, "END_VAR");
@@ -318,7 +318,7 @@ namespace PelleRa.SFCEditor.Classes
                             row = Regex.Replace(row, string.Format(@"\b({0})\b", variable.Key), "_$1");
                         }
 
-                        AddLine(1, row);
+                        AddLine(1, "{0}", row);
                     }
                 }
             }

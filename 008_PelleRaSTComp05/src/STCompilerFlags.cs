@@ -51,9 +51,9 @@ namespace PelleRa.STComp05
         /// </summary>
         public enum STVarVisibility
         {
-            PoniesconstValue1 = STVariable.vvImmAnySize, PoniesconstValue2 = STVariable.vvImmSized,
+            ImmAnySize = STVariable.vvImmAnySize, ImmSized = STVariable.vvImmSized,
             InOut = STVariable.vvImmgcLabel, InOutConst = STVariable.vvImmrcLabel,
-            PonConstStrNumPtr1 = STVariable.vvImmgdLabel, PondConstStrNumPtr2 = STVariable.vvImmrdLabel
+            GdLabel = STVariable.vvImmgdLabel, RdLabel = STVariable.vvImmrdLabel
         }
     }
 

@@ -181,13 +181,13 @@ namespace PelleRa.STComp05
                                 {
                                     varDecl = sp.GetParameter(j);
                                     voper = instr.Operands[j];
-                                    if ((varDecl.VarVisibility & (int)STVarFlags.STVarVisibility.PoniesconstValue1) != 0)
+                                    if ((varDecl.VarVisibility & (int)STVarFlags.STVarVisibility.ImmAnySize) != 0)
                                     {
                                         // This constant kind accepts any immediate value, whatever
                                         // its length.
                                         cm = voper.OperType == VMInstrType.itImmediateValue;
                                     }
-                                    else if ((varDecl.VarVisibility & (int)STVarFlags.STVarVisibility.PoniesconstValue2) != 0)
+                                    else if ((varDecl.VarVisibility & (int)STVarFlags.STVarVisibility.ImmSized) != 0)
                                     {
                                         // Two hex digits per byte, so a parameter type of 4 bytes
                                         // needs an immediate of exactly 8 digits.
@@ -199,7 +199,7 @@ namespace PelleRa.STComp05
                                         // never a plain variable.
                                         cm = (voper.OperType == VMInstrType.itLabel) || (voper.OperType == VMInstrType.itImmediateValue);
                                     }
-                                    else if ((varDecl.VarVisibility & ((int)STVarFlags.STVarVisibility.PonConstStrNumPtr1 | (int)STVarFlags.STVarVisibility.PondConstStrNumPtr2)) != 0)
+                                    else if ((varDecl.VarVisibility & ((int)STVarFlags.STVarVisibility.GdLabel | (int)STVarFlags.STVarVisibility.RdLabel)) != 0)
                                     {
                                         if (voper.OperType == VMInstrType.itImmediateValue)
                                         {

@@ -18,7 +18,7 @@ namespace PelleRa.STComp05
         {
             #region Public methods
             public bool AfterErrorSkipToNextSection = false;
-            public bool EnableOutputForFexnixile = false;
+            public bool EnableOutputForFenixile = false;
             public bool BigEndianOrder = false;
             public bool AlignGlobalVarsToMultItSize;
             public bool AlignLocalVarsToMultItSize = false;
@@ -48,7 +48,7 @@ namespace PelleRa.STComp05
                 {
                     fOtherFlags = value;
                     AfterErrorSkipToNextSection = CPD_Objs.HasBitSet(value, 1);
-                    EnableOutputForFexnixile = CPD_Objs.HasBitSet(value, 2);
+                    EnableOutputForFenixile = CPD_Objs.HasBitSet(value, 2);
                     BigEndianOrder = CPD_Objs.HasBitSet(value, 4);
                     AlignGlobalVarsToMultItSize = !CPD_Objs.HasBitSet(value, 8);
                     AlignLocalVarsToMultItSize = CPD_Objs.HasBitSet(value, optEnableAlignOfLocalVariables);
@@ -616,7 +616,7 @@ namespace PelleRa.STComp05
                 ASTc.CurrentPrefix = this.CurrentPrefix;
                 ASTc.DefaultLangCode = this.DefaultLangCode;
                 ASTc.ElseMatchingContext = new Stack<Boolean>();
-                ASTc.EnableOutputForFexnixile = this.EnableOutputForFexnixile;
+                ASTc.EnableOutputForFenixile = this.EnableOutputForFenixile;
                 ASTc.Errors = new LocationList();
                 ASTc.ExitLabels = new Stack<BasicToken>();
                 ASTc.FPGAContext = this.FPGAContext;

@@ -600,7 +600,7 @@ namespace PelleRa.STComp05
                 element6.Attributes.Append(attribute12);
                 // The listing is wrapped in CR/LF only when Fenixile output is off. With Fenixile
                 // output on, the text is stored without the extra line breaks.
-                if (!arg.EnableOutputForFexnixile)
+                if (!arg.EnableOutputForFenixile)
                 {
                     element6.InnerText = $"\r\n{GlobalCodeInstr.ProduceClearVMASMCodeEx((int) arg.CompilerWidth, swContents, arg.UseARM32modeModifications)}\r\n";
                 }
@@ -645,7 +645,7 @@ namespace PelleRa.STComp05
                 }
                 newChild.AppendChild(element6);
             }
-            if (arg.EnableOutputForFexnixile)
+            if (arg.EnableOutputForFenixile)
             {
                 XmlElement element23;
                 XmlAttribute attribute18;

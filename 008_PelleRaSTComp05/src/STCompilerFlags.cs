@@ -75,7 +75,7 @@ namespace PelleRa.STComp05
     /// <summary>
     /// ErrorReason of IdentRoot.QueryGlobalNameType: the name is ambiguous.
     /// </summary>
-    public enum STIdentError { eiO_MT_GRA = 2 }
+    public enum STIdentError { eiAmbiguousName = 2 }
 
     /// <summary>
     /// Values of CreateMemoryBytesForConstant's convert argument: byte order of the image.

@@ -875,15 +875,15 @@ namespace PelleRa.STComp05
                                                                   arg.RetainCtrl.StatusWordResult.VarTypeAsString,
                                                                   out index
                                                               ) as STAbstractType;
-                    // eiO_MT_GRA from the lookup is reported as an existing identifier, separate
+                    // eiAmbiguousName from the lookup is reported as an existing identifier, separate
                     // from the unknown-type case.
-                    if (arg.RetainCtrl.StatusWordResult.VarType == null && index != (int)STIdentError.eiO_MT_GRA)
+                    if (arg.RetainCtrl.StatusWordResult.VarType == null && index != (int)STIdentError.eiAmbiguousName)
                     {
                         return arg.Errors.ReportStandardError(0,
                                                               STStandardErrors.seUnknowDataType,
                                                               arg.RetainCtrl.StatusWordResult.VarTypeAsString);
                     }
-                    if (index == (int)STIdentError.eiO_MT_GRA)
+                    if (index == (int)STIdentError.eiAmbiguousName)
                     {
                         return arg.Errors.ReportStandardError(0,
                                                               STStandardErrors.seSuchIdentifierIsAlreadyDefined,
@@ -906,13 +906,13 @@ namespace PelleRa.STComp05
                                                                   arg.RetainCtrl.StatusMaskWord.VarTypeAsString,
                                                                   out index
                                                               ) as STAbstractType;
-                    if (arg.RetainCtrl.StatusMaskWord.VarType == null && index != (int)STIdentError.eiO_MT_GRA)
+                    if (arg.RetainCtrl.StatusMaskWord.VarType == null && index != (int)STIdentError.eiAmbiguousName)
                     {
                         return arg.Errors.ReportStandardError(0,
                                                               STStandardErrors.seUnknowDataType,
                                                               arg.RetainCtrl.StatusMaskWord.VarTypeAsString);
                     }
-                    if (index == (int)STIdentError.eiO_MT_GRA)
+                    if (index == (int)STIdentError.eiAmbiguousName)
                     {
                         return arg.Errors.ReportStandardError(0,
                                                               STStandardErrors.seSuchIdentifierIsAlreadyDefined,
@@ -936,13 +936,13 @@ namespace PelleRa.STComp05
                                                                   arg.RetainCtrl.DecisionVariable.VarTypeAsString,
                                                                   out index
                                                               ) as STAbstractType;
-                    if (arg.RetainCtrl.DecisionVariable.VarType == null && index != (int)STIdentError.eiO_MT_GRA)
+                    if (arg.RetainCtrl.DecisionVariable.VarType == null && index != (int)STIdentError.eiAmbiguousName)
                     {
                         return arg.Errors.ReportStandardError(0,
                                                               STStandardErrors.seUnknowDataType,
                                                               arg.RetainCtrl.DecisionVariable.VarTypeAsString);
                     }
-                    if (index == (int)STIdentError.eiO_MT_GRA)
+                    if (index == (int)STIdentError.eiAmbiguousName)
                     {
                         return arg.Errors.ReportStandardError(0,
                                                               STStandardErrors.seSuchIdentifierIsAlreadyDefined,

@@ -77,7 +77,7 @@ public partial class STParser {
 			VMInstruction file;
 			int iVal;
 			STVariable vvSize;
-			LocationList Bufek;
+			LocationList SavedErrors;
 			STVariable vvFakeIdxIdent;
 			KeyValPair kvTemp;
 			int iSize;
@@ -127,7 +127,7 @@ public partial class STParser {
 								// Errors are swapped out while the index is tried as a constant,
 								// so a non-constant index is not reported. The original list is
 								// restored on both branches before anything is reported.
-								Bufek = arg.Errors;
+								SavedErrors = arg.Errors;
 								arg.Errors = new LocationList();
 								STVariable check = new STVariable();
 								KeyValPair tam;
@@ -137,7 +137,7 @@ public partial class STParser {
 													    check, MasterID, new Stack<STVariable>(),
 													    arg, out tam, out tem)) {
 									//Sprawdzenie zakresu indeksera
-									arg.Errors = Bufek;
+									arg.Errors = SavedErrors;
 									// Only constant indexes are range-checked at compile time. For
 									// ARRAY[1..10], a constant index of 11 is rejected here.
 									if(ParseInt(tam.Value, out tem, arg.GlobalRoot)) {
@@ -147,7 +147,7 @@ public partial class STParser {
 										}
 									}
 								} else {
-									arg.Errors = Bufek;
+									arg.Errors = SavedErrors;
 								}
 								if(!MakeCodeFromExpressionTree(ZapisWynik.Nodes[iIndexerIdx],
 											       ref vvIndexed, arg, MasterID, StoreResult, false)) {

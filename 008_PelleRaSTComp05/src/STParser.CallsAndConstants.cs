@@ -100,20 +100,20 @@ namespace PelleRa.STComp05
                     STIdentifier MojaWstawkaFunkcyjna = MasterID.QueryMemberName(NazwaWstawkiFunkcyjnej);
                     if (MojaWstawkaFunkcyjna == null)
                     {
-                        STVariable Vijay = new STVariable();
-                        Vijay.Nazwa = NazwaWstawkiFunkcyjnej;
+                        STVariable CallArea = new STVariable();
+                        CallArea.Nazwa = NazwaWstawkiFunkcyjnej;
                         // The call area takes its members (parameters and result) from the
                         // function, so parameters can then be looked up in it by name.
-                        if (!arg.GlobalRoot.InheritMembersForInstance(sfwy, Vijay, arg.Errors, inod.Data.LiniaKodu))
+                        if (!arg.GlobalRoot.InheritMembersForInstance(sfwy, CallArea, arg.Errors, inod.Data.LiniaKodu))
                             return arg.Errors.ReportError(inod.Data.LiniaKodu, string.Format(Messages.Parser_E191));
-                        Vijay.VarTypeAsString = sfwy.PNazwa;
+                        CallArea.VarTypeAsString = sfwy.PNazwa;
                         int CoTo;
-                        Vijay.VarType = arg.GlobalRoot.QueryGlobalNameType(sfwy.PNazwa, out CoTo, STTypeCat.tcUserFunction) as STAbstractType;
-                        if (Vijay.VarType == null)
+                        CallArea.VarType = arg.GlobalRoot.QueryGlobalNameType(sfwy.PNazwa, out CoTo, STTypeCat.tcUserFunction) as STAbstractType;
+                        if (CallArea.VarType == null)
                             return arg.Errors.ReportStandardError(inod.Data.LiniaKodu, STStandardErrors.CantResolveType, sfwy.PNazwa);
-                        if (!MasterID.RegisterMemberEx(Vijay, arg.Errors, inod.Data.LiniaKodu))
+                        if (!MasterID.RegisterMemberEx(CallArea, arg.Errors, inod.Data.LiniaKodu))
                             return arg.Errors.ReportError(inod.Data.LiniaKodu, String.Format(Messages.Parser_E192, sfwy.PNazwa));
-                        MojaWstawkaFunkcyjna = Vijay;
+                        MojaWstawkaFunkcyjna = CallArea;
                     }
                     // BEGIN_CALL and END_CALL are comment instructions marking the call's
                     // boundaries in the emitted listing.

@@ -1317,18 +1317,18 @@ namespace PelleRa.STComp05 {
                         // The begin marker is inserted before every control statement. For
                         // PROGRAM, FUNCTION and FUNCTION_BLOCK it is taken out again before the
                         // error is reported.
-                        VMInstruction LineStasq = StoreResult.AddBeginSourceCodeInfo(InputTokens.it, arg.SourceInfo);
+                        VMInstruction BeginSrcInfo = StoreResult.AddBeginSourceCodeInfo(InputTokens.it, arg.SourceInfo);
 
                         // #W2 fixup: sprawdzenie czy instrukcja sterujca jest w PROGRAM noo
                         switch (InputTokens.it.Tekst.ToUpper()) {
                             case Language.fKeyPROGRAM:
                             case Language.fKeyFUNCTION:
                             case Language.fKeyFUNCTION_BLOCK:
-                                StoreResult.InstrLst.Remove(LineStasq);
+                                StoreResult.InstrLst.Remove(BeginSrcInfo);
                                 return arg.Errors.ReportError(InputTokens.it.LiniaKodu, string.Format(Messages.Parser_E245, InputTokens.it.Tekst));
 
                             case Language.fKeyRETURN: 
-                                StoreResult.FillBeginSourceCodeInfo(LineStasq, (int)STCompilerSourceCodeInfoMode.scimReturn);
+                                StoreResult.FillBeginSourceCodeInfo(BeginSrcInfo, (int)STCompilerSourceCodeInfoMode.scimReturn);
                                 VMInstruction ReturnInstr = new VMInstruction();
                                 ReturnInstr.InstrType = VMInstrType.itStandard;
                                 ReturnInstr.InstrName = MakeNamespaceIdent(fVMSysNamespace, Language.fVMInstrRETURN);
@@ -1338,7 +1338,7 @@ namespace PelleRa.STComp05 {
                                     return arg.Errors.ReportError(InputTokens.it.LiniaKodu, Messages.Parser_E17B);
                                 }
                                 VMInstruction LineRet = StoreResult.AddEndSourceCodeInfo((int)STCompilerSourceCodeInfoMode.scimReturn, InputTokens.it, arg.SourceInfo);
-                                StoreResult.AddSourceText(LineStasq, LineRet, InputTokens);
+                                StoreResult.AddSourceText(BeginSrcInfo, LineRet, InputTokens);
                                 if (!InputTokens.NextTo()) {
                                     return arg.Errors.ReportStandardError(InputTokens.it.LiniaKodu, STStandardErrors.seUnexpEOF);
                                 }
@@ -1347,7 +1347,7 @@ namespace PelleRa.STComp05 {
                                 continue;
 
                             case Language.fKeyEXIT:
-                                StoreResult.FillBeginSourceCodeInfo(LineStasq, (int)STCompilerSourceCodeInfoMode.scimExit);
+                                StoreResult.FillBeginSourceCodeInfo(BeginSrcInfo, (int)STCompilerSourceCodeInfoMode.scimExit);
                                 // EXIT is valid only inside WHILE, REPEAT or FOR. Those push their
                                 // end label onto ExitLabels, and EXIT jumps to the innermost one.
                                 if (arg.ExitLabels.Count == 0) {
@@ -1379,7 +1379,7 @@ namespace PelleRa.STComp05 {
                                 }
 
                                 VMInstruction LineExi = StoreResult.AddEndSourceCodeInfo((int)STCompilerSourceCodeInfoMode.scimExit, InputTokens.it, arg.SourceInfo);
-                                StoreResult.AddSourceText(LineStasq, LineExi, InputTokens);
+                                StoreResult.AddSourceText(BeginSrcInfo, LineExi, InputTokens);
                                 continue;
 
                             case Language.fKeyIF:
@@ -1394,7 +1394,7 @@ namespace PelleRa.STComp05 {
                                       return arg.Errors.ReportStandardError(InputTokens.it.LiniaKodu, STStandardErrors.seUnexpEOF);
                                  }
 
-                                 StoreResult.FillBeginSourceCodeInfo(LineStasq, (int)STCompilerSourceCodeInfoMode.scimIf);
+                                 StoreResult.FillBeginSourceCodeInfo(BeginSrcInfo, (int)STCompilerSourceCodeInfoMode.scimIf);
 
 
                                 // The condition is parsed with its own argument set, which the
@@ -1485,9 +1485,9 @@ namespace PelleRa.STComp05 {
                                     return arg.Errors.ReportStandardError(InputTokens.it.LiniaKodu, STStandardErrors.seUnexpEOF);
                                 }
                                 VMInstruction LineIfa = StoreResult.AddEndSourceCodeInfo((int)STCompilerSourceCodeInfoMode.scimIf, InputTokens.it, arg.SourceInfo);
-                                StoreResult.AddSourceText(LineStasq, LineIfa, InputTokens);
-                                LineStasq = StoreResult.AddBeginSourceCodeInfo(InputTokens.it, arg.SourceInfo);
-                                StoreResult.FillBeginSourceCodeInfo(LineStasq, (int)STCompilerSourceCodeInfoMode.scimThen);
+                                StoreResult.AddSourceText(BeginSrcInfo, LineIfa, InputTokens);
+                                BeginSrcInfo = StoreResult.AddBeginSourceCodeInfo(InputTokens.it, arg.SourceInfo);
+                                StoreResult.FillBeginSourceCodeInfo(BeginSrcInfo, (int)STCompilerSourceCodeInfoMode.scimThen);
 
                                 // Constant CASE labels must not appear directly inside an IF body.
                                 // AllowImmConst on the enclosing CASE is switched off while the
@@ -1545,8 +1545,8 @@ namespace PelleRa.STComp05 {
                                     }
 
                                     // rozszerz wyr bool
-                                    LineStasq = StoreResult.AddBeginSourceCodeInfo(InputTokens.it, arg.SourceInfo);
-                                    StoreResult.FillBeginSourceCodeInfo(LineStasq, (int)STCompilerSourceCodeInfoMode.scimIf);
+                                    BeginSrcInfo = StoreResult.AddBeginSourceCodeInfo(InputTokens.it, arg.SourceInfo);
+                                    StoreResult.FillBeginSourceCodeInfo(BeginSrcInfo, (int)STCompilerSourceCodeInfoMode.scimIf);
                                     IfTk = ParseExpression(IfVal, out ErrParseIf);
                                     if (ErrParseIf != 0) {
                                         return arg.Errors.ReportError(InputTokens.it.LiniaKodu, Messages.Parser_E17E);
@@ -1591,7 +1591,7 @@ namespace PelleRa.STComp05 {
                                     }
 
                                     LineIfa = StoreResult.AddEndSourceCodeInfo((int)STCompilerSourceCodeInfoMode.scimIf, InputTokens.it, arg.SourceInfo);
-                                    StoreResult.AddSourceText(LineStasq, LineIfa, InputTokens);
+                                    StoreResult.AddSourceText(BeginSrcInfo, LineIfa, InputTokens);
 
                                     IfInstr = new VMInstruction();
                                     IfInstr.InstrName = MakeNamespaceIdent(fVMSysNamespace, Language.fVMInstrJZ);
@@ -1604,8 +1604,8 @@ namespace PelleRa.STComp05 {
                                         return arg.Errors.ReportStandardError(InputTokens.it.LiniaKodu, STStandardErrors.seUnexpEOF);
                                     }
 
-                                    LineStasq = StoreResult.AddBeginSourceCodeInfo(InputTokens.it, arg.SourceInfo);
-                                    StoreResult.FillBeginSourceCodeInfo(LineStasq, (int)STCompilerSourceCodeInfoMode.scimThen);
+                                    BeginSrcInfo = StoreResult.AddBeginSourceCodeInfo(InputTokens.it, arg.SourceInfo);
+                                    StoreResult.FillBeginSourceCodeInfo(BeginSrcInfo, (int)STCompilerSourceCodeInfoMode.scimThen);
 
                                     CaseCounter = arg.CaseItems.Count;
                                     NoCaseAllowed = true;
@@ -1652,8 +1652,8 @@ namespace PelleRa.STComp05 {
                                         return arg.Errors.ReportStandardError(InputTokens.it.LiniaKodu, STStandardErrors.seUnexpEOF);
                                     }
 
-                                    LineStasq = StoreResult.AddBeginSourceCodeInfo(InputTokens.it, arg.SourceInfo);
-                                    StoreResult.FillBeginSourceCodeInfo(LineStasq, (int)STCompilerSourceCodeInfoMode.scimElse);
+                                    BeginSrcInfo = StoreResult.AddBeginSourceCodeInfo(InputTokens.it, arg.SourceInfo);
+                                    StoreResult.FillBeginSourceCodeInfo(BeginSrcInfo, (int)STCompilerSourceCodeInfoMode.scimElse);
 
                                     CaseCounter = arg.CaseItems.Count;
                                     NoCaseAllowed = true;
@@ -1723,7 +1723,7 @@ namespace PelleRa.STComp05 {
                             // WHILE is compiled as: start label, evaluate condition, JZ to end,
                             // body, JMP to start, end label.
                             case Language.fKeyWHILE:
-                                StoreResult.FillBeginSourceCodeInfo(LineStasq, (int)STCompilerSourceCodeInfoMode.scimWhile);
+                                StoreResult.FillBeginSourceCodeInfo(BeginSrcInfo, (int)STCompilerSourceCodeInfoMode.scimWhile);
 
                                 bool WhileConditionAlloc = false;
                                 string LabelStartWhile =    STUtils.GetUniqId(string.Format(":?{0}{1}?C", MasterID.PNazwa, Language.fKeyWHILE));
@@ -1794,7 +1794,7 @@ namespace PelleRa.STComp05 {
                                 }
 
                                 VMInstruction WhileIf = StoreResult.AddEndSourceCodeInfo((int)STCompilerSourceCodeInfoMode.scimWhile, InputTokens.it, arg.SourceInfo);
-                                StoreResult.AddSourceText(LineStasq, WhileIf, InputTokens);
+                                StoreResult.AddSourceText(BeginSrcInfo, WhileIf, InputTokens);
                                 // The condition variable is looked up again through its resolved
                                 // name. This gets the registered instance in case
                                 // ParseCodeExpression replaced the local reference.
@@ -1808,8 +1808,8 @@ namespace PelleRa.STComp05 {
                                     return arg.Errors.ReportStandardError(InputTokens.it.LiniaKodu, STStandardErrors.seUnexpEOF);
                                 }
 
-                                LineStasq = StoreResult.AddBeginSourceCodeInfo(InputTokens.it, arg.SourceInfo);
-                                StoreResult.FillBeginSourceCodeInfo(LineStasq, (int)STCompilerSourceCodeInfoMode.scimWhileDo);
+                                BeginSrcInfo = StoreResult.AddBeginSourceCodeInfo(InputTokens.it, arg.SourceInfo);
+                                StoreResult.FillBeginSourceCodeInfo(BeginSrcInfo, (int)STCompilerSourceCodeInfoMode.scimWhileDo);
                                 WhileInstr = new VMInstruction();
                                 WhileInstr.InstrName = MakeNamespaceIdent(fVMSysNamespace, Language.fVMInstrJZ);
                                 WhileInstr.InstrType = VMInstrType.itStandard;
@@ -1888,7 +1888,7 @@ namespace PelleRa.STComp05 {
                             // back to start, end label. The body therefore always runs at least
                             // once.
                             case Language.fKeyREPEAT:
-                                StoreResult.FillBeginSourceCodeInfo(LineStasq, (int)STCompilerSourceCodeInfoMode.scimRepeat);
+                                StoreResult.FillBeginSourceCodeInfo(BeginSrcInfo, (int)STCompilerSourceCodeInfoMode.scimRepeat);
                                 string LabelStartRepeat = STUtils.GetUniqId(string.Format(":?{0}{1}?B", MasterID.PNazwa, Language.fKeyREPEAT));
                                 string LabelEndRepeat = STUtils.GetUniqId(string.Format(":?{0}{1}?E", MasterID.PNazwa, Language.fKeyREPEAT));
                                 if (!InputTokens.NextTo()) {
@@ -1896,7 +1896,7 @@ namespace PelleRa.STComp05 {
                                 }
 
                                 // The source text recorded here covers only the REPEAT keyword.
-                                StoreResult.AddSourceText(LineStasq, InputTokens.it.Pozycja, InputTokens); // poza tll wykres
+                                StoreResult.AddSourceText(BeginSrcInfo, InputTokens.it.Pozycja, InputTokens); // poza tll wykres
                                 VMInstruction RepIfa = new VMInstruction();
                                 RepIfa.InstrName = LabelStartRepeat;
                                 RepIfa.InstrType = VMInstrType.itLabel;
@@ -1918,8 +1918,8 @@ namespace PelleRa.STComp05 {
                                     return arg.Errors.ReportError(InputTokens.it.LiniaKodu, Messages.Parser_E0AD);
                                 }
 
-                                LineStasq = StoreResult.AddBeginSourceCodeInfo(InputTokens.it, arg.SourceInfo);
-                                StoreResult.FillBeginSourceCodeInfo(LineStasq, (int)STCompilerSourceCodeInfoMode.scimUntil);
+                                BeginSrcInfo = StoreResult.AddBeginSourceCodeInfo(InputTokens.it, arg.SourceInfo);
+                                StoreResult.FillBeginSourceCodeInfo(BeginSrcInfo, (int)STCompilerSourceCodeInfoMode.scimUntil);
 
                                 if (CaseCountRep != arg.CaseItems.Count) {
                                     return arg.Errors.ReportError(InputTokens.it.LiniaKodu, Messages.Parser_E0AE);
@@ -1938,7 +1938,7 @@ namespace PelleRa.STComp05 {
                                     return arg.Errors.ReportStandardError(arg.Tokens.it.LiniaKodu, STStandardErrors.seUnexpEOF);
                                 }
 
-                                StoreResult.AddSourceText(LineStasq, InputTokens.it.Pozycja, InputTokens);
+                                StoreResult.AddSourceText(BeginSrcInfo, InputTokens.it.Pozycja, InputTokens);
                                 ParserArguments UntVarVal = GetDefaultParserArgumentsInstance();
                                 UntVarVal.TokenizerFlags = arg.TokenizerFlags;
                                 UntVarVal.OtherFlags = arg.OtherFlags;

@@ -652,7 +652,7 @@ namespace PelleRa.STComp05
                     }
                 }
             }
-            List<STIdentifier> uckys = new List<STIdentifier>();
+            List<STIdentifier> toDelete = new List<STIdentifier>();
             {
                 {
                     {
@@ -676,7 +676,7 @@ namespace PelleRa.STComp05
                                         if (CPD_Objs.HasBitSet(mhr.VarVisibility, 0x100004) ||
                                             mhr.Nazwa.IndexOf('?') != -1)
                                         {
-                                            uckys.Add(mhr);
+                                            toDelete.Add(mhr);
                                         }
                                         else
                                         {
@@ -687,12 +687,12 @@ namespace PelleRa.STComp05
                                 }
                             }
                             {
-                                while (uckys.Count > 0)
+                                while (toDelete.Count > 0)
                                 {
                                     // Deletion is done after the scan so Members is not changed
                                     // while it is being iterated.
-                                    DeleteIdentFromParentAndInitCode(uckys[0], ident, arg);
-                                    uckys.RemoveAt(0);
+                                    DeleteIdentFromParentAndInitCode(toDelete[0], ident, arg);
+                                    toDelete.RemoveAt(0);
                                 }
                                 return true;
                             }

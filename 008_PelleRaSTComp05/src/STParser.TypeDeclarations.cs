@@ -573,18 +573,18 @@ namespace PelleRa.STComp05
               case "ARRAY":
                 // Anonymous inline types get a generated unique name and are registered in the
                 // current namespace like named types.
-                string nxid = STUtils.GetUniqId("?ARRAY?");
+                string arrayTypeName = STUtils.GetUniqId("?ARRAY?");
                 // Steps back so the nested ParseImplementationType, which starts with NextTo,
                 // lands on the keyword again.
                 Tokens.PrevTo();
                 
                 // Only the ARRAY form passes the caller's semicolon requirement through; STRUCT
                 // and STRING always pass true.
-                if (!ParseImplementationType(nxid, out res_type, arg, mandatorySemiAtEnd))
+                if (!ParseImplementationType(arrayTypeName, out res_type, arg, mandatorySemiAtEnd))
                   return false;
                 
                 if (!arg.GlobalRoot.RegisterMemberInNamespace(arg.CurrentPrefix, res_type))
-                  return arg.Errors.ReportStandardError(Tokens.it.LiniaKodu, STStandardErrors.seInternalCompiler | STStandardErrors.seRegisterMemberFailed, nxid);
+                  return arg.Errors.ReportStandardError(Tokens.it.LiniaKodu, STStandardErrors.seInternalCompiler | STStandardErrors.seRegisterMemberFailed, arrayTypeName);
                 
                 VarTypeAsString = res_type.PNazwa;
                 
@@ -593,14 +593,14 @@ namespace PelleRa.STComp05
                 break;
               
               case "STRUCT":
-                string stret = STUtils.GetUniqId("?STRUCT?");
+                string structTypeName = STUtils.GetUniqId("?STRUCT?");
                 Tokens.PrevTo();
                 
-                if (!ParseImplementationType(stret, out res_type, arg, true))
+                if (!ParseImplementationType(structTypeName, out res_type, arg, true))
                   return false;
                 
                 if (!arg.GlobalRoot.RegisterMemberInNamespace(arg.CurrentPrefix, res_type))
-                  return arg.Errors.ReportStandardError(Tokens.it.LiniaKodu, STStandardErrors.seInternalCompiler | STStandardErrors.seRegisterMemberFailed, stret);
+                  return arg.Errors.ReportStandardError(Tokens.it.LiniaKodu, STStandardErrors.seInternalCompiler | STStandardErrors.seRegisterMemberFailed, structTypeName);
                 
                 VarTypeAsString = res_type.PNazwa;
                 
@@ -615,14 +615,14 @@ namespace PelleRa.STComp05
                 // makes an anonymous sized type.
                 if (accs.Equals("(", StringComparison.Ordinal) || accs.Equals("[", StringComparison.Ordinal))
                 {
-                  string siret = STUtils.GetUniqId("?STRING?");
+                  string stringTypeName = STUtils.GetUniqId("?STRING?");
                   Tokens.PrevTo();
                   
-                  if (!ParseImplementationType(siret, out res_type, arg, true))
+                  if (!ParseImplementationType(stringTypeName, out res_type, arg, true))
                     return false;
                   
                   if (!arg.GlobalRoot.RegisterMemberInNamespace(arg.CurrentPrefix, res_type))
-                    return arg.Errors.ReportStandardError(Tokens.it.LiniaKodu, STStandardErrors.seInternalCompiler | STStandardErrors.seRegisterMemberFailed, siret);
+                    return arg.Errors.ReportStandardError(Tokens.it.LiniaKodu, STStandardErrors.seInternalCompiler | STStandardErrors.seRegisterMemberFailed, stringTypeName);
                   
                   VarTypeAsString = res_type.PNazwa;
                   

@@ -79,23 +79,23 @@ namespace PelleRa.STComp05
                              ICPDev_CryptoString Crypt, STParser.ParserArguments arg)
         {
             XmlElement locTmp = null, XmlLibrary = doc.CreateElement("LIBRARY");
-            XmlAttribute xmlAttrite = doc.CreateAttribute("name");
-            xmlAttrite.Value = Nazwa;
-            XmlLibrary.Attributes.Append(xmlAttrite);
-            xmlAttrite = doc.CreateAttribute("crypt");
+            XmlAttribute xmlAttribute = doc.CreateAttribute("name");
+            xmlAttribute.Value = Nazwa;
+            XmlLibrary.Attributes.Append(xmlAttribute);
+            xmlAttribute = doc.CreateAttribute("crypt");
             if (Crypt != null)
             {
                 // hdr is never ecrypted
-                xmlAttrite.Value = Crypt.GetCryptoName();
+                xmlAttribute.Value = Crypt.GetCryptoName();
                 throw new Exception("Saving library with cryptographing is not implemented");
             }
             else
-                xmlAttrite.Value = String.Empty;
-            XmlLibrary.Attributes.Append(xmlAttrite);
+                xmlAttribute.Value = String.Empty;
+            XmlLibrary.Attributes.Append(xmlAttribute);
 
-            xmlAttrite = doc.CreateAttribute("version");
-            xmlAttrite.Value = Convert.ToString(MyVersionStamp);
-            XmlLibrary.Attributes.Append(xmlAttrite);
+            xmlAttribute = doc.CreateAttribute("version");
+            xmlAttribute.Value = Convert.ToString(MyVersionStamp);
+            XmlLibrary.Attributes.Append(xmlAttribute);
 
             XmlElement hdrloc = doc.CreateElement("LIB_HDR");
 
@@ -107,12 +107,12 @@ namespace PelleRa.STComp05
             // SPECIAL: temporary capabilities code.
             locTmp = doc.CreateElement("CAPABILITIES");
             XmlElement capsub = doc.CreateElement("CAPABILITY");
-            xmlAttrite = doc.CreateAttribute("code");
+            xmlAttribute = doc.CreateAttribute("code");
             // The capability code is kept in capabilityCodeString as hex without a prefix. This
             // must happen before the body is written, because every SetDataToXmlLib overload
             // copies it into the "cap" attribute of its element.
-            xmlAttrite.Value = (capabilityCodeString = arg.GetCapabilityCode().ToString("X"));
-            capsub.Attributes.Append(xmlAttrite);
+            xmlAttribute.Value = (capabilityCodeString = arg.GetCapabilityCode().ToString("X"));
+            capsub.Attributes.Append(xmlAttribute);
             locTmp.AppendChild(capsub);
             hdrloc.AppendChild(locTmp);
 
@@ -131,26 +131,26 @@ namespace PelleRa.STComp05
             foreach (STIdentifier id in Members)
             {
                 XmlElement strzLoc = doc.CreateElement("ITEM");
-                xmlAttrite = doc.CreateAttribute("name");
+                xmlAttribute = doc.CreateAttribute("name");
                 // Names are written relative to this library's name.
-                xmlAttrite.Value = id.RNazwa(PNazwa);
-                strzLoc.Attributes.Append(xmlAttrite);
-                xmlAttrite = doc.CreateAttribute("type");
-                strzLoc.Attributes.Append(xmlAttrite);
+                xmlAttribute.Value = id.RNazwa(PNazwa);
+                strzLoc.Attributes.Append(xmlAttribute);
+                xmlAttribute = doc.CreateAttribute("type");
+                strzLoc.Attributes.Append(xmlAttribute);
                 if (id.TypeCat == STTypeCat.tcVariable)
                 {
-                    xmlAttrite.Value = "VAR";
-                    xmlAttrite = doc.CreateAttribute("var_type");
-                    xmlAttrite.Value = (id as STVariable).VarType.PNazwa;
-                    strzLoc.Attributes.Append(xmlAttrite);
+                    xmlAttribute.Value = "VAR";
+                    xmlAttribute = doc.CreateAttribute("var_type");
+                    xmlAttribute.Value = (id as STVariable).VarType.PNazwa;
+                    strzLoc.Attributes.Append(xmlAttribute);
                 }
                 else if (id.TypeCat == STTypeCat.tcUserFunction)
                 {
                     STFunction fun = id as STFunction;
-                    xmlAttrite.Value = "FUN";
-                    xmlAttrite = doc.CreateAttribute("ret_type");
-                    xmlAttrite.Value = fun.ReturnTypeAsString;
-                    strzLoc.Attributes.Append(xmlAttrite);
+                    xmlAttribute.Value = "FUN";
+                    xmlAttribute = doc.CreateAttribute("ret_type");
+                    xmlAttribute.Value = fun.ReturnTypeAsString;
+                    strzLoc.Attributes.Append(xmlAttribute);
                     // find and export parameters and memeber variables
                     foreach (STIdentifier postmp in fun.Members)
                     {
@@ -161,15 +161,15 @@ namespace PelleRa.STComp05
                             {
                                 XmlElement parloc = doc.CreateElement("PAR");
                                 // Mode of param always as input. Others are "illegal"
-                                xmlAttrite = doc.CreateAttribute("kind");
-                                xmlAttrite.Value = "INPUT";
-                                parloc.Attributes.Append(xmlAttrite);
-                                xmlAttrite = doc.CreateAttribute("name");
-                                xmlAttrite.Value = vartmp.Nazwa;
-                                parloc.Attributes.Append(xmlAttrite);
-                                xmlAttrite = doc.CreateAttribute("type");
-                                xmlAttrite.Value = vartmp.VarType.PNazwa;
-                                parloc.Attributes.Append(xmlAttrite);
+                                xmlAttribute = doc.CreateAttribute("kind");
+                                xmlAttribute.Value = "INPUT";
+                                parloc.Attributes.Append(xmlAttribute);
+                                xmlAttribute = doc.CreateAttribute("name");
+                                xmlAttribute.Value = vartmp.Nazwa;
+                                parloc.Attributes.Append(xmlAttribute);
+                                xmlAttribute = doc.CreateAttribute("type");
+                                xmlAttribute.Value = vartmp.VarType.PNazwa;
+                                parloc.Attributes.Append(xmlAttribute);
                                 if (!String.IsNullOrEmpty(vartmp.UserComment))
                                 {
                                     XmlElement commentElament = doc.CreateElement("COMMENT");
@@ -184,7 +184,7 @@ namespace PelleRa.STComp05
                 else if (id.TypeCat == STTypeCat.tcFunctionBlock)
                 {
                     STFunctionBlock fun = id as STFunctionBlock;
-                    xmlAttrite.Value = "FBLK";
+                    xmlAttribute.Value = "FBLK";
                     // find and export IN_OUT parameters and OUTPUTS
                     foreach (STIdentifier postmp in fun.Members)
                     {
@@ -194,32 +194,32 @@ namespace PelleRa.STComp05
                             if (CPD_Objs.HasBitSet(vartmp.VarVisibility, (int)STVarOptions.voInput | (int)STVarOptions.voOutput | (int)STVarOptions.voInOut))
                             {
                                 XmlElement parloc = doc.CreateElement("PAR");
-                                xmlAttrite = doc.CreateAttribute("kind");
+                                xmlAttribute = doc.CreateAttribute("kind");
                                 // Checks run in this order, so a variable carrying both voInput
                                 // and voOutput is written as INPUT.
                                 if (CPD_Objs.HasBitSet(vartmp.VarVisibility, (int)STVarOptions.voInput))
                                 {
-                                    xmlAttrite.Value = "INPUT";
+                                    xmlAttribute.Value = "INPUT";
                                 }
                                 else if (CPD_Objs.HasBitSet(vartmp.VarVisibility, (int)STVarOptions.voInOut))
                                 {
-                                    xmlAttrite.Value = "IN_OUT";
+                                    xmlAttribute.Value = "IN_OUT";
                                 }
                                 else if (CPD_Objs.HasBitSet(vartmp.VarVisibility, (int)STVarOptions.voOutput))
                                 {
-                                    xmlAttrite.Value = "OUTPUT";
+                                    xmlAttribute.Value = "OUTPUT";
                                 }
                                 else
                                 {
-                                    xmlAttrite.Value = "OTHER";
+                                    xmlAttribute.Value = "OTHER";
                                 }
-                                parloc.Attributes.Append(xmlAttrite);
-                                xmlAttrite = doc.CreateAttribute("name");
-                                xmlAttrite.Value = vartmp.Nazwa;
-                                parloc.Attributes.Append(xmlAttrite);
-                                xmlAttrite = doc.CreateAttribute("type");
-                                xmlAttrite.Value = vartmp.VarType.PNazwa;
-                                parloc.Attributes.Append(xmlAttrite);
+                                parloc.Attributes.Append(xmlAttribute);
+                                xmlAttribute = doc.CreateAttribute("name");
+                                xmlAttribute.Value = vartmp.Nazwa;
+                                parloc.Attributes.Append(xmlAttribute);
+                                xmlAttribute = doc.CreateAttribute("type");
+                                xmlAttribute.Value = vartmp.VarType.PNazwa;
+                                parloc.Attributes.Append(xmlAttribute);
                                 if (!String.IsNullOrEmpty(vartmp.UserComment))
                                 {
                                     XmlElement commentElament = doc.CreateElement("COMMENT");
@@ -233,26 +233,26 @@ namespace PelleRa.STComp05
                 }
                 else if (id.TypeCat == STTypeCat.tcProgram)
                 {
-                    xmlAttrite.Value = "PRG";
+                    xmlAttribute.Value = "PRG";
                 }
                 else if (id.TypeCat == STTypeCat.tcArrayType)
                 {
-                    xmlAttrite.Value = "ARRAY";
+                    xmlAttribute.Value = "ARRAY";
                 }
                 else if (id.TypeCat == STTypeCat.tcStructType)
                 {
-                    xmlAttrite.Value = "STRUCT";
+                    xmlAttribute.Value = "STRUCT";
                 }
                 else if (id.TypeCat == STTypeCat.tcStringType)
                 {
                     STBIStringType strz = id as STBIStringType;
                     if (CPD_Objs.HasBitSet(strz.stFlags, (int)BITypesFlags.btfIsWchar))
-                        xmlAttrite.Value = "WSTRING";
+                        xmlAttribute.Value = "WSTRING";
                     else
-                        xmlAttrite.Value = "STRING";
+                        xmlAttribute.Value = "STRING";
                 }
                 else
-                    xmlAttrite.Value = "UNKNOWN";
+                    xmlAttribute.Value = "UNKNOWN";
                 if (!String.IsNullOrEmpty(id.UserComment))
                 {
                     XmlElement commentElament = doc.CreateElement("COMMENT");
@@ -269,19 +269,19 @@ namespace PelleRa.STComp05
             foreach (LibraryDependencies ldtmp in Deps)
             {
                 XmlElement depLoc = doc.CreateElement("DEP");
-                xmlAttrite = doc.CreateAttribute("PName");
-                xmlAttrite.Value = ldtmp.ObjDepName;
-                depLoc.Attributes.Append(xmlAttrite);
-                xmlAttrite = doc.CreateAttribute("FromName");
-                xmlAttrite.Value = ldtmp.ObjLibName;
-                depLoc.Attributes.Append(xmlAttrite);
+                xmlAttribute = doc.CreateAttribute("PName");
+                xmlAttribute.Value = ldtmp.ObjDepName;
+                depLoc.Attributes.Append(xmlAttribute);
+                xmlAttribute = doc.CreateAttribute("FromName");
+                xmlAttribute.Value = ldtmp.ObjLibName;
+                depLoc.Attributes.Append(xmlAttribute);
                 if (ldtmp.ObjLibRef != null)
                 {
-                    xmlAttrite = doc.CreateAttribute("FromType");
+                    xmlAttribute = doc.CreateAttribute("FromType");
                     // FromType is written only when the referenced object is known. The loader
                     // warns on a value it does not recognise.
-                    xmlAttrite.Value = STUtils.acTypeCatToString(ldtmp.ObjLibRef.TypeCat);
-                    depLoc.Attributes.Append(xmlAttrite);
+                    xmlAttribute.Value = STUtils.acTypeCatToString(ldtmp.ObjLibRef.TypeCat);
+                    depLoc.Attributes.Append(xmlAttribute);
                     // Each referenced library is listed once, however many DEP entries point to
                     // it.
                     if (ldtmp.ObjLibRef is STLibrary && referenced.IndexOf(ldtmp.ObjLibRef as STLibrary) == -1)
@@ -293,14 +293,14 @@ namespace PelleRa.STComp05
             foreach (STLibrary ltmp in referenced)
             {
                 XmlElement libData = doc.CreateElement("LIBRARY");
-                xmlAttrite = doc.CreateAttribute("name");
-                xmlAttrite.Value = ltmp.PNazwa;
-                libData.Attributes.Append(xmlAttrite);
+                xmlAttribute = doc.CreateAttribute("name");
+                xmlAttribute.Value = ltmp.PNazwa;
+                libData.Attributes.Append(xmlAttribute);
 
                 XmlElement versionLoc = doc.CreateElement("VERSION");
-                xmlAttrite = doc.CreateAttribute("Format");
-                xmlAttrite.Value = "decimal";
-                versionLoc.Attributes.Append(xmlAttrite);
+                xmlAttribute = doc.CreateAttribute("Format");
+                xmlAttribute.Value = "decimal";
+                versionLoc.Attributes.Append(xmlAttribute);
                 // The version is written in decimal with Format="decimal", which is the only
                 // format the loader accepts.
                 versionLoc.InnerText = String.Format("{0}", ltmp.MyVersionStamp);

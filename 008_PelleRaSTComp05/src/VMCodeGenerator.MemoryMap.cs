@@ -23,7 +23,7 @@ namespace PelleRa.STComp05
             int Result = 0;
             for (int i = 0; i < InstrSet.Count; i++)
             {
-                I = (VMInstruction)InstrSet.InstrLst[i];
+                I = InstrSet.InstrLst[i];
                 if (I.CodeSeg > Result)
                     Result = I.CodeSeg;
             }
@@ -38,7 +38,7 @@ namespace PelleRa.STComp05
             int Result = Int32.MaxValue;
             for (int i = 0; i < InstrSet.Count; i++)
             {
-                I = (VMInstruction)InstrSet.InstrLst[i];
+                I = InstrSet.InstrLst[i];
                 if (I.CodeSeg < Result)
                     Result = I.CodeSeg;
             }

@@ -36,7 +36,7 @@ namespace PelleRa.STComp05
             XmlElement newChild = doc.CreateElement("TARGET");
             // AddressSize is written only when the width is neither zero nor 16-bit, so readers
             // must treat a missing attribute as 16-bit.
-            if ((arg.CompilerWidth != 0) && (arg.CompilerWidth != STParser.ParserArguments.PointerWidth.pw16bit))
+            if ((arg.CompilerWidth != STParser.ParserArguments.PointerWidth.pwNotSet) && (arg.CompilerWidth != STParser.ParserArguments.PointerWidth.pw16bit))
             {
                 XmlAttribute node = doc.CreateAttribute("AddressSize");
                 node.Value = $"{(int) arg.CompilerWidth}";
@@ -86,14 +86,14 @@ namespace PelleRa.STComp05
                     continue;
                 }
                 variable = identifier as STVariable;
-                // Unless bit 0x10 of swContents is set, the retain-control variables and variables
-                // flagged 0x400000 are left out of the GLOBAL section. A variable skipped here
-                // also gets no FUN_BLOCK entry.
-                if (!CPD_Objs.HasBitSet((int) swContents, 0x10) && (variable != null) && (
+                // Unless dcIgnoreHiddenVariables is set in swContents, the retain-control variables and
+                // variables flagged vvHiddenNoReportVariable are left out of the GLOBAL section. A variable
+                // skipped here also gets no FUN_BLOCK entry.
+                if (!CPD_Objs.HasBitSet((int) swContents, (int) DebugContents.dcIgnoreHiddenVariables) && (variable != null) && (
                     (variable == arg.RetainCtrl.DecisionVariable) ||
                     (variable == arg.RetainCtrl.StatusMaskWord) ||
                     (variable == arg.RetainCtrl.StatusWordResult) ||
-                    CPD_Objs.HasBitSet(variable.VarVisibility, 0x400000)))
+                    CPD_Objs.HasBitSet(variable.VarVisibility, STVariable.vvHiddenNoReportVariable)))
                 {
                     continue;
                 }
@@ -611,13 +611,13 @@ namespace PelleRa.STComp05
                 newChild.AppendChild(element6);
             }
             // DATA_MAP is produced only when bit 32 of OtherFlags is set. It applies the same
-            // 0x400000 exclusion rule as the GLOBAL section.
+            // vvHiddenNoReportVariable exclusion rule as the GLOBAL section.
             if (CPD_Objs.HasBitSet(arg.OtherFlags, 32))
             {
                 element6 = doc.CreateElement("DATA_MAP");
                 foreach (STVariable variable6 in globalRoot.GetGlobalVarList())
                 {
-                    if (!CPD_Objs.HasBitSet((int) swContents, 0x10) && CPD_Objs.HasBitSet(variable6.VarVisibility, 0x400000))
+                    if (!CPD_Objs.HasBitSet((int) swContents, (int) DebugContents.dcIgnoreHiddenVariables) && CPD_Objs.HasBitSet(variable6.VarVisibility, STVariable.vvHiddenNoReportVariable))
                     {
                         continue;
                     }

@@ -496,7 +496,7 @@ namespace PelleRa.STComp05
                     if (var != null)
                     {
                         if(
-                            CPD_Objs.HasBitSet(var.VarVisibility, 0x200000) &&
+                            CPD_Objs.HasBitSet(var.VarVisibility, STVariable.vvMergeableVariable) &&
                             (pomap.FindVariable(var) != null)
                           )
                         {

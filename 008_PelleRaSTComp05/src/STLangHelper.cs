@@ -532,7 +532,7 @@ namespace PelleRa.STComp05
         sb.Append("CONSTANT ");
       } else if (CPD_Objs.HasBitSet(sv.VarVisibility, (int)STVarVisibility.vmRetainVar)) {
         sb.Append("RETAIN ");
-      } else if (CPD_Objs.HasBitSet(sv.VarVisibility, 8388608)) {
+      } else if (CPD_Objs.HasBitSet(sv.VarVisibility, STVariable.vvChannelVariable)) {
         sb.Append("(*$CHANNEL*) ");
       }
       if (extended) {

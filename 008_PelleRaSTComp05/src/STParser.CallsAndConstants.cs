@@ -341,7 +341,7 @@ namespace PelleRa.STComp05
                     locvarcst = Identyfikator as STVariable;
                     // A string constant is reused only if its maximum length, flag bit 1 of
                     // stFlags and text all match exactly; comparison is ordinal, so case matters.
-                    if (locvarcst != null && CPD_Objs.HasBitSet(locvarcst.VarVisibility, 1048576) && locvarcst.VarType.TypeCat == STTypeCat.tcStringType &&
+                    if (locvarcst != null && CPD_Objs.HasBitSet(locvarcst.VarVisibility, STVariable.vvVariableReplacedConst) && locvarcst.VarType.TypeCat == STTypeCat.tcStringType &&
                         ((STBIStringType)locvarcst.VarType).GetStringMaxLength() == JestMlen && CPD_Objs.HasBitSet(((STBIStringType)locvarcst.VarType).stFlags, 1) == SpStr &&
                         locvarcst.ConstValue.Equals(kvp.Value, StringComparison.Ordinal))
                         break;
@@ -355,7 +355,7 @@ namespace PelleRa.STComp05
                     locvarcst = Identyfikator as STVariable;
                     // Non-string constants must have the very same type object, not merely a type
                     // of equal size, and identical text, so "1" and "01" give two constants.
-                    if (locvarcst != null && CPD_Objs.HasBitSet(locvarcst.VarVisibility, 1048576) && locvarcst.VarType == kvp.TypeVal &&
+                    if (locvarcst != null && CPD_Objs.HasBitSet(locvarcst.VarVisibility, STVariable.vvVariableReplacedConst) && locvarcst.VarType == kvp.TypeVal &&
                         locvarcst.ConstValue.Equals(kvp.Value, StringComparison.Ordinal))
                         break;
                     else
@@ -394,9 +394,9 @@ namespace PelleRa.STComp05
                 }
                 locvarcst.fSrcLineOffset = CodeLine;
                 locvarcst.fSourceCodeInfo = arg.SourceInfo;
-                // Flag 1048576 marks a compiler-made constant; the lookups above search only for
+                // Flag vvVariableReplacedConst marks a compiler-made constant; the lookups above search only for
                 // it.
-                locvarcst.VarVisibility = 1048576;
+                locvarcst.VarVisibility = STVariable.vvVariableReplacedConst;
                 locvarcst.fInitCode = new VMInstrList();
                 locvarcst.ConstValue = kvp.Value;
                 // The constant is registered before its initial value is built, so InitTypeValue

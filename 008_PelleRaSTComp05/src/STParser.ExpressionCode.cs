@@ -1285,7 +1285,7 @@ namespace PelleRa.STComp05
                                     return arg.Errors.ReportError(n.Data.LiniaKodu, String.Format(Messages.Parser_E189, n.Nodes[0].Data.Tekst, t));
                                 }
 
-                                if (!CPD_Objs.HasBitSet(vp.VarVisibility, 131072)) // !IDENTYFIKATOR = zmienna globalna. !
+                                if (!CPD_Objs.HasBitSet(vp.VarVisibility, STVariable.vvGlobalShadow)) // !IDENTYFIKATOR = zmienna globalna. !
                                 {
                                     return arg.Errors.ReportError(n.Data.LiniaKodu, String.Format(Messages.Parser_E18A, vp.PNazwa));
                                 }
@@ -1751,13 +1751,13 @@ namespace PelleRa.STComp05
                                     bool IsMemAssign = false;
 
                                     // Przepisz adresy jeżeli to możliwe
-                                    if (CPD_Objs.HasBitSet(Val.VarVisibility, 2097152)) // Jeżeli tymczasowa to połącz je.
+                                    if (CPD_Objs.HasBitSet(Val.VarVisibility, STVariable.vvMergeableVariable)) // Jeżeli tymczasowa to połącz je.
                                     {
                                         StoreResult.MergeIdents(ZapisWynik, Val, MasterID);
                                         MasterID.UnregisterElement(Val);
                                         IsMemAssign = true;
                                     }
-                                    else if (CPD_Objs.HasBitSet(ZapisWynik.VarVisibility, 2097152))
+                                    else if (CPD_Objs.HasBitSet(ZapisWynik.VarVisibility, STVariable.vvMergeableVariable))
                                     {
                                         StoreResult.MergeIdents(Val, ZapisWynik, MasterID);
                                         MasterID.UnregisterElement(ZapisWynik);

@@ -298,7 +298,7 @@ namespace PelleRa.STComp05
                     }
                     // The inline return variable is not copied; its references are redirected to
                     // the caller's result variable.
-                    if (CPD_Objs.HasBitSet(zm.VarVisibility, 0x10000))
+                    if (CPD_Objs.HasBitSet(zm.VarVisibility, STVariable.vvFunctionReturnField))
                     {
                         // Use output existing return variable of inline function
                         varMapper.Add(zm, locRet);

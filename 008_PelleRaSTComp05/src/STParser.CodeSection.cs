@@ -1319,7 +1319,7 @@ namespace PelleRa.STComp05 {
                         // error is reported.
                         VMInstruction BeginSrcInfo = StoreResult.AddBeginSourceCodeInfo(InputTokens.it, arg.SourceInfo);
 
-                        // #W2 fixup: sprawdzenie czy instrukcja sterujca jest w PROGRAM noo
+                        // sprawdzenie czy instrukcja sterujca jest w PROGRAM noo
                         switch (InputTokens.it.Tekst.ToUpper()) {
                             case Language.fKeyPROGRAM:
                             case Language.fKeyFUNCTION:

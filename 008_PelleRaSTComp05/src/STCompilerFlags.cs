@@ -52,7 +52,7 @@ namespace PelleRa.STComp05
         public enum STVarVisibility
         {
             ImmAnySize = STVariable.vvImmAnySize, ImmSized = STVariable.vvImmSized,
-            InOut = STVariable.vvImmgcLabel, InOutConst = STVariable.vvImmrcLabel,
+            GcLabel = STVariable.vvImmgcLabel, RcLabel = STVariable.vvImmrcLabel,
             GdLabel = STVariable.vvImmgdLabel, RdLabel = STVariable.vvImmrdLabel
         }
     }

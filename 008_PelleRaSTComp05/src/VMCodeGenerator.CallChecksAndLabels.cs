@@ -193,9 +193,9 @@ namespace PelleRa.STComp05
                                         // needs an immediate of exactly 8 digits.
                                         cm = (voper.OperType == VMInstrType.itImmediateValue) && (voper.OperCode.Length == varDecl.VarType.fAllocSize * 2);
                                     }
-                                    else if ((varDecl.VarVisibility & ((int)STVarFlags.STVarVisibility.InOut | (int)STVarFlags.STVarVisibility.InOutConst)) != 0)
+                                    else if ((varDecl.VarVisibility & ((int)STVarFlags.STVarVisibility.GcLabel | (int)STVarFlags.STVarVisibility.RcLabel)) != 0)
                                     {
-                                        // In/out parameters take a label or an immediate address,
+                                        // gclabel and rclabel parameters take a label or an immediate address,
                                         // never a plain variable.
                                         cm = (voper.OperType == VMInstrType.itLabel) || (voper.OperType == VMInstrType.itImmediateValue);
                                     }

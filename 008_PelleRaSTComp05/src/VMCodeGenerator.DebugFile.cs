@@ -30,57 +30,57 @@ namespace PelleRa.STComp05
         {
             // The current directory is read at entry and serves as the base for the relative VM
             // file path below.
-            string str = Directory.GetCurrentDirectory();
+            string currentDir = Directory.GetCurrentDirectory();
             IdentRoot globalRoot = arg.GlobalRoot;
             LocationList errors = arg.Errors;
-            XmlElement newChild = doc.CreateElement("TARGET");
+            XmlElement targetElement = doc.CreateElement("TARGET");
             // AddressSize is written only when the width is neither zero nor 16-bit, so readers
             // must treat a missing attribute as 16-bit.
             if ((arg.CompilerWidth != STParser.ParserArguments.PointerWidth.pwNotSet) && (arg.CompilerWidth != STParser.ParserArguments.PointerWidth.pw16bit))
             {
                 XmlAttribute node = doc.CreateAttribute("AddressSize");
                 node.Value = $"{(int) arg.CompilerWidth}";
-                newChild.Attributes.Append(node);
+                targetElement.Attributes.Append(node);
             }
-            XmlAttribute attribute3 = doc.CreateAttribute("RawCompilerVersion");
-            attribute3.Value = STUtils.IntToHexEx(STParser.CompilerVersion, 8, false);
-            newChild.Attributes.Append(attribute3);
-            attribute3 = doc.CreateAttribute("StringCompilerVersion");
-            attribute3.Value = $"{(STParser.CompilerVersion >> 24) & 0xff}.{(STParser.CompilerVersion >> 0x10) & 0xff}.{(STParser.CompilerVersion >> 8) & 0xff}.{STParser.CompilerVersion & 0xff}";
-            newChild.Attributes.Append(attribute3);
+            XmlAttribute targetAttr = doc.CreateAttribute("RawCompilerVersion");
+            targetAttr.Value = STUtils.IntToHexEx(STParser.CompilerVersion, 8, false);
+            targetElement.Attributes.Append(targetAttr);
+            targetAttr = doc.CreateAttribute("StringCompilerVersion");
+            targetAttr.Value = $"{(STParser.CompilerVersion >> 24) & 0xff}.{(STParser.CompilerVersion >> 0x10) & 0xff}.{(STParser.CompilerVersion >> 8) & 0xff}.{STParser.CompilerVersion & 0xff}";
+            targetElement.Attributes.Append(targetAttr);
             // The source checksum is omitted when dcExcludeMD5source is requested.
             if ((swContents & DebugContents.dcExcludeMD5source) == 0)
             {
-                attribute3 = doc.CreateAttribute("srcChecksum");
-                attribute3.Value = md5;
-                newChild.Attributes.Append(attribute3);
+                targetAttr = doc.CreateAttribute("srcChecksum");
+                targetAttr.Value = md5;
+                targetElement.Attributes.Append(targetAttr);
             }
-            XmlAttribute attribute5 = doc.CreateAttribute("CF");
-            attribute5.Value = STUtils.IntToHexEx(arg.OtherFlags, 8, false);
-            newChild.Attributes.Append(attribute5);
-            attribute5 = doc.CreateAttribute("SF");
-            attribute5.Value = STUtils.IntToHexEx(arg.TokenizerFlags, 8, false);
-            newChild.Attributes.Append(attribute5);
-            attribute5 = doc.CreateAttribute("OP");
-            attribute5.Value = STUtils.IntToHexEx(arg.OptimizeLevel, 8, false);
-            newChild.Attributes.Append(attribute5);
-            attribute5 = doc.CreateAttribute("LF");
-            attribute5.Value = STUtils.IntToHexEx(arg.GeneratorFlags, 8, false);
-            newChild.Attributes.Append(attribute5);
-            attribute5 = doc.CreateAttribute("DC");
+            XmlAttribute flagsAttr = doc.CreateAttribute("CF");
+            flagsAttr.Value = STUtils.IntToHexEx(arg.OtherFlags, 8, false);
+            targetElement.Attributes.Append(flagsAttr);
+            flagsAttr = doc.CreateAttribute("SF");
+            flagsAttr.Value = STUtils.IntToHexEx(arg.TokenizerFlags, 8, false);
+            targetElement.Attributes.Append(flagsAttr);
+            flagsAttr = doc.CreateAttribute("OP");
+            flagsAttr.Value = STUtils.IntToHexEx(arg.OptimizeLevel, 8, false);
+            targetElement.Attributes.Append(flagsAttr);
+            flagsAttr = doc.CreateAttribute("LF");
+            flagsAttr.Value = STUtils.IntToHexEx(arg.GeneratorFlags, 8, false);
+            targetElement.Attributes.Append(flagsAttr);
+            flagsAttr = doc.CreateAttribute("DC");
             // The DebugContents switches are recorded as given, so a reader can tell which
             // optional sections were excluded.
-            attribute5.Value = STUtils.IntToHexEx((int) swContents, 8, false);
-            newChild.Attributes.Append(attribute5);
-            XmlElement element6 = doc.CreateElement("GLOBAL");
-            newChild.AppendChild(element6);
+            flagsAttr.Value = STUtils.IntToHexEx((int) swContents, 8, false);
+            targetElement.Attributes.Append(flagsAttr);
+            XmlElement section = doc.CreateElement("GLOBAL");
+            targetElement.AppendChild(section);
             List<STIdentifier> list = new List<STIdentifier>();
             foreach (STIdentifier identifier in globalRoot.GetTreeVars())
             {
                 STVariable variable;
-                XmlElement element8;
-                XmlAttribute attribute7;
-                XmlElement element11;
+                XmlElement varElement;
+                XmlAttribute varAttr;
+                XmlElement paramElement;
                 if (identifier.TypeCat != STTypeCat.tcVariable)
                 {
                     continue;
@@ -101,47 +101,47 @@ namespace PelleRa.STComp05
                 // check below runs whether or not this bit is set.
                 if (CPD_Objs.HasBitSet(variable.VarVisibility, 0x4000))
                 {
-                    element8 = doc.CreateElement("VAR");
-                    attribute7 = doc.CreateAttribute("LName");
-                    attribute7.Value = variable.Nazwa;
-                    element8.Attributes.Append(attribute7);
-                    attribute7 = doc.CreateAttribute("PName");
-                    attribute7.Value = variable.PNazwa;
-                    element8.Attributes.Append(attribute7);
-                    attribute7 = doc.CreateAttribute("Addr");
-                    attribute7.Value = STUtils.IntToHex(variable.fMemLocale.OffsetVaue, (int) arg.CompilerWidth);
-                    element8.Attributes.Append(attribute7);
-                    attribute7 = doc.CreateAttribute("AdrType");
+                    varElement = doc.CreateElement("VAR");
+                    varAttr = doc.CreateAttribute("LName");
+                    varAttr.Value = variable.Nazwa;
+                    varElement.Attributes.Append(varAttr);
+                    varAttr = doc.CreateAttribute("PName");
+                    varAttr.Value = variable.PNazwa;
+                    varElement.Attributes.Append(varAttr);
+                    varAttr = doc.CreateAttribute("Addr");
+                    varAttr.Value = STUtils.IntToHex(variable.fMemLocale.OffsetVaue, (int) arg.CompilerWidth);
+                    varElement.Attributes.Append(varAttr);
+                    varAttr = doc.CreateAttribute("AdrType");
                     // The branch above is only entered with bit 0x4000 set, so this expression
                     // yields "gdlabel" here.
-                    attribute7.Value = ((variable.VarVisibility & 0x4000) == 0) ? "rdlabel" : "gdlabel";
-                    element8.Attributes.Append(attribute7);
-                    attribute7 = doc.CreateAttribute("Size");
-                    attribute7.Value = $"{variable.fAllocSize}";
-                    element8.Attributes.Append(attribute7);
-                    attribute7 = doc.CreateAttribute("Type");
-                    attribute7.Value = variable.VarType.Nazwa;
-                    element8.Attributes.Append(attribute7);
-                    attribute7 = doc.CreateAttribute("PType");
-                    attribute7.Value = variable.VarType.PNazwa;
-                    element8.Attributes.Append(attribute7);
-                    attribute7 = doc.CreateAttribute("VarFlags");
-                    attribute7.Value = STUtils.IntToHex(variable.VarVisibility, 8);
-                    element8.Attributes.Append(attribute7);
+                    varAttr.Value = ((variable.VarVisibility & 0x4000) == 0) ? "rdlabel" : "gdlabel";
+                    varElement.Attributes.Append(varAttr);
+                    varAttr = doc.CreateAttribute("Size");
+                    varAttr.Value = $"{variable.fAllocSize}";
+                    varElement.Attributes.Append(varAttr);
+                    varAttr = doc.CreateAttribute("Type");
+                    varAttr.Value = variable.VarType.Nazwa;
+                    varElement.Attributes.Append(varAttr);
+                    varAttr = doc.CreateAttribute("PType");
+                    varAttr.Value = variable.VarType.PNazwa;
+                    varElement.Attributes.Append(varAttr);
+                    varAttr = doc.CreateAttribute("VarFlags");
+                    varAttr.Value = STUtils.IntToHex(variable.VarVisibility, 8);
+                    varElement.Attributes.Append(varAttr);
                     STTypeDescriptor typeDescriptor = variable.VarType.GetTypeDescriptor();
                     if (CPD_Objs.HasBitSet((int) typeDescriptor.status, 1))
                     {
-                        attribute7 = doc.CreateAttribute("TypeCRC");
-                        attribute7.Value = STUtils.PrintCRCHex(typeDescriptor.value);
-                        element8.Attributes.Append(attribute7);
+                        varAttr = doc.CreateAttribute("TypeCRC");
+                        varAttr.Value = STUtils.PrintCRCHex(typeDescriptor.value);
+                        varElement.Attributes.Append(varAttr);
                     }
                     if (variable.fInitTokens != null)
                     {
-                        attribute7 = doc.CreateAttribute("InitValue");
-                        attribute7.Value = variable.fInitTokens.ToTextStr(false);
-                        element8.Attributes.Append(attribute7);
+                        varAttr = doc.CreateAttribute("InitValue");
+                        varAttr.Value = variable.fInitTokens.ToTextStr(false);
+                        varElement.Attributes.Append(varAttr);
                     }
-                    element6.AppendChild(element8);
+                    section.AppendChild(varElement);
                     // Only array and struct types are queued for TYPE output, and each type only
                     // once, however many variables use it.
                     if (CPD_Objs.HasRequiedType(variable.VarType.TypeCat, STTypeCat.tcArrayType, STTypeCat.tcStructType) &&
@@ -162,79 +162,79 @@ namespace PelleRa.STComp05
                         arg.Errors.ReportWarning(variable.fSrcLineOffset, string.Format(Messages.Parser_W075, variable.PNazwa));
                     }
                     STFunctionBlock funBlock = (STFunctionBlock) variable.VarType;
-                    XmlElement element10 = doc.CreateElement("FUN_BLOCK");
-                    attribute7 = doc.CreateAttribute("LName");
-                    attribute7.Value = funBlock.Nazwa;
-                    element10.Attributes.Append(attribute7);
-                    attribute7 = doc.CreateAttribute("PName");
-                    attribute7.Value = funBlock.PNazwa;
-                    element10.Attributes.Append(attribute7);
-                    attribute7 = doc.CreateAttribute("Inst_LName");
-                    attribute7.Value = variable.Nazwa;
-                    element10.Attributes.Append(attribute7);
-                    attribute7 = doc.CreateAttribute("Inst_PName");
-                    attribute7.Value = variable.PNazwa;
-                    element10.Attributes.Append(attribute7);
-                    foreach (STIdentifier identifier2 in variable.Members)
+                    XmlElement funBlockElement = doc.CreateElement("FUN_BLOCK");
+                    varAttr = doc.CreateAttribute("LName");
+                    varAttr.Value = funBlock.Nazwa;
+                    funBlockElement.Attributes.Append(varAttr);
+                    varAttr = doc.CreateAttribute("PName");
+                    varAttr.Value = funBlock.PNazwa;
+                    funBlockElement.Attributes.Append(varAttr);
+                    varAttr = doc.CreateAttribute("Inst_LName");
+                    varAttr.Value = variable.Nazwa;
+                    funBlockElement.Attributes.Append(varAttr);
+                    varAttr = doc.CreateAttribute("Inst_PName");
+                    varAttr.Value = variable.PNazwa;
+                    funBlockElement.Attributes.Append(varAttr);
+                    foreach (STIdentifier member in variable.Members)
                     {
-                        STVariable variable2 = identifier2 as STVariable;
-                        if (variable2 == null)
+                        STVariable memberVar = member as STVariable;
+                        if (memberVar == null)
                         {
                             continue;
                         }
-                        if (CPD_Objs.HasBitSet(variable2.VarVisibility, 0x10))
+                        if (CPD_Objs.HasBitSet(memberVar.VarVisibility, 0x10))
                         {
-                            element11 = doc.CreateElement("VAR_INPUT");
+                            paramElement = doc.CreateElement("VAR_INPUT");
                         }
-                        else if (CPD_Objs.HasBitSet(variable2.VarVisibility, 0x20))
+                        else if (CPD_Objs.HasBitSet(memberVar.VarVisibility, 0x20))
                         {
-                            element11 = doc.CreateElement("VAR_OUTPUT");
+                            paramElement = doc.CreateElement("VAR_OUTPUT");
                         }
                         else
                         {
-                            element11 = null;
+                            paramElement = null;
                         }
-                        if (element11 != null)
+                        if (paramElement != null)
                         {
-                            attribute7 = doc.CreateAttribute("LName");
-                            attribute7.Value = variable2.Nazwa;
-                            element11.Attributes.Append(attribute7);
-                            attribute7 = doc.CreateAttribute("Addr");
+                            varAttr = doc.CreateAttribute("LName");
+                            varAttr.Value = memberVar.Nazwa;
+                            paramElement.Attributes.Append(varAttr);
+                            varAttr = doc.CreateAttribute("Addr");
                             // The member's offset is looked up on the function block type rather
                             // than on the instance member, so Addr is relative to the start of the
                             // block.
-                            STVariable variable4 = funBlock.QueryMemberName(variable2.Nazwa) as STVariable;
-                            attribute7.Value = STUtils.IntToHex(variable4.fMemLocale.OffsetVaue, (int) arg.CompilerWidth);
-                            element11.Attributes.Append(attribute7);
-                            attribute7 = doc.CreateAttribute("AdrType");
-                            attribute7.Value = "rdlabel";
-                            element11.Attributes.Append(attribute7);
-                            attribute7 = doc.CreateAttribute("CAddr");
+                            STVariable typeMember = funBlock.QueryMemberName(memberVar.Nazwa) as STVariable;
+                            varAttr.Value = STUtils.IntToHex(typeMember.fMemLocale.OffsetVaue, (int) arg.CompilerWidth);
+                            paramElement.Attributes.Append(varAttr);
+                            varAttr = doc.CreateAttribute("AdrType");
+                            varAttr.Value = "rdlabel";
+                            paramElement.Attributes.Append(varAttr);
+                            varAttr = doc.CreateAttribute("CAddr");
                             // CAddr adds the instance offset to the member offset. For example, an
                             // instance at 0x40 with a member at 0x06 gives 0x46.
-                            attribute7.Value = STUtils.IntToHex(variable.fMemLocale.OffsetVaue + variable4.fMemLocale.OffsetVaue, (int) arg.CompilerWidth);
-                            element11.Attributes.Append(attribute7);
-                            attribute7 = doc.CreateAttribute("CAdrType");
-                            attribute7.Value = "gdlabel";
-                            element11.Attributes.Append(attribute7);
-                            attribute7 = doc.CreateAttribute("Size");
-                            attribute7.Value = $"{variable4.fAllocSize}";
-                            element11.Attributes.Append(attribute7);
-                            attribute7 = doc.CreateAttribute("Type");
-                            attribute7.Value = variable2.VarType.Nazwa;
-                            element11.Attributes.Append(attribute7);
-                            attribute7 = doc.CreateAttribute("PType");
-                            attribute7.Value = variable2.VarType.PNazwa;
-                            element11.Attributes.Append(attribute7);
+                            varAttr.Value = STUtils.IntToHex(variable.fMemLocale.OffsetVaue + typeMember.fMemLocale.OffsetVaue, (int) arg.CompilerWidth);
+                            paramElement.Attributes.Append(varAttr);
+                            varAttr = doc.CreateAttribute("CAdrType");
+                            varAttr.Value = "gdlabel";
+                            paramElement.Attributes.Append(varAttr);
+                            varAttr = doc.CreateAttribute("Size");
+                            varAttr.Value = $"{typeMember.fAllocSize}";
+                            paramElement.Attributes.Append(varAttr);
+                            varAttr = doc.CreateAttribute("Type");
+                            varAttr.Value = memberVar.VarType.Nazwa;
+                            paramElement.Attributes.Append(varAttr);
+                            varAttr = doc.CreateAttribute("PType");
+                            varAttr.Value = memberVar.VarType.PNazwa;
+                            paramElement.Attributes.Append(varAttr);
                             // 20 is 0x14, so both bits 0x10 and 0x04 must be set before the
                             // constant value is written.
-                            if (CPD_Objs.HasAllBitSet(variable2.VarVisibility, 20))
+                            if (CPD_Objs.HasAllBitSet(memberVar.VarVisibility, 20))
                             {
-                                attribute7 = doc.CreateAttribute("Value");
-                                attribute7.Value = variable2.ConstValue;
-                                element11.Attributes.Append(attribute7);
+                                varAttr = doc.CreateAttribute("Value");
+                                varAttr.Value = memberVar.ConstValue;
+                                paramElement.Attributes.Append(varAttr);
                             }
-                            element10.AppendChild(element11);
+                            funBlockElement.AppendChild(paramElement);
                         }
                     }
                     // An instance whose memory is not relative to a program only reports an error.
@@ -245,27 +245,27 @@ namespace PelleRa.STComp05
                     }
                     foreach (STTask task in arg.GlobalRoot.GetTreeTasks())
                     {
-                        foreach (STVariable variable5 in task.CallPrgData)
+                        foreach (STVariable calledPrg in task.CallPrgData)
                         {
-                            if (variable.fMemLocale.OffsetRelTo == variable5.VarType)
+                            if (variable.fMemLocale.OffsetRelTo == calledPrg.VarType)
                             {
                                 // Each task that calls the program owning this instance receives
                                 // its own FUN_BLOCK element. The current element gets that task's
                                 // absolute address and is appended, then a deep copy taken
                                 // beforehand becomes the template for the next match. If no task
                                 // matches, the element is never appended.
-                                XmlElement element12 = (XmlElement) element10.CloneNode(true);
-                                attribute7 = doc.CreateAttribute("Addr");
+                                XmlElement nextFunBlock = (XmlElement) funBlockElement.CloneNode(true);
+                                varAttr = doc.CreateAttribute("Addr");
                                 // The absolute address is the instance offset inside its program
                                 // plus the offset of that program's data inside the task. For
                                 // example, 0x10 + 0x200 gives 0x210.
-                                attribute7.Value = STUtils.IntToHex(variable.fMemLocale.OffsetVaue + variable5.fMemLocale.OffsetVaue, (int) arg.CompilerWidth);
-                                element10.Attributes.Append(attribute7);
-                                attribute7 = doc.CreateAttribute("AddrType");
-                                attribute7.Value = "gdlabel";
-                                element10.Attributes.Append(attribute7);
-                                element6.AppendChild(element10);
-                                element10 = element12;
+                                varAttr.Value = STUtils.IntToHex(variable.fMemLocale.OffsetVaue + calledPrg.fMemLocale.OffsetVaue, (int) arg.CompilerWidth);
+                                funBlockElement.Attributes.Append(varAttr);
+                                varAttr = doc.CreateAttribute("AddrType");
+                                varAttr.Value = "gdlabel";
+                                funBlockElement.Attributes.Append(varAttr);
+                                section.AppendChild(funBlockElement);
+                                funBlockElement = nextFunBlock;
                             }
                         }
                     }
@@ -280,142 +280,142 @@ namespace PelleRa.STComp05
                 STArrayType type = list[i] as STArrayType;
                 if (type != null)
                 {
-                    XmlElement element13 = doc.CreateElement("TYPE");
-                    XmlAttribute attribute8 = doc.CreateAttribute("Status");
-                    attribute8.Value = STUtils.acTypeCatToString(type.TypeCat);
-                    element13.Attributes.Append(attribute8);
-                    attribute8 = doc.CreateAttribute("LName");
-                    attribute8.Value = type.Nazwa;
-                    element13.Attributes.Append(attribute8);
-                    attribute8 = doc.CreateAttribute("PName");
-                    attribute8.Value = type.PNazwa;
-                    element13.Attributes.Append(attribute8);
-                    attribute8 = doc.CreateAttribute("Size");
-                    attribute8.Value = $"{type.fAllocSize}";
-                    element13.Attributes.Append(attribute8);
-                    attribute8 = doc.CreateAttribute("TypeOf");
-                    attribute8.Value = type.TypeOf.Nazwa;
-                    element13.Attributes.Append(attribute8);
-                    attribute8 = doc.CreateAttribute("PTypeOf");
-                    attribute8.Value = type.TypeOf.PNazwa;
-                    element13.Attributes.Append(attribute8);
-                    attribute8 = doc.CreateAttribute("PTypeOfStatus");
-                    attribute8.Value = STUtils.acTypeCatToString(type.TypeOf.TypeCat);
-                    element13.Attributes.Append(attribute8);
-                    attribute8 = doc.CreateAttribute("ArrFlags");
-                    attribute8.Value = STUtils.IntToHex(type.fArrAttributes, 8);
-                    element13.Attributes.Append(attribute8);
-                    STTypeDescriptor descriptor2 = type.GetTypeDescriptor();
-                    if (CPD_Objs.HasBitSet((int) descriptor2.status, 1))
+                    XmlElement arrayTypeElement = doc.CreateElement("TYPE");
+                    XmlAttribute arrayAttr = doc.CreateAttribute("Status");
+                    arrayAttr.Value = STUtils.acTypeCatToString(type.TypeCat);
+                    arrayTypeElement.Attributes.Append(arrayAttr);
+                    arrayAttr = doc.CreateAttribute("LName");
+                    arrayAttr.Value = type.Nazwa;
+                    arrayTypeElement.Attributes.Append(arrayAttr);
+                    arrayAttr = doc.CreateAttribute("PName");
+                    arrayAttr.Value = type.PNazwa;
+                    arrayTypeElement.Attributes.Append(arrayAttr);
+                    arrayAttr = doc.CreateAttribute("Size");
+                    arrayAttr.Value = $"{type.fAllocSize}";
+                    arrayTypeElement.Attributes.Append(arrayAttr);
+                    arrayAttr = doc.CreateAttribute("TypeOf");
+                    arrayAttr.Value = type.TypeOf.Nazwa;
+                    arrayTypeElement.Attributes.Append(arrayAttr);
+                    arrayAttr = doc.CreateAttribute("PTypeOf");
+                    arrayAttr.Value = type.TypeOf.PNazwa;
+                    arrayTypeElement.Attributes.Append(arrayAttr);
+                    arrayAttr = doc.CreateAttribute("PTypeOfStatus");
+                    arrayAttr.Value = STUtils.acTypeCatToString(type.TypeOf.TypeCat);
+                    arrayTypeElement.Attributes.Append(arrayAttr);
+                    arrayAttr = doc.CreateAttribute("ArrFlags");
+                    arrayAttr.Value = STUtils.IntToHex(type.fArrAttributes, 8);
+                    arrayTypeElement.Attributes.Append(arrayAttr);
+                    STTypeDescriptor arrayDescriptor = type.GetTypeDescriptor();
+                    if (CPD_Objs.HasBitSet((int) arrayDescriptor.status, 1))
                     {
-                        attribute8 = doc.CreateAttribute("TypeCRC");
-                        attribute8.Value = STUtils.PrintCRCHex(descriptor2.value);
-                        element13.Attributes.Append(attribute8);
+                        arrayAttr = doc.CreateAttribute("TypeCRC");
+                        arrayAttr.Value = STUtils.PrintCRCHex(arrayDescriptor.value);
+                        arrayTypeElement.Attributes.Append(arrayAttr);
                     }
                     if (CPD_Objs.HasRequiedType(type.TypeOf.TypeCat, STTypeCat.tcStructType, STTypeCat.tcArrayType) &&
                         (list.IndexOf(type.TypeOf) == -1))
                     {
                         list.Add(type.TypeOf);
                     }
-                    XmlElement element11 = doc.CreateElement("DIMENSIONS");
+                    XmlElement dimensions = doc.CreateElement("DIMENSIONS");
                     for (int j = 0; j < type.Levels.Count; j++)
                     {
-                        XmlElement element15 = doc.CreateElement("LEVEL");
-                        XmlAttribute attribute9 = doc.CreateAttribute("No");
-                        attribute9.Value = $"{type.Levels[j].LevelNo}";
-                        element15.Attributes.Append(attribute9);
-                        attribute9 = doc.CreateAttribute("LoBound");
-                        attribute9.Value = $"{type.Levels[j].LowBoundAsInt}";
-                        element15.Attributes.Append(attribute9);
-                        attribute9 = doc.CreateAttribute("UpBound");
-                        attribute9.Value = $"{type.Levels[j].UprBoundAsInt}";
-                        element15.Attributes.Append(attribute9);
-                        element11.AppendChild(element15);
+                        XmlElement level = doc.CreateElement("LEVEL");
+                        XmlAttribute levelAttr = doc.CreateAttribute("No");
+                        levelAttr.Value = $"{type.Levels[j].LevelNo}";
+                        level.Attributes.Append(levelAttr);
+                        levelAttr = doc.CreateAttribute("LoBound");
+                        levelAttr.Value = $"{type.Levels[j].LowBoundAsInt}";
+                        level.Attributes.Append(levelAttr);
+                        levelAttr = doc.CreateAttribute("UpBound");
+                        levelAttr.Value = $"{type.Levels[j].UprBoundAsInt}";
+                        level.Attributes.Append(levelAttr);
+                        dimensions.AppendChild(level);
                     }
-                    element13.AppendChild(element11);
+                    arrayTypeElement.AppendChild(dimensions);
                     if (CPD_Objs.HasRequiedType(type.TypeOf.TypeCat, STTypeCat.tcArrayType, STTypeCat.tcFunctionBlock, STTypeCat.tcStructType, STTypeCat.tcUserFunction))
                     {
-                        XmlElement element15 = doc.CreateElement("TYPE_DESCR");
-                        XmlAttribute attribute10 = doc.CreateAttribute("Name");
-                        attribute10.Value = type.TypeOf.Nazwa;
-                        element15.Attributes.Append(attribute10);
-                        attribute10 = doc.CreateAttribute("PName");
-                        attribute10.Value = type.TypeOf.PNazwa;
-                        element15.Attributes.Append(attribute10);
-                        GenerateMemoryMapForObject(doc, element15, type.TypeOf, 0, true, STUtils.GetPrefixForName(attribute10.Value), arg, swContents);
-                        element13.AppendChild(element15);
+                        XmlElement typeDescr = doc.CreateElement("TYPE_DESCR");
+                        XmlAttribute typeDescrAttr = doc.CreateAttribute("Name");
+                        typeDescrAttr.Value = type.TypeOf.Nazwa;
+                        typeDescr.Attributes.Append(typeDescrAttr);
+                        typeDescrAttr = doc.CreateAttribute("PName");
+                        typeDescrAttr.Value = type.TypeOf.PNazwa;
+                        typeDescr.Attributes.Append(typeDescrAttr);
+                        GenerateMemoryMapForObject(doc, typeDescr, type.TypeOf, 0, true, STUtils.GetPrefixForName(typeDescrAttr.Value), arg, swContents);
+                        arrayTypeElement.AppendChild(typeDescr);
                     }
-                    element6.AppendChild(element13);
+                    section.AppendChild(arrayTypeElement);
                 }
-                STStructType type2 = list[i] as STStructType;
-                if (type2 == null)
+                STStructType structType = list[i] as STStructType;
+                if (structType == null)
                 {
                     continue;
                 }
-                XmlElement element9 = doc.CreateElement("TYPE");
-                XmlAttribute attribute7 = doc.CreateAttribute("Status");
-                attribute7.Value = STUtils.acTypeCatToString(type2.TypeCat);
-                element9.Attributes.Append(attribute7);
-                attribute7 = doc.CreateAttribute("LName");
-                attribute7.Value = type2.Nazwa;
-                element9.Attributes.Append(attribute7);
-                attribute7 = doc.CreateAttribute("PName");
-                attribute7.Value = type2.PNazwa;
-                element9.Attributes.Append(attribute7);
-                attribute7 = doc.CreateAttribute("Size");
-                attribute7.Value = $"{type2.fAllocSize}";
-                element9.Attributes.Append(attribute7);
-                STTypeDescriptor descriptor3 = type2.GetTypeDescriptor();
-                if (CPD_Objs.HasBitSet((int) descriptor3.status, 1))
+                XmlElement structTypeElement = doc.CreateElement("TYPE");
+                XmlAttribute structAttr = doc.CreateAttribute("Status");
+                structAttr.Value = STUtils.acTypeCatToString(structType.TypeCat);
+                structTypeElement.Attributes.Append(structAttr);
+                structAttr = doc.CreateAttribute("LName");
+                structAttr.Value = structType.Nazwa;
+                structTypeElement.Attributes.Append(structAttr);
+                structAttr = doc.CreateAttribute("PName");
+                structAttr.Value = structType.PNazwa;
+                structTypeElement.Attributes.Append(structAttr);
+                structAttr = doc.CreateAttribute("Size");
+                structAttr.Value = $"{structType.fAllocSize}";
+                structTypeElement.Attributes.Append(structAttr);
+                STTypeDescriptor structDescriptor = structType.GetTypeDescriptor();
+                if (CPD_Objs.HasBitSet((int) structDescriptor.status, 1))
                 {
-                    attribute7 = doc.CreateAttribute("TypeCRC");
-                    attribute7.Value = STUtils.PrintCRCHex(descriptor3.value);
-                    element9.Attributes.Append(attribute7);
+                    structAttr = doc.CreateAttribute("TypeCRC");
+                    structAttr.Value = STUtils.PrintCRCHex(structDescriptor.value);
+                    structTypeElement.Attributes.Append(structAttr);
                 }
-                XmlElement element14 = doc.CreateElement("FIELDS");
-                for (int k = 0; k < type2.MembersCount; k++)
+                XmlElement fields = doc.CreateElement("FIELDS");
+                for (int k = 0; k < structType.MembersCount; k++)
                 {
-                    XmlElement element16 = doc.CreateElement("FIELD");
-                    attribute7 = doc.CreateAttribute("No");
-                    STVariable variable = type2.GetMember(k) as STVariable;
+                    XmlElement field = doc.CreateElement("FIELD");
+                    structAttr = doc.CreateAttribute("No");
+                    STVariable variable = structType.GetMember(k) as STVariable;
                     if (variable != null)
                     {
-                        attribute7.Value = $"{variable.OrderNumber}";
-                        element16.Attributes.Append(attribute7);
-                        attribute7 = doc.CreateAttribute("LName");
-                        attribute7.Value = variable.Nazwa;
-                        element16.Attributes.Append(attribute7);
-                        attribute7 = doc.CreateAttribute("Size");
-                        attribute7.Value = $"{variable.fAllocSize}";
-                        element16.Attributes.Append(attribute7);
+                        structAttr.Value = $"{variable.OrderNumber}";
+                        field.Attributes.Append(structAttr);
+                        structAttr = doc.CreateAttribute("LName");
+                        structAttr.Value = variable.Nazwa;
+                        field.Attributes.Append(structAttr);
+                        structAttr = doc.CreateAttribute("Size");
+                        structAttr.Value = $"{variable.fAllocSize}";
+                        field.Attributes.Append(structAttr);
                         if (CPD_Objs.HasRequiedType(variable.VarType.TypeCat, STTypeCat.tcStructType, STTypeCat.tcArrayType) &&
                             (list.IndexOf(variable.VarType) == -1))
                         {
                             list.Add(variable.VarType);
                         }
-                        attribute7 = doc.CreateAttribute("Type");
-                        attribute7.Value = variable.VarType.Nazwa;
-                        element16.Attributes.Append(attribute7);
-                        attribute7 = doc.CreateAttribute("PType");
-                        attribute7.Value = variable.VarType.PNazwa;
-                        element16.Attributes.Append(attribute7);
-                        attribute7 = doc.CreateAttribute("ParentOffset");
-                        attribute7.Value = $"{variable.fMemLocale.OffsetVaue}";
-                        element16.Attributes.Append(attribute7);
+                        structAttr = doc.CreateAttribute("Type");
+                        structAttr.Value = variable.VarType.Nazwa;
+                        field.Attributes.Append(structAttr);
+                        structAttr = doc.CreateAttribute("PType");
+                        structAttr.Value = variable.VarType.PNazwa;
+                        field.Attributes.Append(structAttr);
+                        structAttr = doc.CreateAttribute("ParentOffset");
+                        structAttr.Value = $"{variable.fMemLocale.OffsetVaue}";
+                        field.Attributes.Append(structAttr);
                     }
                     else
                     {
-                        element16.AppendChild(doc.CreateComment("Struct field is null"));
+                        field.AppendChild(doc.CreateComment("Struct field is null"));
                     }
-                    element14.AppendChild(element16);
+                    fields.AppendChild(field);
                 }
-                element9.AppendChild(element14);
-                element6.AppendChild(element9);
+                structTypeElement.AppendChild(fields);
+                section.AppendChild(structTypeElement);
             }
-            element6 = doc.CreateElement("VMACH");
-            XmlElement element20 = doc.CreateElement("FILE_LOC");
-            element6.AppendChild(element20);
-            newChild.AppendChild(element6);
+            section = doc.CreateElement("VMACH");
+            XmlElement fileLoc = doc.CreateElement("FILE_LOC");
+            section.AppendChild(fileLoc);
+            targetElement.AppendChild(section);
             // Without a main VM file, the first system-procedure source ending in ".xml" is used.
             // If none exists, FILE_LOC stays empty.
             if (arg.MainVMFileSpecification == null)
@@ -424,7 +424,7 @@ namespace PelleRa.STComp05
                 {
                     if ((function.fSourceCodeInfo != null) && function.fSourceCodeInfo.NazwaPliku.EndsWith(".xml", StringComparison.CurrentCultureIgnoreCase))
                     {
-                        element20.InnerText = function.fSourceCodeInfo.NazwaPliku;
+                        fileLoc.InnerText = function.fSourceCodeInfo.NazwaPliku;
                         break;
                     }
                 }
@@ -433,99 +433,99 @@ namespace PelleRa.STComp05
             {
                 // With install behaviour 2, the path is stored relative to the working directory
                 // captured at entry. Otherwise it is stored as given.
-                element20.InnerText = GetRelativePath(arg.MainVMFileSpecification, str);
+                fileLoc.InnerText = GetRelativePath(arg.MainVMFileSpecification, currentDir);
             }
             else
             {
-                element20.InnerText = arg.MainVMFileSpecification;
+                fileLoc.InnerText = arg.MainVMFileSpecification;
             }
-            element6 = doc.CreateElement("TASKS");
-            newChild.AppendChild(element6);
-            foreach (STIdentifier identifier3 in globalRoot.GetTreeTasks())
+            section = doc.CreateElement("TASKS");
+            targetElement.AppendChild(section);
+            foreach (STIdentifier taskIdent in globalRoot.GetTreeTasks())
             {
-                if (identifier3.TypeCat == STTypeCat.tcTask)
+                if (taskIdent.TypeCat == STTypeCat.tcTask)
                 {
-                    XmlElement element21 = doc.CreateElement("TASK");
-                    STTask task2 = identifier3 as STTask;
-                    XmlAttribute attribute11 = doc.CreateAttribute("LName");
-                    attribute11.Value = task2.Nazwa;
-                    element21.Attributes.Append(attribute11);
-                    attribute11 = doc.CreateAttribute("PName");
-                    attribute11.Value = task2.PNazwa;
-                    element21.Attributes.Append(attribute11);
-                    attribute11 = doc.CreateAttribute("LoopType");
-                    attribute11.Value = task2.TaskType.ToString();
-                    element21.Attributes.Append(attribute11);
-                    attribute11 = doc.CreateAttribute("Cycle");
-                    attribute11.Value = task2.TimeInterval.ToString();
-                    element21.Attributes.Append(attribute11);
-                    attribute11 = doc.CreateAttribute("CycleUnit");
+                    XmlElement taskElement = doc.CreateElement("TASK");
+                    STTask task = taskIdent as STTask;
+                    XmlAttribute taskAttr = doc.CreateAttribute("LName");
+                    taskAttr.Value = task.Nazwa;
+                    taskElement.Attributes.Append(taskAttr);
+                    taskAttr = doc.CreateAttribute("PName");
+                    taskAttr.Value = task.PNazwa;
+                    taskElement.Attributes.Append(taskAttr);
+                    taskAttr = doc.CreateAttribute("LoopType");
+                    taskAttr.Value = task.TaskType.ToString();
+                    taskElement.Attributes.Append(taskAttr);
+                    taskAttr = doc.CreateAttribute("Cycle");
+                    taskAttr.Value = task.TimeInterval.ToString();
+                    taskElement.Attributes.Append(taskAttr);
+                    taskAttr = doc.CreateAttribute("CycleUnit");
                     // Only cyclic tasks have a time unit. Other task types show "---" next to
                     // their Cycle value.
-                    attribute11.Value = (task2.TaskType == TaskTypes.ttCyclic) ? "ms" : "---";
-                    element21.Attributes.Append(attribute11);
-                    attribute11 = doc.CreateAttribute("BodyCodeAddres");
+                    taskAttr.Value = (task.TaskType == TaskTypes.ttCyclic) ? "ms" : "---";
+                    taskElement.Attributes.Append(taskAttr);
+                    taskAttr = doc.CreateAttribute("BodyCodeAddres");
                     // BodyCodeAddres is created in every case but only attached when body code
                     // exists. It takes the segment of the first instruction, so an empty
                     // instruction list would throw here.
-                    if (task2.fBodyCode != null)
+                    if (task.fBodyCode != null)
                     {
-                        VMInstruction instruction = task2.fBodyCode.InstrLst[0];
-                        attribute11.Value = $"{STUtils.IntToHexEx(instruction.CodeSeg, (int) arg.CompilerWidth, false)}";
-                        element21.Attributes.Append(attribute11);
+                        VMInstruction instruction = task.fBodyCode.InstrLst[0];
+                        taskAttr.Value = $"{STUtils.IntToHexEx(instruction.CodeSeg, (int) arg.CompilerWidth, false)}";
+                        taskElement.Attributes.Append(taskAttr);
                     }
-                    attribute11 = doc.CreateAttribute("TaskFlags");
-                    attribute11.Value = STUtils.IntToHex(task2.TaskFlags, 8);
-                    element21.Attributes.Append(attribute11);
-                    element6.AppendChild(element21);
+                    taskAttr = doc.CreateAttribute("TaskFlags");
+                    taskAttr.Value = STUtils.IntToHex(task.TaskFlags, 8);
+                    taskElement.Attributes.Append(taskAttr);
+                    section.AppendChild(taskElement);
                 }
             }
-            element6 = doc.CreateElement("MEMORY_MAP");
-            XmlAttribute attribute12 = doc.CreateAttribute("Type");
-            attribute12.Value = "code";
-            element6.Attributes.Append(attribute12);
-            newChild.AppendChild(element6);
-            XmlElement element22 = doc.CreateElement("file");
-            element6.AppendChild(element22);
+            section = doc.CreateElement("MEMORY_MAP");
+            XmlAttribute mapAttr = doc.CreateAttribute("Type");
+            mapAttr.Value = "code";
+            section.Attributes.Append(mapAttr);
+            targetElement.AppendChild(section);
+            XmlElement fileElement = doc.CreateElement("file");
+            section.AppendChild(fileElement);
             if (string.IsNullOrEmpty(CodeFileName))
             {
                 // "#dummy" stands in when there is no code file name, and no file_FullName element
                 // is written then.
-                element22.InnerText = "#dummy";
+                fileElement.InnerText = "#dummy";
             }
             else
             {
-                element22.InnerText = Path.GetFileName(CodeFileName);
+                fileElement.InnerText = Path.GetFileName(CodeFileName);
                 // AppendChild returns the text node it adds, so ParentNode is the new
                 // file_FullName element that holds the full path.
-                element6.AppendChild(doc.CreateElement("file_FullName").AppendChild(doc.CreateTextNode(CodeFileName)).ParentNode);
+                section.AppendChild(doc.CreateElement("file_FullName").AppendChild(doc.CreateTextNode(CodeFileName)).ParentNode);
             }
-            attribute12 = doc.CreateAttribute("LoadAddr");
+            mapAttr = doc.CreateAttribute("LoadAddr");
             int allocAddr = CodeAlloc.GetMinAllocAdress();
-            attribute12.Value = Convert.ToString(allocAddr);
-            element22.Attributes.Append(attribute12);
+            mapAttr.Value = Convert.ToString(allocAddr);
+            fileElement.Attributes.Append(mapAttr);
             // The allocator's maximum address is inclusive, so one is added before taking the
             // size. For example, min 0x100 and max 0x1FF give a size of 0x100 (256).
-            int num6 = CodeAlloc.GetMaxAllocAdress() + 1;
-            attribute12 = doc.CreateAttribute("Size");
-            attribute12.Value = Convert.ToString((int) (num6 - allocAddr));
-            element22.Attributes.Append(attribute12);
+            int endAddr = CodeAlloc.GetMaxAllocAdress() + 1;
+            mapAttr = doc.CreateAttribute("Size");
+            mapAttr.Value = Convert.ToString((int) (endAddr - allocAddr));
+            fileElement.Attributes.Append(mapAttr);
             if (arg.CRCModuleXmlDef != null)
             {
-                XmlElement element18 = doc.CreateElement("CRC");
-                element6.AppendChild(element18);
-                XmlAttribute attribute17 = doc.CreateAttribute("mode");
-                attribute17.Value = $"{arg.CRCModuleXmlDef.mode}";
-                element18.Attributes.Append(attribute17);
-                attribute17 = doc.CreateAttribute("AlgName");
-                attribute17.Value = arg.CRCModuleXmlDef.AlgName;
-                element18.Attributes.Append(attribute17);
-                attribute17 = doc.CreateAttribute("Value");
+                XmlElement crc = doc.CreateElement("CRC");
+                section.AppendChild(crc);
+                XmlAttribute crcAttr = doc.CreateAttribute("mode");
+                crcAttr.Value = $"{arg.CRCModuleXmlDef.mode}";
+                crc.Attributes.Append(crcAttr);
+                crcAttr = doc.CreateAttribute("AlgName");
+                crcAttr.Value = arg.CRCModuleXmlDef.AlgName;
+                crc.Attributes.Append(crcAttr);
+                crcAttr = doc.CreateAttribute("Value");
                 // Value and Status are attached before the outcome is known, so both are always
                 // present. On any failure, Value stays empty and Status is set to "ERROR".
-                XmlAttribute element19 = doc.CreateAttribute("Status");
-                element18.Attributes.Append(attribute17);
-                element18.Attributes.Append(element19);
+                XmlAttribute statusAttr = doc.CreateAttribute("Status");
+                crc.Attributes.Append(crcAttr);
+                crc.Attributes.Append(statusAttr);
                 if (arg.CRCModuleXmlDef.mode == 1)
                 {
                     try
@@ -537,210 +537,210 @@ namespace PelleRa.STComp05
                         if (File.Exists(path))
                         {
                             Assembly assembly = Assembly.LoadFile(path);
-                            Type type4 = assembly.GetType(arg.CRCModuleXmlDef.ClassName, true);
+                            Type crcClass = assembly.GetType(arg.CRCModuleXmlDef.ClassName, true);
                             // The method is found by name and called with the code memory map and
                             // the inclusive code address range. Its result is unboxed as ushort,
                             // so a different return type throws, and the catch below records that
                             // as an error message.
-                            ushort num7 = (ushort) type4.InvokeMember(arg.CRCModuleXmlDef.MethodName, BindingFlags.InvokeMethod | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic, null, null, new object[] { CodeBlock.MemMap, CodeAlloc.GetMinAllocAdress(), CodeAlloc.GetMaxAllocAdress() });
+                            ushort crcValue = (ushort) crcClass.InvokeMember(arg.CRCModuleXmlDef.MethodName, BindingFlags.InvokeMethod | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic, null, null, new object[] { CodeBlock.MemMap, CodeAlloc.GetMinAllocAdress(), CodeAlloc.GetMaxAllocAdress() });
                             // The checksum is written as four hex digits, for example 0x1A2B gives
                             // "1A2B" in the format IntToHexEx produces.
-                            attribute17.Value = STUtils.IntToHexEx(num7, 4, false);
-                            element19.Value = "OK";
+                            crcAttr.Value = STUtils.IntToHexEx(crcValue, 4, false);
+                            statusAttr.Value = "OK";
                         }
                         else
                         {
-                            element19.Value = "ERROR";
+                            statusAttr.Value = "ERROR";
                             // The Status attribute is already attached, so reusing the variable
                             // here only adds a separate Message attribute.
-                            element19 = doc.CreateAttribute("Message");
-                            element19.Value = "System.IO.FileNotFoundException";
-                            element18.Attributes.Append(element19);
+                            statusAttr = doc.CreateAttribute("Message");
+                            statusAttr.Value = "System.IO.FileNotFoundException";
+                            crc.Attributes.Append(statusAttr);
                         }
                     }
                     catch (Exception exception)
                     {
-                        element19.Value = "ERROR";
-                        element19 = doc.CreateAttribute("Message");
-                        element19.Value = exception.Message;
-                        element18.Attributes.Append(element19);
+                        statusAttr.Value = "ERROR";
+                        statusAttr = doc.CreateAttribute("Message");
+                        statusAttr.Value = exception.Message;
+                        crc.Attributes.Append(statusAttr);
                     }
                 }
                 else
                 {
-                    element19.Value = "ERROR";
-                    element19 = doc.CreateAttribute("Message");
-                    element19.Value = "Unknown mode value";
-                    element18.Attributes.Append(element19);
+                    statusAttr.Value = "ERROR";
+                    statusAttr = doc.CreateAttribute("Message");
+                    statusAttr.Value = "Unknown mode value";
+                    crc.Attributes.Append(statusAttr);
                 }
             }
-            element6 = doc.CreateElement("MEMORY_MAP");
-            attribute12 = doc.CreateAttribute("Type");
-            attribute12.Value = "data";
-            element6.Attributes.Append(attribute12);
-            newChild.AppendChild(element6);
-            element22 = doc.CreateElement("file");
-            element6.AppendChild(element22);
+            section = doc.CreateElement("MEMORY_MAP");
+            mapAttr = doc.CreateAttribute("Type");
+            mapAttr.Value = "data";
+            section.Attributes.Append(mapAttr);
+            targetElement.AppendChild(section);
+            fileElement = doc.CreateElement("file");
+            section.AppendChild(fileElement);
             // The data map has no file, so it always uses "#dummy". LoadAddr and Size come from
             // the data allocator and use the same inclusive-max rule as the code map.
-            element22.InnerText = "#dummy";
-            attribute12 = doc.CreateAttribute("LoadAddr");
+            fileElement.InnerText = "#dummy";
+            mapAttr = doc.CreateAttribute("LoadAddr");
             allocAddr = DataAlloc.GetMinAllocAdress();
-            attribute12.Value = Convert.ToString(allocAddr);
-            element22.Attributes.Append(attribute12);
-            num6 = DataAlloc.GetMaxAllocAdress() + 1;
-            attribute12 = doc.CreateAttribute("Size");
-            attribute12.Value = Convert.ToString((int) (num6 - allocAddr));
-            element22.Attributes.Append(attribute12);
+            mapAttr.Value = Convert.ToString(allocAddr);
+            fileElement.Attributes.Append(mapAttr);
+            endAddr = DataAlloc.GetMaxAllocAdress() + 1;
+            mapAttr = doc.CreateAttribute("Size");
+            mapAttr.Value = Convert.ToString((int) (endAddr - allocAddr));
+            fileElement.Attributes.Append(mapAttr);
             if ((swContents & DebugContents.dcExcludeVMASM) == 0)
             {
-                element6 = doc.CreateElement("MNEMONIC_MAP");
-                attribute12 = doc.CreateAttribute("Type");
-                attribute12.Value = "code";
-                element6.Attributes.Append(attribute12);
+                section = doc.CreateElement("MNEMONIC_MAP");
+                mapAttr = doc.CreateAttribute("Type");
+                mapAttr.Value = "code";
+                section.Attributes.Append(mapAttr);
                 // The listing is wrapped in CR/LF only when Fenixile output is off. With Fenixile
                 // output on, the text is stored without the extra line breaks.
                 if (!arg.EnableOutputForFenixile)
                 {
-                    element6.InnerText = $"\r\n{GlobalCodeInstr.ProduceClearVMASMCodeEx((int) arg.CompilerWidth, swContents, arg.UseARM32modeModifications)}\r\n";
+                    section.InnerText = $"\r\n{GlobalCodeInstr.ProduceClearVMASMCodeEx((int) arg.CompilerWidth, swContents, arg.UseARM32modeModifications)}\r\n";
                 }
                 else
                 {
-                    element6.InnerText = GlobalCodeInstr.ProduceClearVMASMCodeEx((int) arg.CompilerWidth, swContents, arg.UseARM32modeModifications);
+                    section.InnerText = GlobalCodeInstr.ProduceClearVMASMCodeEx((int) arg.CompilerWidth, swContents, arg.UseARM32modeModifications);
                 }
-                newChild.AppendChild(element6);
+                targetElement.AppendChild(section);
             }
             // DATA_MAP is produced only when bit 32 of OtherFlags is set. It applies the same
             // vvHiddenNoReportVariable exclusion rule as the GLOBAL section.
             if (CPD_Objs.HasBitSet(arg.OtherFlags, 32))
             {
-                element6 = doc.CreateElement("DATA_MAP");
-                foreach (STVariable variable6 in globalRoot.GetGlobalVarList())
+                section = doc.CreateElement("DATA_MAP");
+                foreach (STVariable globalVar in globalRoot.GetGlobalVarList())
                 {
-                    if (!CPD_Objs.HasBitSet((int) swContents, (int) DebugContents.dcIgnoreHiddenVariables) && CPD_Objs.HasBitSet(variable6.VarVisibility, STVariable.vvHiddenNoReportVariable))
+                    if (!CPD_Objs.HasBitSet((int) swContents, (int) DebugContents.dcIgnoreHiddenVariables) && CPD_Objs.HasBitSet(globalVar.VarVisibility, STVariable.vvHiddenNoReportVariable))
                     {
                         continue;
                     }
-                    GenerateMemoryMapForObject(doc, element6, variable6, 0, true, STUtils.GetPrefixForName(variable6.PNazwa), arg, swContents);
+                    GenerateMemoryMapForObject(doc, section, globalVar, 0, true, STUtils.GetPrefixForName(globalVar.PNazwa), arg, swContents);
                 }
-                foreach (STTask task3 in globalRoot.GetTreeTasks())
+                foreach (STTask task in globalRoot.GetTreeTasks())
                 {
-                    if (task3 != null)
+                    if (task != null)
                     {
-                        foreach (STVariable variable7 in task3.CallPrgData)
+                        foreach (STVariable prgInstance in task.CallPrgData)
                         {
                             // Members are inherited into each program instance a task calls before
                             // that task's memory is mapped. If this fails, an error is reported
                             // and mapping still continues.
-                            if (!arg.GlobalRoot.InheritMembersForInstanceEx(variable7.VarType, variable7, arg.Errors, -2, 1))
+                            if (!arg.GlobalRoot.InheritMembersForInstanceEx(prgInstance.VarType, prgInstance, arg.Errors, -2, 1))
                             {
-                                errors.ReportError(-2, string.Format(Messages.Generator_E03C, variable7.VarType.PNazwa));
+                                errors.ReportError(-2, string.Format(Messages.Generator_E03C, prgInstance.VarType.PNazwa));
                             }
                         }
                     }
-                    if (task3.fMemLocale != null)
+                    if (task.fMemLocale != null)
                     {
-                        GenerateMemoryMapForVar(doc, element6, task3, task3.fMemLocale.OffsetVaue, arg, swContents);
+                        GenerateMemoryMapForVar(doc, section, task, task.fMemLocale.OffsetVaue, arg, swContents);
                     }
                 }
-                newChild.AppendChild(element6);
+                targetElement.AppendChild(section);
             }
             if (arg.EnableOutputForFenixile)
             {
-                XmlElement element23;
-                XmlAttribute attribute18;
-                element6 = doc.CreateElement("FENIXILE");
-                XmlAttribute attribute13 = doc.CreateAttribute("version");
-                attribute13.Value = "0.3.0.0";
-                element6.Attributes.Append(attribute13);
-                newChild.AppendChild(element6);
-                XmlElement element24 = doc.CreateElement("CHUNK");
-                XmlAttribute attribute14 = doc.CreateAttribute("LType");
-                attribute14.Value = "#GLOBAL";
-                element24.Attributes.Append(attribute14);
-                XmlElement element25 = doc.CreateElement("CSIP");
-                element24.AppendChild(element25);
-                XmlAttribute attribute15 = doc.CreateAttribute("lo");
+                XmlElement chunkVar;
+                XmlAttribute chunkVarAttr;
+                section = doc.CreateElement("FENIXILE");
+                XmlAttribute versionAttr = doc.CreateAttribute("version");
+                versionAttr.Value = "0.3.0.0";
+                section.Attributes.Append(versionAttr);
+                targetElement.AppendChild(section);
+                XmlElement chunk = doc.CreateElement("CHUNK");
+                XmlAttribute chunkAttr = doc.CreateAttribute("LType");
+                chunkAttr.Value = "#GLOBAL";
+                chunk.Attributes.Append(chunkAttr);
+                XmlElement csip = doc.CreateElement("CSIP");
+                chunk.AppendChild(csip);
+                XmlAttribute loAttr = doc.CreateAttribute("lo");
                 // The global chunk always starts at code offset 0.
-                attribute15.Value = STUtils.IntToHex(0, 4);
-                element25.Attributes.Append(attribute15);
-                XmlAttribute attribute16 = doc.CreateAttribute("hi");
-                element25.Attributes.Append(attribute16);
+                loAttr.Value = STUtils.IntToHex(0, 4);
+                csip.Attributes.Append(loAttr);
+                XmlAttribute hiAttr = doc.CreateAttribute("hi");
+                csip.Attributes.Append(hiAttr);
                 // The "hi" bound of the global chunk is the code address of the TRML instruction
                 // in the VM system namespace. If it occurs several times, the last one wins. If it
                 // is absent, "hi" stays empty.
                 string identif = STParser.MakeNamespaceIdent(STParser.fVMSysNamespace, "TRML");
-                foreach (VMInstruction instruction2 in GlobalCodeInstr.InstrLst)
+                foreach (VMInstruction instruction in GlobalCodeInstr.InstrLst)
                 {
-                    if (instruction2.InstrName.Equals(identif, StringComparison.CurrentCultureIgnoreCase))
+                    if (instruction.InstrName.Equals(identif, StringComparison.CurrentCultureIgnoreCase))
                     {
-                        attribute16.Value = STUtils.IntToHex(instruction2.CodeSeg, 4);
+                        hiAttr.Value = STUtils.IntToHex(instruction.CodeSeg, 4);
                     }
                 }
-                foreach (STVariable variable8 in globalRoot.GetGlobalVarList())
+                foreach (STVariable globalVar in globalRoot.GetGlobalVarList())
                 {
-                    element23 = doc.CreateElement("VAR");
-                    attribute18 = doc.CreateAttribute("LName");
-                    attribute18.Value = variable8.Nazwa;
-                    element23.Attributes.Append(attribute18);
-                    attribute18 = doc.CreateAttribute("PName");
-                    attribute18.Value = variable8.PNazwa;
-                    element23.Attributes.Append(attribute18);
-                    attribute18 = doc.CreateAttribute("LType");
-                    attribute18.Value = variable8.VarType.Nazwa;
-                    element23.Attributes.Append(attribute18);
-                    attribute18 = doc.CreateAttribute("PType");
-                    attribute18.Value = variable8.VarType.PNazwa;
-                    element23.Attributes.Append(attribute18);
-                    attribute18 = doc.CreateAttribute("LAddr");
-                    attribute18.Value = STUtils.IntToHex(variable8.fMemLocale.OffsetVaue, (int) arg.CompilerWidth);
-                    element23.Attributes.Append(attribute18);
-                    element24.AppendChild(element23);
+                    chunkVar = doc.CreateElement("VAR");
+                    chunkVarAttr = doc.CreateAttribute("LName");
+                    chunkVarAttr.Value = globalVar.Nazwa;
+                    chunkVar.Attributes.Append(chunkVarAttr);
+                    chunkVarAttr = doc.CreateAttribute("PName");
+                    chunkVarAttr.Value = globalVar.PNazwa;
+                    chunkVar.Attributes.Append(chunkVarAttr);
+                    chunkVarAttr = doc.CreateAttribute("LType");
+                    chunkVarAttr.Value = globalVar.VarType.Nazwa;
+                    chunkVar.Attributes.Append(chunkVarAttr);
+                    chunkVarAttr = doc.CreateAttribute("PType");
+                    chunkVarAttr.Value = globalVar.VarType.PNazwa;
+                    chunkVar.Attributes.Append(chunkVarAttr);
+                    chunkVarAttr = doc.CreateAttribute("LAddr");
+                    chunkVarAttr.Value = STUtils.IntToHex(globalVar.fMemLocale.OffsetVaue, (int) arg.CompilerWidth);
+                    chunkVar.Attributes.Append(chunkVarAttr);
+                    chunk.AppendChild(chunkVar);
                 }
-                element6.AppendChild(element24);
-                foreach (STFunction function2 in globalRoot.GetTreeUserFunctions())
+                section.AppendChild(chunk);
+                foreach (STFunction function in globalRoot.GetTreeUserFunctions())
                 {
-                    element24 = doc.CreateElement("CHUNK");
-                    attribute14 = doc.CreateAttribute("LType");
-                    attribute14.Value = function2.Nazwa;
-                    element24.Attributes.Append(attribute14);
-                    attribute14 = doc.CreateAttribute("PType");
-                    attribute14.Value = function2.PNazwa;
-                    element24.Attributes.Append(attribute14);
-                    element25 = doc.CreateElement("CSIP");
-                    element24.AppendChild(element25);
-                    attribute15 = doc.CreateAttribute("lo");
-                    attribute15.Value = STUtils.IntToHex(GetMinCodeOffs(function2.fBodyCode), 4);
-                    element25.Attributes.Append(attribute15);
-                    attribute16 = doc.CreateAttribute("hi");
-                    element25.Attributes.Append(attribute16);
-                    attribute16.Value = STUtils.IntToHex(GetMaxCodeOffs(function2.fBodyCode), 4);
-                    foreach (STIdentifier identifier4 in function2.Members)
+                    chunk = doc.CreateElement("CHUNK");
+                    chunkAttr = doc.CreateAttribute("LType");
+                    chunkAttr.Value = function.Nazwa;
+                    chunk.Attributes.Append(chunkAttr);
+                    chunkAttr = doc.CreateAttribute("PType");
+                    chunkAttr.Value = function.PNazwa;
+                    chunk.Attributes.Append(chunkAttr);
+                    csip = doc.CreateElement("CSIP");
+                    chunk.AppendChild(csip);
+                    loAttr = doc.CreateAttribute("lo");
+                    loAttr.Value = STUtils.IntToHex(GetMinCodeOffs(function.fBodyCode), 4);
+                    csip.Attributes.Append(loAttr);
+                    hiAttr = doc.CreateAttribute("hi");
+                    csip.Attributes.Append(hiAttr);
+                    hiAttr.Value = STUtils.IntToHex(GetMaxCodeOffs(function.fBodyCode), 4);
+                    foreach (STIdentifier member in function.Members)
                     {
-                        STVariable variable9 = identifier4 as STVariable;
-                        if (variable9 == null)
+                        STVariable memberVar = member as STVariable;
+                        if (memberVar == null)
                         {
                             continue;
                         }
-                        element23 = doc.CreateElement("VAR");
-                        attribute18 = doc.CreateAttribute("LName");
-                        attribute18.Value = variable9.Nazwa;
-                        element23.Attributes.Append(attribute18);
-                        attribute18 = doc.CreateAttribute("PName");
-                        attribute18.Value = variable9.PNazwa;
-                        element23.Attributes.Append(attribute18);
-                        attribute18 = doc.CreateAttribute("LType");
-                        attribute18.Value = variable9.VarType.Nazwa;
-                        element23.Attributes.Append(attribute18);
-                        attribute18 = doc.CreateAttribute("PType");
-                        attribute18.Value = variable9.VarType.PNazwa;
-                        element23.Attributes.Append(attribute18);
-                        attribute18 = doc.CreateAttribute("LAddr");
-                        attribute18.Value = STUtils.IntToHex(variable9.fMemLocale.OffsetVaue, (int) arg.CompilerWidth);
-                        element23.Attributes.Append(attribute18);
-                        element24.AppendChild(element23);
+                        chunkVar = doc.CreateElement("VAR");
+                        chunkVarAttr = doc.CreateAttribute("LName");
+                        chunkVarAttr.Value = memberVar.Nazwa;
+                        chunkVar.Attributes.Append(chunkVarAttr);
+                        chunkVarAttr = doc.CreateAttribute("PName");
+                        chunkVarAttr.Value = memberVar.PNazwa;
+                        chunkVar.Attributes.Append(chunkVarAttr);
+                        chunkVarAttr = doc.CreateAttribute("LType");
+                        chunkVarAttr.Value = memberVar.VarType.Nazwa;
+                        chunkVar.Attributes.Append(chunkVarAttr);
+                        chunkVarAttr = doc.CreateAttribute("PType");
+                        chunkVarAttr.Value = memberVar.VarType.PNazwa;
+                        chunkVar.Attributes.Append(chunkVarAttr);
+                        chunkVarAttr = doc.CreateAttribute("LAddr");
+                        chunkVarAttr.Value = STUtils.IntToHex(memberVar.fMemLocale.OffsetVaue, (int) arg.CompilerWidth);
+                        chunkVar.Attributes.Append(chunkVarAttr);
+                        chunk.AppendChild(chunkVar);
                     }
-                    element6.AppendChild(element24);
+                    section.AppendChild(chunk);
                 }
                 foreach (STFunctionBlock block in globalRoot.GetTreeFunBlocks())
                 {
@@ -750,128 +750,128 @@ namespace PelleRa.STComp05
                     {
                         continue;
                     }
-                    element24 = doc.CreateElement("CHUNK");
-                    attribute14 = doc.CreateAttribute("LType");
-                    attribute14.Value = block.Nazwa;
-                    element24.Attributes.Append(attribute14);
-                    attribute14 = doc.CreateAttribute("PType");
-                    attribute14.Value = block.PNazwa;
-                    element24.Attributes.Append(attribute14);
+                    chunk = doc.CreateElement("CHUNK");
+                    chunkAttr = doc.CreateAttribute("LType");
+                    chunkAttr.Value = block.Nazwa;
+                    chunk.Attributes.Append(chunkAttr);
+                    chunkAttr = doc.CreateAttribute("PType");
+                    chunkAttr.Value = block.PNazwa;
+                    chunk.Attributes.Append(chunkAttr);
                     // A function block's init and body ranges are each optional. A program always
                     // gets two CSIP ranges, init first and then body.
                     if (block.fInitCode != null)
                     {
-                        element25 = doc.CreateElement("CSIP");
-                        element24.AppendChild(element25);
-                        attribute15 = doc.CreateAttribute("lo");
-                        attribute15.Value = STUtils.IntToHex(GetMinCodeOffs(block.fInitCode), 4);
-                        element25.Attributes.Append(attribute15);
-                        attribute16 = doc.CreateAttribute("hi");
-                        element25.Attributes.Append(attribute16);
-                        attribute16.Value = STUtils.IntToHex(GetMaxCodeOffs(block.fInitCode), 4);
+                        csip = doc.CreateElement("CSIP");
+                        chunk.AppendChild(csip);
+                        loAttr = doc.CreateAttribute("lo");
+                        loAttr.Value = STUtils.IntToHex(GetMinCodeOffs(block.fInitCode), 4);
+                        csip.Attributes.Append(loAttr);
+                        hiAttr = doc.CreateAttribute("hi");
+                        csip.Attributes.Append(hiAttr);
+                        hiAttr.Value = STUtils.IntToHex(GetMaxCodeOffs(block.fInitCode), 4);
                     }
                     if (block.fBodyCode != null)
                     {
-                        element25 = doc.CreateElement("CSIP");
-                        element24.AppendChild(element25);
-                        attribute15 = doc.CreateAttribute("lo");
-                        attribute15.Value = STUtils.IntToHex(GetMinCodeOffs(block.fBodyCode), 4);
-                        element25.Attributes.Append(attribute15);
-                        attribute16 = doc.CreateAttribute("hi");
-                        element25.Attributes.Append(attribute16);
-                        attribute16.Value = STUtils.IntToHex(GetMaxCodeOffs(block.fBodyCode), 4);
+                        csip = doc.CreateElement("CSIP");
+                        chunk.AppendChild(csip);
+                        loAttr = doc.CreateAttribute("lo");
+                        loAttr.Value = STUtils.IntToHex(GetMinCodeOffs(block.fBodyCode), 4);
+                        csip.Attributes.Append(loAttr);
+                        hiAttr = doc.CreateAttribute("hi");
+                        csip.Attributes.Append(hiAttr);
+                        hiAttr.Value = STUtils.IntToHex(GetMaxCodeOffs(block.fBodyCode), 4);
                     }
-                    foreach (STIdentifier identifier5 in block.Members)
+                    foreach (STIdentifier member in block.Members)
                     {
-                        STVariable variable10 = identifier5 as STVariable;
-                        if (variable10 == null)
+                        STVariable memberVar = member as STVariable;
+                        if (memberVar == null)
                         {
                             continue;
                         }
-                        element23 = doc.CreateElement("VAR");
-                        attribute18 = doc.CreateAttribute("LName");
-                        attribute18.Value = variable10.Nazwa;
-                        element23.Attributes.Append(attribute18);
-                        attribute18 = doc.CreateAttribute("PName");
-                        attribute18.Value = variable10.PNazwa;
-                        element23.Attributes.Append(attribute18);
-                        attribute18 = doc.CreateAttribute("LType");
-                        attribute18.Value = variable10.VarType.Nazwa;
-                        element23.Attributes.Append(attribute18);
-                        attribute18 = doc.CreateAttribute("PType");
-                        attribute18.Value = variable10.VarType.PNazwa;
-                        element23.Attributes.Append(attribute18);
-                        attribute18 = doc.CreateAttribute("LAddr");
-                        attribute18.Value = STUtils.IntToHex(variable10.fMemLocale.OffsetVaue, (int) arg.CompilerWidth);
-                        element23.Attributes.Append(attribute18);
-                        element24.AppendChild(element23);
+                        chunkVar = doc.CreateElement("VAR");
+                        chunkVarAttr = doc.CreateAttribute("LName");
+                        chunkVarAttr.Value = memberVar.Nazwa;
+                        chunkVar.Attributes.Append(chunkVarAttr);
+                        chunkVarAttr = doc.CreateAttribute("PName");
+                        chunkVarAttr.Value = memberVar.PNazwa;
+                        chunkVar.Attributes.Append(chunkVarAttr);
+                        chunkVarAttr = doc.CreateAttribute("LType");
+                        chunkVarAttr.Value = memberVar.VarType.Nazwa;
+                        chunkVar.Attributes.Append(chunkVarAttr);
+                        chunkVarAttr = doc.CreateAttribute("PType");
+                        chunkVarAttr.Value = memberVar.VarType.PNazwa;
+                        chunkVar.Attributes.Append(chunkVarAttr);
+                        chunkVarAttr = doc.CreateAttribute("LAddr");
+                        chunkVarAttr.Value = STUtils.IntToHex(memberVar.fMemLocale.OffsetVaue, (int) arg.CompilerWidth);
+                        chunkVar.Attributes.Append(chunkVarAttr);
+                        chunk.AppendChild(chunkVar);
                     }
-                    element6.AppendChild(element24);
+                    section.AppendChild(chunk);
                 }
                 foreach (STProgram program in globalRoot.GetTreePrograms())
                 {
-                    element24 = doc.CreateElement("CHUNK");
-                    attribute14 = doc.CreateAttribute("LType");
-                    attribute14.Value = program.Nazwa;
-                    element24.Attributes.Append(attribute14);
-                    attribute14 = doc.CreateAttribute("PType");
-                    attribute14.Value = program.PNazwa;
-                    element24.Attributes.Append(attribute14);
-                    element25 = doc.CreateElement("CSIP");
-                    element24.AppendChild(element25);
-                    attribute15 = doc.CreateAttribute("lo");
-                    attribute15.Value = STUtils.IntToHex(GetMinCodeOffs(program.fInitCode), 4);
-                    element25.Attributes.Append(attribute15);
-                    attribute16 = doc.CreateAttribute("hi");
-                    element25.Attributes.Append(attribute16);
-                    attribute16.Value = STUtils.IntToHex(GetMaxCodeOffs(program.fInitCode), 4);
-                    element25 = doc.CreateElement("CSIP");
-                    element24.AppendChild(element25);
-                    attribute15 = doc.CreateAttribute("lo");
-                    attribute15.Value = STUtils.IntToHex(GetMinCodeOffs(program.fBodyCode), 4);
-                    element25.Attributes.Append(attribute15);
-                    attribute16 = doc.CreateAttribute("hi");
-                    element25.Attributes.Append(attribute16);
-                    attribute16.Value = STUtils.IntToHex(GetMaxCodeOffs(program.fBodyCode), 4);
-                    foreach (STIdentifier identifier6 in program.Members)
+                    chunk = doc.CreateElement("CHUNK");
+                    chunkAttr = doc.CreateAttribute("LType");
+                    chunkAttr.Value = program.Nazwa;
+                    chunk.Attributes.Append(chunkAttr);
+                    chunkAttr = doc.CreateAttribute("PType");
+                    chunkAttr.Value = program.PNazwa;
+                    chunk.Attributes.Append(chunkAttr);
+                    csip = doc.CreateElement("CSIP");
+                    chunk.AppendChild(csip);
+                    loAttr = doc.CreateAttribute("lo");
+                    loAttr.Value = STUtils.IntToHex(GetMinCodeOffs(program.fInitCode), 4);
+                    csip.Attributes.Append(loAttr);
+                    hiAttr = doc.CreateAttribute("hi");
+                    csip.Attributes.Append(hiAttr);
+                    hiAttr.Value = STUtils.IntToHex(GetMaxCodeOffs(program.fInitCode), 4);
+                    csip = doc.CreateElement("CSIP");
+                    chunk.AppendChild(csip);
+                    loAttr = doc.CreateAttribute("lo");
+                    loAttr.Value = STUtils.IntToHex(GetMinCodeOffs(program.fBodyCode), 4);
+                    csip.Attributes.Append(loAttr);
+                    hiAttr = doc.CreateAttribute("hi");
+                    csip.Attributes.Append(hiAttr);
+                    hiAttr.Value = STUtils.IntToHex(GetMaxCodeOffs(program.fBodyCode), 4);
+                    foreach (STIdentifier member in program.Members)
                     {
-                        STVariable variable11 = identifier6 as STVariable;
-                        if (variable11 == null)
+                        STVariable memberVar = member as STVariable;
+                        if (memberVar == null)
                         {
                             continue;
                         }
-                        element23 = doc.CreateElement("VAR");
-                        attribute18 = doc.CreateAttribute("LName");
-                        attribute18.Value = variable11.Nazwa;
-                        element23.Attributes.Append(attribute18);
-                        attribute18 = doc.CreateAttribute("PName");
-                        attribute18.Value = variable11.PNazwa;
-                        element23.Attributes.Append(attribute18);
-                        attribute18 = doc.CreateAttribute("LType");
-                        attribute18.Value = variable11.VarType.Nazwa;
-                        element23.Attributes.Append(attribute18);
-                        attribute18 = doc.CreateAttribute("PType");
-                        attribute18.Value = variable11.VarType.PNazwa;
-                        element23.Attributes.Append(attribute18);
-                        attribute18 = doc.CreateAttribute("LAddr");
-                        attribute18.Value = STUtils.IntToHex(variable11.fMemLocale.OffsetVaue, (int) arg.CompilerWidth);
-                        element23.Attributes.Append(attribute18);
-                        element24.AppendChild(element23);
+                        chunkVar = doc.CreateElement("VAR");
+                        chunkVarAttr = doc.CreateAttribute("LName");
+                        chunkVarAttr.Value = memberVar.Nazwa;
+                        chunkVar.Attributes.Append(chunkVarAttr);
+                        chunkVarAttr = doc.CreateAttribute("PName");
+                        chunkVarAttr.Value = memberVar.PNazwa;
+                        chunkVar.Attributes.Append(chunkVarAttr);
+                        chunkVarAttr = doc.CreateAttribute("LType");
+                        chunkVarAttr.Value = memberVar.VarType.Nazwa;
+                        chunkVar.Attributes.Append(chunkVarAttr);
+                        chunkVarAttr = doc.CreateAttribute("PType");
+                        chunkVarAttr.Value = memberVar.VarType.PNazwa;
+                        chunkVar.Attributes.Append(chunkVarAttr);
+                        chunkVarAttr = doc.CreateAttribute("LAddr");
+                        chunkVarAttr.Value = STUtils.IntToHex(memberVar.fMemLocale.OffsetVaue, (int) arg.CompilerWidth);
+                        chunkVar.Attributes.Append(chunkVarAttr);
+                        chunk.AppendChild(chunkVar);
                     }
-                    element6.AppendChild(element24);
+                    section.AppendChild(chunk);
                 }
             }
             // Without a parent, TARGET becomes the document root. An XmlDocument accepts only one
             // root element, so this path needs a document that does not have one yet.
             if (parent == null)
             {
-                doc.AppendChild(newChild);
+                doc.AppendChild(targetElement);
             }
             else
             {
-                parent.AppendChild(newChild);
+                parent.AppendChild(targetElement);
             }
-            return newChild;
+            return targetElement;
         }
     }
 }

@@ -453,7 +453,7 @@ namespace PelleRa.ILSimpleEditor
 
             if (pds.IsBorder) e.Graphics.DrawRectangle(pds.borderPen, pds.border);
 
-            SizeF cocok = new SizeF(pds.content.Width, 50);
+            SizeF bounds = new SizeF(pds.content.Width, 50);
 
             SizeF stringHeight = new SizeF();
             // State 0 starts a job, state 1 continues it and state 2 means all lines were printed.
@@ -483,7 +483,7 @@ namespace PelleRa.ILSimpleEditor
                     // line advances yPos by its measured height plus a gap of 5.
                     while ((pds.yPos < pds.content.Height - 2 * pds.printFont.GetHeight(e.Graphics)) && (printLinesNum < printLines.Length))
                     {
-                        stringHeight = e.Graphics.MeasureString(printLines[printLinesNum], pds.printFont, cocok);
+                        stringHeight = e.Graphics.MeasureString(printLines[printLinesNum], pds.printFont, bounds);
                         pds.drawRect = new RectangleF(pds.content.Left, pds.yPos, stringHeight.Width, stringHeight.Height);
 
                         if (pds.redFrame) e.Graphics.DrawRectangle(new Pen(Color.Red, 1), pds.content.Left, pds.yPos, stringHeight.Width, stringHeight.Height);

@@ -151,9 +151,9 @@ namespace PelleRa.FBDEditor.Classes.Drawable
             {
                 // The 7×7 circle starts at the right edge with its top at Top + 7, so it sits on
                 // the stub at Top + 10. The white fill hides the start of the line.
-                Rectangle morror = new Rectangle(this.Rectangle.Right, this.Rectangle.Top + 7 + 20 * iterator, 7, 7).WithScale(scale);
-                graphics.FillEllipse(Brushes.White, morror);
-                graphics.DrawEllipse(Pens.Black, morror);
+                Rectangle negationCircle = new Rectangle(this.Rectangle.Right, this.Rectangle.Top + 7 + 20 * iterator, 7, 7).WithScale(scale);
+                graphics.FillEllipse(Brushes.White, negationCircle);
+                graphics.DrawEllipse(Pens.Black, negationCircle);
             }
         }
 

@@ -468,9 +468,9 @@ namespace PelleRa.STComp04 {
                         }
                         if (CPD_Objs.HasBitSet(configInt, 2))
                         {
-                            int uSREG;
+                            int address;
                             bool found;
-                            string str;
+                            string message;
                             if (index < Parent.Nodes.Count)
                             {
                                 node = Parent.Nodes[index];
@@ -482,21 +482,21 @@ namespace PelleRa.STComp04 {
                             if (this.IsLocated)
                             {
                                 // For a located variable the address comes from the hardware map.
-                                // When found, a non-empty str is a warning reported to the main
-                                // form; when not found, str is shown as the node text in place of
+                                // When found, a non-empty message is a warning reported to the main
+                                // form; when not found, message is shown as the node text in place of
                                 // an address.
-                                uSREG = project.fProjectParserUpdater.SeeHardwareMap(this.VarLocDescr, out found, out str);
+                                address = project.fProjectParserUpdater.SeeHardwareMap(this.VarLocDescr, out found, out message);
                                 if (found)
                                 {
-                                    node.Text = string.Format(PelleRaShared.TreeViewVariableDecimalAddress, uSREG);
-                                    if (!string.IsNullOrEmpty(str))
+                                    node.Text = string.Format(PelleRaShared.TreeViewVariableDecimalAddress, address);
+                                    if (!string.IsNullOrEmpty(message))
                                     {
-                                        Program.MainForm.ReportMessage(new MessageNotifier(MessageNotifier.mnType.mnWarn, str));
+                                        Program.MainForm.ReportMessage(new MessageNotifier(MessageNotifier.mnType.mnWarn, message));
                                     }
                                 }
                                 else
                                 {
-                                    node.Text = str;
+                                    node.Text = message;
                                 }
                             }
                             else if (base.MemLocCalc == null)
@@ -528,9 +528,9 @@ namespace PelleRa.STComp04 {
                         }
                         if (CPD_Objs.HasBitSet(configInt, 0x10))
                         {
-                            string str3;
-                            bool found2;
-                            string str4;
+                            string hexAddress;
+                            bool found;
+                            string message;
                             if (index < Parent.Nodes.Count)
                             {
                                 node = Parent.Nodes[index];
@@ -543,18 +543,18 @@ namespace PelleRa.STComp04 {
                             {
                                 // Same lookup as the decimal address, formatted as four hex
                                 // digits; for example 300 becomes 012C.
-                                str3 = STUtils.IntToHex(project.fProjectParserUpdater.SeeHardwareMap(this.VarLocDescr, out found2, out str4), 4);
-                                if (found2)
+                                hexAddress = STUtils.IntToHex(project.fProjectParserUpdater.SeeHardwareMap(this.VarLocDescr, out found, out message), 4);
+                                if (found)
                                 {
-                                    node.Text = string.Format(PelleRaShared.TreeViewVariablePhysAddress, str3);
-                                    if (!string.IsNullOrEmpty(str4))
+                                    node.Text = string.Format(PelleRaShared.TreeViewVariablePhysAddress, hexAddress);
+                                    if (!string.IsNullOrEmpty(message))
                                     {
-                                        Program.MainForm.ReportMessage(new MessageNotifier(MessageNotifier.mnType.mnWarn, str4));
+                                        Program.MainForm.ReportMessage(new MessageNotifier(MessageNotifier.mnType.mnWarn, message));
                                     }
                                 }
                                 else
                                 {
-                                    node.Text = str4;
+                                    node.Text = message;
                                 }
                             }
                             else if (base.MemLocCalc == null)
@@ -599,103 +599,103 @@ namespace PelleRa.STComp04 {
             {
                 // The creation branch always adds fresh child nodes, in the same order as the
                 // update branch so a later update lines up with them.
-                TreeNode node4 = Parent.Nodes.Add(this.LNazwa);
+                TreeNode varNode = Parent.Nodes.Add(this.LNazwa);
                 if (this.DisabledItem)
                 {
-                    CPD_Objs.SetIconsForNode(node4, -6);
+                    CPD_Objs.SetIconsForNode(varNode, -6);
                 }
                 else
                 {
-                    CPD_Objs.SetIconsForNode(node4, 6);
+                    CPD_Objs.SetIconsForNode(varNode, 6);
                 }
-                node4.Tag = this;
-                node4.ContextMenuStrip = this.ReturnPopupMenu();
-                int num3 = ConfigManager.DefaultUsr.ReadConfigInt("Global.VarContainerFlags", 15);
-                CPD_Project project2 = base.ParentCPD_Objs as CPD_Project;
-                if ((num3 != 0) && ((base.ParentCPD_Objs != null) && (project2 != null)))
+                varNode.Tag = this;
+                varNode.ContextMenuStrip = this.ReturnPopupMenu();
+                int configInt = ConfigManager.DefaultUsr.ReadConfigInt("Global.VarContainerFlags", 15);
+                CPD_Project project = base.ParentCPD_Objs as CPD_Project;
+                if ((configInt != 0) && ((base.ParentCPD_Objs != null) && (project != null)))
                 {
-                    if (CPD_Objs.HasBitSet(num3, 1))
+                    if (CPD_Objs.HasBitSet(configInt, 1))
                     {
-                        TreeNode node5 = node4.Nodes.Add(string.Format(PelleRaShared.TreeViewVariableType, this.VarTypeAsString));
-                        node5.Tag = null;
-                        CPD_Objs.SetIconsForNode(node5, 14);
+                        TreeNode node = varNode.Nodes.Add(string.Format(PelleRaShared.TreeViewVariableType, this.VarTypeAsString));
+                        node.Tag = null;
+                        CPD_Objs.SetIconsForNode(node, 14);
                     }
-                    if (CPD_Objs.HasBitSet(num3, 2))
+                    if (CPD_Objs.HasBitSet(configInt, 2))
                     {
                         bool found;
-                        string str5;
-                        TreeNode node6 = node4.Nodes.Add(string.Empty);
+                        string message;
+                        TreeNode node = varNode.Nodes.Add(string.Empty);
                         if (this.IsLocated)
                         {
-                            int num5 = project2.fProjectParserUpdater.SeeHardwareMap(this.VarLocDescr, out found, out str5);
+                            int address = project.fProjectParserUpdater.SeeHardwareMap(this.VarLocDescr, out found, out message);
                             if (found)
                             {
-                                node6.Text = string.Format(PelleRaShared.TreeViewVariableDecimalAddress, num5);
-                                if (!string.IsNullOrEmpty(str5))
+                                node.Text = string.Format(PelleRaShared.TreeViewVariableDecimalAddress, address);
+                                if (!string.IsNullOrEmpty(message))
                                 {
-                                    Program.MainForm.ReportMessage(new MessageNotifier(MessageNotifier.mnType.mnWarn, str5));
+                                    Program.MainForm.ReportMessage(new MessageNotifier(MessageNotifier.mnType.mnWarn, message));
                                 }
                             }
                             else
                             {
-                                node6.Text = str5;
+                                node.Text = message;
                             }
                         }
                         else if (base.MemLocCalc == null)
                         {
-                            node6.Text = string.Format(PelleRaShared.TreeViewVariableDecimalAddress, "(auto)");
+                            node.Text = string.Format(PelleRaShared.TreeViewVariableDecimalAddress, "(auto)");
                         }
                         else
                         {
-                            node6.Text = string.Format(PelleRaShared.TreeViewVariableDecimalAddress, string.Format("({0})", base.MemLocCalc.OffsetVaue));
+                            node.Text = string.Format(PelleRaShared.TreeViewVariableDecimalAddress, string.Format("({0})", base.MemLocCalc.OffsetVaue));
                         }
-                        node6.Tag = null;
-                        CPD_Objs.SetIconsForNode(node6, 0x12);
+                        node.Tag = null;
+                        CPD_Objs.SetIconsForNode(node, 0x12);
                     }
-                    if (CPD_Objs.HasBitSet(num3, 4))
+                    if (CPD_Objs.HasBitSet(configInt, 4))
                     {
-                        TreeNode node7 = node4.Nodes.Add(string.Format(PelleRaShared.TreeViewVariableUsrAddress, this.IsLocated ? this.VarLocDescr : "(auto)"));
-                        node7.Tag = null;
-                        CPD_Objs.SetIconsForNode(node7, 0x10);
+                        TreeNode node = varNode.Nodes.Add(string.Format(PelleRaShared.TreeViewVariableUsrAddress, this.IsLocated ? this.VarLocDescr : "(auto)"));
+                        node.Tag = null;
+                        CPD_Objs.SetIconsForNode(node, 0x10);
                     }
-                    if (CPD_Objs.HasBitSet(num3, 0x10))
+                    if (CPD_Objs.HasBitSet(configInt, 0x10))
                     {
-                        string str6;
-                        bool found2;
-                        string str7;
-                        TreeNode node8 = node4.Nodes.Add(string.Empty);
+                        string hexAddress;
+                        bool found;
+                        string message;
+                        TreeNode node = varNode.Nodes.Add(string.Empty);
                         if (this.IsLocated)
                         {
-                            str6 = STUtils.IntToHex(project2.fProjectParserUpdater.SeeHardwareMap(this.VarLocDescr, out found2, out str7), 4);
-                            if (found2)
+                            hexAddress = STUtils.IntToHex(project.fProjectParserUpdater.SeeHardwareMap(this.VarLocDescr, out found, out message), 4);
+                            if (found)
                             {
-                                node8.Text = string.Format(PelleRaShared.TreeViewVariablePhysAddress, str6);
-                                if (!string.IsNullOrEmpty(str7))
+                                node.Text = string.Format(PelleRaShared.TreeViewVariablePhysAddress, hexAddress);
+                                if (!string.IsNullOrEmpty(message))
                                 {
-                                    Program.MainForm.ReportMessage(new MessageNotifier(MessageNotifier.mnType.mnWarn, str7));
+                                    Program.MainForm.ReportMessage(new MessageNotifier(MessageNotifier.mnType.mnWarn, message));
                                 }
                             }
                             else
                             {
-                                node8.Text = str7;
+                                node.Text = message;
                             }
                         }
                         else if (base.MemLocCalc == null)
                         {
-                            node8.Text = string.Format(PelleRaShared.TreeViewVariablePhysAddress, "(auto)");
+                            node.Text = string.Format(PelleRaShared.TreeViewVariablePhysAddress, "(auto)");
                         }
                         else
                         {
-                            node8.Text = string.Format(PelleRaShared.TreeViewVariablePhysAddress, string.Format("({0:X04})", base.MemLocCalc.OffsetVaue));
+                            node.Text = string.Format(PelleRaShared.TreeViewVariablePhysAddress, string.Format("({0:X04})", base.MemLocCalc.OffsetVaue));
                         }
-                        node8.Tag = null;
-                        CPD_Objs.SetIconsForNode(node8, 15);
+                        node.Tag = null;
+                        CPD_Objs.SetIconsForNode(node, 15);
                     }
-                    if (CPD_Objs.HasBitSet(num3, 8))
+                    if (CPD_Objs.HasBitSet(configInt, 8))
                     {
-                        TreeNode node9 = node4.Nodes.Add(this.UserComment);
-                        node9.Tag = null;
-                        CPD_Objs.SetIconsForNode(node9, 0x11);
+                        TreeNode node = varNode.Nodes.Add(this.UserComment);
+                        node.Tag = null;
+                        CPD_Objs.SetIconsForNode(node, 0x11);
                     }
                 }
             }

@@ -166,18 +166,18 @@ unsafe public partial class VMachine : ICPVMachine
 
     public virtual event BreakpointEvent BreakpointReached;
     
-    protected virtual void raise_BreakpointReached(UInt32 value0, UInt16 value1)
+    protected virtual void raise_BreakpointReached(UInt32 address, UInt16 command)
     {
         if (BreakpointReached != null)
-            BreakpointReached(value0, value1);
+            BreakpointReached(address, command);
     }
 
     public virtual event CodeErrorEvent CodeErrorReached;
 
-    protected virtual void raise_CodeErrorReached(string value0)
+    protected virtual void raise_CodeErrorReached(string sErrorMessage)
     {
         if (CodeErrorReached != null)
-            CodeErrorReached(value0);
+            CodeErrorReached(sErrorMessage);
     }
 
     public virtual event CycleStartEvent CycleStartReached;
@@ -198,10 +198,10 @@ unsafe public partial class VMachine : ICPVMachine
 
     public virtual event PreCommandEvent PreCommandReached;
 
-    protected virtual void raise_PreCommandReached(UInt32 value0, UInt16 value1)
+    protected virtual void raise_PreCommandReached(UInt32 address, UInt16 command)
     {
         if (PreCommandReached != null)
-            PreCommandReached(value0, value1);
+            PreCommandReached(address, command);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]

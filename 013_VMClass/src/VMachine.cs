@@ -207,24 +207,24 @@ namespace VMClass
         }
 
         [SpecialName]
-        protected virtual void raise_BreakpointReached(uint value0, ushort value1)
+        protected virtual void raise_BreakpointReached(uint address, ushort command)
         {
             BreakpointEvent breakpointEvent = null;
             breakpointEvent = this.BreakpointReached;
             if (breakpointEvent != null)
             {
-                breakpointEvent(value0, value1);
+                breakpointEvent(address, command);
             }
         }
 
         [SpecialName]
-        protected virtual void raise_CodeErrorReached(string value0)
+        protected virtual void raise_CodeErrorReached(string sErrorMessage)
         {
             CodeErrorEvent codeErrorEvent = null;
             codeErrorEvent = this.CodeErrorReached;
             if (codeErrorEvent != null)
             {
-                codeErrorEvent(value0);
+                codeErrorEvent(sErrorMessage);
             }
         }
 
@@ -251,13 +251,13 @@ namespace VMClass
         }
 
         [SpecialName]
-        protected virtual void raise_PreCommandReached(uint value0, ushort value1)
+        protected virtual void raise_PreCommandReached(uint address, ushort command)
         {
             PreCommandEvent preCommandEvent = null;
             preCommandEvent = this.PreCommandReached;
             if (preCommandEvent != null)
             {
-                preCommandEvent(value0, value1);
+                preCommandEvent(address, command);
             }
         }
 

@@ -265,16 +265,16 @@ namespace VMClass
         public virtual unsafe  bool SaveState(XmlWriter refers)
         {
             FLASH_ENTRY* flashData;
-            byte[] array = null;
-            byte[] array2 = null;
+            byte[] memory = null;
+            byte[] flashBytes = null;
             bool result;
             if (Module1.bRunMode != 0)
             {
                 refers.WriteStartElement("MEMORY");
-                array = new byte[this.SizeOfDataArea];
+                memory = new byte[this.SizeOfDataArea];
                 IntPtr ptr = new IntPtr((void*)((void*)Module1.pgmData));
-                Marshal.Copy(ptr, array, 0, this.SizeOfDataArea);
-                refers.WriteValue(System.Convert.ToBase64String(array));
+                Marshal.Copy(ptr, memory, 0, this.SizeOfDataArea);
+                refers.WriteValue(System.Convert.ToBase64String(memory));
                 refers.WriteEndElement();
                 refers.WriteStartElement("PROGRAM_COUNTER");
                 refers.WriteValue((long)((ulong)Module1.wProgramCounter));
@@ -309,10 +309,10 @@ namespace VMClass
                     refers.WriteStartAttribute("Size", "");
                     refers.WriteValue((int)flashData->size);
                     refers.WriteEndAttribute();
-                    array2 = new byte[(int)flashData->size];
-                    IntPtr ptr2 = new IntPtr(flashData->data);
-                    Marshal.Copy(ptr2, array2, 0, (int)flashData->size);
-                    refers.WriteValue(System.Convert.ToBase64String(array2));
+                    flashBytes = new byte[(int)flashData->size];
+                    IntPtr flashDataPtr = new IntPtr(flashData->data);
+                    Marshal.Copy(flashDataPtr, flashBytes, 0, (int)flashData->size);
+                    refers.WriteValue(System.Convert.ToBase64String(flashBytes));
                     refers.WriteEndElement();
                     flashData = flashData->next;
                 }
@@ -326,10 +326,10 @@ namespace VMClass
 		public virtual unsafe bool RestoreState(XPathNavigator node)
 		{
 			XPathNavigator xpathNavigator = null;
-			byte[] array = null;
+			byte[] flashBytes = null;
 			XPathNodeIterator xpathNodeIterator = null;
 			IEnumerator enumerator = null;
-			byte[] array2 = null;
+			byte[] memory = null;
 			bool result;
 			long num = long.Parse(node.GetAttribute("TIME", ""));
 			if (num >= 0L)
@@ -337,9 +337,9 @@ namespace VMClass
 				xpathNavigator = node.SelectSingleNode("MEMORY");
 				if (xpathNavigator != null)
 				{
-					array2 = System.Convert.FromBase64String(xpathNavigator.Value);
+					memory = System.Convert.FromBase64String(xpathNavigator.Value);
 					IntPtr ptr = new IntPtr((void*)((void*)Module1.pgmData));
-					Marshal.Copy(array2, 0, ptr, this.SizeOfDataArea);
+					Marshal.Copy(memory, 0, ptr, this.SizeOfDataArea);
 				}
 				xpathNavigator = node.SelectSingleNode("PROGRAM_COUNTER");
 				if (xpathNavigator != null)
@@ -379,14 +379,14 @@ namespace VMClass
 				while (enumerator.MoveNext())
 				{
 					XPathNavigator xpathNavigator2 = (XPathNavigator)enumerator.Current;
-					FLASH_ENTRY* ptr2 = (FLASH_ENTRY*)((void*)Module1.malloc((uint)sizeof(FLASH_ENTRY)));
-					ptr2->address = (ushort)int.Parse(xpathNavigator2.GetAttribute("Address", ""));
-					ptr2->size = (ushort)int.Parse(xpathNavigator2.GetAttribute("Size", ""));
-					ptr2->data = Module1.malloc(ptr2->size);
-					array = System.Convert.FromBase64String(xpathNavigator2.Value);
-					IntPtr ptr3 = new IntPtr(ptr2->data);
-					Marshal.Copy(array, 0, ptr3, (int)ptr2->size);
-					Module1.CPSim_FlashDataAppend(ptr2);
+					FLASH_ENTRY* entry = (FLASH_ENTRY*)((void*)Module1.malloc((uint)sizeof(FLASH_ENTRY)));
+					entry->address = (ushort)int.Parse(xpathNavigator2.GetAttribute("Address", ""));
+					entry->size = (ushort)int.Parse(xpathNavigator2.GetAttribute("Size", ""));
+					entry->data = Module1.malloc(entry->size);
+					flashBytes = System.Convert.FromBase64String(xpathNavigator2.Value);
+					IntPtr entryData = new IntPtr(entry->data);
+					Marshal.Copy(flashBytes, 0, entryData, (int)entry->size);
+					Module1.CPSim_FlashDataAppend(entry);
 				}
 			}
 			finally

@@ -317,7 +317,7 @@ unsafe public partial class VMachine : ICPVMachine
         ndt = node.SelectSingleNode("SHRINK_TIME");
         if (ndt != null)
         {
-            bool val = (bool)ndt.ValueAsBoolean;
+            bool val = ndt.ValueAsBoolean;
             Module1.shrink_time = val;
         }
 

@@ -272,7 +272,7 @@ namespace VMClass
             {
                 refers.WriteStartElement("MEMORY");
                 memory = new byte[this.SizeOfDataArea];
-                IntPtr ptr = new IntPtr((void*)((void*)Module1.pgmData));
+                IntPtr ptr = new IntPtr((void*)Module1.pgmData);
                 Marshal.Copy(ptr, memory, 0, this.SizeOfDataArea);
                 refers.WriteValue(System.Convert.ToBase64String(memory));
                 refers.WriteEndElement();
@@ -338,7 +338,7 @@ namespace VMClass
 				if (xpathNavigator != null)
 				{
 					memory = System.Convert.FromBase64String(xpathNavigator.Value);
-					IntPtr ptr = new IntPtr((void*)((void*)Module1.pgmData));
+					IntPtr ptr = new IntPtr((void*)Module1.pgmData);
 					Marshal.Copy(memory, 0, ptr, this.SizeOfDataArea);
 				}
 				xpathNavigator = node.SelectSingleNode("PROGRAM_COUNTER");
@@ -379,7 +379,7 @@ namespace VMClass
 				while (enumerator.MoveNext())
 				{
 					XPathNavigator xpathNavigator2 = (XPathNavigator)enumerator.Current;
-					FLASH_ENTRY* entry = (FLASH_ENTRY*)((void*)Module1.malloc((uint)sizeof(FLASH_ENTRY)));
+					FLASH_ENTRY* entry = (FLASH_ENTRY*)Module1.malloc((uint)sizeof(FLASH_ENTRY));
 					entry->address = (ushort)int.Parse(xpathNavigator2.GetAttribute("Address", ""));
 					entry->size = (ushort)int.Parse(xpathNavigator2.GetAttribute("Size", ""));
 					entry->data = Module1.malloc(entry->size);

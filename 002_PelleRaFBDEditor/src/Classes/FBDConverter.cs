@@ -957,10 +957,10 @@ namespace PelleRa.FBDEditor.Classes
                     {
                         // The cast throws InvalidCastException if the last point hits a block part
                         // that is not an Input.
-                        lastInput = (Input)((FunctionBlock)(nextParentElement as FunctionBlock)).GetElement(positionList[positionList.Count - 1].Point);
+                        lastInput = (Input)(nextParentElement as FunctionBlock).GetElement(positionList[positionList.Count - 1].Point);
                     }
                     else if (nextParentElement is Function)
-                        lastInput = (Input)((Function)(nextParentElement as Function)).GetElement(positionList[positionList.Count - 1].Point);
+                        lastInput = (Input)(nextParentElement as Function).GetElement(positionList[positionList.Count - 1].Point);
 
                     if (line != null)
                     {

@@ -1081,7 +1081,7 @@ namespace PelleRa.LDEditor.Classes
                     // A later segment that already exists means the whole path was loaded before,
                     // so nothing is added, not even the lines built in this call.
                     if (existingLine != null) return; // if the connection already exists, nothing has to be created => return for entire function
-                    newLines.Add((Line)newLine2);
+                    newLines.Add(newLine2);
 
                     // manage first of the new lines if needed
                     if (i == 1)
@@ -1235,8 +1235,8 @@ namespace PelleRa.LDEditor.Classes
                             }
                         if (output != null)
                         {
-                            output.NextElement = (IConnectable)newLine2;
-                            newLine2.PreviousElement = (IConnectable)output;
+                            output.NextElement = newLine2;
+                            newLine2.PreviousElement = output;
                         }
                     }
                 }

@@ -97,7 +97,7 @@ namespace PelleRa.LDEditor.Classes
                     ICPDevAppMainWindow mainWindow = form.MdiParent as ICPDevAppMainWindow;
                     if (mainWindow != null)
                     {
-                        int iCompilerSetting = (int)mainWindow.GetCompilerSettingForProject(1, form.MasterProject);
+                        int iCompilerSetting = mainWindow.GetCompilerSettingForProject(1, form.MasterProject);
                         STTokenizer tokenizer = new STTokenizer(iCompilerSetting);
                         // Only constants whose name starts with "cnstvar" have their value
                         // tokenized. Other constants are not checked here.

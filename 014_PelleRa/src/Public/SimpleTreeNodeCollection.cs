@@ -47,7 +47,7 @@ namespace PelleRa.Public
       get
       {
         // return the index-th item of the collection 
-        return (SimpleTreeNode<T>)fLst[index];
+        return fLst[index];
       }
       set
       {
@@ -140,7 +140,7 @@ namespace PelleRa.Public
     /// </summary>
     public System.Collections.IEnumerator GetEnumerator()
     {
-      return (System.Collections.IEnumerator)fLst.GetEnumerator();
+      return fLst.GetEnumerator();
     }
 
     /// <summary>

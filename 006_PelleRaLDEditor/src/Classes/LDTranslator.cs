@@ -470,11 +470,11 @@ namespace PelleRa.LDEditor.Classes
                         _tokenizer.TokenizerOptions = tokenizerOptions;
                     }
 					var tokens = _tokenizer.TokenizeSTStream(constantValue.ToCharArray(), 0);
-					// Only a value whose first token is of kind zero is declared as a variable;
+					// Only a value whose first token is an identifier is declared as a variable;
 					// literals such as TRUE or numbers are left out.
 					if (tokens.AdjustToZeroItem())
 					{
-						if(tokens.it.Typ == (STTokenType)0)
+						if(tokens.it.Typ == STTokenType.ttIdentifier)
 						{
 							//Het is een constant -> dus een naam bv true is geen constant
 							Map_FileLine_POU mapping = new Map_FileLine_POU();

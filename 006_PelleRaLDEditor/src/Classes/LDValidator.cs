@@ -7,6 +7,7 @@ namespace PelleRa.LDEditor.Classes
     using STComp05;
     using PelleRa.GraphicEditor.Classes;
     using PelleRa.GraphicEditor.Classes.Diagram;
+    using PelleRa.GraphicEditor.Classes.Menu;
     using PelleRa.GraphicEditor.Forms;
     using PelleRa.GraphicEditor.Interfaces;
     using PelleRa.LDEditor.Classes.Drawable;
@@ -551,8 +552,8 @@ namespace PelleRa.LDEditor.Classes
                 {
                     properties = String.Format("  [{0} : {1}] ", LDFuncBlock.Name, outputs[i].Name);
                     // Output 0 counts as ENO only when CompilerBlockInfo exists and its
-                    // HasEnoAttribute is -1 (WithEN, the "ENO " variant). An unconnected ENO is allowed and skipped.
-                    if (i == 0 && LDFuncBlock.CompilerBlockInfo != null && (int)LDFuncBlock.CompilerBlockInfo.HasEnoAttribute == -1)
+                    // HasEnoAttribute is WithEN (the "ENO " variant). An unconnected ENO is allowed and skipped.
+                    if (i == 0 && LDFuncBlock.CompilerBlockInfo != null && LDFuncBlock.CompilerBlockInfo.HasEnoAttribute == EnoAttribute.WithEN)
                     {
                         if (outputs[0].NextElement == null)
                             continue;

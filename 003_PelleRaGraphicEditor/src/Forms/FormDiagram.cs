@@ -813,7 +813,7 @@ namespace PelleRa.GraphicEditor.Forms
 
 
         #endregion
-        #region Refaktoryzowane
+        #region CPDIChild overrides
         public override bool SetupContent(int languageCode, string projectName, string contentName, int contentType, bool newElement)
         {
             this.ProjectName = projectName;
@@ -826,7 +826,7 @@ namespace PelleRa.GraphicEditor.Forms
         }
 
         protected abstract void UpdateTitle();
-        #region Refaktorty10.08
+        #region Loading
         public override void LoadLanguageStrings()
         {
             base.LoadLanguageStrings();
@@ -1504,7 +1504,7 @@ namespace PelleRa.GraphicEditor.Forms
         #endregion
         #endregion
         #endregion
-        #region Refaktoryzowane - DO
+        #region Search tab
 
         public override bool NeedsSearchTab
         {
@@ -3347,7 +3347,6 @@ namespace PelleRa.GraphicEditor.Forms
 
 
 
-        #region RefaktoryzowaneMETODY - do refaktorYZACJI
 
         #region Menu statusu
         protected void SetHint(object sender, EventArgs e)
@@ -3372,7 +3371,7 @@ namespace PelleRa.GraphicEditor.Forms
         }
         #endregion
 
-        #region mnuPROSIPISK
+        #region Number of inputs
         protected void IncreaseNumberOfInputs()
         {
             IncreaseDecreaseNumberOfInputs(true);
@@ -3640,7 +3639,6 @@ namespace PelleRa.GraphicEditor.Forms
                 DrawingPanel.Invalidate();
             }
         }
-        #endregion
         #endregion
     }
 }

@@ -20,7 +20,7 @@ namespace PelleRa.SFCEditor  {
         /// This opens the editor for the action or transition that produced a compiler report line.
         /// The source map is built on demand if code has not been generated yet.
         /// </summary>
-        public override void GotoCodeLine(int CodeLine, PelleRa.Public.CompilerReportMode Mode) {// bug#19
+        public override void GotoCodeLine(int CodeLine, PelleRa.Public.CompilerReportMode Mode) {
             #region //Checking if mr (macierz skladni) exists
             if (mr == null) {
                 CodeGen(tree, out outputCode, out mr);
@@ -36,7 +36,7 @@ namespace PelleRa.SFCEditor  {
                 // so a message reported just after a block's last line still resolves to that
                 // block. For MinRange 10 and MaxRange 20, lines 11 to 23 match. Earlier entries
                 // win where windows overlap, so the order of mr matters.
-                if (CodeLine >= fileLineMap.MinRange + 1 && CodeLine <= fileLineMap.MaxRange + 3) {//bug#19
+                if (CodeLine >= fileLineMap.MinRange + 1 && CodeLine <= fileLineMap.MaxRange + 3) {
                     break;
                 }
                 i++;
@@ -59,7 +59,7 @@ namespace PelleRa.SFCEditor  {
                     // The title and read-only flag are applied again once the form is shown,
                     // because values set before ShowDialog may be replaced while the form
                     // initialises.
-                    OutProgForm.Shown += delegate(object block_sender, EventArgs block_args) { //bug#3
+                    OutProgForm.Shown += delegate(object block_sender, EventArgs block_args) {
                         CPD_AnySTForm form = (CPD_AnySTForm)block_sender;
                         form.Text = actionName;
                         form.STCodeDeclare.ReadOnly = 1;
@@ -109,7 +109,7 @@ namespace PelleRa.SFCEditor  {
                     // a block with MinRange 50 highlights line 7.
                     OutProgForm.SetCurrentLine(1, CodeLine - fileLineMap.MinRange, Color.Gold);
 
-                    OutProgForm.Shown += delegate(object block_sender, EventArgs block_args) { //bug#3
+                    OutProgForm.Shown += delegate(object block_sender, EventArgs block_args) {
                         CPD_AnySTForm form = (CPD_AnySTForm)block_sender;
                         form.Text = action.name;
                     };

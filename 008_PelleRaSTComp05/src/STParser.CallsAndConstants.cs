@@ -32,9 +32,9 @@ namespace PelleRa.STComp05
             // that several bit reads in one body never share it.
             STVariable CMPAndResultVar = new STVariable();
             CMPAndResultVar.Nazwa = STUtils.GetUniqId("?RMASK?");
-            // This is the same flag bit (2097152) given to every compiler-generated temporary in
+            // This is the same flag bit (vvMergeableVariable) given to every compiler-generated temporary in
             // this file.
-            CMPAndResultVar.VarVisibility = 2097152;
+            CMPAndResultVar.VarVisibility = STVariable.vvMergeableVariable;
             CMPAndResultVar.VarType = ComputeTarget.VarType;
             CMPAndResultVar.VarTypeAsString = CMPAndResultVar.VarType.PNazwa;
             if (!MasterID.RegisterMemberEx(CMPAndResultVar, arg.Errors, inod.Data.LiniaKodu))
@@ -58,7 +58,7 @@ namespace PelleRa.STComp05
                 return arg.Errors.ReportError(inod.Data.LiniaKodu, String.Format(Messages.Parser_E183, tmpVal.Value, tmpVal.TypeVal.PNazwa, MasterID.PNazwa));
             STVariable CMPResultVar = new STVariable();
             CMPResultVar.Nazwa = STUtils.GetUniqId("?BMASK?");
-            CMPResultVar.VarVisibility = 2097152;
+            CMPResultVar.VarVisibility = STVariable.vvMergeableVariable;
             // The NE result is BOOL whatever the width of the target.
             CMPResultVar.VarType = arg.GlobalRoot.QueryGlobalNameType("BOOL", out Wartosc, STTypeCat.tcBuildInType) as STAbstractType;
             if (CMPResultVar.VarType != null)
@@ -186,7 +186,7 @@ namespace PelleRa.STComp05
                     skw.Nazwa = STUtils.GetUniqId(string.Format("?U?{0}", sfwe.Replace('.', '_')));
                     skw.VarType = sfwy.ReturnType;
                     skw.VarTypeAsString = sfwy.ReturnTypeAsString;
-                    skw.VarVisibility |= 2097152;
+                    skw.VarVisibility |= STVariable.vvMergeableVariable;
                     skw.fAllocSize = sfwy.ReturnType.fAllocSize;
                     skw.fAllocated = sfwy.ReturnType.fAllocated;
                     skw.fSourceCodeInfo = arg.SourceInfo;
@@ -239,7 +239,7 @@ namespace PelleRa.STComp05
                     MojaFunkcyjnaWstawka.Nazwa = STUtils.GetUniqId(string.Format("?F?{0}", sfwe.Replace('.', '_')));
                     MojaFunkcyjnaWstawka.VarType = sfwy.ReturnType;
                     MojaFunkcyjnaWstawka.VarTypeAsString = sfwy.ReturnTypeAsString;
-                    MojaFunkcyjnaWstawka.VarVisibility |= 2097152;
+                    MojaFunkcyjnaWstawka.VarVisibility |= STVariable.vvMergeableVariable;
                     MojaFunkcyjnaWstawka.fAllocSize = sfwy.ReturnType.fAllocSize;
                     MojaFunkcyjnaWstawka.fAllocated = sfwy.ReturnType.fAllocated;
                     MojaFunkcyjnaWstawka.fSourceCodeInfo = arg.SourceInfo;
@@ -299,7 +299,7 @@ namespace PelleRa.STComp05
                     MojaInlinowaIFunkcyjnaWstawka.Nazwa = STUtils.GetUniqId(string.Format("?I?{0}", sfwe.Replace('.', '_')));
                     MojaInlinowaIFunkcyjnaWstawka.VarType = sfwy.ReturnType;
                     MojaInlinowaIFunkcyjnaWstawka.VarTypeAsString = sfwy.ReturnTypeAsString;
-                    MojaInlinowaIFunkcyjnaWstawka.VarVisibility |= 2097152;
+                    MojaInlinowaIFunkcyjnaWstawka.VarVisibility |= STVariable.vvMergeableVariable;
                     MojaInlinowaIFunkcyjnaWstawka.fAllocSize = sfwy.ReturnType.fAllocSize;
                     MojaInlinowaIFunkcyjnaWstawka.fAllocated = sfwy.ReturnType.fAllocated;
                     MojaInlinowaIFunkcyjnaWstawka.fSourceCodeInfo = arg.SourceInfo;

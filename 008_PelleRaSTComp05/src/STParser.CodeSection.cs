@@ -625,19 +625,19 @@ namespace PelleRa.STComp05 {
                                                         FBModel.InstanceEnumerator++;
                                                         for (int iVars = 0; iVars < FBModel.Members.Count; iVars++) {
                                                             STVariable EnmSS = FBModel.GetMember(iVars) as STVariable;
-                                                            if ((EnmSS != null) && CPD_Objs.HasBitSet(EnmSS.VarVisibility, 0x10000)) {
+                                                            if ((EnmSS != null) && CPD_Objs.HasBitSet(EnmSS.VarVisibility, STVariable.vvFunctionReturnField)) {
                                                                 EnumWarn = true;
                                                                 STVariable EnmS = w.QueryMemberName(EnmSS.Nazwa) as STVariable;
                                                                 if (EnmS != null) {
                                                                 	EnmS.ConstValue = Convert.ToString(FBModel.InstanceEnumerator);
-                                                                	CPD_Objs.SetBitSet(ref EnmS.VarVisibility, true, 0x10000);
+                                                                	CPD_Objs.SetBitSet(ref EnmS.VarVisibility, true, STVariable.vvFunctionReturnField);
                                                                 } else {
                                                                     return arg.Errors.ReportError(InputTokens.it.LiniaKodu, string.Format(Messages.Parser_E234, EnmSS.PNazwa));
                                                                 }
                                                             }
                                                         }
 
-                                                        // The flag is set but no member carries bit 0x10000,
+                                                        // The flag is set but no member carries bit vvFunctionReturnField,
                                                         // so a warning on the type is all that happens.
                                                         if (!EnumWarn) {
                                                             arg.Errors.ReportWarning(FBModel.fSrcLineOffset, string.Format(Messages.Parser_W078, FBModel.PNazwa));
@@ -1022,7 +1022,7 @@ namespace PelleRa.STComp05 {
                                                                 // slot.
                                                                 if (PrmFBP == null) {
                                                                     PrmFBP = new STVariable();
-                                                                    PrmFBP.VarVisibility = 0x200000;
+                                                                    PrmFBP.VarVisibility = STVariable.vvMergeableVariable;
                                                                     PrmFBP.Nazwa = STUtils.GetUniqId(string.Format("?{0}", PrmFBX.Nazwa));
                                                                     PrmFBP.VarType = PrmFBX.VarType;
                                                                     PrmFBP.VarTypeAsString = PrmFBX.VarTypeAsString;
@@ -1086,7 +1086,7 @@ namespace PelleRa.STComp05 {
                                                                 STVariable PrmFBP = w.QueryMemberName(PrmFBX.Nazwa) as STVariable;
                                                                 if (PrmFBP == null) {
                                                                     PrmFBP = new STVariable();
-                                                                    PrmFBP.VarVisibility = 0x200000;
+                                                                    PrmFBP.VarVisibility = STVariable.vvMergeableVariable;
                                                                     PrmFBP.Nazwa = STUtils.GetUniqId(string.Format("?{0}", PrmFBX.Nazwa));
                                                                     PrmFBP.VarType = PrmFBX.VarType;
                                                                     PrmFBP.VarTypeAsString = PrmFBX.VarTypeAsString;
@@ -1185,7 +1185,7 @@ namespace PelleRa.STComp05 {
                                                                 }
 
                                                                 PrmFBP = new STVariable();
-                                                                PrmFBP.VarVisibility = 0x200000;
+                                                                PrmFBP.VarVisibility = STVariable.vvMergeableVariable;
                                                                 PrmFBP.Nazwa = STUtils.GetUniqId(string.Format("?{0}", PrmFBX2.Nazwa));
                                                                 PrmFBP.VarType = PrmFBX2.VarType;
                                                                 PrmFBP.VarTypeAsString = PrmFBX2.VarTypeAsString;
@@ -1445,7 +1445,7 @@ namespace PelleRa.STComp05 {
                                     CTLVar.VarTypeAsString = CTLVar.VarType.PNazwa;
                                     CTLVar.fAllocSize = CTLVar.VarType.fAllocSize;
                                     CTLVar.fAllocated = CTLVar.VarType.fAllocated;
-                                    CTLVar.VarVisibility |= 0x200000;
+                                    CTLVar.VarVisibility |= STVariable.vvMergeableVariable;
                                     CTLVar.fSourceCodeInfo = arg.SourceInfo;
                                     CTLVar.fSrcLineOffset = InputTokens.it.LiniaKodu;
                                     IfConditionAlloc = true;
@@ -1574,7 +1574,7 @@ namespace PelleRa.STComp05 {
                                         CTLVar.VarTypeAsString = CTLVar.VarType.PNazwa;
                                         CTLVar.fAllocSize = CTLVar.VarType.fAllocSize;
                                         CTLVar.fAllocated = CTLVar.VarType.fAllocated;
-                                        CTLVar.VarVisibility |= 0x200000;
+                                        CTLVar.VarVisibility |= STVariable.vvMergeableVariable;
                                         IfConditionAlloc = true;
                                     } else if (!GetCtlVariableTmp("?" + Language.fKeyIF + "?CTL", arg, MasterID, InputTokens.it.LiniaKodu, out CTLVar, out IfConditionAlloc)) {
                                         return false;
@@ -1771,7 +1771,7 @@ namespace PelleRa.STComp05 {
 
                                     WhileConditionVar.fAllocSize = WhileConditionVar.VarType.fAllocSize;
                                     WhileConditionVar.fAllocated = WhileConditionVar.VarType.fAllocated;
-                                    WhileConditionVar.VarVisibility |= 0x200000;
+                                    WhileConditionVar.VarVisibility |= STVariable.vvMergeableVariable;
                                     WhileConditionAlloc = true;
                                 } else if (!GetCtlVariableTmp("?" + Language.fKeyIF + "?CTL", arg, MasterID, InputTokens.it.LiniaKodu, out WhileConditionVar, out WhileConditionAlloc)) {
                                     return false;
@@ -1972,7 +1972,7 @@ namespace PelleRa.STComp05 {
 
                                     RepVar.fAllocSize = RepVar.VarType.fAllocSize;
                                     RepVar.fAllocated = RepVar.VarType.fAllocated;
-                                    RepVar.VarVisibility |= 0x200000;
+                                    RepVar.VarVisibility |= STVariable.vvMergeableVariable;
                                     RepVarAlloc = true;
                                 } else if (!GetCtlVariableTmp("?" + Language.fKeyIF + "?CTL", arg, MasterID, InputTokens.it.LiniaKodu, out RepVar, out RepVarAlloc)) {
                                     return false;
@@ -2343,7 +2343,7 @@ namespace PelleRa.STComp05 {
 
                                 STVariable CaseVar = new STVariable();
                                 CaseVar.Nazwa = SeleCaseLabel;
-                                CaseVar.VarVisibility = 0x200000;
+                                CaseVar.VarVisibility = STVariable.vvMergeableVariable;
                                 // The selector is evaluated into a temporary. The last argument,
                                 // true, allows it to be replaced by an existing variable. Only a
                                 // selector that is still the temporary, still carrying its
@@ -2518,7 +2518,7 @@ namespace PelleRa.STComp05 {
                         NxtFlag = InputTokens.NextTo();
                         break;
                     case STTokenType.ttOperator:
-                        // "@name" marks a variable with the 0x20000 bit to be synced with its
+                        // "@name" marks a variable with the vvGlobalShadow bit to be synced with its
                         // global copy after the next assignment. Nothing is emitted at this point.
                         if (InputTokens.it.Tekst.Equals("@", StringComparison.InvariantCulture)) { // pointer '@'
                             NxtFlag = InputTokens.NextTo();
@@ -2532,7 +2532,7 @@ namespace PelleRa.STComp05 {
                             PreViolatedVar = MasterID.BrowseIdent(InputTokens.it.Tekst, arg.GlobalRoot, out PtrError) as STVariable;
                             if (PreViolatedVar == null) {
                                 return arg.Errors.ReportStandardError(InputTokens.it.LiniaKodu, STStandardErrors.seIdentifierCantBeResolved, InputTokens.it.Tekst);
-                            } else if (!CPD_Objs.HasBitSet(PreViolatedVar.VarVisibility, 0x20000)) {
+                            } else if (!CPD_Objs.HasBitSet(PreViolatedVar.VarVisibility, STVariable.vvGlobalShadow)) {
                                 return arg.Errors.ReportError(InputTokens.it.LiniaKodu, string.Format(Messages.Parser_E0CA, PreViolatedVar.PNazwa));
                             }
 

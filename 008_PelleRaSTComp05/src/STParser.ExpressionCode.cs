@@ -54,10 +54,10 @@ namespace PelleRa.STComp05
                     ZapisWynik.fAllocated = kvp.TypeVal.fAllocated;
                     ZapisWynik.ConstValue = kvp.Value;
                     // Targets whose name starts with ?ARIDX? (the prefix is tested
-                    // case-insensitively) do not get the 1048576 visibility bit. Every other
+                    // case-insensitively) do not get the vvVariableReplacedConst visibility bit. Every other
                     // target folded this way does.
                     if (!ZapisWynik.Nazwa.StartsWith("?ARIDX?", StringComparison.CurrentCultureIgnoreCase))
-                        ZapisWynik.VarVisibility |= 1048576;
+                        ZapisWynik.VarVisibility |= STVariable.vvVariableReplacedConst;
                     return InitTypeValue(ZapisWynik, kvp, arg, MasterID, StoreResult, Drzewo.Data.LiniaKodu);
                 }
                 else
@@ -191,10 +191,10 @@ namespace PelleRa.STComp05
                                                 bVar.fSrcLineOffset = nd.Data.LiniaKodu;
                                                 bVar.fAllocSize = tpBOOL.fAllocSize;
                                                 bVar.fAllocated = tpBOOL.fAllocated;
-                                                // The 2097152 bit is the one the final assignment
+                                                // The vvMergeableVariable bit is the one the final assignment
                                                 // tests to decide whether a variable may be merged
                                                 // into its target instead of copied.
-                                                bVar.VarVisibility |= 2097152; // Opcja CPD_Objs.optMergedStateVariable - nie działa za dobrze (Nie wiem czemu !), ale działa CPD_Objs.optInlineStateVariable właczona zmienna
+                                                bVar.VarVisibility |= STVariable.vvMergeableVariable; // Opcja CPD_Objs.optMergedStateVariable - nie działa za dobrze (Nie wiem czemu !), ale działa CPD_Objs.optInlineStateVariable właczona zmienna
 
                                                 // Zarejestruj zmienną
                                                 if (!MasterID.RegisterMemberEx(bVar, arg.Errors, bVar.fSrcLineOffset))
@@ -283,7 +283,7 @@ namespace PelleRa.STComp05
                                     ExprANDVal.VarTypeAsString = tpBOOL.PNazwa;
                                     ExprANDVal.fAllocSize = tpBOOL.fAllocSize;
                                     ExprANDVal.fAllocated = tpBOOL.fAllocated;
-                                    ExprANDVal.VarVisibility |= 2097152; // Opcja CPD_Objs.optMergedStateVariable - nie działa za dobrze (Nie wiem czemu !), ale działa CPD_Objs.optInlineStateVariable włączona zmienna
+                                    ExprANDVal.VarVisibility |= STVariable.vvMergeableVariable; // Opcja CPD_Objs.optMergedStateVariable - nie działa za dobrze (Nie wiem czemu !), ale działa CPD_Objs.optInlineStateVariable włączona zmienna
                                     // The temporary is registered only in the fallback argument
                                     // set. It reaches MasterID only through
                                     // MergeVariablesForObject once every operand has succeeded.
@@ -333,7 +333,7 @@ namespace PelleRa.STComp05
                                 btVar.fSrcLineOffset = nd.Data.LiniaKodu;
                                 btVar.fAllocSize = tpBOOL.fAllocSize;
                                 btVar.fAllocated = tpBOOL.fAllocated;
-                                btVar.VarVisibility |= 2097152; // Opcja CPD_Objs.optMergedStateVariable - nie działa za dobrze (Nie wiem czemu !), ale działa CPD_Objs.optInlineStateVariable włączona zmienna
+                                btVar.VarVisibility |= STVariable.vvMergeableVariable; // Opcja CPD_Objs.optMergedStateVariable - nie działa za dobrze (Nie wiem czemu !), ale działa CPD_Objs.optInlineStateVariable włączona zmienna
 
                                 // Zarejestruj zmienną
                                 if (!MasterID.RegisterMemberEx(btVar, arg.Errors, btVar.fSrcLineOffset))
@@ -473,7 +473,7 @@ namespace PelleRa.STComp05
                                                 bVar.fSrcLineOffset = nd.Data.LiniaKodu;
                                                 bVar.fAllocSize = tpBOOL.fAllocSize;
                                                 bVar.fAllocated = tpBOOL.fAllocated;
-                                                bVar.VarVisibility |= 2097152; // Opcja CPD_Objs.optMergedStateVariable - nie działa za dobrze (Nie wiem czemu !), ale działa CPD_Objs.optInlineStateVariable włączona zmienna
+                                                bVar.VarVisibility |= STVariable.vvMergeableVariable; // Opcja CPD_Objs.optMergedStateVariable - nie działa za dobrze (Nie wiem czemu !), ale działa CPD_Objs.optInlineStateVariable włączona zmienna
 
                                                 // Zarejestruj zmienną
                                                 if (!MasterID.RegisterMemberEx(bVar, arg.Errors, bVar.fSrcLineOffset))
@@ -548,7 +548,7 @@ namespace PelleRa.STComp05
                                     ExprORVal.VarTypeAsString = tpBOOL.PNazwa;
                                     ExprORVal.fAllocSize = tpBOOL.fAllocSize;
                                     ExprORVal.fAllocated = tpBOOL.fAllocated;
-                                    ExprORVal.VarVisibility |= 2097152; // Opcja CPD_Objs.optMergedStateVariable - nie działa za dobrze (Nie wiem czemu !), ale działa CPD_Objs.optInlineStateVariable włączona zmienna
+                                    ExprORVal.VarVisibility |= STVariable.vvMergeableVariable; // Opcja CPD_Objs.optMergedStateVariable - nie działa za dobrze (Nie wiem czemu !), ale działa CPD_Objs.optInlineStateVariable włączona zmienna
                                     OnFailArg.AddFndVar(ExprORVal);
                                     OnFailArg.Errors.Clear();
                                     val = MakeCodeFromExpressionTree(OrNode.Nodes[t], ref ExprORVal, OnFailArg, MasterID, additionalInstr, false);
@@ -586,7 +586,7 @@ namespace PelleRa.STComp05
                                 btVar.fSrcLineOffset = nd.Data.LiniaKodu;
                                 btVar.fAllocSize = tpBOOL.fAllocSize;
                                 btVar.fAllocated = tpBOOL.fAllocated;
-                                btVar.VarVisibility |= 2097152; // Opcja CPD_Objs.optMergedStateVariable - nie działa za dobrze (Nie wiem czemu !), ale działa CPD_Objs.optInlineStateVariable włączona zmienna
+                                btVar.VarVisibility |= STVariable.vvMergeableVariable; // Opcja CPD_Objs.optMergedStateVariable - nie działa za dobrze (Nie wiem czemu !), ale działa CPD_Objs.optInlineStateVariable włączona zmienna
 
                                 // Zarejestruj zmienną
                                 if (!MasterID.RegisterMemberEx(btVar, arg.Errors, btVar.fSrcLineOffset))
@@ -834,8 +834,8 @@ namespace PelleRa.STComp05
                                     tmpVarAddrOutCallVar.VarType = v.VarType;
                                     tmpVarAddrOutCallVar.VarTypeAsString = v.VarTypeAsString;
                                     // The visibility is assigned, not OR-ed, so the ?OUTCALL
-                                    // temporary carries only the 2097152 bit.
-                                    tmpVarAddrOutCallVar.VarVisibility = 2097152;
+                                    // temporary carries only the vvMergeableVariable bit.
+                                    tmpVarAddrOutCallVar.VarVisibility = STVariable.vvMergeableVariable;
 
                                     if (!MasterID.RegisterMember(tmpVarAddrOutCallVar))
                                     {
@@ -954,10 +954,10 @@ namespace PelleRa.STComp05
 
                                     // Sprawdź indeksy w tablicy.
                                     STVariable idxVar = CreateArrayIndexerIdent(tStVAR, MasterID, arg, n.Data.LiniaKodu);
-                                    // The index temporary loses the 2097152 bit. This keeps the
+                                    // The index temporary loses the vvMergeableVariable bit. This keeps the
                                     // final assignment's merge step from renaming it away while
                                     // CEAC/MUL/ADD still use it.
-                                    idxVar.VarVisibility &= ~2097152; // Flagę wyłączyć - nie będzie modyfikowana !!
+                                    idxVar.VarVisibility &= ~STVariable.vvMergeableVariable; // Flagę wyłączyć - nie będzie modyfikowana !!
 
                                     ExpressionNode hd = n.Nodes[i0].CloneTreeFromSelf();
                                     STVariable zpVar = new STVariable();
@@ -1097,7 +1097,7 @@ namespace PelleRa.STComp05
                                 // optEnableMergingVariableWhenReadArray is set. Otherwise the
                                 // final assignment copies it.
                                 if (CPD_Objs.HasBitSet(arg.OtherFlags, optEnableMergingVariableWhenReadArray))
-                                    tmpVar.VarVisibility |= 2097152; // Opcja CPD_Objs.optMergedStateVariable - nie działa za dobrze (Nie wiem czemu !), ale działa CPD_Objs.optInlineStateVariable włączona zmienna
+                                    tmpVar.VarVisibility |= STVariable.vvMergeableVariable; // Opcja CPD_Objs.optMergedStateVariable - nie działa za dobrze (Nie wiem czemu !), ale działa CPD_Objs.optInlineStateVariable włączona zmienna
 
                                 if (!MasterID.RegisterMemberEx(tmpVar, arg.Errors, n.Data.LiniaKodu))
                                     return false;

@@ -961,7 +961,7 @@ namespace PelleRa.STComp05
        nvVar.Nazwa = globVar.Nazwa;
        nvVar.UserComment = Messages.Parser_U00D;
        // Don't bother to calculate location, it will be assigned to the process variable task part.
-       nvVar.VarVisibility = 0x20000;
+       nvVar.VarVisibility = STVariable.vvGlobalShadow;
        nvVar.VarVisibility |= globVar.VarVisibility;
        nvVar.VarVisibility &= ~STParser.optEnable4ByteModeForArm;
        nvVar.VarVisibility &= ~0x08; // No '4AT' entries here
@@ -1035,7 +1035,7 @@ namespace PelleRa.STComp05
       if (!MasterId.RegisterMemberEx(tmpVar, arg.Errors, arg.Tokens.it.LiniaKodu))
        return false;
       // The external bit is set only after registration succeeds.
-      tmpVar.VarVisibility |= 0x20000;
+      tmpVar.VarVisibility |= STVariable.vvGlobalShadow;
      }
      arg.ClearVarTypes();
     }

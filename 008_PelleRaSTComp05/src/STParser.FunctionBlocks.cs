@@ -320,11 +320,11 @@ namespace PelleRa.STComp05
                                             // These raw visibility bits are combined with the
                                             // section kind bit and are copied to every name in a
                                             // comma list.
-                                            nwVar.VarVisibility |= 4194304;
+                                            nwVar.VarVisibility |= STVariable.vvHiddenNoReportVariable;
                                         }
                                         else if (CheckIsDirective(arg.Tokens.it, "HIDDENONLINE", false))
                                         {
-                                            nwVar.VarVisibility |= 16777216;
+                                            nwVar.VarVisibility |= STVariable.vvHiddenOnlineView;
                                         }
                                         else if (CheckIsDirective(arg.Tokens.it, "PAROPT", false))
                                         {
@@ -528,11 +528,11 @@ namespace PelleRa.STComp05
                             // using the flag value 71.
                             if (!ParseVariableBlock_Level1(arg, 71))
                                 return arg.Errors.ReportError(arg.Tokens.it.LiniaKodu,Messages.Parser_E07C);
-                            // A variable with bit 65536 set is only accepted when the block has
+                            // A variable with bit vvFunctionReturnField set is only accepted when the block has
                             // the ENUM_INSTANCES bit.
                             if (arg.ParsedVars != null)
                                 foreach (STVariable _VarExt in arg.ParsedVars)
-                                    if (CPD_Objs.HasBitSet(_VarExt.VarVisibility, 65536))
+                                    if (CPD_Objs.HasBitSet(_VarExt.VarVisibility, STVariable.vvFunctionReturnField))
                                     {
                                         if (!CPD_Objs.HasBitSet(nwFun.fbFunBlkParams, optEnableAlignOfLocalVariables))
                                             return arg.Errors.ReportError(_VarExt.fSrcLineOffset, string.Format(Messages.Parser_E233/*"Array can't be passed by reference (VAR_EXTERNAL) - missing VAR_EXTERNAL statement in {1} for variable {0}"*/, _VarExt.Nazwa, nwFun.PNazwa));

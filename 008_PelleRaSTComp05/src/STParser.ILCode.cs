@@ -282,9 +282,9 @@ namespace PelleRa.STComp05
                                     {
                                         JumpCode.InstrName = MakeNamespaceIdent(fVMSysNamespace, "JMP");
                                         // A plain JMP warns when the current register carries the
-                                        // 0x200000 bit. The bit is the same one set on the ?ILR?
+                                        // vvMergeableVariable bit. The bit is the same one set on the ?ILR?
                                         // result temporaries.
-                                        if (arg.ILContext.CurrentRegisterSet.CR != null && CPD_Objs.HasBitSet(arg.ILContext.CurrentRegisterSet.CR.VarVisibility, 0x200000))
+                                        if (arg.ILContext.CurrentRegisterSet.CR != null && CPD_Objs.HasBitSet(arg.ILContext.CurrentRegisterSet.CR.VarVisibility, STVariable.vvMergeableVariable))
                                         {
                                             arg.Errors.ReportWarning(InputTokens.it.LiniaKodu, PelleRa.STComp05.Messages.Parser_W039);
                                         }
@@ -456,9 +456,9 @@ namespace PelleRa.STComp05
                                         return errors.ReportError(InputTokens.it.LiniaKodu, string.Format(cErr01, arType.PNazwa));
                                     }
                                     STVariable indexVar = CreateArrayIndexerIdent(arrayIdent, MasterID, arg, InputTokens.it.LiniaKodu);
-                                    // The index temporary has the 0x200000 bit cleared, so the
+                                    // The index temporary has the vvMergeableVariable bit cleared, so the
                                     // plain-JMP warning does not apply to it.
-                                    indexVar.VarVisibility &= ~0x200000;
+                                    indexVar.VarVisibility &= ~STVariable.vvMergeableVariable;
                                     // The cursor moves to the first token after "[" so that
                                     // ParseExpression reads just the index expression.
                                     while (InputTokens.it.Tekst != "[")
@@ -687,12 +687,12 @@ namespace PelleRa.STComp05
                             expression.Nodes.Insert(0, eqView);
                         }
                         string t = STUtils.GetUniqId(string.Format("?ILR?{0}", Instr));
-                        // Marked with the same 0x200000 bit that a plain JMP warns about when it
+                        // Marked with the same vvMergeableVariable bit that a plain JMP warns about when it
                         // is set on the current register, and that the array store path clears
                         // from its index temporary.
                         STVariable eqResult = new STVariable();
                         eqResult.Nazwa = t;
-                        eqResult.VarVisibility = 0x200000;
+                        eqResult.VarVisibility = STVariable.vvMergeableVariable;
                         if (!MakeCodeFromExpressionTree(expression, ref eqResult, arg, MasterID, StoreResult, true))
                         {
                             return errors.ReportError(InputTokens.it.LiniaKodu, string.Format(PelleRa.STComp05.Messages.Parser_E0BF));

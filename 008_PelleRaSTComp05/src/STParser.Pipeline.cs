@@ -127,11 +127,11 @@ namespace PelleRa.STComp05
                     STVariable zm = id as STVariable;
                     // no initial value for externals, function parameters and helper variables,
                     // except constants (a FOR step kept as its own constant) and STRING headers
-                    if (zm == null || CPD_Objs.HasBitSet(zm.VarVisibility, 0x20000) || (isFun && CPD_Objs.HasBitSet(zm.VarVisibility, 0x50)))
+                    if (zm == null || CPD_Objs.HasBitSet(zm.VarVisibility, STVariable.vvGlobalShadow) || (isFun && CPD_Objs.HasBitSet(zm.VarVisibility, 0x50)))
                         continue;
                     if (zm.fInitCode != null)
                         init.InstrLst.AddRange(zm.fInitCode.InstrLst);
-                    else if (zm.Nazwa.IndexOf('?') < 0 || CPD_Objs.HasBitSet(zm.VarVisibility, 0x100000) || zm.VarType is STBIStringType)
+                    else if (zm.Nazwa.IndexOf('?') < 0 || CPD_Objs.HasBitSet(zm.VarVisibility, STVariable.vvVariableReplacedConst) || zm.VarType is STBIStringType)
                         ok &= AddVariableInitCode(zm, pou, init, arg);
                 }
                 VMInstruction ret = NewSysInstr("RETURN", pou.fSrcLineOffset, arg);
@@ -380,7 +380,7 @@ namespace PelleRa.STComp05
         /// </summary>
         public STVariable DoMergingVariables(VMInstrList StoreResult, STIdentifier MasterID, STVariable Var1, STVariable Var2, BasicToken Oper, ParserArguments arg)
         {
-            if (CPD_Objs.HasBitSet(Var1.VarVisibility, 2097152))
+            if (CPD_Objs.HasBitSet(Var1.VarVisibility, STVariable.vvMergeableVariable))
             {
                 StoreResult.MergeIdents(Var2, Var1, MasterID);
                 MasterID.UnregisterElement(Var1);
@@ -541,7 +541,7 @@ namespace PelleRa.STComp05
             isDirective = false;
             STVariable result = new STVariable();
             result.Nazwa = STUtils.GetUniqId("?ILR?" + fn.Tekst);
-            result.VarVisibility = 0x200000;
+            result.VarVisibility = STVariable.vvMergeableVariable;
             string name = result.Nazwa;
             if (!MakeCodeFromExpressionTree(call, ref result, arg, MasterID, StoreResult, true))
                 return false;
@@ -603,7 +603,7 @@ namespace PelleRa.STComp05
                 foreach (STIdentifier id in pou.Members)
                 {
                     STVariable v = id as STVariable;
-                    if (v != null && CPD_Objs.HasBitSet(v.VarVisibility, 0x20000) == External)
+                    if (v != null && CPD_Objs.HasBitSet(v.VarVisibility, STVariable.vvGlobalShadow) == External)
                     {
                         SCPDev_VarInfo vi = new SCPDev_VarInfo();
                         UpdatePelleRaInfoForVariable(ref vi, v);

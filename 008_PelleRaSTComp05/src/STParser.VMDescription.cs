@@ -867,7 +867,7 @@ namespace PelleRa.STComp05
                         siur.fAllocated = inlf.ReturnType.fAllocated;
                         // The return value is registered as a member named after the function, so
                         // a parameter or local variable with that name fails to register.
-                        siur.VarVisibility = 0x10000;
+                        siur.VarVisibility = STVariable.vvFunctionReturnField;
                         // nl is reused here for the argument list. This is safe only because the
                         // outer foreach already holds its own enumerator over the function nodes.
                         nl = xmlE.SelectNodes("./args/arg");
@@ -1042,7 +1042,7 @@ namespace PelleRa.STComp05
                         siur.VarTypeAsString = stbif.ReturnTypeAsString;
                         siur.fAllocSize = stbif.ReturnType.fAllocSize;
                         siur.fAllocated = stbif.ReturnType.fAllocated;
-                        siur.VarVisibility = 0x10000;
+                        siur.VarVisibility = STVariable.vvFunctionReturnField;
                         nl = xmlE.SelectNodes("./args/arg");
 
                         // ustaw parametry funkcji i zmienną wyjściową

@@ -290,14 +290,14 @@ namespace PelleRa.STComp05
                         else
                             if (CPD_Objs.HasBitSet(AllowDirectiveSet, 0x2) && 
                                 CheckIsDirective(arg.Tokens.it, "HIDDEN", false))
-                                enter.VarVisibility |= 0x400000;
+                                enter.VarVisibility |= STVariable.vvHiddenNoReportVariable;
                             else if (CPD_Objs.HasBitSet(AllowDirectiveSet,
                                 STParser.optShowUnusedVariables) && 
                                 CheckIsDirective(arg.Tokens.it, "HIDDENONLINE", false))
-                                enter.VarVisibility |= 0x1000000;
+                                enter.VarVisibility |= STVariable.vvHiddenOnlineView;
                             else if (CPD_Objs.HasBitSet(AllowDirectiveSet, 0x4) && 
                                 CheckIsDirective(arg.Tokens.it, "ENUM_VAL", false))
-                                enter.VarVisibility |= 0x10000;
+                                enter.VarVisibility |= STVariable.vvFunctionReturnField;
                             else
                                 arg.Errors.ReportWarning(arg.Tokens.it.LiniaKodu,
                                     String.Format(

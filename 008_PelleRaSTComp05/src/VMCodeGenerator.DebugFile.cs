@@ -99,7 +99,7 @@ namespace PelleRa.STComp05
                 }
                 // Only variables with visibility bit 0x4000 are listed as VAR. The function-block
                 // check below runs whether or not this bit is set.
-                if (CPD_Objs.HasBitSet(variable.VarVisibility, 0x4000))
+                if (CPD_Objs.HasBitSet(variable.VarVisibility, STVariable.vvGlobal))
                 {
                     varElement = doc.CreateElement("VAR");
                     varAttr = doc.CreateAttribute("LName");
@@ -114,7 +114,7 @@ namespace PelleRa.STComp05
                     varAttr = doc.CreateAttribute("AdrType");
                     // The branch above is only entered with bit 0x4000 set, so this expression
                     // yields "gdlabel" here.
-                    varAttr.Value = ((variable.VarVisibility & 0x4000) == 0) ? "rdlabel" : "gdlabel";
+                    varAttr.Value = ((variable.VarVisibility & STVariable.vvGlobal) == 0) ? "rdlabel" : "gdlabel";
                     varElement.Attributes.Append(varAttr);
                     varAttr = doc.CreateAttribute("Size");
                     varAttr.Value = $"{variable.fAllocSize}";

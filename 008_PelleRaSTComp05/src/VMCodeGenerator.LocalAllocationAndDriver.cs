@@ -278,14 +278,14 @@ namespace PelleRa.STComp05
                     // A variable with this flag shares the location of the top-level global of the
                     // same name. It is put in Backup so a rollback also clears that shared
                     // location.
-                    if (CPD_Objs.HasBitSet(stv.VarVisibility, 131072))
+                    if (CPD_Objs.HasBitSet(stv.VarVisibility, STVariable.vvGlobalShadow))
                     {
                         int levelo;
                         STVariable glbVar = root.QueryGlobalNameType(stv.Nazwa, out levelo, STTypeCat.tcVariable) as STVariable;
                         // The error is reported; a missing global leaves the location unset.
                         if (glbVar == null || levelo != 0)
                             Errors.ReportError(prg.fSrcLineOffset, string.Format(Messages.Generator_E017, levelo));
-                        CPD_Objs.SetBitSet(ref stv.VarVisibility, true, 4194304);
+                        CPD_Objs.SetBitSet(ref stv.VarVisibility, true, STVariable.vvHiddenNoReportVariable);
                         if (stv.fMemLocale != null)
                             Errors.ReportWarning(stv.fSrcLineOffset, string.Format(Messages.Generator_W00A, stv.PNazwa));
                         stv.fMemLocale = glbVar != null ? glbVar.fMemLocale : null;
@@ -365,7 +365,7 @@ namespace PelleRa.STComp05
                         ParentAlloc += stv.fAllocSize;
                         // Shared globals are counted in the size but not reserved again, because
                         // their memory belongs to the global.
-                        if (!CPD_Objs.HasBitSet(stv.VarVisibility, 131072))
+                        if (!CPD_Objs.HasBitSet(stv.VarVisibility, STVariable.vvGlobalShadow))
                         {
                             Errors.ReportWarning(stv.fSrcLineOffset, string.Format(Messages.Generator_W007, stv.PNazwa));
                             if (!DataAlloc.AllocAtAdress(stv.fMemLocale.OffsetVaue, stv.fAllocSize, true))

@@ -68,11 +68,11 @@ namespace PelleRa.STComp05
                 Var = elem as STVariable;
                 if (Var != null)
                 {
-                    // Only variables with bit 0x200000 set and bit 0x100000 clear take part in
+                    // Only variables with bit vvMergeableVariable set and bit vvVariableReplacedConst clear take part in
                     // overlaying; every other member keeps its own memory.
                     if (
-                        CPD_Objs.HasBitSet(Var.VarVisibility, 0x200000) &&
-                        !CPD_Objs.HasBitSet(Var.VarVisibility, 0x100000)
+                        CPD_Objs.HasBitSet(Var.VarVisibility, STVariable.vvMergeableVariable) &&
+                        !CPD_Objs.HasBitSet(Var.VarVisibility, STVariable.vvVariableReplacedConst)
                         )
                     {
                         // Dictionary.Add throws on a duplicate name, so member names must be

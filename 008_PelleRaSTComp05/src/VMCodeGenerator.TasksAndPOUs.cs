@@ -557,7 +557,7 @@ namespace PelleRa.STComp05 {
 
                   // An address relative to something other than MasterID normally warns. No
                   // warning is given for MMV, GARD and GAWR, for programs with Flags bit 1 when
-                  // the variable has visibility bit 131072 or is an array with bit 16384, or when
+                  // the variable has visibility bit vvGlobalShadow or is an array with bit vvGlobal, or when
                   // the matching system procedure parameter has bit 1024 and the variable has bit
                   // 16384.
                   if (stv_l.fMemLocale.OffsetRelTo != MasterID) {
@@ -568,10 +568,10 @@ namespace PelleRa.STComp05 {
                     warnIf &= (!vmi.InstrName.Equals(STParser.MakeNamespaceIdent(STParser.fVMSysNamespace, "GAWR")));
                     warnIf &= ( prgZadania == null || (
                       !CPD_Objs.HasBitSet(prgZadania.Flags, 1) ||
-                      !CPD_Objs.HasBitSet(stv_l.VarVisibility, 131072)) );
+                      !CPD_Objs.HasBitSet(stv_l.VarVisibility, STVariable.vvGlobalShadow)) );
                     warnIf &= (prgZadania == null || (
                       !CPD_Objs.HasBitSet(prgZadania.Flags, 1) ||
-                      !CPD_Objs.HasBitSet(stv_l.VarVisibility, 16384) ||
+                      !CPD_Objs.HasBitSet(stv_l.VarVisibility, STVariable.vvGlobal) ||
                       !(arg.GlobalRoot.GetCategoryType(stv_l.VarType) == CategoryType.ctARRAYType)
                     )
                     );
@@ -583,7 +583,7 @@ namespace PelleRa.STComp05 {
                           // operands lining up with the procedure's parameters.
                           STVariable vmiPrm = sProc.GetParameter(i);
                           if (CPD_Objs.HasBitSet(vmiPrm.VarVisibility, 1024) &&
-                            CPD_Objs.HasBitSet(stv_l.VarVisibility, 16384)) {
+                            CPD_Objs.HasBitSet(stv_l.VarVisibility, STVariable.vvGlobal)) {
                             warnIf = false;
                           }
                         }

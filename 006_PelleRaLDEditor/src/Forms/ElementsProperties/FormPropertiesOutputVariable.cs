@@ -44,7 +44,7 @@ namespace PelleRa.LDEditor.Forms.ElementsProperties
             variableSelector1.FormDiagram = parentForm;
             chkPOUIO.Checked = _variable.IsPOUInputOrOutput;
 
-            // The POU I/O checkbox and order button are hidden for POU content. For Body content
+            // The POU I/O checkbox and order button are hidden for POU content. For Function content
             // they are also hidden whenever a variable is given.
             if (parentForm.Diagram.ContentType == ContentTypeEnum.POU)
             {
@@ -75,8 +75,8 @@ namespace PelleRa.LDEditor.Forms.ElementsProperties
             {
                 chkPOUIO.Enabled = true;
             }
-            // In a Body, this overrides the global rule above. A variable named like the diagram's
-            // ProductName is forced to be POU I/O; any other name is unforced.
+            // In a Function, this overrides the global rule above. A variable named like the diagram's
+            // ProductName is forced to be POU I/O; any other name clears it.
             if (_parentForm.Diagram.ContentType == ContentTypeEnum.Function)
             {
                 if (variableSelector1.VariableName == _parentForm.Diagram.ProductName)

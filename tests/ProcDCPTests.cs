@@ -59,8 +59,11 @@ namespace PelleRa.Tests
     <TYPE PName='POINT' Status='struct type' Size='4'><FIELDS>
       <FIELD LName='X' PType='INT' ParentOffset='0' Size='2'/><FIELD LName='Y' PType='INT' ParentOffset='2' Size='2'/>
     </FIELDS></TYPE>
+    <TYPE PName='ROW' Status='array' PTypeOf='INT' Size='6'><DIMENSIONS><LEVEL LoBound='1' UpBound='3'/></DIMENSIONS></TYPE>
+    <TYPE PName='REC' Status='struct type' Size='6'><FIELDS><FIELD LName='R' PType='ROW' ParentOffset='0' Size='6'/></FIELDS></TYPE>
   </GLOBAL>
   <DATA_MAP>
+    <OBJ ObjType='VAR' PName='V' LName='V' PType='REC' Addr='200' AdrType='gdlabel' Size='6'/>
     <OBJ ObjType='VAR' PName='M' LName='M' PType='?ARRAY?DWORD' ArrayBaseP='DWORD' Addr='40' AdrType='gdlabel' Size='24'>
       <DIMENSIONS><LEVEL LoBound='0' UpBound='1'/><LEVEL LoBound='0' UpBound='2'/></DIMENSIONS></OBJ>
     <OBJ ObjType='VAR' PName='B' LName='B' PType='?ARRAY?FBT' TypeStatus='array' ArrayBaseP='FBT' Addr='100' AdrType='gdlabel' Size='12'>
@@ -82,6 +85,34 @@ namespace PelleRa.Tests
             var pt = globals.Single(v => v.Name == "B").SubMembers[1].SubMembers[1];
             Assert.Equal(0x108u, pt.Address);
             Assert.Equal(new uint[] { 0x108, 0x10A }, pt.SubMembers.Select(m => m.Address));
+            // A struct field of a named array type is an array too.
+            var row = globals.Single(v => v.Name == "V").SubMembers.Single();
+            Assert.Equal(new uint[] { 0x200, 0x202, 0x204 }, row.SubMembers.Select(m => m.Address));
+        }
+
+        [Fact]
+        public void VariablesSortInNaturalOrder()
+        {
+            VariableBindingList list = new VariableBindingList();
+            foreach (string n in new[] { "Var10", "Var", "Var2" })
+                list.Add(new Variable(n, "INT", 0));
+            System.ComponentModel.PropertyDescriptor name = System.ComponentModel.TypeDescriptor.GetProperties(typeof(Variable))["Name"];
+            ((System.ComponentModel.IBindingList)list).ApplySort(name, System.ComponentModel.ListSortDirection.Ascending);
+            Assert.Equal(new[] { "Var", "Var2", "Var10" }, list.Select(v => v.Name));
+            ((System.ComponentModel.IBindingList)list).ApplySort(name, System.ComponentModel.ListSortDirection.Descending);
+            Assert.Equal(new[] { "Var10", "Var2", "Var" }, list.Select(v => v.Name));
+        }
+
+        [Fact]
+        public void VariableTellsBoundControlsItsNewValues()
+        {
+            Variable v = new Variable("A", "INT", 0);
+            var seen = new System.Collections.Generic.List<string>();
+            v.PropertyChanged += (s, e) => seen.Add(e.PropertyName + "=" + typeof(Variable).GetProperty(e.PropertyName).GetValue(v));
+            v.Name = "B";
+            v.Address = 4;
+            v.Value = "7";
+            Assert.Equal(new[] { "Name=B", "Address=4", "Value=7", "DisplayValue=7" }, seen);
         }
 
         [Fact]
@@ -113,6 +144,20 @@ namespace PelleRa.Tests
             Assert.Equal("16#ffff", i.DisplayValueAs(DisplayFormats.HEX));
 
             Assert.Throws<System.FormatException>(() => f.DisplayValue = "1.2345");
+            f.DisplayValue = "3000000";
+            Assert.Equal("3000000.000", f.DisplayValue);
+            f.Value = "x";
+            Assert.Equal("", f.DisplayValue);
+            Assert.False(f.Valid);
+
+            // text that is no date or time is refused, and the value stays
+            Variable t = new Variable("T", "TIME_OF_DAY", 0) { Value = "0" };
+            Assert.Throws<System.FormatException>(() => t.DisplayValue = "25:99");
+            Assert.Throws<System.FormatException>(() => d.DisplayValue = "tomorrow");
+            Assert.Equal("2000-01-02", d.DisplayValue);
+            Variable dt = new Variable("DT", "DATE_AND_TIME", 0) { Value = "0" };
+            Assert.Throws<System.FormatException>(() => dt.DisplayValue = "2000-13-45 10:00");
+            Assert.Equal(new[] { "0", "0" }, new[] { t.Value, dt.Value });
         }
     }
 }

@@ -193,6 +193,58 @@ namespace PelleRa.Tests
             Assert.Equal(7, tree.Nodes.Count);
         }
 
+        /// <summary>Types into a cell of the grid as a user does, and leaves the cell; false when the grid keeps the edit.</summary>
+        static bool Type(DataGridView grid, int row, int column, string text)
+        {
+            grid.CurrentCell = grid.Rows[row].Cells[column];
+            grid.BeginEdit(false);
+            grid.EditingControl.Text = text;
+            return grid.EndEdit();
+        }
+
+        [Fact]
+        public void ActionsTypedInTheGridAreRenamedThere()
+        {
+            FormSFC form = Open();
+            DataGridView grid = (DataGridView)Get(form, "dataGridViewActions");
+            List<ExtAction> actions = (List<ExtAction>)Get(form, "extActions");
+            Assert.True(Type(grid, 0, 0, "A1"));
+            Assert.True(Type(grid, 1, 0, "A2"));
+            // a row with only a comment
+            Assert.True(Type(grid, 2, 3, "note"));
+            Assert.True(Type(grid, 0, 0, "B"));
+            Assert.Equal("B", actions[0].name);
+            // a name that the second row holds is refused, and the third row's action keeps its empty name
+            using (System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 200 })
+            {
+                timer.Tick += delegate
+                {
+                    foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
+                        f.DialogResult = DialogResult.OK;
+                };
+                timer.Start();
+                Assert.False(Type(grid, 2, 0, "A2"));
+            }
+            grid.CancelEdit();
+            Assert.Equal("", actions[2].name);
+            Assert.True(form.StoreDataToMaster());
+        }
+
+        [Fact]
+        public void UndoAndRedoBringBackTheActionsOfTheirState()
+        {
+            FormSFC form = Open();
+            Draw(form, "start", "cnt >= 3", false);
+            DataGridView grid = (DataGridView)Get(form, "dataGridViewActions");
+            // back to the diagram before Action1 was added
+            Call(form, "WykonajUndo");
+            Assert.All(grid.Rows.Cast<DataGridViewRow>(), r => Assert.True(r.IsNewRow));
+            Call(form, "WykonajRedo");
+            Assert.Equal("Action1", grid.Rows[0].Cells[0].Value);
+            Assert.Equal("Action1", Assert.Single((List<ExtAction>)Get(form, "extActions")).name);
+            Assert.True(form.StoreDataToMaster());
+        }
+
         [Theory]
         [InlineData(1, "T1")]
         [InlineData(3, "T2")]

@@ -20,6 +20,7 @@ namespace PelleRa.FBDEditor
             if (data.CompData != null)
             {
                 BinaryFormatter formatter = new BinaryFormatter();
+                formatter.Binder = new LoaderListBinder();
                 using (MemoryStream stream = new MemoryStream(Convert.FromBase64String(data.CompData)))
                 {
                     using (GZipStream gz = new GZipStream(stream, CompressionMode.Decompress))

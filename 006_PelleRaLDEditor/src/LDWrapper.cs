@@ -16,6 +16,7 @@ namespace PelleRa.LDEditor {
             if (ced.CompData != null) {
                 //Start: deserializing the LoaderList from the CompData field
                 System.Runtime.Serialization.Formatters.Binary.BinaryFormatter bf = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+                bf.Binder = new GraphicEditor.Classes.LoaderListBinder();
                 using (System.IO.MemoryStream ms = new System.IO.MemoryStream(System.Convert.FromBase64String(ced.CompData))) {
                     using (System.IO.Compression.GZipStream gz = new System.IO.Compression.GZipStream(ms, System.IO.Compression.CompressionMode.Decompress)) {
                         ll = (GraphicEditor.Classes.LoaderList)bf.Deserialize(gz);

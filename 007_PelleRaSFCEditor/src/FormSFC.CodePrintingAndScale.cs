@@ -700,24 +700,24 @@ namespace PelleRa.SFCEditor
 		                    // The current row is skipped so a name that has not changed does not
 		                    // count as its own duplicate.
 		                    if (i != dataGridViewActions.CurrentCell.RowIndex) {
-		                        if (dataGridViewActions.CurrentCell.EditedFormattedValue.ToString().ToUpper() == dataGridViewActions.Rows[i].Cells[0].Value.ToString().ToUpper()) {
+		                        if (dataGridViewActions.CurrentCell.EditedFormattedValue.ToString().ToUpper() == Convert.ToString(dataGridViewActions.Rows[i].Cells[0].Value).ToUpper()) {
 		                          	MessageBox.Show(String.Format(Resources.Strings.ActionExists, dataGridViewActions.CurrentCell.EditedFormattedValue.ToString()), "Rename action", MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
 		                          	e.Cancel = true;
 		                        }
-		                        else {
-									if (dataGridViewActions.CurrentCell.Tag == null) {
-										// This falls back to the action at the same index, which
-										// assumes the grid rows and extActions are in the same
-										// order.
-										dataGridViewActions.CurrentCell.Tag = extActions[dataGridViewActions.CurrentCell.RowIndex];
-									}
-
-									ExtAction aka = dataGridViewActions.CurrentCell.Tag as ExtAction;
-
-		                          	aka.name = dataGridViewActions.CurrentCell.EditedFormattedValue.ToString();
-		                        }
 		                    }
 						}	// for
+						if (!e.Cancel) {
+							if (dataGridViewActions.CurrentCell.Tag == null) {
+								// This falls back to the action at the same index, which
+								// assumes the grid rows and extActions are in the same
+								// order.
+								dataGridViewActions.CurrentCell.Tag = extActions[dataGridViewActions.CurrentCell.RowIndex];
+							}
+
+							ExtAction aka = dataGridViewActions.CurrentCell.Tag as ExtAction;
+
+		                  	aka.name = dataGridViewActions.CurrentCell.EditedFormattedValue.ToString();
+						}
 					}
 		        }
 		    }

@@ -582,15 +582,14 @@ namespace PelleRa.SFCEditor
       }
     }
     /// <summary>
-    /// With an empty action list the grid is left as it was, so stale rows from an earlier state
-    /// remain. sort numbers column 5 by list position; otherwise it shows each action's stored
-    /// index, as used after undo.
+    /// The grid is emptied first, so an empty action list leaves no rows. sort numbers column 5
+    /// by list position; otherwise it shows each action's stored index, as used after undo.
     /// </summary>
     private void actionsToGridView (bool sort)
     {
+      dataGridViewActions.Rows.Clear ();
       if (extActions.Count > 0)
       {
-        dataGridViewActions.Rows.Clear ();
         dataGridViewActions.Rows.Add (extActions.Count);
         for (int i = 0; i < extActions.Count; ++i)
         {
@@ -776,7 +775,7 @@ namespace PelleRa.SFCEditor
       try
       {
         // wykonaj redo jesli mozna
-        if (undo.MakeRedo (ref tree))
+        if (undo.MakeRedo (ref tree, ref extActions))
         {
           int index = undo.index;
           int count = undo.list.Count - 1;
@@ -785,6 +784,7 @@ namespace PelleRa.SFCEditor
           SelectedNode1 = selBox.End (SelectedNode1, undo.x2, undo.y2);
 
           pictureBox1.Refresh ();
+          actionsToGridView (false);
         }
         else
           MessageBox.Show (string.Format (Resources.Strings.Unavailable, Resources.Strings.Redo));

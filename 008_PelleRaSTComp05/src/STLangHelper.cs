@@ -387,12 +387,12 @@ namespace PelleRa.STComp05
           rw = 1;
         }
         // With NestedComments set, "(*" blocks may nest; the depth counter closes the comment only
-        // at the matching "*)".
-        while(NestedComments && i + 1 < tabs.Length && tabs[i] == '(' && tabs[i + 1] == '*') {
+        // at the matching "*)". Otherwise the first "*)" ends the comment.
+        while(i + 1 < tabs.Length && tabs[i] == '(' && tabs[i + 1] == '*') {
           i += 2;
           int pcnt = 1;
           while(i + 1 < tabs.Length && pcnt > 0) {
-            if(tabs[i] == '(' && tabs[i + 1] == '*') pcnt++;
+            if(NestedComments && tabs[i] == '(' && tabs[i + 1] == '*') pcnt++;
             if(tabs[i] == '*' && tabs[i + 1] == ')') pcnt--;
             i++;
           }

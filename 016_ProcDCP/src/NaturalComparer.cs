@@ -69,12 +69,12 @@ namespace ProcDCP
             // order.
             if (parts2.Length > parts1.Length)
             {
-                return descending ? -1 : 1;
+                return descending ? 1 : -1;
             }
 
             if (parts1.Length > parts2.Length)
             {
-                return descending ? 1 : -1;
+                return descending ? -1 : 1;
             }
 
             return 0;

@@ -497,7 +497,7 @@ namespace ProcDCP
 				string potentialArray = variableX.GetAttribute("PType");
 				if(!string.IsNullOrEmpty(potentialArray))
 				{
-					if(potentialArray.Contains("?ARRAY?"))
+					if(potentialArray.Contains("?ARRAY?") || variableX.OwnerDocument.SelectSingleNode(PelleRa.SADlg.ConfigManager.ROM.gPelleRaRootConst + string.Format("/TARGET/GLOBAL/TYPE[@PName='{0}' and @Status='array']", potentialArray)) != null)
 					{
 						array = true;
 					}

@@ -99,8 +99,8 @@ namespace ProcDCP
             get { return sName; }
             set
             {
-                NotifyPropertyChanged("Name");
                 sName = value;
+                NotifyPropertyChanged("Name");
             }
         }
 
@@ -109,8 +109,8 @@ namespace ProcDCP
             get { return sDisplayName; }
             set
             {
-                NotifyPropertyChanged("DisplayName");
                 sDisplayName = value;
+                NotifyPropertyChanged("DisplayName");
             }
         }
 
@@ -119,8 +119,8 @@ namespace ProcDCP
             get { return uAddress; }
             set
             {
-                NotifyPropertyChanged("Address");
                 uAddress = value;
+                NotifyPropertyChanged("Address");
             }
         }
 
@@ -129,8 +129,8 @@ namespace ProcDCP
             get { return mTask; }
             set
             {
-                NotifyPropertyChanged("Task");
                 mTask = value;
+                NotifyPropertyChanged("Task");
             }
         }
 
@@ -164,10 +164,10 @@ namespace ProcDCP
                 bool changed = false;
                 if (sValue != value)
                     changed = true;
+                String oldDisplay = DisplayValue;
                 sValue = value;
                 if (changed)
                 {
-                    String oldDisplay = DisplayValue;
                     OnValueChanged(new EventArgs());
                     NotifyPropertyChanged("Value");
                     if (oldDisplay != DisplayValue)
@@ -339,8 +339,10 @@ namespace ProcDCP
                     case "FINT":
                         {
                             /* fixed point with three decimals */
-                            int iValue;
-                            Int32.TryParse(Value, out iValue);
+                            long iValue;
+                            Valid = Int64.TryParse(Value, out iValue);
+                            if (!Valid)
+                                return String.Empty;
                             StringBuilder sb = new StringBuilder(iValue.ToString());
                             if (iValue >= 0)
                             {
@@ -503,7 +505,7 @@ namespace ProcDCP
                 case "TIME_OF_DAY":
                     {
                         DateTime time;
-                        DateTime.TryParse(s, out time);
+                        time = DateTime.Parse(s);
                         // Uses the same byte layout that DisplayValueAs reads. The date part is
                         // dropped and the millisecond byte is written as 0.
                         byte[] bytes = new byte[4];
@@ -517,7 +519,7 @@ namespace ProcDCP
                 case "DATE":
                     {
                         DateTime date;
-                        DateTime.TryParse(s, out date);
+                        date = DateTime.Parse(s);
                         byte[] bytes = new byte[4];
                         bytes[0] = (byte)date.Day;
                         bytes[1] = (byte)date.Month;
@@ -530,7 +532,7 @@ namespace ProcDCP
                 case "DATE_AND_TIME":
                     {
                         DateTime dateTime;
-                        DateTime.TryParse(s, out dateTime);
+                        dateTime = DateTime.Parse(s);
                         byte[] bytes = new byte[8];
                         bytes[0] = 0;
                         bytes[1] = (byte)dateTime.Second;

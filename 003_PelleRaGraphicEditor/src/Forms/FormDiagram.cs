@@ -1575,6 +1575,7 @@ namespace PelleRa.GraphicEditor.Forms
                 if (!String.IsNullOrEmpty(_editingProjectData.CompData))
                 {
                     BinaryFormatter formatter = new BinaryFormatter();
+                    formatter.Binder = new LoaderListBinder();
                     using (MemoryStream ms = new MemoryStream(Convert.FromBase64String(_editingProjectData.CompData)))
                     using (GZipStream gzip = new GZipStream(ms, CompressionMode.Decompress))
                     {

@@ -55,11 +55,12 @@ namespace PelleRa.SFCEditor
             return true;
         }
 
-        public bool MakeRedo(ref SimpleTreeNode<Item> tree)
+        public bool MakeRedo(ref SimpleTreeNode<Item> tree, ref List<ExtAction> extActions)
         {
             if (index >= list.Count - 1) return false;
-            tree = Restore(++index);
-            return true;
+            // MakeUndo2 steps back one, so this restores the state after the one shown now
+            index += 2;
+            return MakeUndo2(ref tree, ref extActions);
         }
 
         SimpleTreeNode<Item> Restore(int i)

@@ -231,8 +231,7 @@ namespace PelleRa.SFCEditor
             this.dataGridViewActions.CellDoubleClick += new System.Windows.Forms.DataGridViewCellEventHandler(this.dataGridViewActions_CellDoubleClick);
             this.dataGridViewActions.CellValidating += new System.Windows.Forms.DataGridViewCellValidatingEventHandler(this.dataGridViewActions_CellValidating);
             // a row is added when the user edits the new row; Mono raises UserAddedRow already when the new row is entered
-            this.dataGridViewActions.UserAddedRow += (s, e) => { if (this.dataGridViewActions.IsCurrentCellInEditMode) this.dataGridViewActions_UserAddedRow(s, e); };
-            // and Mono raises it no more once the user types, so the typed row gets its action when its edit begins
+            // and no more once the user types, so the row gets its action when its edit begins
             this.dataGridViewActions.CellBeginEdit += (s, e) => this.dataGridViewActions_UserAddedRow(s, null);
             // 
             // statusStrip1, timer1, printing
